@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace DSFilter
+{
+	public class FilterMPEG4DecoderDemo : FilterBaseSimple
+	{
+		public override IEnumerable<string> FileNamesX64
+		{
+			get
+			{
+				yield return Path.Combine(EntryAssemblyDirectory, "DirectShowFilter", "x64", "demo_dec_mp4v_ds.ax");
+				yield return
+					Path.Combine(
+						Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86), "MainConcept", "x64", "demo_dec_mp4v_ds.ax");
+			}
+		}
+
+		public override IEnumerable<string> FileNamesX86
+		{
+			get
+			{
+				yield return Path.Combine(EntryAssemblyDirectory, "DirectShowFilter", "x86", "demo_dec_mp4v_ds.ax");
+				yield return Path.Combine(
+					Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86), "MainConcept", "demo_dec_mp4v_ds.ax");
+			}
+		}
+
+		public FilterMPEG4DecoderDemo(bool displayInitErrors = true) : base(displayInitErrors)
+		{
+			Guid clsidFilter = new Guid("B4FB22A2-3856-4785-85CB-1EBA558E7FAA");
+			if (Environment.Is64BitProcess)
+			{
+				InitFilter_x64(clsidFilter);
+			}
+			else
+			{
+				InitFilter_x86(clsidFilter);
+			}
+		}
+	}
+}

@@ -1,0 +1,15 @@
+/*
+ * Raises the change notification WPF bindings listen for; subclasses call it after a property's
+ * value changes.
+ */
+using System.ComponentModel;
+
+namespace CamEasy.Helpers {
+    public class PropertyChangedHelper : INotifyPropertyChanged {
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged(string strPropertyName) {
+            // Does nothing when no listener has subscribed, so the event is null.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strPropertyName));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CamEasy.ViewModels
+{
+    public class EintragViewModel
+    {
+        public string Bezeichnung { get; set; }
+    }
+
+}

@@ -1,0 +1,43 @@
+/*
+ * Shows the camera serial number, read once in the constructor from the bus's camera object, but
+ * only when that object is the HD type; otherwise Seriennummer stays 0. Ok closes the screen.
+ */
+using Caliburn.Micro;
+using PeripherieBus.Contract;
+using PeripherieBus.HD;
+
+namespace CamEasy.ViewModels
+{
+    public class KameraSeriennummerViewModel : Screen
+    {
+        private IPeripherie _canBus;
+
+        public int Seriennummer { get; internal set; }
+
+        /// <summary>
+        /// No bus is set here, so Seriennummer stays 0.
+        /// </summary>
+        public KameraSeriennummerViewModel() { }
+
+        public KameraSeriennummerViewModel(IPeripherie _canBus)
+        {
+            this._canBus = _canBus;
+            if(_canBus.KameraRenveno is KameraRenvenoHD)
+            {
+                var seriennummerKommunikaton = _canBus.KameraRenveno as KameraRenvenoHD;
+                Seriennummer = seriennummerKommunikaton.Seriennummer;
+                NotifyOfPropertyChange(() => Seriennummer);
+            }
+
+        
+        }
+
+        /// <summary>
+        /// Screen wird geschlossen.
+        /// </summary>
+        public void Ok()
+        {
+            TryClose();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Easy.DTO
+{
+    public class Eintrag
+    {
+        public string Bezeichnung;
+    }
+}

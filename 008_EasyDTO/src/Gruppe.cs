@@ -1,0 +1,10 @@
+using System.Collections.ObjectModel;
+
+namespace Easy.DTO
+{
+    public class Gruppe
+    {
+        public ObservableCollection<Eintrag> Einträge;
+        public string Bezeichnung;
+    }
+}

@@ -1,0 +1,7 @@
+namespace EventAggregator.Events.Hardware
+{
+    public class HDKameraAutoFokusChanged
+    {
+        public int NewFokus { get; set; }
+    }
+}

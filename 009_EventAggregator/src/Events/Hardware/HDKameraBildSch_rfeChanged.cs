@@ -1,0 +1,7 @@
+namespace EventAggregator.Events.Hardware
+{
+    public class HDKameraBildSchärfeChanged
+    {
+        public float SharpenStrength { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace EventAggregator.Events.Hardware
+{
+    public class HDKameraBildShiftNachObenChanged
+    {
+        public bool Aktiv { get; set; }
+        public double Grad { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EventAggregator.Events.Hardware
+{
+    public class UdpVideoBildBelichtungszeitReceived 
+    {
+        public ushort BelichtungszeitInMikrosekunden { get; set; }
+    }
+}

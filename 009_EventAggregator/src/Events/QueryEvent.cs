@@ -1,0 +1,7 @@
+namespace EventAggregator.Events
+{
+    public class QueryEvent<T>
+    {
+      
+    }
+}

@@ -1,0 +1,9 @@
+namespace HtmlTextBlock
+{
+  public enum aTextStyle
+    {
+    isNormal,
+      isSubScript,
+      isSuperScript
+    }
+}

@@ -1,0 +1,13 @@
+namespace HtmlTextBlock
+{
+  public enum elementType
+  {
+    eSpace,
+    eText,
+    eSymbol,
+    eId,
+    eClass,
+    eStyle,
+    eDash
+    }
+}

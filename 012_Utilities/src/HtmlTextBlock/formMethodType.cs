@@ -1,0 +1,9 @@
+namespace HtmlTextBlock
+{
+  public enum formMethodType
+    {
+      Default,
+      Get,
+      Post
+    }
+}

@@ -1,0 +1,11 @@
+namespace HtmlTextBlock
+{
+  public enum fourSide
+  {
+    _default,
+    _left,
+    _top,
+    _right,
+    _bottom
+  }
+}

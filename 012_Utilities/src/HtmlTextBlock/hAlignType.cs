@@ -1,0 +1,10 @@
+namespace HtmlTextBlock
+{
+  public enum hAlignType
+    {
+      Unknown,
+      Left,
+      Right,
+      Centre
+    }
+}

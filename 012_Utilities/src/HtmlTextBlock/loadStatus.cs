@@ -1,0 +1,11 @@
+namespace HtmlTextBlock
+{
+  public enum loadStatus
+    {
+      Idle,
+      Load,
+      Update,
+      Draw,
+      Overlay
+    }
+}

@@ -1,0 +1,10 @@
+namespace HtmlTextBlock
+{
+  public enum loadType
+    {
+      ltString,
+  ltFile,
+  ltWeb,
+  ltWebNoCache
+    }
+}

@@ -1,0 +1,9 @@
+namespace HtmlTextBlock
+{
+  public enum parseMode
+    {
+      Text,
+  Html,
+  BBCode
+    }
+}

@@ -1,0 +1,11 @@
+namespace HtmlTextBlock
+{
+  public enum positionStyleType
+    {
+      Static,
+  Relative,
+  Absolute,
+  Fixed,
+  Inherited
+    }
+}

@@ -1,0 +1,8 @@
+namespace HtmlTextBlock
+{
+  public enum selectInfoPairs
+    {
+  sStart,
+  sEnd
+  }
+}

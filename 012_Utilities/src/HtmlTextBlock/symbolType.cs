@@ -1,0 +1,11 @@
+namespace HtmlTextBlock
+{
+  public enum symbolType
+    {
+      Reserved,
+      European,
+      Symbol,
+      Scientific,
+      Shape
+    }
+}

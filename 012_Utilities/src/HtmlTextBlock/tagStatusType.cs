@@ -1,0 +1,9 @@
+namespace HtmlTextBlock
+{
+  public enum tagStatusType
+    {
+      Normal,
+      Focused,
+      Active
+    }
+}

@@ -1,0 +1,10 @@
+namespace HtmlTextBlock
+{
+  public enum textTransformType
+    {
+      None,
+      Uppercase,
+      Lowercase,
+      Capitalize
+    }
+}

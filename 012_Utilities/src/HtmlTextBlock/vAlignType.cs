@@ -1,0 +1,9 @@
+namespace HtmlTextBlock
+{
+  public enum vAlignType
+    {
+      Unknown,
+      Top,
+      Bottom
+    }
+}

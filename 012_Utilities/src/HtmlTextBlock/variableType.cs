@@ -1,0 +1,13 @@
+using System;
+
+namespace HtmlTextBlock
+{
+  public enum variableType
+    {
+      Number,
+      Alpha,
+      String,
+      Formated,
+      Paragraph
+    }
+}

@@ -1,0 +1,9 @@
+namespace Utilities.Enums
+{
+  public enum HorizontalAlignment
+  {
+    LEFT,
+    RIGHT,
+    CENTER
+  }
+}

@@ -1,0 +1,9 @@
+namespace Utilities.Enums
+{
+  public enum VerticalAlignment
+  {
+    TOP,
+    BOTTOM,
+    CENTER
+  }
+}

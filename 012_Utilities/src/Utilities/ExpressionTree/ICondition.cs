@@ -1,0 +1,7 @@
+namespace Utilities.ExpressionTree
+{
+  public interface ICondition
+  {
+    bool Result { get; }
+  }
+}

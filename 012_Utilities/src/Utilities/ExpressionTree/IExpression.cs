@@ -1,0 +1,9 @@
+using System;
+
+namespace Utilities.ExpressionTree
+{
+  public interface IExpression
+  {
+    IComparable Result { get; }
+  }
+}

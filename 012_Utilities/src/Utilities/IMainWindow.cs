@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Utilities
+{
+  public interface IMainWindow
+  {
+    Window GetTopMostModalWindow();
+  }
+}

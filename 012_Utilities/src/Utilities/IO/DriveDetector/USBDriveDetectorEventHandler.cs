@@ -1,0 +1,4 @@
+namespace Utilities.IO.DriveDetector
+{
+  public delegate void USBDriveDetectorEventHandler(object sender, USBDriveDetectorEventArgs e);
+}

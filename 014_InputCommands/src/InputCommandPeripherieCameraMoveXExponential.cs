@@ -1,0 +1,105 @@
+using Joystick.Contract;
+using PeripherieBus.Contract;
+using System;
+
+namespace InputCommands
+{
+    public class InputCommandPeripherieCameraMoveXExponential : InputCommandPeripherieExponential, IInputCommand
+    {
+        private readonly Guid _commandId = new Guid("D411EDC3-C0F2-4E27-937D-A3CB834C2565");
+        private const double EXPO_FAKTOR = 1.0472;
+        public int Value { get; set; }
+
+        public void DoCommand(IPeripherie peripherie, IInputCommandReceiver inputCommandReceiver)
+        {
+            if (peripherie == null)
+            {
+                return;
+            }
+            if (peripherie.IsLasermessungAktiv)
+            {
+                return;
+            }
+
+            if (peripherie.KameraMove != null)
+            {
+                if (Math.Abs(Value) > 50)
+                {
+                    IMakro makroPeriph = peripherie as IMakro;
+                    if (makroPeriph != null && makroPeriph.Makro != null)
+                    {
+                        if (makroPeriph.Makro.IsCameraMoveMakro)
+                        {
+                            makroPeriph.Makro.IsAbbruch = true;
+                        }
+                    }
+                }
+                bool isSchwenken = false;
+
+                IKameraMoveExponential kameraExpo = peripherie.KameraRenveno as IKameraMoveExponential;
+                var isK60SchwenkK60 = peripherie.KameraRenveno as KameraRenvenoK60HD;
+                if (isK60SchwenkK60 != null)
+                {
+                    if (isK60SchwenkK60.IsSchwenken)
+                    {
+                        isSchwenken = true;
+                    }
+                }
+
+                if (isSchwenken == true)
+                {
+                    if (Value > 0)
+                    {
+                        Value += 30;
+                    }
+                    else if (Value < 0)
+                    {
+                        Value -= 30;
+                    }
+
+                    if (Value > 100)
+                    {
+                        Value = 100;
+                    }
+                    else if (Value < -100)
+                    {
+                        Value = -100;
+                    }
+                    peripherie.KameraMove.SetMoveX((sbyte)Value);
+                }
+                else
+                {
+
+                    if (kameraExpo != null)
+                    {
+                        KameraRenvenoCamFlexHD camHD = peripherie.KameraRenveno as KameraRenvenoCamFlexHD;
+                        if (camHD != null)
+                        {
+                            if (camHD.IsNormal == false)
+                            {
+                                double value = GetExponentialValue(Value, EXPO_FAKTOR);
+                                kameraExpo.SetMoveXExpo(value);
+                            }
+
+                        }
+                        else
+                        {
+                            double value = GetExponentialValue(Value, EXPO_FAKTOR);
+                            kameraExpo.SetMoveXExpo(value);
+
+                        }
+                    }
+                    else
+                    {
+                        peripherie.KameraMove.SetMoveX((sbyte)Value);
+                    }
+                }
+            }
+        }
+
+        public Guid CommandId
+        {
+            get { return _commandId; }
+        }
+    }
+}

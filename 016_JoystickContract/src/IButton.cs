@@ -1,0 +1,12 @@
+namespace Joystick.Contract
+{
+    public interface IButton
+    {
+        int Id { get; }
+
+        IInputCommand Down { get; set; }
+
+        IInputCommand Up { get; set; }
+
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace Joystick.Contract.Mapping
+{
+    public class ButtonMapping
+    {
+        public int Id { get; set; }
+
+        public Guid DownCommand { get; set; }
+
+        public Guid UpCommand { get; set; }
+
+        public ButtonMapping(int id, Guid downCommand, Guid upCommand)
+        {
+            Id = id;
+            DownCommand = downCommand;
+            UpCommand = upCommand;
+        }
+
+    }
+}

@@ -1,0 +1,6 @@
+using PeripherieBus.Contract; 
+
+namespace Joystick.USB 
+{ 
+    public delegate void EventReceivedCamMobileJoystick(JoystickUsbReport joystickReport); 
+} 

@@ -1,0 +1,11 @@
+using System;
+
+namespace MemoryTools
+{
+    public interface IMemoryAllocator
+    {
+        IntPtr Allocate(int bufferSize);
+        void Free(IntPtr ptr);
+    }
+    
+}

@@ -1,0 +1,8 @@
+namespace OpenCLNET
+{
+    public enum DeinterlaceMode
+    {
+        DontDeinterlace = 0,
+        Blend
+    }
+}

@@ -1,0 +1,8 @@
+namespace OpenCLNET
+{
+    public enum InterpolationMode
+    {
+        NearestNeighbor,
+        Bilinear
+    }
+}

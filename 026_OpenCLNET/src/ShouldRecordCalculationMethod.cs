@@ -1,0 +1,4 @@
+namespace OpenCLNET
+{
+    public delegate bool ShouldRecordCalculationMethod(float imageDiffFactor);
+}

@@ -1,0 +1,9 @@
+namespace OpenCLNET
+{
+    public enum WeaveFieldMode
+    {
+        DontWeaveFields = 0,
+        WeaveTopFieldFirst,
+        WeaveBottomFieldFirst
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PeripherieBus.Contract
+{
+    public interface IConnectedDigitalKeys
+    {
+        IEnumerable<IDigitalKey> ConnectedDigitalKeys { get; }
+    }
+}

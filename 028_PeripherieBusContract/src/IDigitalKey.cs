@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IDigitalKey
+    {
+        int IpAdressNumber { get; }
+        int Seriennummer { get; }
+    }
+}

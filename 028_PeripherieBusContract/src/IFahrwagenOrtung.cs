@@ -1,0 +1,9 @@
+using CCanBus;
+
+namespace PeripherieBus.Contract
+{
+    public interface IFahrwagenOrtung
+    {
+        short OrtungFrequenz { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IHaspelDigital
+    {
+        IP_Devices IPAdresse { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IInnendruck
+    {
+        double InnendruckMBarAkt { get;}
+        bool InnendruckInitialValueReceived { get;}
+    }
+}

@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraDrehPosOffset
+    {
+        void Set12Uhr();
+        void Reset();
+    }
+}

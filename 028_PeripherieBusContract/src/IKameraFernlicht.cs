@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraFernlicht
+    {
+        bool IsFernlicht { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraFeuchtigkeit
+    {
+        double Feuchtigkeit { get; set; }
+        bool IsFeuchtigkeitZuHoch { get; }
+    }
+}

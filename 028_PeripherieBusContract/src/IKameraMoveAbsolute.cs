@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraMoveAbsolute
+    {
+        void SetMoveAbsolute(double x, double y);
+    }
+}

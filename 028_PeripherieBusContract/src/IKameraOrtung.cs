@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraOrtung
+    {
+        bool HasOrtung { get; set; }
+        void SetOrtung(short frequenz);
+    }
+}

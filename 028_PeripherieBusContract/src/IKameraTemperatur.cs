@@ -1,0 +1,8 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraTemperatur
+    {
+        double Temperatur { get; set; }
+        bool IsTemperaturZuHoch { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IKameraZoom
+    {
+        void SetZoom(double relativ);
+    }
+}

@@ -1,0 +1,9 @@
+using PeripherieBus.Contract.MakroBefehle;
+
+namespace PeripherieBus.Contract
+{
+    public interface IMakroSchwenken
+    {
+        IMakroBefehl MakroSchwenken();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PeripherieBus.Contract
+{
+    public interface IMovedMeter
+    {
+        event Action<decimal> NewMovedMeter;
+    }
+}

@@ -1,0 +1,32 @@
+namespace PeripherieBus.Contract
+{
+    #region Enums
+    public enum BlickwinkelBereiche
+    {
+        ERSTER_180,
+        DURCH_180,
+        SECHS_UHR_BIS_SECHS_UHR,
+        ZWÖLF_UHR_BIS_ZWÖLF_UHR,
+        SCHON_VORHER,
+        NOCH_ZEIT
+    }
+
+    #endregion
+
+    #region Delegates
+
+    public delegate void EventVermessenBereichChange(object sender, VermessenBereichChangeEventArgs e);
+
+    #endregion
+    public interface INeigungsmessungEinAchsigerDrehratenSensorAnpeilen : INeigungsmessungAnpeilen, IEinAchsigerDrehratenSensorAnpeilen
+    {
+        int UhrzeitKameraBlickwinkel { get; }
+
+        BlickwinkelBereiche BlickwinkelBereich { get; set; }
+
+        int Bereich { get; set; }
+
+        event EventVermessenBereichChange VermessenBereichChange;
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace PeripherieBus.Contract
+{
+    public enum StationierungMaster { Kabeltrommel = 1, Fahrwagen = 2 }
+
+    public interface IPrüfePrüfeRadDurchmesser
+    {
+        void SetzeStartParameter(double millimeterProSekunde);
+
+        bool ErgebnisPrüfeRadDurchmesser(int ellapsedMilliseconds);
+
+        StationierungMaster Master { get; }
+    }
+}

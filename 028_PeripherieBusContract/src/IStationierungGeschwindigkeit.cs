@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IStationierungGeschwindigkeit
+    {
+        double CentimeterProSekunde { get; }
+    }
+}

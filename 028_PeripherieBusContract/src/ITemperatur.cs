@@ -1,0 +1,12 @@
+namespace PeripherieBus.Contract
+{
+    public delegate void EventTemperaturChange(object sender, TemperaturChangeEventArgs e);
+
+    public interface ITemperatur
+    {
+        double Temperatur { get; }
+
+        event EventTemperaturChange TemperaturChange;
+    }
+
+}

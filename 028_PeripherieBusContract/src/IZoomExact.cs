@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    public interface IZoomExact
+    {
+        short ZoomFaktorExact { get; set; }
+    }
+}

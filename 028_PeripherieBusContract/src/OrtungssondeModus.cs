@@ -1,0 +1,4 @@
+namespace PeripherieBus.Contract
+{
+    public enum OrtungssondeModus { AN, AUS, PULSEN }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace VideoContract
+{
+    public interface IVideoLength
+    {
+        Boolean GetVideoLength(String fileName, out Double length);
+    }
+}

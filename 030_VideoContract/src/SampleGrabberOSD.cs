@@ -1,0 +1,23 @@
+/*
+ * Holds the enum of sample grabber modes that IOsd.DrawOsdObjects and IPlay.OpenPlayer receive.
+ */
+namespace VideoContract
+{
+    public class SampleGrabberOSD
+    {
+        /// <summary>
+        /// Der Modus des SampleGrabberOSD
+        /// </summary>
+        public enum SampleGrabberModus
+        {
+            /// <summary>
+            /// NONE is 0, which is the value of an unset field of this enum type.
+            /// </summary>
+            NONE = 0,
+            RECORD = 1,  // Aufnahmemodus
+            TRANSFORM = 2,
+            PLAY = 3,  // Abspielmodus
+            PLAY_WITH_PREVIEW = 4  // Abspielemodus mit anzeigen des Netzwerkstreams
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VideoContract
+{
+    public enum VideoBitRate
+    {
+        VARIABEL = 1,
+        CONSTANT = 2
+    }
+}

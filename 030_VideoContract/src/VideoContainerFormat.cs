@@ -1,0 +1,14 @@
+namespace VideoContract
+{
+    public enum VideoContainerFormat
+    {
+        UNBEKANNT = 0,
+        MPEG1 = 2,
+        MPEG2 = 3,
+        MP4H263 = 4,
+        MP2H264 = 5,
+        MP4H264 = 6,
+        MP2TSH264 = 7,
+        AVCMPEG2 = 8,
+    }
+}

@@ -1,0 +1,9 @@
+namespace VideoContract
+{
+    public enum VideoFormatExtension
+    {
+        mpg,
+        h264,
+        mp4
+    }
+}
