@@ -214,6 +214,14 @@ namespace CamEasy
             Application.Current.Resources.MergedDictionaries.Add(newDictionary);
         }
 
+        /// <summary>
+        /// Die Texte hält pelriRel.App (LoadSprachen); die Aufrufe App.GetResourceString in CamEasy.* gehen dorthin.
+        /// </summary>
+        public static string GetResourceString(string key, object stringFormatParam0 = null)
+        {
+            return pelriRel.App.GetResourceString(key, stringFormatParam0);
+        }
+
         // diese Methode macht nichts anderes, als alle ausstehenden Nachrichten im
         // Message queue abarbeiten zu lassen und so lange auf diese Warten
         #region DoEvents

@@ -33,6 +33,18 @@ namespace Easy.DTO
         KANTENAME = 7,
         FESTSTELLUNG = 8,
         NICHTS = 10,
+        // Namen, unter denen 007 die Gruppen schreibt und liest (TextTastaturViewModel.GetGruppeFromTag)
+        GrProjektname = PROJEKTNAME,
+        GrBaustrasse = STRASSE,
+        GrOrt = ORT,
+        GrInspekteur = INSPEKTEUR,
+        GrKanalnetzeigentuemer = AUFTRAGGEBER,
+        GrAuftragnehmer = AUFTRAGNEHMER,
+        GrKante = KANTENAME,
+        GrBewertung = FESTSTELLUNG,
+        GrAllgemein = NICHTS,
+        // nur zum Anlegen der leeren Datei (FestwortspeicherManager.Load), keine Einträge
+        Ethernettest = 11,
     }
 
     public enum FESTSTELLUNG_TYP
@@ -44,5 +56,15 @@ namespace Easy.DTO
         ENDE = 5,
         INSPEKTIONSABBRUCH = 6,
         MARKIERUNG = 7,
+        // Namen, unter denen 007 die Einträge schreibt (UntersuchungLiveViewModel)
+        ABBRUCH = INSPEKTIONSABBRUCH,
+        KNICK = BOGEN,
+        // Namen des Web-Viewer-Exports (ProjektverwaltungViewModel), gleiche Texte wie die Einträge
+        Serie = ANFANG,
+        Rechts = ABZWEIG,
+        Rechts45 = KNICK,
+        Rechts90Kurz = ENDE,
+        Abzweig = ABBRUCH,
+        Anmerkung = FESTSTELLUNG,
     }
 }

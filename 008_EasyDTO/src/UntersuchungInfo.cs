@@ -21,5 +21,12 @@ namespace Easy.DTO
         PAUSE = 2,
         PLAY = 3,
         AUTOPAUSE = 4,
+        // Namen, unter denen 007 den Modus setzt und abfragt
+        Stop = KEIN_VIDEO,
+        Start = RECORD,
+        Pause = PAUSE,
+        AutoPause = AUTOPAUSE,
+        TASScanImageAndVideo = 5,
+        TestBandScan = 6,
     }
 }

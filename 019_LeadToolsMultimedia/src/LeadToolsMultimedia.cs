@@ -37,18 +37,18 @@ namespace LeadToolsMultimedia
             // try open dll
             if (System.Environment.Is64BitProcess)
             {
-                result = System.IO.Path.Combine(AppContext.BaseDirectory, @"LeadToolsMultimediaWrapper\x64\LeadToolsMultimediax.dll");
-                _path = System.IO.Path.Combine(AppContext.BaseDirectory, @"LeadToolsMultimediaWrapper\x64\");
+                result = System.IO.Path.Combine(AppContext.BaseDirectory, "LeadToolsMultimediaWrapper", "x64", "LeadToolsMultimediax.dll");
+                _path = System.IO.Path.Combine(AppContext.BaseDirectory, "LeadToolsMultimediaWrapper", "x64") + System.IO.Path.DirectorySeparatorChar;
             }
             else
             {
-                result = System.IO.Path.Combine(AppContext.BaseDirectory, @"LeadToolsMultimediaWrapper\x86\LeadToolsMultimediax.dll");
-                _path = System.IO.Path.Combine(AppContext.BaseDirectory, @"LeadToolsMultimediaWrapper\x86\");
+                result = System.IO.Path.Combine(AppContext.BaseDirectory, "LeadToolsMultimediaWrapper", "x86", "LeadToolsMultimediax.dll");
+                _path = System.IO.Path.Combine(AppContext.BaseDirectory, "LeadToolsMultimediaWrapper", "x86") + System.IO.Path.DirectorySeparatorChar;
             }
 
             if (!System.IO.File.Exists(result))
             {
-                MessageBox.Show("Dll not found: " + result, "Dll not found");
+                ShowDllNotFound(result);
                 return;
             }
             var asm = Assembly.LoadFrom(result);
@@ -58,6 +58,13 @@ namespace LeadToolsMultimedia
             // Create instance
             obj = Activator.CreateInstance(myType);
             _leadToolsMultimedia = obj as ILeadToolsMultimedia.ILeadToolsMultimedia;
+        }
+
+        // Kept out of the constructor so that the constructor runs where WPF is absent (Mono).
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowDllNotFound(string result)
+        {
+            MessageBox.Show("Dll not found: " + result, "Dll not found");
         }
 
         /// <summary>

@@ -3,6 +3,10 @@ namespace OpenCLNET
     public enum DeinterlaceMode
     {
         DontDeinterlace = 0,
-        Blend
+        Blend,
+        // names used by ClooExecutorChained and LiveVideoProvider
+        None = DontDeinterlace,
+        NONE = DontDeinterlace,
+        DEINTERLACE_TO_TOP = Blend
     }
 }

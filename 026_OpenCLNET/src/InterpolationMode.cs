@@ -3,6 +3,9 @@ namespace OpenCLNET
     public enum InterpolationMode
     {
         NearestNeighbor,
-        Bilinear
+        Bilinear,
+        // names used by LiveVideoProvider
+        NEAREST_NEIGHBOR = NearestNeighbor,
+        BILINEAR = Bilinear
     }
 }

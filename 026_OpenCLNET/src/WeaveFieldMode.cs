@@ -4,6 +4,10 @@ namespace OpenCLNET
     {
         DontWeaveFields = 0,
         WeaveTopFieldFirst,
-        WeaveBottomFieldFirst
+        WeaveBottomFieldFirst,
+        // names used by ClooExecutorChained and LiveVideoProvider
+        None = DontWeaveFields,
+        NONE = DontWeaveFields,
+        WAVE_FIELD_MODE_CORRECT = WeaveTopFieldFirst
     }
 }

@@ -149,7 +149,23 @@ namespace PeripherieBus.Contract {
             /// Set together with LastFwArtNr = FW_HD when address message 1931 comes from the F200
             /// entry. UpdateKamera's crawler switch handles it before any camera switch.
             /// </summary>
-            FW_HD = 26503
+            FW_HD = 26503,
+
+            // Names 007 and 024 use for the same states: no camera (camera power off), unknown
+            // after image loss, the laptop's own camera, and the icons of GetKameraImage.
+            Keine = UNKNOWN,
+
+            Unbekannt = UNKNOWN,
+
+            Laptop = MS_SURFACE,
+
+            K50Sonde = K50,
+
+            K50SondeHD = K50_HD,
+
+            K28Kamera = K28,
+
+            K28KameraGs = K28_HD
         }
 
         /// <summary>
@@ -192,7 +208,21 @@ namespace PeripherieBus.Contract {
             /// comes from the drum address range. Its numeric value is not part of the small 0–40
             /// sequence above.
             /// </summary>
-            KR_HD = 26254
+            KR_HD = 26254,
+
+            // Names PeripherieBusIPConnect.CreateStationierung and 007 read for the kinds set
+            // above.
+            Keine = STANDARD,
+
+            Renveno_Fahrwagen_Altes_Kabel = FAHRWAGEN_TROMMEL,
+
+            Renveno_Fahrwagen_Neues_Kabel = KR_HD,
+
+            Digital = HASPEL_DIGITAL,
+
+            Digital_Vorschub = HASPELVORSCHUB_DIGITAL,
+
+            RenvenoCompactHD = HASPEL_CAMEASY
         }
 
         /// <summary>
@@ -219,6 +249,11 @@ namespace PeripherieBus.Contract {
             FWKLEIN_NEU = 17875,
 
             FW_HD = 26503,
+
+            /// <summary>
+            /// Checked by PeripherieBusIPConnect's timer before it watches a crawler cable drum.
+            /// </summary>
+            Je_nach_Stationierung = -1,
         }
 
         /// <summary>
@@ -235,6 +270,16 @@ namespace PeripherieBus.Contract {
             StationierungRenveno = 1,
 
             StationierungExterneMeterzaehlung = 2,
+
+            // USBListener.CreateStationierung answers with the device it found; the bus builds
+            // the stationing named by the matching value.
+            NEUE_ERKANNT = StationierungRenveno,
+
+            CanHaspelExternAdd = StationierungRenveno,
+
+            EXTERNE_ERKANNT = StationierungExterneMeterzaehlung,
+
+            SyvizoFahrwagenExtern = StationierungExterneMeterzaehlung,
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using CCanBus;
-
 namespace PeripherieBus.Contract
 {
     public interface ICanMessageProviderHD

@@ -2,8 +2,8 @@ using System;
 
 namespace PeripherieBus.Contract
 {
-    public delegate void EventVermessenKnickWinkelChange(object sender, VermessenKnickWinkelChangeEventArgs e);
-    public delegate void EventVermessenWinkelKreiselChange(object sender, VermessenWinkelKreiselChangeEventArgs e);
+    public delegate void EventVermessenKnickWinkelChange(double winkel);
+    public delegate void EventVermessenWinkelKreiselChange(double winkelKreisel);
 
     public interface IEinAchsigerDrehratenSensorAnpeilen
     {

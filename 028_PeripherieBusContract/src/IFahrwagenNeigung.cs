@@ -1,6 +1,6 @@
 namespace PeripherieBus.Contract
 {
-    public delegate void EventFahrwagenNeigungChange(object sender, FahrwagenNeigungChangeEventArgs e);
+    public delegate void EventFahrwagenNeigungChange(decimal neigung);
 
     public interface IFahrwagenNeigung
     {

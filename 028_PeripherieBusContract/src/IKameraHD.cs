@@ -1,10 +1,12 @@
 using System;
-using static CCanBus.KameraHD;
 using System.Windows.Media.Media3D;
 
 namespace PeripherieBus.Contract
 {
-    public enum ZURÜCK_AUF_SCHIEBEN_MODUS { ALTE_POSITION = 1, AUSRICHTEN = 2, AKTUELLPOSITION_BEHALTEN = 3 }
+    public enum ZURÜCK_AUF_SCHIEBEN_MODUS { ALTE_POSITION = 1, AUSRICHTEN = 2, AKTUELLPOSITION_BEHALTEN = 3, KEIN_AUSRICHTEN = 4,
+        // Names 007 uses for the setting KameraPositionHalten (true: hold, false: align)
+        POSITION_HALTEN = AKTUELLPOSITION_BEHALTEN, ZURÜCK_AUF_SCHIEBEN_KURZ_WARTEN = AKTUELLPOSITION_BEHALTEN,
+        AUSRICHTENPOSITION_SPEICHERN = AUSRICHTEN, NICHT_ZURÜCK_AUF_SCHIEBEN = AUSRICHTEN }
 
     public interface IKameraHD: IKameraHDFokusKalibriert
     {

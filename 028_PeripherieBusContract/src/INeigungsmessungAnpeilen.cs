@@ -1,6 +1,6 @@
 namespace PeripherieBus.Contract
 {
-    public delegate void EventVermessenNeigungChange(object sender, VermessenNeigungChangeEventArgs e);
+    public delegate void EventVermessenNeigungChange(double neigung);
 
     public interface INeigungsmessungAnpeilen
     {

@@ -8,14 +8,24 @@ namespace PeripherieBus.Contract
         SECHS_UHR_BIS_SECHS_UHR,
         ZWÖLF_UHR_BIS_ZWÖLF_UHR,
         SCHON_VORHER,
-        NOCH_ZEIT
+        NOCH_ZEIT,
+        // Viewing direction from GetBlinkwinkelBereich
+        GERADE_AUS,
+        RECHTS,
+        OBEN_RECHTS,
+        OBEN,
+        OBEN_LINKS,
+        LINKS,
+        UNTEN_LINKS,
+        UNTEN,
+        UNTEN_RECHTS
     }
 
     #endregion
 
     #region Delegates
 
-    public delegate void EventVermessenBereichChange(object sender, VermessenBereichChangeEventArgs e);
+    public delegate void EventVermessenBereichChange(int bereich, BlickwinkelBereiche blickwinkelBereich);
 
     #endregion
     public interface INeigungsmessungEinAchsigerDrehratenSensorAnpeilen : INeigungsmessungAnpeilen, IEinAchsigerDrehratenSensorAnpeilen

@@ -49,6 +49,7 @@ namespace PeripherieBus.Contract
         CAM_FLEX_HD = 168428871,
         K70_HD = 168428870,
         FW_HD = F200,
+        FAHRWAGEN_2 = F200,
         KR_HD = KR_300,
         CAM_FLEX_HD_DEBUG = 168427619,
         K50_HD_DEBUG = 168427619,

@@ -1,4 +1,4 @@
-using CCanBus;
+using static PeripherieBus.Contract.CCanBus;
 using PeripherieBus.Contract.MakroBefehle;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 namespace PeripherieBus.Contract
 {
-    public enum StationierungMaster { Kabeltrommel = 1, Fahrwagen = 2 }
+    public enum StationierungMaster { Kabeltrommel = 1, Fahrwagen = 2, BEDIENPULT = Kabeltrommel }
 
     public interface IPrüfePrüfeRadDurchmesser
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace PeripherieBus.Contract
 {
-    public delegate void EventStationierungChange(object sender, StationierungChangeEventArgs e);
+    public delegate void EventStationierungChange();
 
     public interface IStationierung
     {

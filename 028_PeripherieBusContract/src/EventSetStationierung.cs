@@ -1,0 +1,7 @@
+namespace PeripherieBus.Contract
+{
+    /// <summary>
+    /// A stationing in metres set from outside (StationierungItv, StationierungiPEK).
+    /// </summary>
+    public delegate void EventSetStationierung(decimal stationierung);
+}
