@@ -23,10 +23,19 @@ namespace CompactPlusTextstorageEditorDataProvider
         private string _schadenskatalogEditor = "Schadenskatalog Editor";
         private string _storageFolder = "Storage";
         private string _storageFileName = "TextStorage.cpp.xml";
+        private readonly string _commonApplicationDataFolder;
+
+        public DataProviderXML() : this(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) { }
+
+        /// <param name="commonApplicationDataFolder">Folder that holds "Renveno GmbH" (default: CommonApplicationData).</param>
+        public DataProviderXML(string commonApplicationDataFolder)
+        {
+            _commonApplicationDataFolder = commonApplicationDataFolder;
+        }
 
         private string GetRenvenoPfadCommon()
         {
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Renveno GmbH");
+            string path = Path.Combine(_commonApplicationDataFolder, "Renveno GmbH");
             try
             {
                 if (!Directory.Exists(path))

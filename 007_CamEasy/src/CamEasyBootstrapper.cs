@@ -10,7 +10,6 @@ namespace CamEasy
     using System.Linq;
     using System.Windows;
     using Caliburn.Micro;
-    using Event;
     using ViewModels;
     using CamEasy.UserControls;
     using System.Timers;

@@ -1,4 +1,3 @@
-using CamEasy.BO;
 using CamEasy.UserControls;
 using System;
 using System.Collections.Generic;
@@ -9,8 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Record.Manager;
-using Untertage.ViewModels;
 using System.Windows.Media.Imaging;
 using Joystick.Contract;
 using Joystick.USB;
@@ -495,7 +492,7 @@ namespace CamEasy
       {
         get
         {
-          string directoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Renveno GmbH", "Schadenskatalog Editor", "Storage");
+          string directoryPath = Path.Combine(GetProgramDataFolder(), "Renveno GmbH", "Schadenskatalog Editor", "Storage");
 
           if (!Directory.Exists(directoryPath))
             Directory.CreateDirectory(directoryPath);
@@ -504,9 +501,15 @@ namespace CamEasy
         }
       }
 
+        /// <summary>
+        /// Wenn gesetzt, steht dieser Ordner für ProgramData (Festwortspeicher, Schadenskatalog, Logo ...).
+        /// </summary>
+        public static string PROGRAMDATA_ROOT
+        { get; set; }
+
       public static string GetProgramDataFolder()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            return PROGRAMDATA_ROOT ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         }
 
         public static string GetBaseFolder()
@@ -556,7 +559,7 @@ namespace CamEasy
     {
       public static ScreenWithOverlay ViewModel { get; set; }
 
-      public static Task<T> ShowGlobalOverlay<T>(T viewModel, bool useBorder, bool allowOverwrite = true) where T : Screen
+      public static Task<T> ShowGlobalOverlay<T>(T viewModel, bool useBorder = true, bool allowOverwrite = true) where T : Screen
       {
         if (useBorder)
         {

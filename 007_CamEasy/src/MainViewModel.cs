@@ -28,7 +28,7 @@ using DetectOtherCpuUsage;
 using LeadToolsMultimedia;
 using LiveVideoProviderManager;
 using NativeWifi;
-using NativeWifi.Wlan;
+using static NativeWifi.Wlan;
 using PeripherieBus;
 using WindowsInstaller;
 using CamEasy.WlanSettings;
@@ -1398,7 +1398,7 @@ namespace CamEasy
 
         public string Stick_Version_Auslesen()
         {
-            Global.State.Logger.LogInfo("Stick_Version_Auslesen");
+            Global.State.Logger.Add("Stick_Version_Auslesen");
             string dbPath = Global.Paths.GetUpdatePfad();
             string version = "0.0.0.0";
 

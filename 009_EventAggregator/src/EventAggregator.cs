@@ -146,6 +146,16 @@ namespace EventAggregator
             });
         }
 
+        /// <summary>
+        /// Kept apart from InvokeSubscriberEvent so that the other thread modes run where WPF is
+        /// absent (Mono): only this method needs PresentationFramework when it is compiled.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void BeginInvokeOnUiThread(Action action)
+        {
+            Application.Current.Dispatcher.BeginInvoke(action);
+        }
+
         private void InvokeSubscriberEvent<TEventType>(TEventType eventToPublish, ISubscriber<TEventType> subscriber, PublishThread publishThread)
         {
             switch (publishThread)
@@ -183,7 +193,7 @@ namespace EventAggregator
                     {
                         // Needs a running WPF Application, since Application.Current supplies the
                         // dispatcher. The call returns without waiting for the handler.
-                        Application.Current.Dispatcher.BeginInvoke((Action)(() => subscriber.OnEventHandler(eventToPublish)));
+                        BeginInvokeOnUiThread((Action)(() => subscriber.OnEventHandler(eventToPublish)));
                         break;
                     }
                 default:

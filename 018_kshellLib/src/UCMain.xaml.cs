@@ -184,7 +184,7 @@ namespace kshellLib
 
         private void _renvenoApplicationHelper_IsNeustartStateChanged(bool isEnabled)
         {
-            if (WindowsApplicationHelper.AktUnlockState != UnlockState.GESPERRT)
+            if (WindowsApplicationHelper.AktUnlockState != UnlockState.LOCKED)
             {
                 _btnNeustartIsEnabled = true;
             }
@@ -205,7 +205,7 @@ namespace kshellLib
             WindowsApplicationHelper.AktUnlockState = unlockState;
             RebuildApplicationButtons();
 
-            if (unlockState == UnlockState.GESPERRT)
+            if (unlockState == UnlockState.LOCKED)
             {
                 ucPassword.Visibility = Visibility.Visible;
                 wpButtons.Visibility = Visibility.Hidden;

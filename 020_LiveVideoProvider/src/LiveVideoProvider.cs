@@ -53,7 +53,9 @@ namespace LiveVideoProvider
         /// side, and ZOOM_OUT fits the whole frame inside the output. For PAL input, each strategy
         /// has its own fixed table.
         /// </summary>
-        public enum ZoomStrategy { ZOOM_IN, ZOOM_OUT }
+        public enum ZoomStrategy { ZOOM_IN, ZOOM_OUT,
+            // names used by LiveVideoProviderManager: ZoomOnly fills the output, InputImage shows the whole input
+            ZoomOnly = ZOOM_IN, InputImage = ZOOM_OUT }
 
         #region messuring for 260 measurement
 
@@ -1150,7 +1152,7 @@ namespace LiveVideoProvider
                 {
                     // Output memory comes from AllocateMemory, so the returned pointer belongs to
                     // the pool and is passed on to Publish; bufferSize receives its length.
-                    bufferPtr = _clooExecutor.RotateYuv420(udpImage.BufferPtr, (uint)udpImage.BufferLength, config, ref bufferSize, AllocateMemory);
+                    bufferPtr = _clooExecutor.RotateYuv420(udpImage.BufferPtr, (uint)udpImage.BufferLength, config, out bufferSize, AllocateMemory);
                 }
 
                 // Read after this frame has gone through RotateYuv420. shouldRecord is whatever
@@ -1326,7 +1328,7 @@ namespace LiveVideoProvider
                 int bufferSize = 0;
                 // The same pooled allocation as for UDP; ownership of the returned buffer passes
                 // on to Publish.
-                var bufferPtr = _clooExecutor.RotateYuv420(dsImage.BufferPtr, (uint)dsImage.BufferLength, config, ref bufferSize, AllocateMemory);
+                var bufferPtr = _clooExecutor.RotateYuv420(dsImage.BufferPtr, (uint)dsImage.BufferLength, config, out bufferSize, AllocateMemory);
 
                 var imgDiffFactor = _clooExecutor.ImageDiffFactor;
                 var shouldRecord = _lastShouldRecord;
@@ -2062,7 +2064,7 @@ namespace LiveVideoProvider
                     };
 
                     int bufferSize = 0;
-                    var bufferPtr = _clooExecutor.RotateYuv420(udpImage.BufferPtr, (uint)udpImage.BufferLength, config, ref bufferSize, AllocateMemory);
+                    var bufferPtr = _clooExecutor.RotateYuv420(udpImage.BufferPtr, (uint)udpImage.BufferLength, config, out bufferSize, AllocateMemory);
 
                     _screenshot = new RgbaBuffer(() => FreeMemory(bufferPtr, bufferSize))
                     {
@@ -2111,7 +2113,7 @@ namespace LiveVideoProvider
                     };
 
                     int bufferSize = 0;
-                    var bufferPtr = _clooExecutor.RotateYuv420(dsImage.BufferPtr, (uint)dsImage.BufferLength, config, ref bufferSize, AllocateMemory);
+                    var bufferPtr = _clooExecutor.RotateYuv420(dsImage.BufferPtr, (uint)dsImage.BufferLength, config, out bufferSize, AllocateMemory);
 
                     _screenshot = new RgbaBuffer(() => FreeMemory(bufferPtr, bufferSize))
                     {

@@ -73,6 +73,19 @@ namespace LiveVideoProviderManager
             }
         }
 
+        /// <summary>
+        /// Modes of SetParameter by name; PixelENtfernung is mode 5 (K70 HD with its pixel-distance table).
+        /// </summary>
+        public enum LaserParameter
+        {
+            PixelENtfernung = 5
+        }
+
+        public void SetParameter(LaserParameter parameter, List<PixelEntfernung> pixelEntfernungs = null)
+        {
+            SetParameter((int)parameter, pixelEntfernungs);
+        }
+
         public void SetParameter(int mode, List<PixelEntfernung> pixelEntfernungs = null)
         {
             _isK70HD = false;

@@ -956,7 +956,7 @@ namespace LiveVideoProviderManager
         /// Bild ist gleich wieder da...
         /// </summary>
         /// <param name="resetIgnoreNextBildWeg"></param>
-        public void IgnoreNextBildWeg(bool resetIgnoreNextBildWeg, bool startRecordAfterIgnoreNextBildWeg = false)
+        public void IgnoreNextBildWeg(bool resetIgnoreNextBildWeg = true, bool startRecordAfterIgnoreNextBildWeg = false)
         {
             // With resetIgnoreNextBildWeg set, the flag clears itself after 10 seconds through the
             // timer. A timer that is already running is not restarted, so a second call within
@@ -1471,7 +1471,7 @@ namespace LiveVideoProviderManager
         /// Detaches and disposes the current autofocus if there is one. Without one, it only stores
         /// the flag.
         /// </summary>
-        public void DisposeHDAutoFokus(bool isAutoFokusHDActive)
+        public void DisposeHDAutoFokus(bool isAutoFokusHDActive = false)
         {
             _isAutoFokusHDActive = isAutoFokusHDActive;
             if (_hdAutoFokus != null)

@@ -253,7 +253,7 @@ namespace LiveVideoProviderManager
             _endeRechts = new ushort[SUCH_BALKEN_HÖHE];
         }
 
-        internal void SetK70Parameter(bool isFL)
+        internal void SetK70Parameter(bool isFL = false)
         {
 	        _abstandDrehachse = 32.75;
 

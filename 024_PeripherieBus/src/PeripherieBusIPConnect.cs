@@ -567,7 +567,8 @@ namespace PeripherieBus
         }
         #endregion
 
-        void IPeripherie.Close()
+        // Overrides CCanBus.Close (empty) so that HardwareManager's Close on the class ends the threads too
+        public override void Close()
         {
             try
             {
@@ -708,7 +709,7 @@ namespace PeripherieBus
         public UDPListener()
         {
             _endPointEmpfang = new IPEndPoint(IPAddress.Any, _portSendenUndEmpfangen);
-            _udpReceiveAndSend = new UdpClient(_portSendenUndEmpfangen);
+            _udpReceiveAndSend = new UdpClient(Properties.Settings.Default.LokalerPort);
             _udpReceiveAndSend.DontFragment = true;
             _udpReceiveAndSend.BeginReceive(new AsyncCallback(ReceiveCallback), _udpReceiveAndSend);
         }
@@ -723,7 +724,7 @@ namespace PeripherieBus
 
             System.Net.IPEndPoint adress = null;
             byte[] empfangBuffer = _udpReceiveAndSend.EndReceive(ar, ref adress);
-            System.Net.IPAddress ipAdress = adress.Address;
+            System.Net.IPAddress ipAdress = VomGeraetenetz(adress.Address);
 
             _endPointEmpfang = adress;
             if (_keepRunning)
@@ -800,6 +801,37 @@ namespace PeripherieBus
 
         #endregion
         #region private Methodes
+        // A device address 10.10.x.y is reached on the network of the settings (default 10.10.0.0)
+        private static IPEndPoint GeraeteEndPoint(uint ipAdresse)
+        {
+            return new IPEndPoint(ZumGeraetenetz(CANMsg.GetIPAddressFromInt(ipAdresse)), Properties.Settings.Default.GeraetePort);
+        }
+
+        internal static IPAddress ZumGeraetenetz(IPAddress adresse)
+        {
+            return TauscheNetz(adresse, new byte[] { 10, 10 }, IPAddress.Parse(Properties.Settings.Default.GeraeteNetz).GetAddressBytes());
+        }
+
+        // A sender on the network of the settings is known under its device address 10.10.x.y
+        private static IPAddress VomGeraetenetz(IPAddress adresse)
+        {
+            return TauscheNetz(adresse, IPAddress.Parse(Properties.Settings.Default.GeraeteNetz).GetAddressBytes(), new byte[] { 10, 10 });
+        }
+
+        private static IPAddress TauscheNetz(IPAddress adresse, byte[] vonNetz, byte[] nachNetz)
+        {
+            var bytes = adresse.GetAddressBytes();
+
+            if (bytes.Length == 4 && bytes[0] == vonNetz[0] && bytes[1] == vonNetz[1])
+            {
+                bytes[0] = nachNetz[0];
+                bytes[1] = nachNetz[1];
+                return new IPAddress(bytes);
+            }
+
+            return adresse;
+        }
+
         private ushort GetIDFromByteIP(byte d3, byte d4)
         {
             return (ushort)((d3 - 1) * 254 + d4);
@@ -819,7 +851,7 @@ namespace PeripherieBus
                         // 10.10.4.1
                         if (dev.IPAdress != 168428545u)
                         {
-                            _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, new IPEndPoint(CANMsg.GetIPAddressFromInt(dev.IPAdress), _portSendenUndEmpfangen));
+                            _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, GeraeteEndPoint(dev.IPAdress));
                         }
                     }
                 }
@@ -827,7 +859,7 @@ namespace PeripherieBus
                 // Ans Anzeigegerät
                 try
                 {
-                    _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, new IPEndPoint(CANMsg.GetIPAddressFromInt(168428545u), _portSendenUndEmpfangen));
+                    _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, GeraeteEndPoint(168428545u));
                 }
                 catch (Exception)
                 {
@@ -839,13 +871,13 @@ namespace PeripherieBus
             {
                 if (msg.UseUdpMax)
                 {
-                    _udpReceiveAndSend.Send(msg.RawDataUDPMax, msg.RawDataUDPMax.Length, new IPEndPoint(CANMsg.GetIPAddressFromInt(msg.IP_ADDRESS), _portSendenUndEmpfangen));
+                    _udpReceiveAndSend.Send(msg.RawDataUDPMax, msg.RawDataUDPMax.Length, GeraeteEndPoint(msg.IP_ADDRESS));
                 }
                 else
                 {
                     try
                     {
-                        _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, new IPEndPoint(CANMsg.GetIPAddressFromInt(msg.IP_ADDRESS), _portSendenUndEmpfangen));
+                        _udpReceiveAndSend.Send(msg.RawDataUDP2, msg.RawDataUDP2.Length, GeraeteEndPoint(msg.IP_ADDRESS));
                     }
                     catch (SocketException)
                     { }

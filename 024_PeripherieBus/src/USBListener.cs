@@ -43,13 +43,13 @@ namespace PeripherieBus
                 _usbManCanToUSB = value;
             }
         }
-        public PeripherieBus.Contract.IExterneTexteinblendung ExtTexteinblendung
+        public global::PeripherieBus.Contract.IExterneTexteinblendung ExtTexteinblendung
         {
             get
             {
                 if (_extTexteinblendung == null)
                 {
-                    _extTexteinblendung = new PeripherieBus.Contract.ExterneTexteinblendung();
+                    _extTexteinblendung = new global::PeripherieBus.Contract.ExterneTexteinblendung();
                 }
                 return _extTexteinblendung;
             }
@@ -337,15 +337,15 @@ namespace PeripherieBus
                 this.ReceivedCanBus.Invoke(canMsg);
             }
         }
-        internal PeripherieBus.Contract.CCanBus.RenvenoStationierungen CreateStationierung(IStationierung stationierung, bool remote, out bool setMeterGesamt)
+        internal global::PeripherieBus.Contract.CCanBus.RenvenoStationierungen CreateStationierung(IStationierung stationierung, bool remote, out bool setMeterGesamt)
         {
-            var retVal = PeripherieBus.Contract.CCanBus.RenvenoStationierungen.None;
+            var retVal = global::PeripherieBus.Contract.CCanBus.RenvenoStationierungen.None;
             setMeterGesamt = false;
             if (_usbManCanToUSB.DeviceFound && (stationierung == null || stationierung is StationierungExterneMeterzaehlung))
             {
                 if (!_usbExterneMeterzaehlung.DeviceFound)
                 {
-                    retVal = PeripherieBus.Contract.CCanBus.RenvenoStationierungen.CanHaspelExternAdd;
+                    retVal = global::PeripherieBus.Contract.CCanBus.RenvenoStationierungen.CanHaspelExternAdd;
                     setMeterGesamt = true;
                     return retVal;
                 }
@@ -356,11 +356,11 @@ namespace PeripherieBus
             {
                 if (_usbExterneMeterzaehlung.DeviceFound)
                 {
-                    retVal = PeripherieBus.Contract.CCanBus.RenvenoStationierungen.SyvizoFahrwagenExtern;
+                    retVal = global::PeripherieBus.Contract.CCanBus.RenvenoStationierungen.SyvizoFahrwagenExtern;
                 }
                 else
                 {
-                    retVal = PeripherieBus.Contract.CCanBus.RenvenoStationierungen.CanHaspelExternAdd;
+                    retVal = global::PeripherieBus.Contract.CCanBus.RenvenoStationierungen.CanHaspelExternAdd;
                 }
             }
             return retVal;

@@ -3,7 +3,7 @@
  * its own field and also in a shared list that is used for rescaling and bulk clearing. Callers
  * set colours, scale and frame rate first, then create elements through the Add methods, feed them
  * values through the Set methods, and call DrawOsdObjects once per frame with the frame number and
- * the mode. Record mode draws only elements marked NurBeiAufnahme, while Transform and
+ * the mode. Record (and Live) mode draws only elements marked NurBeiAufnahme, while Transform and
  * PlayWithPreview draw only those marked ImmerSichtbar, and every mode begins with a phase that
  * shows only the overview. Timed findings are held in frame-keyed lists, which drive both the
  * findings text and the material element.
@@ -218,7 +218,8 @@ namespace Osd
         {
             if (IsOSDEnabled)
             {
-                if (modus == VideoContract.SampleGrabberOSD.SampleGrabberModus.Record)
+                // Live frames are the frames that get recorded, so they are drawn like Record.
+                if (modus == VideoContract.SampleGrabberOSD.SampleGrabberModus.Record || modus == VideoContract.SampleGrabberOSD.SampleGrabberModus.Live)
                 {
                     DrawOSD_Feststellungen(g, aktFrameNr);
                     DrawOSDMode_RECORD(g, aktFrameNr);
@@ -1348,7 +1349,7 @@ namespace Osd
         /// Affects only elements created afterwards. Existing elements keep their brushes, except
         /// the flow direction element, which UpdateFließrichtung can recolour.
         /// </summary>
-        public void SetColors(Brush backgroundBrush, Brush foregroundBrush, int osdFarbenId)
+        public void SetColors(Brush backgroundBrush, Brush foregroundBrush, int osdFarbenId = 0)
         {
             this._foregroundBrush = foregroundBrush;
             this._backgroundBrush = backgroundBrush;

@@ -502,6 +502,8 @@ namespace PeripherieBus.Contract
             return (short)(Math.Round((double)zoom / 10d, 0) * 10d);
         }
 
+        public short ZoomFaktorRound => RoundZoom(ZoomFaktor);
+
         public double BerechneZoomFaktor(double analog, double digital)
         {
             double retVal = 100;

@@ -45,5 +45,8 @@ namespace PeripherieBus.Contract
         CANMsg GetLichtRelativMessage(short relativ);
         CANMsg GetCamRoverPositionAnfahrenKameraKopf(short drehWinkel, short schwenkWinkel, short aktPos);
         CANMsg GetCamFlexModusMessage(CamFlexModus modus, double par1);
+        CANMsg GetLaserAnMessage();
+        CANMsg GetLasermessungAbbruch();
+        CANMsg GetZusatzBeleuchtung(double newLichtValProzent);
     }
 }

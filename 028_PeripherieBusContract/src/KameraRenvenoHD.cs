@@ -8,6 +8,7 @@ using EventAggregator;
 using EventAggregator.Events.Hardware;
 using PeripherieBus.Contract.Hardware.Kamera.HD;
 using Utilities;
+using Quaternion = System.Numerics.Quaternion;
 
 namespace PeripherieBus.Contract
 {

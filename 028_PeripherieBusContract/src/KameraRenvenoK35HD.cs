@@ -664,7 +664,7 @@ namespace PeripherieBus.Contract
                     LastAutoPilotSendInfo.ShiftPixelGerundet = sp;
                     LastAutoPilotSendInfo.HalteBetriebVector = vectorRichtung;
                 }
-                KameraHaltebetriebMove.SetHalteBetriebValues(vectorRichtung.X, vectorRichtung.Y, firedByThread: true);
+                KameraHaltebetriebMove.SetHalteBetriebValues(vectorRichtung.X, vectorRichtung.Y, true);
                 #endregion Halteblickrichtungs Parameter setzen
             }
         }

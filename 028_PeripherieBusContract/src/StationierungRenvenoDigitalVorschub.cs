@@ -54,7 +54,7 @@ namespace PeripherieBus.Contract
         public bool IsVorwärts { get => _isVorwärts; set => _isVorwärts = value; }
         public bool IsStufenlos => _isStufenlos;
         public bool GeschwindigkeitChanged { get; set; }
-        public StationierungRenvenoDigitalVorschub(IPeripherie peripherie)
+        public StationierungRenvenoDigitalVorschub(IPeripherie peripherie) : base(peripherie)
         {
             _peripherie = peripherie;
         }
@@ -211,6 +211,7 @@ namespace PeripherieBus.Contract
         public override void Dispose()
         {
             DigitalVorschubFahreAufStationierung?.Dispose(false);
+            base.Dispose();
         }
 
         public void SetzeAktModus(Modus modus)

@@ -643,6 +643,13 @@ namespace PeripherieBus.Contract
         public event Action? HaspelDigitalTypSetzen;
         public event Action? Send48VAusschaltenEvent;
 
+        public decimal StationierungFuss { get; set; }
+
+        public void Send48VAusschalten()
+        {
+            Send48VAusschaltenEvent?.Invoke();
+        }
+
         decimal _prüfeRadDurchmesserKabeltrommelStationierung;
         decimal _prüfeRadDurchmesserFahrwagenSationierung;
 

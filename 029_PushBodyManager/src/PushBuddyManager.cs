@@ -286,23 +286,37 @@ namespace PushBodyManager
             }
         }
 
-        private Brush _renvenoBrush;
+        // The battery colour is kept as "red or not" and the brush is made only when a view asks
+        // for it, so the manager runs where WPF (PresentationCore) is not loaded.
+        private bool? _akkuRot;
+        private bool AkkuRot
+        {
+            set
+            {
+                if (_akkuRot != value)
+                {
+                    _akkuRot = value;
 
-        private Brush _akkuColor;
+                    OnPropertyChanged("AkkuColor");
+                }
+            }
+        }
+
         public Brush AkkuColor
         {
             get
             {
-                return _akkuColor;
+                return AkkuBrushes.Get(_akkuRot);
             }
-            private set
-            {
-                if (_akkuColor != value)
-                {
-                    _akkuColor = value;
+        }
 
-                    OnPropertyChanged("AkkuColor");
-                }
+        private static class AkkuBrushes
+        {
+            private static readonly Brush _renvenoBrush = new SolidColorBrush(Color.FromArgb((byte)255, (byte)145, (byte)113, (byte)176));
+
+            public static Brush Get(bool? rot)
+            {
+                return rot == null ? null : rot.Value ? System.Windows.Media.Brushes.Red : _renvenoBrush;
             }
         }
 
@@ -389,7 +403,7 @@ namespace PushBodyManager
 
                     if (_akkuVoltage < 17.5 + 0.001)
                     {
-                        AkkuColor = System.Windows.Media.Brushes.Red;
+                        AkkuRot = true;
 
                         Akku1Visibility = false;
                         Akku2Visibility = false;
@@ -399,7 +413,7 @@ namespace PushBodyManager
                     else
                     if (_akkuVoltage < 18.2 + 0.001)
                     {
-                        AkkuColor = System.Windows.Media.Brushes.Red;
+                        AkkuRot = true;
 
                         Akku1Visibility = true;
                         Akku2Visibility = false;
@@ -408,7 +422,7 @@ namespace PushBodyManager
                     }
                     else if (_akkuVoltage < 18.8 + 0.001)
                     {
-                        AkkuColor = _renvenoBrush;
+                        AkkuRot = false;
 
                         Akku1Visibility = true;
                         Akku2Visibility = true;
@@ -417,7 +431,7 @@ namespace PushBodyManager
                     }
                     else if (_akkuVoltage < 19.4 + 0.001)
                     {
-                        AkkuColor = _renvenoBrush;
+                        AkkuRot = false;
 
                         Akku1Visibility = true;
                         Akku2Visibility = true;
@@ -426,7 +440,7 @@ namespace PushBodyManager
                     }
                     else
                     {
-                        AkkuColor = _renvenoBrush;
+                        AkkuRot = false;
 
                         Akku1Visibility = true;
                         Akku2Visibility = true;
@@ -467,8 +481,6 @@ namespace PushBodyManager
             _removePushBuddies = removePushBuddies;
             _wifi = new Wifi();
             _wifi.ConnectionStatusChanged += _wifi_ConnectionStatusChanged;
-
-            _renvenoBrush = new SolidColorBrush(Color.FromArgb((byte)255, (byte)145, (byte)113, (byte)176));
         }
 
         public void StartUpdatePushBuddies()
@@ -647,7 +659,7 @@ namespace PushBodyManager
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show("Fehler beim Parsen der PushBuddy Nr");
+                    ShowPushBuddyNrFehler();
                 }
             }
             else
@@ -661,6 +673,12 @@ namespace PushBodyManager
 
                 IsConnected = false;
             }
+        }
+
+        // Kept apart so that ConnectPushBuddy itself needs no WPF (PresentationFramework).
+        private static void ShowPushBuddyNrFehler()
+        {
+            System.Windows.MessageBox.Show("Fehler beim Parsen der PushBuddy Nr");
         }
 
         public string GetPushBuddyNummer(string pbName)
@@ -852,12 +870,13 @@ namespace PushBodyManager
         {
             if (_ipEndPoint == null)
             {
-                _ipEndPoint = new IPEndPoint(1 << 24 | 45 << 16 | 123 << 8 | 10, 9393);
+                // 10.123.45.1:9393 unless the settings point elsewhere (e.g. a peer on 127.0.0.1)
+                _ipEndPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.PushBuddyIpAdresse), Properties.Settings.Default.PushBuddyPort);
             }
 
             if (_udpClient == null)
             {
-                _udpClient = new UdpClient(9393);
+                _udpClient = new UdpClient(Properties.Settings.Default.PushBuddyLokalerPort);
                 _udpClient.BeginReceive(ReceiveCallback, null);
             }
         }

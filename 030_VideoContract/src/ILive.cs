@@ -6,7 +6,6 @@
  * sample grabber.
  */
 using PeripherieBus.Contract;
-using OsdObjects;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

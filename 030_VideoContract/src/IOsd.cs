@@ -6,7 +6,6 @@
  * items and values must be in place before drawing. OsdInfo computes factors with the same names
  * as ScaleX_OSD and ScaleY_OSD, and they can be passed to UpdateScale_OSD.
  */
-using DynamicText;
 using PeripherieBus.Contract;
 using System.Collections;
 using System.Collections.Generic;
@@ -255,7 +254,7 @@ namespace VideoContract
         /// The brushes are System.Drawing.Brush, the same type that ILive.InitLive and
         /// IPlay.OpenPlayer receive. osdFarbenId is passed along with them.
         /// </summary>
-        void SetColors(Brush backgroundBrush, Brush foregroundBrush, int osdFarbenId);
+        void SetColors(Brush backgroundBrush, Brush foregroundBrush, int osdFarbenId = 0);
 
         void SetOsdNeigungVisibility(bool p);
 

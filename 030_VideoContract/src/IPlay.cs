@@ -7,7 +7,6 @@
  * texts are added, updated or removed by frame number. WaitForRender lets callers block until
  * rendering has finished, up to a timeout, before they start the next run.
  */
-using OsdObjects;
 using System;
 using System.Collections;
 using System.Collections.Generic;

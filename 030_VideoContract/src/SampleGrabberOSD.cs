@@ -17,7 +17,17 @@ namespace VideoContract
             RECORD = 1,  // Aufnahmemodus
             TRANSFORM = 2,
             PLAY = 3,  // Abspielmodus
-            PLAY_WITH_PREVIEW = 4  // Abspielemodus mit anzeigen des Netzwerkstreams
+            PLAY_WITH_PREVIEW = 4,  // Abspielemodus mit anzeigen des Netzwerkstreams
+            // Names the callers use (Osd.OSD, 006 SampleGrabberOSD, 021 live drawing)
+            Record = RECORD,
+            Transform = TRANSFORM,
+            PlayWithPreview = PLAY_WITH_PREVIEW,
+            Live = 5,  // Livebild (wird aufgenommen)
+            Sync = 6,
+            Video = 7,
+            Audio = 8,
+            Full = 9,
+            Preview = 10
         }
     }
 }

@@ -1,4 +1,3 @@
-using CamEasy.Enums;
 using pelriRel;
 using Joystick.Manager;
 using PeripherieBus;

@@ -15,6 +15,7 @@ using System.Windows.Media.Imaging;
 using CamEasy.Helpers;
 using CamEasy.ViewModels.EditFotoVM;
 using Caliburn.Micro;
+using Action = System.Action;
 using System.Threading.Tasks;
 
 namespace CamEasy.ViewModels

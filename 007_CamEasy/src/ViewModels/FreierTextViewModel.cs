@@ -1,15 +1,14 @@
 using System;
 using Caliburn.Micro;
+using Action = System.Action;
 using System.Windows;
 using pelriRel;
-using Upp;
 using CamEasy.Helpers;
 using Easy.DTO;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.IO;
-using Easy.Business;
 using System.Threading.Tasks;
 
 namespace CamEasy.ViewModels

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Action = System.Action;
 using Joystick.Contract;
 using Joystick.Manager;
 using PeripherieBus.Contract;
@@ -9,10 +10,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using KameraWaagenDaten;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using PeripherieBus.HD;
 using LiveVideoProviderManager;
 using static LiveVideoProviderManager.Lasermessung;
 

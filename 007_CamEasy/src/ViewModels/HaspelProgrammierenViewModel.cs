@@ -1,10 +1,9 @@
 using pelriRel;
-using CamEasy.Enums;
 using CamEasy.Hardware;
 using CamEasy.UserControls;
 using Caliburn.Micro;
+using Action = System.Action;
 using PeripherieBus.Contract;
-using PeripherieBus.HD;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,9 +1,9 @@
 using Caliburn.Micro;
+using Action = System.Action;
 using pelriRel;
 using CamEasy.UserControls;
 using LiveVideoProviderManager;
 using System;
-using Global;
 using PeripherieBus.Contract;
 
 namespace CamEasy.ViewModels
@@ -337,8 +337,8 @@ namespace CamEasy.ViewModels
             {
                 if (this.IsSpeichernLichtFokusErlaubt)
                 {
-                    MeldungViewModel.Show(MELDUNG_TYP.FRAGE, pelriRel.App.GetResourceString("s2642"));
-                    MeldungViewModel.ResultChanged += AbbruchMeldungViewModel_ResultChanged;
+                    Global.MeldungViewModel.Show(MELDUNG_TYP.FRAGE, pelriRel.App.GetResourceString("s2642"));
+                    Global.MeldungViewModel.ResultChanged += AbbruchMeldungViewModel_ResultChanged;
                 }
                 else
                 {
@@ -358,7 +358,7 @@ namespace CamEasy.ViewModels
                 GetKalibrierteWerte();
                 WindowClosed?.Invoke();
             }
-            MeldungViewModel.ResultChanged -= AbbruchMeldungViewModel_ResultChanged;
+            Global.MeldungViewModel.ResultChanged -= AbbruchMeldungViewModel_ResultChanged;
         }
 
         public void LichtPlus()

@@ -4,7 +4,6 @@
  */
 using Caliburn.Micro;
 using PeripherieBus.Contract;
-using PeripherieBus.HD;
 
 namespace CamEasy.ViewModels
 {

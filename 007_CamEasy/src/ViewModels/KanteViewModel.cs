@@ -3,24 +3,20 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Caliburn.Micro;
+using Action = System.Action;
 using CamEasy.Kante;
 using CamEasy.Properties;
-using Easy.Main;
 using System;
 using Settings = CamEasy.Properties.Settings;
-using CamEasy.Zoom;
-using EasyStatus.ViewModels;
 using Utilities.Logging;
 using static System.Net.Mime.MediaTypeNames;
 using System.Timers;
-using static CamEasy.Main.StatusBarViewModel;
 using CamEasy.Untersuchung;
 using System.Threading.Tasks;
 using pelriRel;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using Easy;
-using static CamEasy.Main.FooterViewModel;
 using LiveVideoProviderManager;
 
 namespace CamEasy.ViewModels

@@ -1,6 +1,7 @@
 namespace CamEasy.ViewModels
 {
   using Caliburn.Micro;
+  using Action = System.Action;
   using CamEasy.AbzweigBogenUhr;
   using CamEasy.Helpers;
   using System;

@@ -1,4 +1,3 @@
-using CamEasy.Video;
 using Caliburn.Micro;
 using Easy;
 using LiveVideoProviderManager;
@@ -11,11 +10,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using PeripherieBus;
 using PeripherieBus.Contract;
-using CamEasy.Printing;
 using Point = System.Windows.Point;
-using EasyRendering;
 using System.Windows.Media.Animation;
-using LiveVideoProviderManager.Events;
 using CamEasy.Properties;
 
 namespace CamEasy.ViewModels

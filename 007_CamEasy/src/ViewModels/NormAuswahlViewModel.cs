@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using CamEasy.UserControls;
 using System.Windows;
 using CamEasy.Schadenskatalog;
-using CamEasy.Utilities;
 
 
 namespace CamEasy.ViewModels

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using pelriRel;
 using CamEasy.UserControls;
-using Global;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,7 @@
 namespace CamEasy.ViewModels
 {
   using Caliburn.Micro;
+  using Action = System.Action;
   using CamEasy.Properties;
   using System;
   using System.Windows;

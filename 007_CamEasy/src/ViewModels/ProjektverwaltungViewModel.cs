@@ -13,7 +13,7 @@ using CamEasy.Views;
 using pelriRel;
 using Caliburn.Micro;
 using Easy.DTO;
-using Global;
+using static CamEasy.Global;
 using Utilities.IO;
 using System.Threading.Tasks;
 

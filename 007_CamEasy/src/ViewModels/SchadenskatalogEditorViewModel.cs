@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using pelriRel;
-using Global;
 
 namespace CamEasy.ViewModels
 {
@@ -46,7 +45,7 @@ namespace CamEasy.ViewModels
             }
             else
             {
-                MeldungViewModel.Show(MELDUNG_TYP.ERROR, pelriRel.App.GetResourceString("s2500"));
+                Global.MeldungViewModel.Show(MELDUNG_TYP.ERROR, pelriRel.App.GetResourceString("s2500"));
             }
         }
 

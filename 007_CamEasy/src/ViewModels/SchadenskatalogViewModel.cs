@@ -1,7 +1,8 @@
 using Caliburn.Micro;
+using Action = System.Action;
 using CamEasy.Helpers;
 using Easy.DTO;
-using Global;
+using static CamEasy.Global;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using CamEasy.Extensions;
 using CamEasy.UserControls;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
-using CamEasy.Constants;
 using CamEasy.Helpers;
 using CamEasy.TextBoxCustom;
 

@@ -29,10 +29,11 @@ using PeripherieBus.Contract;
 using Utilities;
 using Video;
 using VideoContract;
-using VideoRecord = Video.VideoRecord;
 
 namespace CamEasy.ViewModels
 {
+    using VideoRecord = Video.VideoRecord;
+
     public class UntersuchungLiveViewModel : Conductor<Screen>, IDisposable
     {
         private readonly VideoRecord _videoRecord;

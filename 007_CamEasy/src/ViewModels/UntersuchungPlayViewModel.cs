@@ -7,6 +7,7 @@
  * scrubbing is only honoured after MediaOpened has read the video length into ProgressMax.
  */
 using Caliburn.Micro;
+using Action = System.Action;
 using CamEasy.Untersuchung;
 using pelriRel;
 using System;

@@ -13,7 +13,7 @@ using Easy.DTO;
 using System.Windows;
 using System.Windows.Shapes;
 using System.IO;
-using Global;
+using static CamEasy.Global;
 
 namespace CamEasy.ViewModels
 {

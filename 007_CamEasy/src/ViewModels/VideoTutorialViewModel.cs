@@ -15,7 +15,7 @@ using AudioSwitcher.AudioApi.CoreAudio;
 using CamEasy.Helpers;
 using CamEasy.Views;
 using Caliburn.Micro;
-using Global;
+using Action = System.Action;
 using Newtonsoft.Json;
 
 namespace CamEasy.ViewModels

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using CamEasy.UserControls;
 using NativeWifi;
-using NativeWifi.Wlan;
+using static NativeWifi.Wlan;
 
 namespace CamEasy.ViewModels
 {

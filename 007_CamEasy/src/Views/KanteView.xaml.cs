@@ -2,7 +2,6 @@
  * Constructs a user control by loading its declared markup and nothing else.
  */
 using System.Windows.Controls;
-using CamEasy.Commands;
 using LeadToolsMultimedia;
 
 namespace CamEasy.Views

@@ -5,9 +5,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Resources;
-using Easy.DTO.Commands;
 
-using CamEasy.Commands;
 using System.Windows.Media.Animation;
 using LeadToolsMultimedia;
 

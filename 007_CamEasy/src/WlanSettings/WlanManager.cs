@@ -1,5 +1,4 @@
 using System.Management;
-using CamEasy.Dispo;
 using CamEasy.Helpers;
 using Easy.DTO;
 

@@ -11,6 +11,7 @@ using LiveVideoProvider.UDP;
 using System.Diagnostics;
 using DecoderNET;
 using MemoryTools;
+using Utilities;
 
 namespace LiveVideoProvider.UDP
 {

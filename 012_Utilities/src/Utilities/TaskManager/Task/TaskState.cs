@@ -6,6 +6,7 @@ namespace Utilities.TaskManager.Task
   public enum TaskState
   {
     NOT_STARTED,
+    WAITING,
     RUNNING,
     DONE,
     ERROR

@@ -14,7 +14,6 @@ namespace zalvoDor.Bericht.Element.Maßstab
     using CamEasy.Helpers;
     using CamEasy.ViewModels.BerichtVM;
 
-    using Video.Info;
 
     public class MaßstabDataViewModel : ElementData
     {

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// Die Tests rufen die Manager über ihre internen Methoden (UntersuchungManager) auf.
+[assembly: InternalsVisibleTo("Easy.Tests")]

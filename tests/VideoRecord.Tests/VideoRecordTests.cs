@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Video;
+using VideoContract;
+using Xunit;
+
+public class VideoRecordTests : IDisposable
+{
+    private const int W = 720, H = 576;
+    private readonly IntPtr _frame = Marshal.AllocHGlobal(W * H * 4);
+    private readonly string _file = Path.Combine(Path.GetTempPath(), "vr_" + Guid.NewGuid().ToString("N") + ".mpg");
+
+    public void Dispose()
+    {
+        Marshal.FreeHGlobal(_frame);
+        File.Delete(_file);
+    }
+
+    // VI-11: record as UntersuchungLiveViewModel does (InitRecord, SetFileName, StartRecord; the auto-pause
+    // countdown pauses through StopPushSource; resume with ResetAutoPause + StartPushSource; StopRecordEasy).
+    // Every frame given while recording is in the file; while paused nothing is counted; a new graph that
+    // appends to the file continues the frame count.
+    [Fact]
+    public void RecordAutoPauseResumeStopWritesEveryGivenFrame()
+    {
+        var map = new FakeMap(W * H * 4, W * 4, _frame);
+        var rec = new Video.VideoRecord();
+        var ack = new AutoResetEvent(false);
+        var paused = new ManualResetEventSlim();
+        long frameEvents = 0;
+        rec.FrameNrChanged += (nr, diff) => Interlocked.Increment(ref frameEvents);
+        rec.AutoPauseIn += sec =>
+        {
+            if (sec <= 0)
+            {
+                rec.StopPushSource(); // as AutoPauseRecord
+                paused.Set();
+            }
+            ack.Set();
+        };
+
+        rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
+            1, null, null, map);
+        rec.SetFileName(_file, -1);
+        rec.ResetAutoPause();
+        rec.StartRecord();
+        Assert.True(rec.IsRecording);
+
+        int given = GiveUntilAutoPause(rec, map, ack, paused, 0);
+        Assert.False(rec.IsRecording);
+        Assert.Equal(given, rec.GetFrameNr());
+        rec.SetFrameChanged();
+        Thread.Sleep(300);
+        Assert.Equal(given, rec.GetFrameNr()); // paused: nothing counted
+
+        paused.Reset();
+        rec.ResetAutoPause();
+        rec.StartPushSource();
+        given = GiveUntilAutoPause(rec, map, ack, paused, given);
+        rec.StopRecordEasy();
+        Assert.Equal(given, rec.GetFrameNr());
+        Assert.Equal(given, Interlocked.Read(ref frameEvents));
+        Assert.Equal(rec.FileSizeBytes, new FileInfo(_file).Length);
+
+        rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
+            1, null, null, map);
+        rec.SetFileName(_file, -1);
+        Assert.Equal(given, rec.GetFrameNr());
+        rec.CloseRecord();
+    }
+
+    private int GiveUntilAutoPause(Video.VideoRecord rec, Map map, AutoResetEvent ack, ManualResetEventSlim paused, int given)
+    {
+        while (!paused.IsSet)
+        {
+            given++;
+            var row = new byte[W * 4];
+            for (int i = 0; i < row.Length; i++)
+                row[i] = (byte)(0x10 + given);
+            for (int y = 0; y < H; y++)
+                Marshal.Copy(row, 0, _frame + y * W * 4, row.Length);
+            map.ShouldRecord = true;
+            rec.SetFrameChanged();
+            Assert.True(ack.WaitOne(3000), "frame " + given + " not recorded");
+            Thread.Sleep(100);
+        }
+        return given;
+    }
+}
