@@ -65,7 +65,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(
+					ShowMessage(
 						$"{ex}{Environment.NewLine}clsid: {clsidFilter}{Environment.NewLine}{debuginfo}");
 				}
 			}
@@ -79,7 +79,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(ex + Environment.NewLine + debuginfo);
+					ShowMessage(ex + Environment.NewLine + debuginfo);
 				}
 			}
 
@@ -91,7 +91,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(ex + Environment.NewLine + debuginfo);
+					ShowMessage(ex + Environment.NewLine + debuginfo);
 				}
 			} 
 			return fileInitFilter;
@@ -131,7 +131,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(
+					ShowMessage(
 						$"{ex}{Environment.NewLine}clsid: {clsidFilter}{Environment.NewLine}{debuginfo}");
 				}
 			}
@@ -145,7 +145,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(ex + Environment.NewLine + debuginfo);
+					ShowMessage(ex + Environment.NewLine + debuginfo);
 				}
 			}
 
@@ -157,7 +157,7 @@ namespace DSFilter
 			{
 				if (_displayInitErrors)
 				{
-					Utilities.RenvenoMessageBox.Show(ex + Environment.NewLine + debuginfo);
+					ShowMessage(ex + Environment.NewLine + debuginfo);
 				}
 			}
 		}

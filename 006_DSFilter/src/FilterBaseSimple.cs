@@ -136,8 +136,18 @@ namespace DSFilter
 		{
 			if (_displayInitErrors)
 			{
-				Utilities.RenvenoMessageBox.Show($"{ex}{Environment.NewLine}clsid: {clsidFilter}");
+				ShowMessage($"{ex}{Environment.NewLine}clsid: {clsidFilter}");
 			}
+		}
+
+		/// <summary>
+		/// Fehlermeldung (RenvenoMessageBox). Eigene Methode, damit die Init-Methoden ohne WPF (Mono) übersetzt werden:
+		/// die Show-Überladungen nennen WPF-Typen.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		protected static void ShowMessage(string message)
+		{
+			Utilities.RenvenoMessageBox.Show(message);
 		}
 
 		public virtual void Dispose()

@@ -39,6 +39,8 @@ namespace CamEasy
 
       public static void EnsureInitialized()
       {
+        // Projekte liegen unter <erstes Festplattenlaufwerk>\Easy (das Laufwerk, dessen freien Speicher MainViewModel anzeigt)
+        Paths.LOCAL_ROOT = Paths.LOCAL_ROOT ?? DriveInfo.GetDrives().FirstOrDefault(d => d.DriveType == DriveType.Fixed && d.IsReady)?.RootDirectory.FullName;
       }
 
       public static WindowManager WindowManager { get; } = new WindowManager();

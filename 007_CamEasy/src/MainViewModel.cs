@@ -605,6 +605,11 @@ namespace CamEasy
 
             this._pfadZalvoDorExe = @"C:\Program Files (x86)\Renveno GmbH\zalvoDor\zalvoDor.exe";
             this._pfadZalvoDor = @"C:\Program Files (x86)\Renveno GmbH\zalvoDor";
+            this.CheckZalvoDorInstalliert();
+
+            // Prozessorlast anderer Programme als Easy für die Anzeige im Menü (ChangeMenu), beendet in Dispose
+            this._detectOtherCpuUsage = new global::DetectOtherCpuUsage.DetectOtherCpuUsage(new[] { Process.GetCurrentProcess().ProcessName });
+            this._detectOtherCpuUsage.Start();
 
             Global.State.LiveVideoProviderManager.BildDaChanged += LiveVideoProviderManager_BildDaChanged;
             Global.State.LiveVideoProviderManager.RemoteKameraAnAus += LiveVideoProviderManager_RemoteKameraAnAus;
@@ -1407,7 +1412,7 @@ namespace CamEasy
                 Installer installer = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer")) as Installer;
                 Database db = installer.OpenDatabase(dbPath, 0);
                 string sql = string.Format("SELECT Value FROM Property WHERE Property ='{0}'", "ProductVersion");
-                View viewProperty = db.OpenView(sql);
+                WindowsInstaller.View viewProperty = db.OpenView(sql);
                 viewProperty.Execute(null);
                 Record recordProperty = viewProperty.Fetch();
 
@@ -2083,10 +2088,10 @@ namespace CamEasy
                 }
             }
 
-            if (aktuelleFile == null || aktuelleFile.IpAdresse == 168427776 ||
-                aktuelleFile.IpAdresse == 168428030 ||
-                    aktuelleFile.IpAdresse == 168430336 ||
-                        aktuelleFile.IpAdresse == 168430590 ||
+            if (aktuelleFile == null || (int)aktuelleFile.IpAdresse == 168427776 ||
+                (int)aktuelleFile.IpAdresse == 168428030 ||
+                    (int)aktuelleFile.IpAdresse == 168430336 ||
+                        (int)aktuelleFile.IpAdresse == 168430590 ||
                             peripherie.IsFlashing)
                 { return; }
 

@@ -227,5 +227,20 @@ namespace Joystick.USB
         }
 
         #endregion
+
+        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
+        {
+            return null;
+        }
+
+        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
+        {
+            return null;
+        }
+
+        public JoystickMapping GetDefaultMappingCompactPlus()
+        {
+            return null;
+        }
     }
 }

@@ -656,6 +656,10 @@ namespace LiveVideoProviderManager
                 // sender here.
                 _liveVideoSender.Peripherie = Peripherie;
             }
+
+            // The provider only selects once on construction; the 500 ms selection that finds a
+            // camera starting to send later runs on its timer, which nothing else starts.
+            Restart();
         }
 
         /// <summary>

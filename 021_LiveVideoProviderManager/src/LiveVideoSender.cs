@@ -94,8 +94,7 @@ namespace LiveVideoProviderManager
 
                     if (!remote.Address.Equals(AllowedIpAddress) && _manager != null)
                     {
-                        _manager.ZalvoDorClientZugriffFrageIpAddress = remote.Address;
-                        _manager.ShowZalvoDorClientZugriffFrage = true;
+                        AskForAccess(remote.Address);
                     }
                 }
                 catch (SocketException)
@@ -106,6 +105,20 @@ namespace LiveVideoProviderManager
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows the access question for the address in the manager.
+        /// </summary>
+        private void AskForAccess(IPAddress address)
+        {
+            _manager.ZalvoDorClientZugriffFrageIpAddress = address;
+            _manager.ShowZalvoDorClientZugriffFrage = true;
+        }
+
+        private int GetFramesPerSecond()
+        {
+            return _manager.FramesPerSecond;
         }
 
         /// <summary>
@@ -126,7 +139,7 @@ namespace LiveVideoProviderManager
                 var parameters = new EncoderParameters(1);
                 parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 80L);
                 bitmap.Save(ms, _jpegEncoder, parameters);
-                jpg = InsertHeader(ms.ToArray(), width, height, _manager != null ? _manager.FramesPerSecond : 20);
+                jpg = InsertHeader(ms.ToArray(), width, height, _manager != null ? GetFramesPerSecond() : 20);
             }
 
             var frameNr = ++_frameNr;

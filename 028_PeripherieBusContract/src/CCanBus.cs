@@ -4147,17 +4147,28 @@ namespace PeripherieBus.Contract {
         /// power off on the UI dispatcher and does not restart the timer. If it succeeds, it checks
         /// again a second later.
         /// </summary>
+        /// <summary>
+        /// Address of the analogue-digital converter (10.10.4.1); a transport maps it onto its own
+        /// device network.
+        /// </summary>
+        protected virtual string DigitalAnalogWandlerPingAdresse => "10.10.4.1";
+
         private void _timerCheckDigitalAnalogAdapterAvailable_Elapsed(object sender, ElapsedEventArgs e) {
             _timerCheckDigitalAnalogAdapterAvailable?.Stop();
 
-            if (!PingHost("10.10.4.1")) {
+            if (!PingHost(DigitalAnalogWandlerPingAdresse)) {
                 this.IsDigitalAnalogWandler = false;
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() =>
-                    SendKameraStrom(false)));
+                SendKameraStromAusImUIThread();
             }
             else {
                 _timerCheckDigitalAnalogAdapterAvailable?.Start();
             }
+        }
+
+        // Own method so that the watchdog above also compiles where WPF is absent (Mono).
+        private void SendKameraStromAusImUIThread() {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new System.Threading.ThreadStart(() =>
+                SendKameraStrom(false)));
         }
 
         /// <summary>

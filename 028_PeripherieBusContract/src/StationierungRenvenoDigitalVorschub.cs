@@ -228,7 +228,10 @@ namespace PeripherieBus.Contract
         {
             NORMAL,
             LANGSAM_ZURÜCK,
-            NICHT_FAHREN
+            NICHT_FAHREN,
+            // Modi, die der DigitalVorschubManager (007) für die PushBuddy-Geschwindigkeit abfragt
+            Auto,
+            Gesperrt
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Managed Wifi API (namespace NativeWifi, not served by any registry):
-// WlanClient and its interfaces, with only the members 018_kshellLib (WWlanTool) calls.
+// WlanClient and its interfaces, with only the members 018_kshellLib (WWlanTool) and
+// 007_CamEasy (WLANFunctions: Scan, ConnectSynchronously, GetProfileXml) call.
 // The interfaces are this machine's wireless adapters (System.Net.NetworkInformation); the
 // stand-in has no radio access, so a scan finds no network in reach, profiles are kept in
 // memory, and a connect attempt ends with ConnectionAttemptFail.
@@ -119,6 +120,45 @@ namespace NativeWifi
 
                 Notify(Wlan.WlanNotificationCodeAcm.ConnectionStart, profile);
                 Notify(Wlan.WlanNotificationCodeAcm.ConnectionAttemptFail, profile);
+            }
+
+            /// <summary>
+            /// Connects by profile and waits for the outcome; true when the profile is connected.
+            /// The stand-in's Connect reports its outcome at once, so the timeout is not waited for.
+            /// </summary>
+            public bool ConnectSynchronously(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile, int connectTimeout)
+            {
+                bool verbunden = false;
+                WlanConnectionNotificationEventHandler ergebnis = (notifyData, connNotifyData) =>
+                {
+                    if (connNotifyData.profileName == profile && notifyData.notificationCode == (int)Wlan.WlanNotificationCodeAcm.ConnectionComplete)
+                        verbunden = true;
+                };
+
+                WlanConnectionNotification += ergebnis;
+                try
+                {
+                    Connect(connectionMode, bssType, profile);
+                }
+                finally
+                {
+                    WlanConnectionNotification -= ergebnis;
+                }
+                return verbunden;
+            }
+
+            /// <summary>The XML of a stored profile.</summary>
+            public string GetProfileXml(string profileName)
+            {
+                string xml;
+                if (!_profiles.TryGetValue(profileName, out xml))
+                    throw new Win32Exception(ERROR_NOT_FOUND, "No profile: " + profileName);
+                return xml;
+            }
+
+            /// <summary>Requests a scan; the stand-in has no radio, so the list of networks stays empty.</summary>
+            public void Scan()
+            {
             }
 
             public void Disconnect()

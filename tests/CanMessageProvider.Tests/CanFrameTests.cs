@@ -14,7 +14,7 @@ public class CanFrameTests
     }
 
     [Fact]
-    public void HW04_CameraCommandFramesCarryTheirParameters()
+    public void HW04_MoveAndHDZoomFrames()
     {
         var provider = new CanMessageProvider.CanMessageProvider();
         var providerHD = new CanMessageProviderHD();
@@ -22,14 +22,10 @@ public class CanFrameTests
         // move: P0 = 1, P1 = x, P2 = y
         Assert.Equal(Frame(0x0A, 0x05, 6, 0, 1, 0, 30, 0, 0xEC, 0xFF, 0, 0),
             provider.GetJoystickPostitionChanged(30, -20).RawDataUDP2);
-        // focus: P0 = 1, light: P0 = 2, value in P1
-        Assert.Equal(Frame(0x0B, 0x05, 4, 0, 1, 0, 55, 0, 0, 0, 0, 0), provider.GetFocusChanged(55).RawDataUDP2);
-        Assert.Equal(Frame(0x0B, 0x05, 4, 0, 2, 0, 80, 0, 0, 0, 0, 0), provider.GetLichtChanged(80).RawDataUDP2);
-        // HD zoom/histogram window and HD focus + brightness
+        // HD zoom/histogram window: x, y, zoom factor, camera mode
+        // (light/focus 0x50B and HD 0x513 are checked through the cameras in PeripherieBus.Contract.Tests)
         Assert.Equal(Frame(0x1A, 0x05, 8, 0, 100, 0, 0xC8, 0, 0x96, 0, 1, 0),
             providerHD.SendHelligkeitsHistrogrammInfos(100, 200, 150, 1).RawDataUDP2);
-        Assert.Equal(Frame(0x13, 0x05, 4, 0, 0x2C, 0x01, 40, 0, 0, 0, 0, 0),
-            providerHD.GetFokusUndHelligkeit(300, 40).RawDataUDP2);
     }
 
     [Fact]

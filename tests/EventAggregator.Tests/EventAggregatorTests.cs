@@ -41,7 +41,10 @@ public class EventAggregatorTests
             listener.Client.ReceiveTimeout = 5000;
             EventAggregator.EventAggregator.Instance.Publish(new DebugOutput("Kamera an"), PublishThread.CURRENT_THREAD);
             var from = new IPEndPoint(IPAddress.Any, 0);
-            Assert.Equal("Kamera an", Encoding.UTF8.GetString(listener.Receive(ref from)));
+            // Other tests on this machine may send their own debug output to the port meanwhile.
+            string text;
+            do text = Encoding.UTF8.GetString(listener.Receive(ref from));
+            while (text != "Kamera an");
         }
     }
 

@@ -47,6 +47,38 @@ public class BusCoreTests
     }
 
     [Fact]
+    public void HW04_CameraLightAndFocusFrames()
+    {
+        // analog K70 (version reply 1943): 0x50B light (P0 = 2) / focus (P0 = 1), broadcast
+        var bus = new TestBus();
+        bus.ProcessMsg(Frame(1943, 8, 0, 5629));
+        bus.Sent.Clear();
+        bus.KameraLicht.SetLicht(80, false);
+        bus.KameraFocus.SetFocusPosition(120, false);
+        Assert.Equal(new[] { "0B05 0400 0200 5000 0000 0000", "0B05 0400 0100 7800 0000 0000" },
+            bus.Sent.ConvertAll(m => Hex(m.RawDataUDP2)));
+
+        // HD K35 (address reply 1931 from 10.10.5.35): 0x513 focus + brightness to the camera
+        var busHD = new TestBus();
+        var adresse = Frame(1931, 8);
+        adresse.IP_ADDRESS = (uint)IP_Devices.K35_HD;
+        busHD.ProcessMsg(adresse);
+        busHD.Sent.Clear();
+        busHD.KameraLicht.SetLicht(60, false);
+        Assert.Equal("1305 0400 6400 3C00 0000 0000", Hex(busHD.Sent[0].RawDataUDP2));
+        Assert.Equal("10.10.5.35", CANMsg.GetIPAddressFromInt(busHD.Sent[0].IP_ADDRESS).ToString());
+    }
+
+    private static string Hex(byte[] raw)
+    {
+        var text = BitConverter.ToString(raw).Replace("-", "");
+        var groups = new List<string>();
+        for (int i = 0; i < text.Length; i += 4)
+            groups.Add(text.Substring(i, 4));
+        return string.Join(" ", groups);
+    }
+
+    [Fact]
     public void HW06_ShutdownFrameRaisesSystemHerunterfahren()
     {
         var bus = new TestBus();

@@ -43,6 +43,8 @@ public class VideoRecordTests : IDisposable
 
         rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
             1, null, null, map);
+        try
+        {
         rec.SetFileName(_file, -1);
         rec.ResetAutoPause();
         rec.StartRecord();
@@ -68,7 +70,11 @@ public class VideoRecordTests : IDisposable
             1, null, null, map);
         rec.SetFileName(_file, -1);
         Assert.Equal(given, rec.GetFrameNr());
-        rec.CloseRecord();
+        }
+        finally
+        {
+            rec.CloseRecord();
+        }
     }
 
     private int GiveUntilAutoPause(Video.VideoRecord rec, Map map, AutoResetEvent ack, ManualResetEventSlim paused, int given)

@@ -3,11 +3,12 @@
  * value changes.
  */
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace CamEasy.Helpers {
     public class PropertyChangedHelper : INotifyPropertyChanged {
         public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string strPropertyName) {
+        protected void OnPropertyChanged([CallerMemberName] string strPropertyName = null) {
             // Does nothing when no listener has subscribed, so the event is null.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(strPropertyName));
         }

@@ -93,7 +93,9 @@ namespace CamEasy.ViewModels
         {
           if (nw.InternUsage == 1)
           {
-            _networkInterfaceFunctions.SetIpAdressAndSubnetAndGateway(nw.Name, "10.10.0.10", "255.255.0.0", "");
+            // 10.10.0.10 im Gerätenetz des Peripheriebusses (Einstellung GeraeteNetz, Vorgabe 10.10.0.0)
+            var geraeteNetz = System.Net.IPAddress.Parse(global::PeripherieBus.Properties.Settings.Default.GeraeteNetz).GetAddressBytes();
+            _networkInterfaceFunctions.SetIpAdressAndSubnetAndGateway(nw.Name, $"{geraeteNetz[0]}.{geraeteNetz[1]}.0.10", "255.255.0.0", "");
           }
         }
       }

@@ -190,6 +190,12 @@ namespace CamEasy.ViewModels
             SelectedProject = _projektManager.CreateNewProjekt();
             NotifyOfPropertyChange(nameof(Projekte));
 
+            // Projektart wählen (zalvoDor = nachträglich einschreiben, LetzteProjektart); die Namenstastatur wartet, bis sie geschlossen ist
+            var projekt = SelectedProject;
+            var projektartAuswahl = new ProjektartAuswahlViewModel();
+            projektartAuswahl.ResultChanged += isNachträglichEinschreiben => projekt.IsNachträglichEinschreiben = isNachträglichEinschreiben;
+            projektartAuswahl.Show();
+
             BearbeiteText("Projektname");
         }
 

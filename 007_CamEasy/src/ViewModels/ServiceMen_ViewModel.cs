@@ -128,6 +128,7 @@ namespace CamEasy.ViewModels
 
         public void OpenZalvoDor(object sender, MouseEventArgs e)
         {
+            _mainViewModel.ÖffneZalvoDor(sender as StackPanel, e as MouseButtonEventArgs);
         }
         #endregion -   Methods   -
     }

@@ -179,7 +179,7 @@ namespace CamEasy.ViewModels
         }
 
 
-        public TextTastaturViewModel(string title, string text, string infoText, bool entferneIllegaleZeichen, object tag = null)
+        public TextTastaturViewModel(string title, string text, string infoText, bool entferneIllegaleZeichen = false, object tag = null)
         {
             TextTastaturVM = new TextTastaturVM(title, text, false, true);
             TextTastaturVM.TastaturViewModel.TextEingabeFertig += TastaturViewModel_TextEingabeFertig;

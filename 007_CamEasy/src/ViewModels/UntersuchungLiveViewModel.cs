@@ -33,6 +33,7 @@ using VideoContract;
 namespace CamEasy.ViewModels
 {
     using VideoRecord = Video.VideoRecord;
+    using FeststellungInfo = Easy.DTO.FeststellungInfo;
 
     public class UntersuchungLiveViewModel : Conductor<Screen>, IDisposable
     {
@@ -1461,6 +1462,15 @@ namespace CamEasy.ViewModels
                 if (UntersuchungViewModel == null)
                     Global.Overlay.ShowGlobalOverlay(new MeldungViewModel { MeldungTyp = MELDUNG_TYP.INFO, Message = pelriRel.App.GetResourceString("s2687"), ShowWindow = true });
             }
+        }
+
+        /// <summary>
+        /// Kamerastrom-Knopf des EasyTab (neben dem Knopf der Oberflächenkamera); ohne Akkuprüfung,
+        /// schaltet eine aktive Oberflächenkamera ab, wie buttonStromAnAus für das EasyTab.
+        /// </summary>
+        public void buttonStromAnAusEasyTab()
+        {
+            buttonStromAnAus();
         }
 
         public void buttonPushBuddySpeedUp(RadioButton btn, MouseButtonEventArgs mbea)

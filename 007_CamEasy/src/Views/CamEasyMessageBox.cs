@@ -281,8 +281,8 @@ namespace CamEasy.Views
 		[DebuggerHidden]
 		static public CMessageBoxResult Show(string messageBoxText,
 														string caption,
-														CMessageBoxButton button = CMessageBoxButton.OK,
-														CMessageBoxImage icon = CMessageBoxImage.None,
+														CMessageBoxButton button,
+														CMessageBoxImage icon,
 														Window window = null,
 														string checkBoxText = "")
 		{

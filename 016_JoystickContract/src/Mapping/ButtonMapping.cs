@@ -10,6 +10,13 @@ namespace Joystick.Contract.Mapping
 
         public Guid UpCommand { get; set; }
 
+        /// <summary>
+        /// Taste ohne Command beim Loslassen.
+        /// </summary>
+        public ButtonMapping(int id, Guid downCommand) : this(id, downCommand, Guid.Empty)
+        {
+        }
+
         public ButtonMapping(int id, Guid downCommand, Guid upCommand)
         {
             Id = id;

@@ -1,0 +1,13 @@
+namespace CamEasy
+{
+    /// <summary>
+    /// Interaktionslogik für MainWithOverlayView.xaml
+    /// </summary>
+    public partial class MainWithOverlayView : CamEasy.UserControls.UserControlWithOverlay
+    {
+        public MainWithOverlayView()
+        {
+            InitializeComponent();
+        }
+    }
+}
