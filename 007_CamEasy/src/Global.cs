@@ -43,7 +43,9 @@ namespace CamEasy
         Paths.LOCAL_ROOT = Paths.LOCAL_ROOT ?? DriveInfo.GetDrives().FirstOrDefault(d => d.DriveType == DriveType.Fixed && d.IsReady)?.RootDirectory.FullName;
       }
 
-      public static WindowManager WindowManager { get; } = new WindowManager();
+      // erst beim ersten Gebrauch angelegt, damit State (Bus, Kamera, Logger) auch ohne WPF (Mono, Tests) entsteht
+      private static WindowManager _windowManager;
+      public static WindowManager WindowManager => _windowManager ?? (_windowManager = new WindowManager());
 
       public static LiveVideoProviderManagerCamEasy LiveVideoProviderManager { get; } = new LiveVideoProviderManagerCamEasy(true);
 

@@ -429,6 +429,9 @@ namespace PeripherieBus
         #endregion
         public override bool SupportsPowermanagement => true;
 
+        // The converter's watchdog pings it on the device network of the settings (default 10.10.4.1)
+        protected override string DigitalAnalogWandlerPingAdresse => UDPListener.ZumGeraetenetz(IPAddress.Parse(base.DigitalAnalogWandlerPingAdresse)).ToString();
+
         public override IKameraDrehPosOffset KameraDrehPosOffset => KameraRenveno as IKameraDrehPosOffset;
         public override IKameraFocus KameraFocus => KameraRenveno is IKameraFocus ? KameraRenveno as IKameraFocus : null;
         string IPeripherie.Version => "1.0.0.0";

@@ -21,9 +21,9 @@ namespace PeripherieBus.Contract
         public event Action<double> FindeLaserpunkt;
 
         /// <summary>
-        /// Abstand der beiden Laser in mm.
+        /// Zuletzt gemessener Laserabstand in mm (0 bis zur ersten Messung).
         /// </summary>
-        public float AbstandLaserInMM => 40f;
+        public float AbstandLaserInMM { get; set; }
 
         public bool IsLaserAn => _isLaserAn;
 

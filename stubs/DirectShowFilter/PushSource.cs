@@ -80,25 +80,26 @@ namespace DirectShowFilter
 
 			protected override void OnStateChanging(FilterState from, FilterState to)
 			{
-				if (to == FilterState.Running)
-				{
-					if (_thread == null)
-					{
-						_running = true;
-						_thread = new Thread(Push) { IsBackground = true, Name = "CamMobile PushSource" };
-						_thread.Start();
-					}
-				}
-				else if (_thread != null)
+				if (to != FilterState.Running)
 				{
 					// live source: nothing is pushed while paused or stopped
 					_running = false;
-					if (_thread != Thread.CurrentThread)
-					{
-						_thread.Join();
-					}
+				}
 
+				// a stop requested on the streaming thread itself (from a sample callback) ends the loop after
+				// the current sample; any later state change from another thread waits for that sample to be through
+				var thread = _thread;
+				if (thread != null && thread != Thread.CurrentThread && (!_running || !thread.IsAlive))
+				{
+					thread.Join();
 					_thread = null;
+				}
+
+				if (to == FilterState.Running && _thread == null)
+				{
+					_running = true;
+					_thread = new Thread(Push) { IsBackground = true, Name = "CamMobile PushSource" };
+					_thread.Start();
 				}
 			}
 

@@ -216,6 +216,7 @@ namespace DirectShowLib.StandIn
             }
         }
 
+        /// <summary>Called on every state request, also when the state stays the same.</summary>
         protected virtual void OnStateChanging(FilterState from, FilterState to)
         {
         }
@@ -224,12 +225,7 @@ namespace DirectShowLib.StandIn
         {
             lock (StateLock)
             {
-                if (State == state)
-                {
-                    return HResult.S_OK;
-                }
-
-                if (State == FilterState.Stopped)
+                if (State == FilterState.Stopped && state != FilterState.Stopped)
                 {
                     foreach (var pin in _pins)
                     {

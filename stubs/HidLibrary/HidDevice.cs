@@ -54,23 +54,10 @@ namespace HidLibrary
         public bool IsOpen { get; private set; }
 
         /// <summary>
-        /// When set, the device counts as connected while it is open and its reads succeed, instead
-        /// of being looked up in the device list on every change of the list.
+        /// When set, an open device counts as connected as long as its reads succeed (a failed read
+        /// means it is gone); changes of the device list are then not looked at while it is open.
         /// </summary>
         public bool IsConnectedSimple { get; set; }
-
-        public bool IsConnected
-        {
-            get
-            {
-                if (IsConnectedSimple)
-                {
-                    return IsOpen && _present;
-                }
-
-                return HidDevices.IsListed(this);
-            }
-        }
 
         /// <summary>Raise Inserted and Removed when the device comes and goes.</summary>
         public bool MonitorDeviceEvents
@@ -288,6 +275,11 @@ namespace HidLibrary
 
         private void DeviceListChanged(object sender, HidSharp.DeviceListChangedEventArgs e)
         {
+            if (IsConnectedSimple && IsOpen)
+            {
+                return;
+            }
+
             var found = HidDevices.EnumerateHidSharp(VendorId).FirstOrDefault(d => d.DevicePath == DevicePath);
 
             if (found != null && !_present)

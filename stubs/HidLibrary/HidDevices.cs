@@ -64,19 +64,6 @@ namespace HidLibrary
             device.SetPresent(false);
         }
 
-        internal static bool IsListed(HidDevice device)
-        {
-            if (device.HidSharpDevice == null)
-            {
-                lock (_attached)
-                {
-                    return _attached.Contains(device);
-                }
-            }
-
-            return EnumerateHidSharp(device.VendorId).Any(d => d.DevicePath == device.DevicePath);
-        }
-
         internal static IEnumerable<HidSharp.HidDevice> EnumerateHidSharp(int vendorId)
         {
             try

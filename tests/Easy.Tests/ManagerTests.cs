@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CamEasy;
@@ -155,7 +156,7 @@ public class ManagerTests : IDisposable
         var gelesen = neu.GetUntersuchung();
         Assert.True(gelesen.UntersuchungFertig);
         Assert.Equal(Path.Combine(kante.SpeicherPfad, "Video.mp4"), gelesen.VideoDateiName);
-        Assert.Equal(new[] { FESTSTELLUNG_TYP.ANFANG, FESTSTELLUNG_TYP.KNICK }, gelesen.Feststellungen.Select(f => f.FeststellungTyp));
+        Assert.Equal(new List<FESTSTELLUNG_TYP> { FESTSTELLUNG_TYP.ANFANG, FESTSTELLUNG_TYP.KNICK }, gelesen.Feststellungen.Select(f => f.FeststellungTyp).ToList());
         Assert.Equal("Bogen 45°", gelesen.Feststellungen[1].FeststellungText);
         Assert.Equal(3.5m, gelesen.Feststellungen[1].Stationierung);
     }

@@ -96,12 +96,12 @@ public class ManagerStepsTests
         Assert.Equal(Tuple.Create(0f, 0, (double?)null), single);
     }
 
-    /// <summary>Noise pattern blurred by rendering it smaller and scaling it up again.</summary>
+    /// <summary>Noise pattern in the 160x160 area around the focus point, blurred by rendering it smaller and scaling it up.</summary>
     private static Bitmap FocusFrame(int blur)
     {
         var frame = new Bitmap(720, 720, PixelFormat.Format32bppArgb);
         var rnd = new Random(7);
-        int small = 720 / (1 + 2 * blur);
+        int small = 160 / (1 + 2 * blur);
         using (var noise = new Bitmap(small, small, PixelFormat.Format32bppArgb))
         {
             for (int y = 0; y < small; y++)
@@ -113,7 +113,7 @@ public class ManagerStepsTests
             using (var g = Graphics.FromImage(frame))
             {
                 g.InterpolationMode = InterpolationMode.HighQualityBilinear;
-                g.DrawImage(noise, 0, 0, 720, 720);
+                g.DrawImage(noise, 280, 280, 160, 160);
             }
         }
         return frame;
@@ -122,6 +122,9 @@ public class ManagerStepsTests
     [Fact]
     public void VI08_AutofocusSweepPicksTheSharpestFocusPosition()
     {
+        // the camera's sweep: focus positions 1..25, sharpest at 17 (made before, as frames arrive at 20 fps)
+        var frames = Enumerable.Range(1, 25).Select(focus => FocusFrame(Math.Abs(focus - 17))).ToArray();
+
         // as InitHDAutoFokus(x, y) creates it for a 720x720 output
         var autoFokus = new HDAutoFokus(360, 360, 720, 720);
         var results = new List<int>();
@@ -129,12 +132,10 @@ public class ManagerStepsTests
 
         for (int focus = 1; focus <= 25; focus++)
         {
-            using (var frame = FocusFrame(Math.Abs(focus - 17)))
-            {
-                autoFokus.AddFrame(frame, focus);
-            }
+            autoFokus.AddFrame(frames[focus - 1], focus);
         }
         autoFokus.Dispose();
+        foreach (var f in frames) f.Dispose();
 
         Assert.Equal(17, results.First());
     }

@@ -74,13 +74,13 @@ public class PeripherieBusTests : IDisposable
         return d;
     }
 
-    private static byte[] Receive(UdpClient peer, ushort id)
+    private static byte[] Receive(UdpClient peer, ushort id, Func<byte[], bool> match = null)
     {
         for (int i = 0; i < 50; i++)
         {
             IPEndPoint from = null;
             var d = peer.Receive(ref from);
-            if (BitConverter.ToUInt16(d, 0) == id)
+            if (BitConverter.ToUInt16(d, 0) == id && (match == null || match(d)))
                 return d;
         }
         return null;
@@ -198,18 +198,23 @@ public class PeripherieBusTests : IDisposable
     }
 
     [Fact]
-    public void HW21_PictureLost_ClearsStateAndSwitches96VOff()
+    public void HW21_PictureLost_ClearsStateSwitches96VOffAndStartsConverterWatchdog()
     {
         var adapter = new HidDevice(0x0483, 0xFFFE);
         var usb = new BlockingCollection<byte[]>();
         adapter.ReportWritten += r => usb.Add(r);
         HidDevices.Attach(adapter);
+        // sees the watchdog's ICMP echo requests to the converter (127.10.4.1)
+        var icmp = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Icmp);
+        icmp.Bind(new IPEndPoint(IPAddress.Parse("127.10.4.1"), 0));
+        icmp.ReceiveTimeout = 3000;
         try
         {
             var bus = OpenBus();
-            // version reply of a CamRover builds crawler and camera
+            // version reply of a CamRover builds crawler and camera; the converter announces itself
             _haspel.Send(Datagram(1943, 8, 0, 11963), 12, _busEndPoint);
-            Assert.True(Eventually(() => bus.KameraRenveno != null));
+            _wandler.Send(Datagram(1931, 8), 12, _busEndPoint);
+            Assert.True(Eventually(() => bus.KameraRenveno != null && bus.IsDigitalAnalogWandler));
             bus.ChangeBildStatus(true);
 
             bus.ChangeBildStatus(false);
@@ -217,12 +222,20 @@ public class PeripherieBusTests : IDisposable
             Assert.Null(bus.KameraRenveno);
             Assert.Null(bus.FahrwagenRenveno);
             Assert.Equal(CCanBus.RenvenoKameras.UNKNOWN, bus.LastKameraArtNr);
-            // 96 V off (0x320, 4, 0) to the USB adapter
+            // 96 V off (0x320, 4, 0) to the USB adapter and, while the converter is there, to it
             byte[] report = null;
             Assert.True(Eventually(() => usb.TryTake(out report) && report[2] == 0x20 && report[3] == 0x03 && report[5] == 4 && report[7] == 0));
+            Assert.NotNull(Receive(_wandler, 0x320, d => d[4] == 4 && d[6] == 0));
+
+            var buffer = new byte[1500];
+            EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+            int n = icmp.ReceiveFrom(buffer, ref from);
+            Assert.Equal(8, buffer[(buffer[0] & 0x0F) * 4]);   // echo request
+            Assert.True(bus.IsDigitalAnalogWandler);           // the converter answered
         }
         finally
         {
+            icmp.Close();
             HidDevices.Detach(adapter);
         }
     }

@@ -53,8 +53,7 @@ public class VideoRecordTests : IDisposable
         int given = GiveUntilAutoPause(rec, map, ack, paused, 0);
         Assert.False(rec.IsRecording);
         Assert.Equal(given, rec.GetFrameNr());
-        rec.SetFrameChanged();
-        Thread.Sleep(300);
+        Thread.Sleep(1000); // longer than the grabber waits for a frame
         Assert.Equal(given, rec.GetFrameNr()); // paused: nothing counted
 
         paused.Reset();

@@ -38,9 +38,15 @@ namespace CamEasy.Hardware
 		public JoystickManager JoystickManager { get { return _joystickManager; } }
 
 		public HardwareManager()
+			: this(Global.JoystickManagement.GetManagerInstance(), Global.PeripherieManagement.GetPeripherieInstance())
 		{
-			InitJoystickManager();
-			InitPeripherie();
+		}
+
+		// Joystick-Manager und Bus von außen, ohne Global.State (das WPF braucht), für Tests
+		internal HardwareManager(JoystickManager joystickManager, PeripherieBus.PeripherieBus peripherieBus)
+		{
+			InitJoystickManager(joystickManager);
+			InitPeripherie(peripherieBus);
 			CheckDevice();
 		}
 
@@ -107,18 +113,18 @@ namespace CamEasy.Hardware
 			}
 		}
 
-		void InitJoystickManager()
+		void InitJoystickManager(JoystickManager joystickManager)
 		{
-			_joystickManager = Global.JoystickManagement.GetManagerInstance();
+			_joystickManager = joystickManager;
 			_joystickManager.Open(false);
 			_joystickManager.SetJoystickMappingPeripherie(false);
 			_joystickManager.KalibriereJoystick(true);
 			_joystickManager.SendStromAn();
 		}
 
-		void InitPeripherie()
+		void InitPeripherie(PeripherieBus.PeripherieBus peripherieBus)
 		{
-			_peripherieBus = Global.PeripherieManagement.GetPeripherieInstance();
+			_peripherieBus = peripherieBus;
 			if (!_peripherieBus.Open())
 			{
 				_peripherieBus.Close();
@@ -540,6 +546,11 @@ namespace CamEasy.Hardware
 			_peripherieBus.SendToCan(msg);
 			_isBlitzlicht = false;
 		}
+
+		/// <summary>
+		/// Unter 17501 mV reicht der Akku nicht, um eine Kamera einzuschalten (Meldung s2489/s2490 im Live-Tab).
+		/// </summary>
+		internal bool IsAkkuZuSchwachFürKamera => _peripherieBus.AkkuRenveno?.Spannung < 17501;
 
 		internal decimal GetStationierung()
 		{

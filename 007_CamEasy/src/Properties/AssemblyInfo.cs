@@ -2,3 +2,4 @@ using System.Runtime.CompilerServices;
 
 // Die Tests rufen die Manager über ihre internen Methoden (UntersuchungManager) auf.
 [assembly: InternalsVisibleTo("Easy.Tests")]
+[assembly: InternalsVisibleTo("Easy.Jobs.Tests")]

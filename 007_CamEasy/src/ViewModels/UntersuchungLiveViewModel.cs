@@ -1540,7 +1540,7 @@ namespace CamEasy.ViewModels
         {
             K50HDAusrichtung = HorizontalAlignment.Left;
 
-            if (HardwareManager.PeripherieBus.AkkuRenveno?.Spannung < 17501 && !IsEasyTab && !GetIsAnyKameraAktiv)
+            if (_hardwareManager.IsAkkuZuSchwachFürKamera && !IsEasyTab && !GetIsAnyKameraAktiv)
             {
                 if (Global.Overlay.ViewModel != null)
                     Global.Overlay.ShowGlobalOverlay(new MeldungViewModel
