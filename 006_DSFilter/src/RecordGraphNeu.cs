@@ -519,7 +519,7 @@ namespace DSFilter
 
             if (_filterMPEG2Multiplexer != null)
             {
-                _filterMPEG2Multiplexer.InitialTimeMS = frameNr/_frameRate*1000;
+                _filterMPEG2Multiplexer.InitialTimeMS = frameNr*1000/_frameRate;
             }
         }
 

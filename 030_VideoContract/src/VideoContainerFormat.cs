@@ -15,6 +15,6 @@ namespace VideoContract
         MKV_H264 = 11,
         MKV_H264CUSTOM = 12,
         MP4_H264CUSTOM = 13,
-        MPEG4 = 14,
+        MPEG4 = MP4_H264CUSTOM,
     }
 }

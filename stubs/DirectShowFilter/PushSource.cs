@@ -91,7 +91,17 @@ namespace DirectShowFilter
 				var thread = _thread;
 				if (thread != null && thread != Thread.CurrentThread && (!_running || !thread.IsAlive))
 				{
-					thread.Join();
+					// the streaming thread may itself ask for a state change meanwhile: wait without the state lock
+					Monitor.Exit(StateLock);
+					try
+					{
+						thread.Join();
+					}
+					finally
+					{
+						Monitor.Enter(StateLock);
+					}
+
 					_thread = null;
 				}
 

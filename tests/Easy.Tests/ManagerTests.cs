@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CamEasy;
 using CamEasy.Festwortspeicher;
 using CamEasy.Kante;
@@ -139,16 +140,17 @@ public class ManagerTests : IDisposable
         kanten.SetzeAktuellenProjektPfad(projekt.SpeicherPfad);
         var kante = kanten.CreateNewKante();
 
+        var uid = Path.Combine(Global.Paths.LOCAL_ROOT, kante.SpeicherPfad, "Untersuchung.uid");
         var manager = new UntersuchungManager();
         manager.SetzeAktuellenKantePfad(kante);
         manager.LoadUntersuchung();
+        // a new inspection is written at once, in the background
+        Assert.True(SpinWait.SpinUntil(() => Geschrieben(uid), 5000));
         var untersuchung = manager.GetUntersuchung();
         untersuchung.AddFeststellung(new FeststellungInfoViewModel(new FeststellungInfo { FeststellungTyp = FESTSTELLUNG_TYP.ANFANG, FeststellungText = "Rohranfang" }));
         untersuchung.AddFeststellung(new FeststellungInfoViewModel(new FeststellungInfo { FeststellungTyp = FESTSTELLUNG_TYP.KNICK, FeststellungText = "Bogen 45°", Stationierung = 3.5m }));
         untersuchung.UntersuchungFertig = true;
         manager.Save(untersuchung).Wait();
-
-        Assert.True(File.Exists(Path.Combine(Global.Paths.LOCAL_ROOT, kante.SpeicherPfad, "Untersuchung.uid")));
 
         var neu = new UntersuchungManager();
         neu.SetzeAktuellenKantePfad(kante);
@@ -159,6 +161,19 @@ public class ManagerTests : IDisposable
         Assert.Equal(new List<FESTSTELLUNG_TYP> { FESTSTELLUNG_TYP.ANFANG, FESTSTELLUNG_TYP.KNICK }, gelesen.Feststellungen.Select(f => f.FeststellungTyp).ToList());
         Assert.Equal("Bogen 45°", gelesen.Feststellungen[1].FeststellungText);
         Assert.Equal(3.5m, gelesen.Feststellungen[1].Stationierung);
+    }
+
+    private static bool Geschrieben(string pfad)
+    {
+        try
+        {
+            using (var datei = File.Open(pfad, FileMode.Open, FileAccess.Read, FileShare.None))
+                return datei.Length > 0;
+        }
+        catch (IOException)
+        {
+            return false;
+        }
     }
 
     private const string Katalog =

@@ -65,8 +65,10 @@ public class BusCoreTests
         busHD.ProcessMsg(adresse);
         busHD.Sent.Clear();
         busHD.KameraLicht.SetLicht(60, false);
-        Assert.Equal("1305 0400 6400 3C00 0000 0000", Hex(busHD.Sent[0].RawDataUDP2));
-        Assert.Equal("10.10.5.35", CANMsg.GetIPAddressFromInt(busHD.Sent[0].IP_ADDRESS).ToString());
+        // the camera's own timers may send in between: take the 0x513 frame
+        var licht = busHD.Sent.Find(m => m.ID == 0x513);
+        Assert.Equal("1305 0400 6400 3C00 0000 0000", Hex(licht.RawDataUDP2));
+        Assert.Equal("10.10.5.35", CANMsg.GetIPAddressFromInt(licht.IP_ADDRESS).ToString());
     }
 
     private static string Hex(byte[] raw)

@@ -45,30 +45,39 @@ public class VideoRecordTests : IDisposable
             1, null, null, map);
         try
         {
-        rec.SetFileName(_file, -1);
-        rec.ResetAutoPause();
-        rec.StartRecord();
-        Assert.True(rec.IsRecording);
+            rec.SetFileName(_file, -1);
+            rec.ResetAutoPause();
+            rec.StartRecord();
+            Assert.True(rec.IsRecording);
 
-        int given = GiveUntilAutoPause(rec, map, ack, paused, 0);
-        Assert.False(rec.IsRecording);
-        Assert.Equal(given, rec.GetFrameNr());
-        Thread.Sleep(1000); // longer than the grabber waits for a frame
-        Assert.Equal(given, rec.GetFrameNr()); // paused: nothing counted
+            int given = GiveUntilAutoPause(rec, map, ack, paused, 0);
+            Assert.False(rec.IsRecording);
+            Assert.Equal(given, rec.GetFrameNr());
+            Thread.Sleep(1000); // longer than the grabber waits for a frame
+            Assert.Equal(given, rec.GetFrameNr()); // paused: nothing counted
 
-        paused.Reset();
-        rec.ResetAutoPause();
-        rec.StartPushSource();
-        given = GiveUntilAutoPause(rec, map, ack, paused, given);
-        rec.StopRecordEasy();
-        Assert.Equal(given, rec.GetFrameNr());
-        Assert.Equal(given, Interlocked.Read(ref frameEvents));
-        Assert.Equal(rec.FileSizeBytes, new FileInfo(_file).Length);
+            paused.Reset();
+            rec.ResetAutoPause();
+            rec.StartPushSource();
+            given = GiveUntilAutoPause(rec, map, ack, paused, given);
+            rec.StopRecordEasy();
+            Assert.Equal(given, rec.GetFrameNr());
+            Assert.Equal(given, Interlocked.Read(ref frameEvents));
+            Assert.Equal(rec.FileSizeBytes, new FileInfo(_file).Length);
+            // the grabber hands the top-down picture on bottom-up (DIB order): the frame data starts with its bottom row
+            byte[] head = new byte[200000];
+            using (var f = File.OpenRead(_file))
+                f.Read(head, 0, head.Length);
+            int slice = 0;
+            while (!(head[slice] == 0 && head[slice + 1] == 0 && head[slice + 2] == 1 && head[slice + 3] == 1))
+                slice++;
+            Assert.Equal(0xEE, head[slice + 4]);
+            Assert.Equal(0x11, head[slice + 4 + W * 4]);
 
-        rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
-            1, null, null, map);
-        rec.SetFileName(_file, -1);
-        Assert.Equal(given, rec.GetFrameNr());
+            rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
+                1, null, null, map);
+            rec.SetFileName(_file, -1);
+            Assert.Equal(given, rec.GetFrameNr());
         }
         finally
         {
@@ -86,6 +95,9 @@ public class VideoRecordTests : IDisposable
                 row[i] = (byte)(0x10 + given);
             for (int y = 0; y < H; y++)
                 Marshal.Copy(row, 0, _frame + y * W * 4, row.Length);
+            for (int i = 0; i < row.Length; i++)
+                row[i] = 0xEE; // bottom row of the picture
+            Marshal.Copy(row, 0, _frame + (H - 1) * W * 4, row.Length);
             map.ShouldRecord = true;
             rec.SetFrameChanged();
             Assert.True(ack.WaitOne(3000), "frame " + given + " not recorded");

@@ -20,7 +20,11 @@ namespace CamEasy.Kante
     {
         private string _projektPfad;
 
-        public ObservableCollection<KanteInfoViewModel> Kanten { get; } = new ObservableCollection<KanteInfoViewModel>();
+        /// <summary>
+        /// Die Kanten des Projekts; jedes LoadKanten legt die Liste neu an (das KanteViewModel holt sich
+        /// danach ihre Ansicht mit Sortierung neu).
+        /// </summary>
+        public ObservableCollection<KanteInfoViewModel> Kanten { get; private set; } = new ObservableCollection<KanteInfoViewModel>();
 
         /// <summary>
         /// Eine Kante kann angelegt werden, sobald ein Projekt gewählt ist.
@@ -79,11 +83,7 @@ namespace CamEasy.Kante
                 return geleseneKanten;
             });
 
-            Kanten.Clear();
-            foreach (var kivm in kanten)
-            {
-                Kanten.Add(kivm);
-            }
+            Kanten = new ObservableCollection<KanteInfoViewModel>(kanten);
         }
 
         /// <summary>

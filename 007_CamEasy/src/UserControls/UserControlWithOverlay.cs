@@ -13,7 +13,7 @@ namespace CamEasy.UserControls
     public class UserControlWithOverlay : UserControl
     {
         private readonly Grid _grid = new Grid();
-        private readonly ContentPresenter _inhalt = new ContentPresenter();
+        private readonly ContentControl _inhalt = new ContentControl { Focusable = false, IsTabStop = false };
         private bool _setzeInhalt;
 
         public UserControlWithOverlay()
