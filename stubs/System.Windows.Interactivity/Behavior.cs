@@ -1,6 +1,7 @@
 // Stand-in for System.Windows.Interactivity (Blend SDK, not served by any registry), with only what
 // 007_CamEasy uses: Behavior<T> with AssociatedObject, OnAttached and OnDetaching, and the attached
-// property Interaction.Behaviors through which XAML attaches behaviours to an element.
+// property Interaction.Behaviors through which XAML attaches behaviours to an element. What
+// Caliburn.Micro uses (triggers and actions) is in Triggers.cs.
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -98,7 +99,7 @@ namespace System.Windows.Interactivity
         }
     }
 
-    public static class Interaction
+    public static partial class Interaction
     {
         private static readonly DependencyProperty BehaviorsProperty =
             DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));

@@ -8,9 +8,15 @@ public class HardwareJobTests
     private static HardwareManager EasyHd(Geraete g)
     {
         // board software report of the Easy HD base unit (software ID 34), so CheckDevice sees an Easy HD
+        System.IO.File.AppendAllText("/tmp/i_trace.txt", "a\n");
         g.Sende(g.Haspel, 1929, 8, 0, 0, 34, 100);
         Assert.True(Geraete.Irgendwann(() => g.Bus.PlatinenSoftwareNummern?.Count > 0));
-        return new HardwareManager(new JoystickManager(g.Bus), g.Bus);
+        System.IO.File.AppendAllText("/tmp/i_trace.txt", "b\n");
+        var j = new JoystickManager(g.Bus);
+        System.IO.File.AppendAllText("/tmp/i_trace.txt", "c\n");
+        var h = new HardwareManager(j, g.Bus);
+        System.IO.File.AppendAllText("/tmp/i_trace.txt", "d\n");
+        return h;
     }
 
     [Fact]
@@ -20,6 +26,7 @@ public class HardwareJobTests
         {
             var hwm = EasyHd(g);
             Assert.True(hwm.IsEasyHd);
+            System.IO.File.AppendAllText("/tmp/i_trace.txt", "e\n");
 
             // battery report of the reel: 17500 mV is too little to switch a camera on
             g.Sende(g.Haspel, 790, 6, 17500, 1500, 10);
