@@ -1,12 +1,17 @@
-// Stand-in for the part of WPF's PresentationFramework that Mono needs to load the program's
-// classes in tests (run time under Mono only): the application and resource-dictionary types are
-// the base class of pelriRel.App / CamEasy.App and the type of pelriRel's loaded language texts.
-// No application object exists under Mono, so Current stays null as in a process without WPF.
+// Stand-in for the part of WPF's PresentationFramework that Mono needs to load and set up the
+// program's classes in tests (run time under Mono only): the application type (base class of
+// pelriRel.App and CamEasy.App; its dispatcher is the one of the thread that first asks, which
+// runs no message loop, so work queued with BeginInvoke waits) and the resource-dictionary type of
+// pelriRel's loaded language texts (none are loaded in tests).
+using System.Windows.Threading;
+
 namespace System.Windows
 {
-    public class Application
+    public class Application : DispatcherObject
     {
-        public static Application Current => null;
+        private static Application _current;
+
+        public static Application Current => _current ?? (_current = new Application());
     }
 
     public class ResourceDictionary

@@ -17,6 +17,7 @@ public sealed class Geraete : IDisposable
     public readonly UdpClient Kamera;   // 10.10.5.50
     public readonly IPEndPoint BusEndPoint;
     public readonly Bus Bus;
+    public readonly Joystick.Manager.JoystickManager Joysticks;
 
     public Geraete()
     {
@@ -34,10 +35,12 @@ public sealed class Geraete : IDisposable
 
         Bus = new Bus(false);
         Assert.True(Bus.Open());
+        Joysticks = new Joystick.Manager.JoystickManager(Bus);
     }
 
     public void Dispose()
     {
+        Joysticks.Close();
         Bus.Close();
         Haspel.Close();
         Kamera.Close();

@@ -8,15 +8,9 @@ public class HardwareJobTests
     private static HardwareManager EasyHd(Geraete g)
     {
         // board software report of the Easy HD base unit (software ID 34), so CheckDevice sees an Easy HD
-        System.IO.File.AppendAllText("/tmp/i_trace.txt", "a\n");
         g.Sende(g.Haspel, 1929, 8, 0, 0, 34, 100);
         Assert.True(Geraete.Irgendwann(() => g.Bus.PlatinenSoftwareNummern?.Count > 0));
-        System.IO.File.AppendAllText("/tmp/i_trace.txt", "b\n");
-        var j = new JoystickManager(g.Bus);
-        System.IO.File.AppendAllText("/tmp/i_trace.txt", "c\n");
-        var h = new HardwareManager(j, g.Bus);
-        System.IO.File.AppendAllText("/tmp/i_trace.txt", "d\n");
-        return h;
+        return new HardwareManager(g.Joysticks, g.Bus);
     }
 
     [Fact]
@@ -26,7 +20,6 @@ public class HardwareJobTests
         {
             var hwm = EasyHd(g);
             Assert.True(hwm.IsEasyHd);
-            System.IO.File.AppendAllText("/tmp/i_trace.txt", "e\n");
 
             // battery report of the reel: 17500 mV is too little to switch a camera on
             g.Sende(g.Haspel, 790, 6, 17500, 1500, 10);
@@ -44,6 +37,28 @@ public class HardwareJobTests
             hwm.DeaktviereKameras();
             var aus = Geraete.Empfange(g.Haspel, 0x10);
             Assert.Equal(new byte[] { 0x10, 0, 2, 0, 0, 0 }, aus.AsSpanPrefix(6));
+        }
+    }
+
+    [Fact]
+    public void CE15_ChangedStationingReachesTheMeterCounterOnTheBus()
+    {
+        using (var g = new Geraete())
+        {
+            var hwm = EasyHd(g);
+            decimal? gemeldet = null;
+            hwm.StationierungChanged += m => gemeldet = m;
+
+            // first reading of the digital reel (3.50 m) makes the bus's meter counter
+            g.Sende(g.Haspel, 1536, 8, 0, 350);
+            Assert.True(Geraete.Irgendwann(() => g.Bus.Stationierung != null));
+
+            // ÄndereStationierung: the number typed in goes to HardwareManager.SetStationierung
+            hwm.SetStationierung(12.5m);
+
+            Assert.Equal(12.5m, g.Bus.Stationierung.StationierungMeter);
+            Assert.Equal(12.5m, hwm.GetStationierung());
+            Assert.Equal(12.5m, gemeldet);
         }
     }
 }
