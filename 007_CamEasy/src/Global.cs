@@ -461,10 +461,19 @@ namespace CamEasy
         public static string LOCAL_ROOT
         { get; set; }
 
+        /// <summary>
+        /// Wenn gesetzt, steht dieser Ordner für den USB-Stick (wie PROGRAMDATA_ROOT für ProgramData).
+        /// </summary>
+        public static string USB_ROOT_ORDNER
+        { get; set; }
+
         public static string USB_ROOT
         {
             get
             {
+                if (USB_ROOT_ORDNER != null)
+                    return USB_ROOT_ORDNER;
+
                 DriveInfo driveInfo = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable && d.IsReady).FirstOrDefault();
 
                 
@@ -489,7 +498,7 @@ namespace CamEasy
         }
       public static string GetHaspelFolder()
       {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Constants.RENVENO_GMBH_FOLDER, Constants.EASY_HASPEL_FOLDER);
+        return Path.Combine(GetProgramDataFolder(), Constants.RENVENO_GMBH_FOLDER, Constants.EASY_HASPEL_FOLDER);
       }
 
       public static string EASY_SCHADENSKATALOG_PFAD

@@ -580,7 +580,7 @@ namespace LiveVideoProviderManager
         /// </summary>
         public LiveVideoProviderManager(bool useWriteableBitmap = false, int forceInputPinIndex = -1, Action<string> log = null)
         {
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
            {
                EventAggregator.EventAggregator.Instance.Subscribe(this);
            }));
@@ -1119,10 +1119,7 @@ namespace LiveVideoProviderManager
                         // bitmap over its section synchronously on the UI thread, so the bitmap
                         // exists before this frame is copied into the Map.
                         Map.CreateMapping(rgbaBuffer.Width, rgbaBuffer.Height, _pixelFormatWpf.BitsPerPixel);
-                        Application.Current?.Dispatcher.Invoke(() =>
-                        {
-                            _interopBitmap = (InteropBitmap)Imaging.CreateBitmapSourceFromMemorySection(Map.Section, rgbaBuffer.Width, rgbaBuffer.Height, _pixelFormatWpf, (int)Map.BufferStride, 0);
-                        });
+                        CreateInteropBitmap(rgbaBuffer);
                     }
 
                     OnPropertyChanged(nameof(ImageSource));
@@ -1243,7 +1240,7 @@ namespace LiveVideoProviderManager
                     // repeated inside the callback because shutdown can start in between.
                     if (Application.Current?.Dispatcher.HasShutdownStarted == false)
                     {
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                         {
                             // Drains under a lock. Several frames can pile up before one callback
                             // runs; that callback shows only the newest frame it finds and
@@ -1321,6 +1318,19 @@ namespace LiveVideoProviderManager
             {
                 Interlocked.Decrement(ref _counter);
             }
+        }
+
+        /// <summary>
+        /// Creates the InteropBitmap over the Map's section synchronously on the UI thread. In its
+        /// own method because Mono's WindowsBase has no Dispatcher.Invoke(Action) and Mono cannot
+        /// compile a method that names it (the frame handler would fail as a whole).
+        /// </summary>
+        private void CreateInteropBitmap(RgbaBuffer rgbaBuffer)
+        {
+            Application.Current?.Dispatcher.Invoke(() =>
+            {
+                _interopBitmap = (InteropBitmap)Imaging.CreateBitmapSourceFromMemorySection(Map.Section, rgbaBuffer.Width, rgbaBuffer.Height, _pixelFormatWpf, (int)Map.BufferStride, 0);
+            });
         }
      
         public void SetVideoSettingsDefaultValues()

@@ -1,6 +1,7 @@
 // Stand-in for the bitmap part of WPF's PresentationCore (run time under Mono only): the pixel
 // format and writeable-bitmap types with the members LiveVideoProviderManager's constructor uses
 // (size and row stride of the back buffer), so 007's Global.State can be set up in tests.
+// The pixel size sits on BitmapSource, the base class the callers' references name.
 namespace System.Windows.Media
 {
     public struct PixelFormat
@@ -27,7 +28,13 @@ namespace System.Windows.Media.Imaging
     {
     }
 
-    public class WriteableBitmap
+    public abstract class BitmapSource
+    {
+        public int PixelWidth { get; protected set; }
+        public int PixelHeight { get; protected set; }
+    }
+
+    public class WriteableBitmap : BitmapSource
     {
         public WriteableBitmap(int pixelWidth, int pixelHeight, double dpiX, double dpiY, PixelFormat pixelFormat, BitmapPalette palette)
         {
@@ -36,8 +43,6 @@ namespace System.Windows.Media.Imaging
             BackBufferStride = (pixelWidth * pixelFormat.BitsPerPixel + 7) / 8;
         }
 
-        public int PixelWidth { get; }
-        public int PixelHeight { get; }
         public int BackBufferStride { get; }
     }
 }

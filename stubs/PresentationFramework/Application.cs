@@ -12,9 +12,32 @@ namespace System.Windows
         private static Application _current;
 
         public static Application Current => _current ?? (_current = new Application());
+
+        public Application()
+        {
+            // Mono's DispatcherObject finds its dispatcher by thread; make the one of this thread
+            Dispatcher.CurrentDispatcher.GetHashCode();
+        }
+
+        // overridden by CamEasy.App; no application starts under Mono
+        protected virtual void OnStartup(StartupEventArgs e)
+        {
+        }
     }
 
     public class ResourceDictionary
     {
+        private readonly System.Collections.Generic.Dictionary<object, object> _eintraege = new System.Collections.Generic.Dictionary<object, object>();
+
+        public object this[object key]
+        {
+            get { return _eintraege.TryGetValue(key, out var wert) ? wert : null; }
+            set { _eintraege[key] = value; }
+        }
+    }
+
+    public class StartupEventArgs : EventArgs
+    {
+        public string[] Args { get; } = new string[0];
     }
 }

@@ -9,8 +9,8 @@ using Settings = PeripherieBus.Properties.Settings;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The devices 10.10.x.y are played by UDP peers on 127.10.x.y (024 setting GeraeteNetz), so every
-// frame 007 sends stays on this machine. The bus is made and opened as Global.PeripherieManagement
-// and HardwareManager do.
+// frame 007 sends stays on this machine. The bus and joystick manager are made as
+// Global.PeripherieManagement / JoystickManagement do; HardwareManager opens the bus.
 public sealed class Geraete : IDisposable
 {
     public readonly UdpClient Haspel;   // 10.10.1.200, reel / Easy HD base unit
@@ -34,7 +34,6 @@ public sealed class Geraete : IDisposable
         Settings.Default.LokalerPort = BusEndPoint.Port;
 
         Bus = new Bus(false);
-        Assert.True(Bus.Open());
         Joysticks = new Joystick.Manager.JoystickManager(Bus);
     }
 

@@ -1,4 +1,7 @@
+using System.Threading;
+using System.Threading.Tasks;
 using CamEasy.Hardware;
+using HidLibrary;
 using Joystick.Manager;
 using Xunit;
 
@@ -7,9 +10,9 @@ public class HardwareJobTests
 {
     private static HardwareManager EasyHd(Geraete g)
     {
-        // board software report of the Easy HD base unit (software ID 34), so CheckDevice sees an Easy HD
-        g.Sende(g.Haspel, 1929, 8, 0, 0, 34, 100);
-        Assert.True(Geraete.Irgendwann(() => g.Bus.PlatinenSoftwareNummern?.Count > 0));
+        // board software report of the Easy HD base unit (software ID 34) while CheckDevice waits
+        // its second for the boards, so it sees an Easy HD
+        Task.Run(() => { Thread.Sleep(300); g.Sende(g.Haspel, 1929, 8, 0, 0, 34, 100); });
         return new HardwareManager(g.Joysticks, g.Bus);
     }
 
@@ -45,13 +48,16 @@ public class HardwareJobTests
     {
         using (var g = new Geraete())
         {
-            var hwm = EasyHd(g);
+            // the USB meter counter (HW-08) is the bus's meter counter
+            var zaehler = new HidDevice(0x0483, 0xFFF1);
+            HidDevices.Attach(zaehler);
+            try
+            {
+            var hwm = new HardwareManager(g.Joysticks, g.Bus);
+            g.Bus.CreateStationierung();
+            Assert.NotNull(g.Bus.Stationierung);
             decimal? gemeldet = null;
             hwm.StationierungChanged += m => gemeldet = m;
-
-            // first reading of the digital reel (3.50 m) makes the bus's meter counter
-            g.Sende(g.Haspel, 1536, 8, 0, 350);
-            Assert.True(Geraete.Irgendwann(() => g.Bus.Stationierung != null));
 
             // ÄndereStationierung: the number typed in goes to HardwareManager.SetStationierung
             hwm.SetStationierung(12.5m);
@@ -59,6 +65,11 @@ public class HardwareJobTests
             Assert.Equal(12.5m, g.Bus.Stationierung.StationierungMeter);
             Assert.Equal(12.5m, hwm.GetStationierung());
             Assert.Equal(12.5m, gemeldet);
+            }
+            finally
+            {
+                HidDevices.Detach(zaehler);
+            }
         }
     }
 }

@@ -57,13 +57,11 @@ namespace CamEasy.ViewModels
                     dispatcher.Invoke(showNotZipDialog);
                 }
 
-                if (msgBoxResult == CMessageBoxResult.OK)
+                // Ja/Nein: die Meldung gibt Yes zurück (OK nur bei OK/OKCancel)
+                if (msgBoxResult == CMessageBoxResult.OK || msgBoxResult == CMessageBoxResult.Yes)
                 {
-                    if (_schadenskatalogManager.KopiereSchadenskatalog(TextStoragePath))
+                    if (SchadenskatalogÜbernehmen())
                     {
-                        _schadenskatalogManager.LoadSchadenskatalog();
-                        _schadenskatalogManager.currentStorage = new Storage();
-
                         await this.ShowOverlayWithoutBorder(new MeldungViewModel()
                         {
                             ShowWindow = true,
@@ -92,6 +90,19 @@ namespace CamEasy.ViewModels
                     MeldungTyp = MELDUNG_TYP.INFO
                 });
             }
+        }
+
+        /// <summary>
+        /// Kopiert TextStoragePath in den Schadenskatalog und lädt ihn neu; false, wenn das nicht ging.
+        /// </summary>
+        internal bool SchadenskatalogÜbernehmen()
+        {
+            if (!_schadenskatalogManager.KopiereSchadenskatalog(TextStoragePath))
+                return false;
+
+            _schadenskatalogManager.LoadSchadenskatalog();
+            _schadenskatalogManager.currentStorage = new Storage();
+            return true;
         }
 
         public void LaufwerkAktualisieren()

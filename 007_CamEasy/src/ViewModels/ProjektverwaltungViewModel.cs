@@ -565,7 +565,7 @@ namespace CamEasy.ViewModels
             else
             {
                 if (CamEasyMessageBox.Show(App.GetResourceString("s726"), App.GetResourceString("s1110"),
-                              CMessageBoxButton.YesNo) == CMessageBoxResult.OK)
+                              CMessageBoxButton.YesNo) is var nochmal && (nochmal == CMessageBoxResult.OK || nochmal == CMessageBoxResult.Yes))
                 {
                     EjectUSB();
                 }
@@ -634,8 +634,6 @@ namespace CamEasy.ViewModels
                     if (item.IsSelected)
                     {
                         SelectedProjekt = item;
-                        _directoryCopierSync =
-                            new Utilities.IO.DirectoryCopierSync();
 
                         var fromDirectory = Path.Combine(Paths.LOCAL_ROOT,
                             item.SpeicherPfad);
@@ -652,7 +650,7 @@ namespace CamEasy.ViewModels
                             {
                                 if (CamEasyMessageBox.Show(item.Name + " " + App.GetResourceString("s384"),
                                     App.GetResourceString("s385"),
-                                    CMessageBoxButton.YesNo) == CMessageBoxResult.OK)
+                                    CMessageBoxButton.YesNo) is var überschreiben && (überschreiben == CMessageBoxResult.OK || überschreiben == CMessageBoxResult.Yes))
                                 {
                                     await ViewerAnlegen();
                                     await Task.Run(() =>
@@ -688,7 +686,7 @@ namespace CamEasy.ViewModels
                 {
                     if (anySuccessfulExport)
                     {
-                        if (CamEasyMessageBox.Show(App.GetResourceString("s2748"), App.GetResourceString("s259"), CMessageBoxButton.YesNo) == CMessageBoxResult.Cancel)
+                        if (CamEasyMessageBox.Show(App.GetResourceString("s2748"), App.GetResourceString("s259"), CMessageBoxButton.YesNo) is var nichtMehr && (nichtMehr == CMessageBoxResult.Cancel || nichtMehr == CMessageBoxResult.No))
                         {
                             Settings.Default.ZeigeUpdateMeldungViewer = false;
                             Settings.Default.Save();
@@ -882,9 +880,6 @@ namespace CamEasy.ViewModels
                     {
                         SelectedProjekt = item;
 
-                        _directoryCopierSync =
-                            new Utilities.IO.DirectoryCopierSync();
-
                         var fromDirectory = Path.Combine(Paths.USB_ROOT, "Easy",
                             item.Name);
                         var toDirectory = Path.Combine(Paths.LOCAL_ROOT, item.SpeicherPfad);
@@ -902,8 +897,10 @@ namespace CamEasy.ViewModels
 
         #region Allgemeine Funktionen
 
-        private void CopyDirectory(string fromDirectory, string toDirectory)
+        internal void CopyDirectory(string fromDirectory, string toDirectory)
         {
+            // je Kopie ein neuer Kopierer (Export und Import)
+            _directoryCopierSync = new Utilities.IO.DirectoryCopierSync();
             SelectedProjekt.ShowProgressbar = true;
             SelectedProjekt.Status = "0 %";
             _directoryCopierSync.BytesCopiedChanged +=
@@ -920,9 +917,15 @@ namespace CamEasy.ViewModels
 
             if (itemsNotCopied.Length > 0)
             {
-                CamEasyMessageBox.Show(App.GetResourceString("s1284") + ": " + itemsNotCopied[0].FullName,
-                    App.GetResourceString("s1110"), CMessageBoxButton.OK);
+                ZeigeNichtKopiert(itemsNotCopied[0].FullName);
             }
+        }
+
+        // eigene Methode, damit CopyDirectory ohne WPF (Mono, Tests) übersetzt werden kann
+        private static void ZeigeNichtKopiert(string pfad)
+        {
+            CamEasyMessageBox.Show(App.GetResourceString("s1284") + ": " + pfad,
+                App.GetResourceString("s1110"), CMessageBoxButton.OK);
         }
 
         private void DirectoryCopierSync_Canceled()
