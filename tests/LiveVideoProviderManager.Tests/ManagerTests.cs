@@ -19,20 +19,17 @@ using Xunit;
 
 /// <summary>
 /// The manager as 007's Global.State creates it (LiveVideoProviderManagerCamEasy(true), then Init), fed by a
-/// camera peer on 127.0.0.1.
+/// camera peer on 127.0.0.1. The WPF application is the stand-in's (its dispatcher is never pumped, so the
+/// frames the manager queues for the display wait there).
 /// </summary>
 public sealed class ManagerRig : IDisposable
 {
-    private static readonly object _wpfLock = new object();
-    private static bool _wpfStarted;
-
     public readonly LiveVideoProviderManagerCamEasy Manager;
     public readonly CameraPeer Camera;
     public readonly ConcurrentQueue<int> HandledFocus = new ConcurrentQueue<int>();
 
     public ManagerRig()
     {
-        StartWpfApplication();
         int port = CameraPeer.FreePort();
         UdpLiveVideoSourceProvider.LocalDestinationPort = port;
         LiveVideoSender.ControlPort = CameraPeer.FreePort();
@@ -40,23 +37,6 @@ public sealed class ManagerRig : IDisposable
         Manager.Init();
         Manager.FrameChanged += () => HandledFocus.Enqueue(Manager.LastFocusAbsolute);
         Camera = new CameraPeer(port);
-    }
-
-    /// <summary>
-    /// 007's Application: its thread has a dispatcher (not pumped here, so the frames queued for the
-    /// display wait there).
-    /// </summary>
-    private static void StartWpfApplication()
-    {
-        lock (_wpfLock)
-        {
-            if (!_wpfStarted)
-            {
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.ToString();
-                System.Windows.Application.Current.ToString();
-                _wpfStarted = true;
-            }
-        }
     }
 
     /// <summary>JPEG of the picture with the camera's COM header right after SOI.</summary>

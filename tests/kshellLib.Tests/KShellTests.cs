@@ -36,6 +36,9 @@ public class KShellTests
         Process running = null;
         try
         {
+            // The helper's BackgroundWorker polls forever; without this it would register with
+            // xunit's test context, which waits for every started async operation to end.
+            SynchronizationContext.SetSynchronizationContext(null);
             var helper = new RenvenoApplicationHelper(false);
             Assert.Equal(1, helper.FoundApplictions);
             Assert.Equal("CompactPlus", helper.ApplicationName);
