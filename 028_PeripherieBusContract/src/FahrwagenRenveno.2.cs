@@ -1045,80 +1045,87 @@ namespace PeripherieBus.Contract
         {
             get
             {
-                if (_schwenkWinkel < 30 && _schwenkWinkel > -30)
-                {
-                    return null;
-                }
-                int rv = 0;
-
-                double d = DrehWinkel;
-
-                if (SchwenkWinkel < 0)
-                {
-                    d += 180;
-                }
-
-                if (d < -180)
-                {
-                    d += 360;
-                }
-                else if (d > 180)
-                {
-                    d -= 360;
-                }
-
-                if (d < 15 && d >= -15)
-                {
-                    rv = 3;
-                }
-                else if (d <= -15 && d >= -45)
-                {
-                    rv = 2;
-                }
-                else if (d <= -45 && d >= -75)
-                {
-                    rv = 1;
-                }
-                else if (d <= -75 && d >= -105)
-                {
-                    rv = 12;
-                }
-                else if (d <= -105 && d >= -135)
-                {
-                    rv = 11;
-                }
-                else if (d <= -135 && d >= -165)
-                {
-                    rv = 10;
-                }
-                else if ((d <= -165 && d >= -180) || (d >= 165 && d <= 180))
-                {
-                    rv = 9;
-                }
-                else if (d <= 165 && d >= 135)
-                {
-                    rv = 8;
-                }
-                else if (d <= 135 && d >= 105)
-                {
-                    rv = 7;
-                }
-                else if (d <= 105 && d >= 75)
-                {
-                    rv = 6;
-                }
-                else if (d <= 75 && d >= 45)
-                {
-                    rv = 5;
-                }
-                else if (d <= 45 && d >= 15)
-                {
-                    rv = 4;
-                }
-
-                return rv;
-
+                return GetUhrzeitKameraBlickRichtung(SchwenkWinkel, DrehWinkel);
             }
+        }
+
+        /// <summary>
+        /// Uhrzeit der Blickrichtung aus Schwenk- und Drehwinkel eines Kamerakopfs (auch für die Kameras mit Schwenkkopf).
+        /// </summary>
+        internal static int? GetUhrzeitKameraBlickRichtung(double schwenkWinkel, double drehWinkel)
+        {
+            if (schwenkWinkel < 30 && schwenkWinkel > -30)
+            {
+                return null;
+            }
+            int rv = 0;
+
+            double d = drehWinkel;
+
+            if (schwenkWinkel < 0)
+            {
+                d += 180;
+            }
+
+            if (d < -180)
+            {
+                d += 360;
+            }
+            else if (d > 180)
+            {
+                d -= 360;
+            }
+
+            if (d < 15 && d >= -15)
+            {
+                rv = 3;
+            }
+            else if (d <= -15 && d >= -45)
+            {
+                rv = 2;
+            }
+            else if (d <= -45 && d >= -75)
+            {
+                rv = 1;
+            }
+            else if (d <= -75 && d >= -105)
+            {
+                rv = 12;
+            }
+            else if (d <= -105 && d >= -135)
+            {
+                rv = 11;
+            }
+            else if (d <= -135 && d >= -165)
+            {
+                rv = 10;
+            }
+            else if ((d <= -165 && d >= -180) || (d >= 165 && d <= 180))
+            {
+                rv = 9;
+            }
+            else if (d <= 165 && d >= 135)
+            {
+                rv = 8;
+            }
+            else if (d <= 135 && d >= 105)
+            {
+                rv = 7;
+            }
+            else if (d <= 105 && d >= 75)
+            {
+                rv = 6;
+            }
+            else if (d <= 75 && d >= 45)
+            {
+                rv = 5;
+            }
+            else if (d <= 45 && d >= 15)
+            {
+                rv = 4;
+            }
+
+            return rv;
         }
 
         public int? UhrzeitKameraBlickRichtungOhneOffset

@@ -153,31 +153,7 @@ namespace PeripherieBus.Contract
 
         public double MaxSchwenkWinkel => 135;
 
-        public int? UhrzeitKameraBlickRichtung
-        {
-            get
-            {
-                if (_schwenkWinkel < 30 && _schwenkWinkel > -30)
-                {
-                    return null;
-                }
-
-                double d = _drehWinkel;
-                if (_schwenkWinkel < 0)
-                {
-                    d += 180;
-                }
-
-                d %= 360;
-                if (d < 0)
-                {
-                    d += 360;
-                }
-
-                var stunde = (int)Math.Round(d / 30) % 12;
-                return stunde == 0 ? 12 : stunde;
-            }
-        }
+        public int? UhrzeitKameraBlickRichtung => FahrwagenRenveno.GetUhrzeitKameraBlickRichtung(_schwenkWinkel, _drehWinkel);
 
         public int? UhrzeitKameraBlickRichtungOhneOffset => UhrzeitKameraBlickRichtung;
 
