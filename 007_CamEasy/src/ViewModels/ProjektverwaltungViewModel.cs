@@ -977,7 +977,7 @@ namespace CamEasy.ViewModels
         {
             if (IsDoingWork)
             {
-                if (CamEasyMessageBox.Show(App.GetResourceString("s2157") + System.Environment.NewLine + App.GetResourceString("s608"), App.GetResourceString("s210"), CMessageBoxButton.YesNo) == CMessageBoxResult.OK)
+                if (CamEasyMessageBox.Show(App.GetResourceString("s2157") + System.Environment.NewLine + App.GetResourceString("s608"), App.GetResourceString("s210"), CMessageBoxButton.YesNo) is var abbrechen && (abbrechen == CMessageBoxResult.OK || abbrechen == CMessageBoxResult.Yes))
                 {
                     if (_directoryCopierSync != null)
                     {
@@ -1019,7 +1019,7 @@ namespace CamEasy.ViewModels
         public void Bearbeiten()
         {
             if (CamEasyMessageBox.Show(pelriRel.App.GetResourceString("s2755"), pelriRel.App.GetResourceString("s2141"),
-                CMessageBoxButton.YesNo) == CMessageBoxResult.OK)
+                CMessageBoxButton.YesNo) is var bearbeiten && (bearbeiten == CMessageBoxResult.OK || bearbeiten == CMessageBoxResult.Yes))
             {
                 foreach (var item in AktProjekte)
                 {
