@@ -96,10 +96,11 @@ namespace LiveVideoProviderManager
 
         /// <summary>
         /// Both formats use 32 bits, four bytes per pixel, which matches the Width * 4 stride used
-        /// to wrap incoming frames.
+        /// to wrap incoming frames. Frames are opaque (alpha 255), so premultiplied drawing gives the
+        /// same pixels; unlike Format32bppArgb, libgdiplus (Mono) draws it straight into the frame.
         /// </summary>
         private System.Windows.Media.PixelFormat _pixelFormatWpf = PixelFormats.Bgra32;
-        private System.Drawing.Imaging.PixelFormat _pixelFormatDrawing = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+        private System.Drawing.Imaging.PixelFormat _pixelFormatDrawing = System.Drawing.Imaging.PixelFormat.Format32bppPArgb;
         private Font _fontDebugVideoSource = new Font("Arial", 16f);
 
         private IPeripherie _peripherie;

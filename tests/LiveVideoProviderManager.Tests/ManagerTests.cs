@@ -187,6 +187,31 @@ public class ManagerTests
     }
 
     [Fact]
+    public void VI09_CurrentFrameInTheMapCarriesTheOsd()
+    {
+        using (var rig = new ManagerRig())
+        {
+            // as Global.AddOSD does: colours, then the date at (20, 20)
+            rig.Manager.Osd.SetColors(new SolidBrush(Color.FromArgb(255, 145, 113, 176)), Brushes.White);
+            rig.Manager.Osd.AddDateNow(new VideoContract.OsdItem(20, 20, VideoContract.OsdSichtbarkeit.Live, ""));
+            var green = Color.FromArgb(40, 180, 40);
+            rig.SendUntilHandled(CameraPeer.Jpeg(1080, 1080, green, green, K70HdHeader(1080, 5, false)), 5);
+
+            var map = rig.Manager.Map;
+            var bytes = new byte[map.BufferSize];
+            Marshal.Copy(map.BufferPtr, bytes, 0, bytes.Length);
+            int width = (int)map.BufferStride / 4;
+            Func<int, int, bool> isGreen = (x, y) => bytes[(y * width + x) * 4 + 1] > 150 && bytes[(y * width + x) * 4 + 2] < 80;
+            Assert.True(isGreen(width / 2, width / 2)); // the camera's picture
+            int osdPixels = 0; // the date's box and text at the top left
+            for (int y = 20; y < 40; y++)
+                for (int x = 20; x < 120; x++)
+                    if (!isGreen(x, y)) osdPixels++;
+            Assert.True(osdPixels > 500, osdPixels.ToString());
+        }
+    }
+
+    [Fact]
     public void VI10_LiveSenderPacketsReachAReceiverAndDecodeToTheSamePicture()
     {
         using (var rig = new ManagerRig())
