@@ -467,6 +467,12 @@ namespace CamEasy
         public static string USB_ROOT_ORDNER
         { get; set; }
 
+        /// <summary>
+        /// Wenn gesetzt, steht dieser Ordner für C:\Hausumringe\ (Hauskoordinaten-Daten, HauskoordinatenUpdateViewModel).
+        /// </summary>
+        public static string HAUSKOORDINATEN_ORDNER
+        { get; set; }
+
         public static string USB_ROOT
         {
             get

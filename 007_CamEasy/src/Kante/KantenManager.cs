@@ -43,13 +43,14 @@ namespace CamEasy.Kante
         }
 
         /// <summary>
-        /// Liest die Kanten des aktuellen Projekts neu ein.
+        /// Liest die Kanten des aktuellen Projekts neu ein, sofort (nicht im Hintergrund): MainViewModel.ErzeugeKante
+        /// lädt über ProjektChanged neu und legt gleich danach die neue Kante an, die in der neuen Liste stehen muss.
         /// </summary>
-        public async Task LoadKanten()
+        public Task LoadKanten()
         {
             var projektPfad = _projektPfad;
 
-            var kanten = await Task.Run(() =>
+            var kanten = new Func<List<KanteInfoViewModel>>(() =>
             {
                 var geleseneKanten = new List<KanteInfoViewModel>();
                 if (String.IsNullOrEmpty(projektPfad) || String.IsNullOrEmpty(Global.Paths.LOCAL_ROOT))
@@ -81,9 +82,10 @@ namespace CamEasy.Kante
                 }
 
                 return geleseneKanten;
-            });
+            })();
 
             Kanten = new ObservableCollection<KanteInfoViewModel>(kanten);
+            return Task.CompletedTask;
         }
 
         /// <summary>

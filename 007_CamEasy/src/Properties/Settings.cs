@@ -47,10 +47,10 @@ namespace CamEasy.Properties
         }
 
         /// <summary>
-        /// Netzfrequenz in Hz.
+        /// Frequenz in Hz, eine der Einstellungen-Auswahl (512, 633, 640).
         /// </summary>
         [UserScopedSetting]
-        [DefaultSettingValue("50")]
+        [DefaultSettingValue("512")]
         public short Frequenz
         {
             get { return ((short)(this["Frequenz"])); }
@@ -69,11 +69,22 @@ namespace CamEasy.Properties
         /// Fünf Schlüssel der Adressreihenfolge, mit ';' getrennt (HauskoordinatenEinstellungViewModel).
         /// </summary>
         [UserScopedSetting]
-        [DefaultSettingValue(";;;;")]
+        [DefaultSettingValue("PLZ;GMD;ORT;STR;HSNR")]
         public string HauskoordinatenEinstellung
         {
             get { return ((string)(this["HauskoordinatenEinstellung"])); }
             set { this["HauskoordinatenEinstellung"] = value; }
+        }
+
+        /// <summary>
+        /// Server der Hauskoordinaten-Daten (HauskoordinatenClient.BaseUrl).
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("http://update-files.example")]
+        public string HauskoordinatenUpdateUrl
+        {
+            get { return ((string)(this["HauskoordinatenUpdateUrl"])); }
+            set { this["HauskoordinatenUpdateUrl"] = value; }
         }
 
         [UserScopedSetting]

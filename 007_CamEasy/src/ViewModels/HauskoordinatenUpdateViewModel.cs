@@ -14,7 +14,7 @@ namespace CamEasy.ViewModels
 
   public class HauskoordinatenUpdateViewModel
   {
-    private const string PATH_HAUSKOORDINATEN = @"C:\Hausumringe\";
+    private static string PATH_HAUSKOORDINATEN => Global.Paths.HAUSKOORDINATEN_ORDNER ?? @"C:\Hausumringe\";
     private const string FILENAME_BIN_UTM = "HauskoordinatenUTM.bin";
     private const string FILENAME_BIN_PGO = "HauskoordinatenPGO.bin";
     private const string FILENAME_BIN_PGOSH = "HauskoordinatenPGOSH.bin";
@@ -187,7 +187,7 @@ namespace CamEasy.ViewModels
   [System.CodeDom.Compiler.GeneratedCode("NSwag", "11.20.1.0 (NJsonSchema v9.11.0.0 (Newtonsoft.Json v9.0.0.0))")]
   public class HauskoordinatenClient
   {
-    private string _baseUrl = "http://update-files.example";
+    private string _baseUrl = CamEasy.Properties.Settings.Default.HauskoordinatenUpdateUrl;
     private System.Lazy<JsonSerializerSettings> _settings;
 
     public HauskoordinatenClient()

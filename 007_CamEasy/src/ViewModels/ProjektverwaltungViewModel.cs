@@ -1029,7 +1029,7 @@ namespace CamEasy.ViewModels
                         item.Status = App.GetResourceString("s2740");
                         foreach (var pi in _mainViewModel.ProjektManager.Projekte)
                         {
-                            if (pi.Name == SelectedProjekt.Name)
+                            if (pi.Name == item.Name)
                             {
                                 pi.IsExportiert = false;
                                 break;

@@ -1401,6 +1401,7 @@ namespace CamEasy.ViewModels
 
             _videoRecord = new VideoRecord();
             Global.State.LiveVideoProviderManager.Record = _videoRecord;
+            Record = _videoRecord; // DigitalVorschubManager liest Record.IsRecording
             hardwareManager.StationierungChanged += HardwareManager_StationierungChanged;
             hardwareManager.ResetAutoPause += HardwareManager_ResetAutoPause;
             hardwareManager.KamerasAktivChanged += HardwareManager_KamerasAktivChanged;
@@ -2405,7 +2406,7 @@ namespace CamEasy.ViewModels
                                     PauseRecord();
                                 }
 
-                                var hdLasermessung = new HDLasermessungKreisViewModel(hdLasermessungKameraHD, Global.State.LiveVideoProviderManager.Lasermessung, _hardwareManager.JoystickManager, true);
+                                var hdLasermessung = new HDLasermessungKreisViewModel(hdLasermessungKameraHD, Global.State.LiveVideoProviderManager.Lasermessung, _hardwareManager.JoystickManager, false);
                                 await Global.Overlay.ShowGlobalOverlay(hdLasermessung);
                                 if (hdLasermessung.RohrInnenDurchmesserMmSelected != null || !hdLasermessung.IsRund)
                                 {
