@@ -2,9 +2,10 @@
  * Basis der Bildschirme, über denen ein weiteres Bild (Meldung, Tastatur, Auswahl, Ladeanimation)
  * eingeblendet werden kann. Das eingeblendete View-Model ist das ActiveItem dieses Conductors; die
  * View (UserControlWithOverlay) legt es über ihren Inhalt. ShowOverlay... liefert eine Task, die
- * fertig wird, sobald das eingeblendete View-Model geschlossen ist (TryClose oder von einem neuen
- * Overlay verdrängt). Die ...NotOverwrite-Varianten verdrängen ein offenes Overlay nicht, sondern
- * werden danach gezeigt; ...WithoutBorder zeigt das Overlay ohne Rahmen.
+ * fertig wird, sobald das eingeblendete View-Model geschlossen ist. Ein neues Overlay legt sich über
+ * ein offenes (das verdeckte wird deaktiviert und kommt nach dem Schließen des neuen wieder, so kehren
+ * z.B. Einstellungen nach Tastatur oder Frage zurück). Die ...NotOverwrite-Varianten verdecken ein
+ * offenes Overlay nicht, sondern werden danach gezeigt; ...WithoutBorder zeigt das Overlay ohne Rahmen.
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ namespace CamEasy.UserControls
     {
         private readonly Dictionary<Screen, TaskCompletionSource<bool>> _offeneOverlays = new Dictionary<Screen, TaskCompletionSource<bool>>();
         private readonly Queue<Tuple<Screen, bool>> _wartendeOverlays = new Queue<Tuple<Screen, bool>>();
+        private readonly List<Tuple<Screen, bool>> _verdeckteOverlays = new List<Tuple<Screen, bool>>();
         private bool _overlayMitRand;
 
         /// <summary>
@@ -93,6 +95,12 @@ namespace CamEasy.UserControls
             {
                 _wartendeOverlays.Enqueue(Tuple.Create((Screen)viewModel, mitRand));
             }
+            else if (ActiveItem != null && ActiveItem != viewModel)
+            {
+                _verdeckteOverlays.Add(Tuple.Create(ActiveItem, OverlayMitRand));
+                OverlayMitRand = mitRand;
+                ChangeActiveItem(viewModel, false);
+            }
             else
             {
                 OverlayMitRand = mitRand;
@@ -124,7 +132,14 @@ namespace CamEasy.UserControls
                 }
             }
 
-            if (ActiveItem == null && _wartendeOverlays.Count > 0)
+            if (ActiveItem == null && _verdeckteOverlays.Count > 0)
+            {
+                var verdeckt = _verdeckteOverlays[_verdeckteOverlays.Count - 1];
+                _verdeckteOverlays.RemoveAt(_verdeckteOverlays.Count - 1);
+                OverlayMitRand = verdeckt.Item2;
+                ActivateItem(verdeckt.Item1);
+            }
+            else if (ActiveItem == null && _wartendeOverlays.Count > 0)
             {
                 var nächstes = _wartendeOverlays.Dequeue();
                 OverlayMitRand = nächstes.Item2;
@@ -132,6 +147,28 @@ namespace CamEasy.UserControls
             }
 
             NotifyOfPropertyChange(nameof(IsOverlayVisible));
+        }
+
+        /// <summary>
+        /// Schließt auch ein verdecktes Overlay (der Conductor selbst schließt nur das aktive).
+        /// </summary>
+        public override void DeactivateItem(Screen item, bool close)
+        {
+            var verdeckt = _verdeckteOverlays.FindIndex(v => v.Item1 == item);
+            if (close && verdeckt >= 0)
+            {
+                _verdeckteOverlays.RemoveAt(verdeckt);
+                ScreenExtensions.TryDeactivate(item, true);
+                TaskCompletionSource<bool> tcs;
+                if (_offeneOverlays.TryGetValue(item, out tcs))
+                {
+                    _offeneOverlays.Remove(item);
+                    tcs.TrySetResult(true);
+                }
+                return;
+            }
+
+            base.DeactivateItem(item, close);
         }
 
         private sealed class LadeAnzeige : IDisposable
