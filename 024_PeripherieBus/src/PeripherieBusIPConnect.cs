@@ -267,6 +267,7 @@ namespace PeripherieBus
                     break;
                 case RenvenoMeterzählungen.Digital:
                 case RenvenoMeterzählungen.Digital_Vorschub:
+                case RenvenoMeterzählungen.RenvenoCompactHD: // first reading 1536/1811 of the Easy HD reel
                     IP_Devices iPAdress = 0;
                     decimal offset = 0.0M;
 

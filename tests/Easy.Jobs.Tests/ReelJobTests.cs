@@ -36,11 +36,9 @@ public class ReelJobTests : IDisposable
         using (var g = new Geraete())
         {
             var hwm = new HardwareManager(g.Joysticks, g.Bus);
-            // the digital reel 10.10.1.200 as the bus's stationing (a first reel reading, frame 1536, sets
-            // the kind HASPEL_CAMEASY, for which 024's CreateStationierung makes none yet: see notes/I.md)
-            g.Bus.LastHaspelArtNr = CCanBus.RenvenoMeterzählungen.Digital;
-            g.Bus.CreateStationierung();
-            ((StationierungRenvenoDigital)g.Bus.Stationierung).IPAdresse = (IP_Devices)0x0A0A01C8;
+            // the Easy HD reel 10.10.1.200 becomes the bus's stationing with its first reading (frame 1536)
+            g.Sende(g.Haspel, 1536, 4, 0, 1234);
+            Assert.True(Geraete.Irgendwann(() => g.Bus.Stationierung is StationierungRenvenoDigital));
             var haspel = new HaspelProgrammierenViewModel(hwm);
             // the reel buttons start async work that ends with a message waiting for the user;
             // started off the test's context, so xunit does not wait for that message to close
