@@ -81,6 +81,22 @@ public class ManagerTests : IDisposable
         Assert.False(Directory.Exists(Projektordner(erstes)));
     }
 
+    // CE-24: the Projekt tab's list (as its binding reads it) drops a project deleted in the project management when shown again
+    [Fact]
+    public void ProjectTabShownAgainNoLongerListsAProjectDeletedInTheManagement()
+    {
+        var manager = new ProjektManager();
+        var projekt = manager.CreateNewProjekt();
+        var tab = new ProjektViewModel(manager, null);
+        var angezeigt = tab.Projekte;
+        tab.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(ProjektViewModel.Projekte)) angezeigt = tab.Projekte; };
+
+        projekt.IsGeloescht = true;   // ProjektverwaltungViewModel.Löschen
+        ((Caliburn.Micro.IActivate)tab).Activate();   // MainViewModel.ErzeugeProjekt: ActiveItem = ProjektViewModel
+
+        Assert.Empty(angezeigt);
+    }
+
     // CE-05
     [Fact]
     public void PipeSectionIsCreatedRenamedAndDeleted()

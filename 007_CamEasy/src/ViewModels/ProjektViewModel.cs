@@ -263,6 +263,15 @@ namespace CamEasy.ViewModels
         }
         #endregion
 
+        /// <summary>
+        /// Die Projektverwaltung ändert Gelöscht/Exportiert, ohne die Liste zu ändern: beim Zeigen neu filtern.
+        /// </summary>
+        protected override void OnActivate()
+        {
+            base.OnActivate();
+            NotifyOfPropertyChange(nameof(Projekte));
+        }
+
         protected override void OnDeactivate(bool close)
         {
             _projektManager.Save(SelectedProject);
