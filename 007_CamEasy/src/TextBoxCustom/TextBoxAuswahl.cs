@@ -36,31 +36,26 @@ namespace CamEasy.TextBoxCustom
 
         private static void OnCaretIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = Anmelden(d);
-            var wert = Begrenzt(textBox, (int)e.NewValue);
-            if (textBox != null && textBox.CaretIndex != wert)
-            {
-                textBox.CaretIndex = wert;
-            }
+            Übernehmen(d, e, t => t.CaretIndex, (t, wert) => t.CaretIndex = wert);
         }
 
         private static void OnSelectionStartChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = Anmelden(d);
-            var wert = Begrenzt(textBox, (int)e.NewValue);
-            if (textBox != null && textBox.SelectionStart != wert)
-            {
-                textBox.SelectionStart = wert;
-            }
+            Übernehmen(d, e, t => t.SelectionStart, (t, wert) => t.SelectionStart = wert);
         }
 
         private static void OnSelectionLengthChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            Übernehmen(d, e, t => t.SelectionLength, (t, wert) => t.SelectionLength = wert);
+        }
+
+        private static void Übernehmen(DependencyObject d, DependencyPropertyChangedEventArgs e, Func<TextBox, int> lesen, Action<TextBox, int> setzen)
+        {
             var textBox = Anmelden(d);
             var wert = Begrenzt(textBox, (int)e.NewValue);
-            if (textBox != null && textBox.SelectionLength != wert)
+            if (textBox != null && lesen(textBox) != wert)
             {
-                textBox.SelectionLength = wert;
+                setzen(textBox, wert);
             }
         }
 
