@@ -227,20 +227,5 @@ namespace Joystick.USB
         }
 
         #endregion
-
-        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlus()
-        {
-            return null;
-        }
     }
 }

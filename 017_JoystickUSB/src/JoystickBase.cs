@@ -499,6 +499,24 @@ namespace Joystick.USB
         }
         #endregion
 
+        /// <summary>
+        /// Compact-Plus mappings (IJoystickMapped): none for the joysticks that do not declare their own.
+        /// </summary>
+        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
+        {
+            return null;
+        }
+
+        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
+        {
+            return null;
+        }
+
+        public JoystickMapping GetDefaultMappingCompactPlus()
+        {
+            return null;
+        }
+
         #region IDisposable Member
 
         public void Dispose()

@@ -358,20 +358,5 @@ namespace Joystick.USB
 
             RÜCKWÄRTS_SCHNELL = 0x04,
         }
-
-        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlus()
-        {
-            return null;
-        }
     }
 }

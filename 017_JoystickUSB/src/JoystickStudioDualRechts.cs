@@ -70,20 +70,5 @@ namespace Joystick.USB
             } 
             SetMapping(GetDefaultMappingPeripherie(autoTempomat)); 
         }
-
-        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlus()
-        {
-            return null;
-        }
     } 
 } 

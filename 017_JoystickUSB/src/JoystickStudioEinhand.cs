@@ -159,20 +159,5 @@ namespace Joystick.USB
             } 
             SetMapping(GetDefaultMappingPeripherie(autoTempomat)); 
         } 
-
-        public JoystickMapping GetDefaultMappingCompactPlusCamFlex()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlusLasermessung()
-        {
-            return null;
-        }
-
-        public JoystickMapping GetDefaultMappingCompactPlus()
-        {
-            return null;
-        }
     } 
 } 
