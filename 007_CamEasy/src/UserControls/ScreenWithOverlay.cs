@@ -124,12 +124,7 @@ namespace CamEasy.UserControls
 
             if (vorher != null && vorher != newItem && closePrevious)
             {
-                TaskCompletionSource<bool> tcs;
-                if (_offeneOverlays.TryGetValue(vorher, out tcs))
-                {
-                    _offeneOverlays.Remove(vorher);
-                    tcs.TrySetResult(true);
-                }
+                Geschlossen(vorher);
             }
 
             if (ActiveItem == null && _verdeckteOverlays.Count > 0)
@@ -159,16 +154,24 @@ namespace CamEasy.UserControls
             {
                 _verdeckteOverlays.RemoveAt(verdeckt);
                 ScreenExtensions.TryDeactivate(item, true);
-                TaskCompletionSource<bool> tcs;
-                if (_offeneOverlays.TryGetValue(item, out tcs))
-                {
-                    _offeneOverlays.Remove(item);
-                    tcs.TrySetResult(true);
-                }
+                Geschlossen(item);
                 return;
             }
 
             base.DeactivateItem(item, close);
+        }
+
+        /// <summary>
+        /// Beendet die Task, die ShowOverlay... für dieses View-Model geliefert hat.
+        /// </summary>
+        private void Geschlossen(Screen item)
+        {
+            TaskCompletionSource<bool> tcs;
+            if (_offeneOverlays.TryGetValue(item, out tcs))
+            {
+                _offeneOverlays.Remove(item);
+                tcs.TrySetResult(true);
+            }
         }
 
         private sealed class LadeAnzeige : IDisposable
