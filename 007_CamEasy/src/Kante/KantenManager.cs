@@ -48,44 +48,42 @@ namespace CamEasy.Kante
         /// </summary>
         public Task LoadKanten()
         {
-            var projektPfad = _projektPfad;
-
-            var kanten = new Func<List<KanteInfoViewModel>>(() =>
-            {
-                var geleseneKanten = new List<KanteInfoViewModel>();
-                if (String.IsNullOrEmpty(projektPfad) || String.IsNullOrEmpty(Global.Paths.LOCAL_ROOT))
-                {
-                    return geleseneKanten;
-                }
-
-                var projektOrdner = Path.Combine(Global.Paths.LOCAL_ROOT, projektPfad);
-                if (!Directory.Exists(projektOrdner))
-                {
-                    return geleseneKanten;
-                }
-
-                foreach (var ordner in Directory.GetDirectories(projektOrdner))
-                {
-                    var datei = Path.Combine(ordner, Global.Constants.EASY_KANTEINFO_DATEI);
-                    if (!File.Exists(datei))
-                    {
-                        continue;
-                    }
-
-                    var info = SerializationHelper.DeserializeFromFile<KantenInfo>(datei);
-                    if (info != null)
-                    {
-                        var kivm = new KanteInfoViewModel(info);
-                        kivm.HasChanges = false;
-                        geleseneKanten.Add(kivm);
-                    }
-                }
-
-                return geleseneKanten;
-            })();
-
-            Kanten = new ObservableCollection<KanteInfoViewModel>(kanten);
+            Kanten = new ObservableCollection<KanteInfoViewModel>(LeseKanten(_projektPfad));
             return Task.CompletedTask;
+        }
+
+        private static List<KanteInfoViewModel> LeseKanten(string projektPfad)
+        {
+            var geleseneKanten = new List<KanteInfoViewModel>();
+            if (String.IsNullOrEmpty(projektPfad) || String.IsNullOrEmpty(Global.Paths.LOCAL_ROOT))
+            {
+                return geleseneKanten;
+            }
+
+            var projektOrdner = Path.Combine(Global.Paths.LOCAL_ROOT, projektPfad);
+            if (!Directory.Exists(projektOrdner))
+            {
+                return geleseneKanten;
+            }
+
+            foreach (var ordner in Directory.GetDirectories(projektOrdner))
+            {
+                var datei = Path.Combine(ordner, Global.Constants.EASY_KANTEINFO_DATEI);
+                if (!File.Exists(datei))
+                {
+                    continue;
+                }
+
+                var info = SerializationHelper.DeserializeFromFile<KantenInfo>(datei);
+                if (info != null)
+                {
+                    var kivm = new KanteInfoViewModel(info);
+                    kivm.HasChanges = false;
+                    geleseneKanten.Add(kivm);
+                }
+            }
+
+            return geleseneKanten;
         }
 
         /// <summary>
