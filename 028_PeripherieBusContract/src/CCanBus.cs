@@ -4143,16 +4143,16 @@ namespace PeripherieBus.Contract {
         }
 
         /// <summary>
-        /// Stops while pinging. If the ping fails, it marks the converter as gone, switches camera
-        /// power off on the UI dispatcher and does not restart the timer. If it succeeds, it checks
-        /// again a second later.
-        /// </summary>
-        /// <summary>
         /// Address of the analogue-digital converter (10.10.4.1); a transport maps it onto its own
         /// device network.
         /// </summary>
         protected virtual string DigitalAnalogWandlerPingAdresse => "10.10.4.1";
 
+        /// <summary>
+        /// Stops while pinging. If the ping fails, it marks the converter as gone, switches camera
+        /// power off on the UI dispatcher and does not restart the timer. If it succeeds, it checks
+        /// again a second later.
+        /// </summary>
         private void _timerCheckDigitalAnalogAdapterAvailable_Elapsed(object sender, ElapsedEventArgs e) {
             _timerCheckDigitalAnalogAdapterAvailable?.Stop();
 

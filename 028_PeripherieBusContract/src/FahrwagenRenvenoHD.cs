@@ -251,10 +251,7 @@ namespace PeripherieBus.Contract
 
         public void SetZielRichtung(Vector3 zielrichtung, out double drehWinkelGrad, out double kippWinkelGrad, bool nurMechanisch = false, bool reset = false)
         {
-            var ziel = zielrichtung.LengthSquared() > 0 ? Vector3.Normalize(zielrichtung) : new Vector3(0, 0, -1);
-            kippWinkelGrad = Math.Acos(Math.Max(-1, Math.Min(1, -ziel.Z))) * 180.0 / Math.PI;
-            drehWinkelGrad = kippWinkelGrad < 1e-6 ? 0 : Math.Atan2(ziel.X, ziel.Y) * 180.0 / Math.PI;
-            _zielRichtungKopf = ziel;
+            _zielRichtungKopf = KameraRenvenoSchwenkkopfHD.BerechneKopfWinkel(zielrichtung, out drehWinkelGrad, out kippWinkelGrad);
             SendeKopfPosition(kippWinkelGrad, drehWinkelGrad, nurMechanisch, reset);
         }
 

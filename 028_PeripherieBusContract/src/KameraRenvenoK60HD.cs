@@ -8,18 +8,13 @@ namespace PeripherieBus.Contract
     /// (0x50A). Ausrichten (0x50C) setzt den Bildshift auf die Korrekturwerte, die die Kamera mit
     /// 1928 meldet.
     /// </summary>
-    public class KameraRenvenoK60HD : KameraRenvenoHD, IKameraMove, IKameraMoveExponential, IKameraSchwenkPos, IMakroAusrichten,
-        ILichtAusrichten, IKameraTemperatur, IKameraFeuchtigkeit, IKameraVerlaufsmessung, IKameraModusChanged, IDisposable
+    public class KameraRenvenoK60HD : KameraRenvenoSchwenkbarHD, IKameraMove, IKameraMoveExponential, IKameraSchwenkPos,
+        IKameraVerlaufsmessung, IKameraModusChanged, IDisposable
     {
         private const double MAX_SHIFT_PIXEL = 300;
 
         private bool _isNormal;
         private bool _isSchwenken;
-        private bool _canChangeModus = true;
-        private double _drehWinkel;
-        private double _schwenkWinkel;
-        private double _temperatur;
-        private double _feuchtigkeit;
         private bool _disposed;
 
         public KameraRenvenoK60HD(IPeripherie peripherie, IP_Devices ipAdresse) : base(peripherie, ipAdresse)
@@ -32,8 +27,6 @@ namespace PeripherieBus.Contract
         public event Action<bool> CameraMoved;
 
         public event Action KameraModusChanged;
-
-        public event Action<bool> KameraModusBlockedChanged;
 
         public KameraRenvenoHDHaltebetriebTimerMove KameraHaltebetriebMove { get; }
 
@@ -50,35 +43,12 @@ namespace PeripherieBus.Contract
 
         public int AusrichtenBildshiftY { get; set; }
 
-        public int LichtAusrichten { get; set; } = 70;
-
-        public int FocusAusrichten { get; set; } = 100;
-
-        public bool CanChangeModus
-        {
-            get { return _canChangeModus; }
-            set
-            {
-                if (_canChangeModus != value)
-                {
-                    _canChangeModus = value;
-                    OnPropertyChanged(nameof(CanChangeModus));
-                }
-            }
-        }
-
         public bool IsNormal
         {
             get { return _isNormal; }
             set
             {
-                if (_isNormal == value)
-                {
-                    return;
-                }
-
-                KameraModusBlockedChanged?.Invoke(CanChangeModus);
-                if (!CanChangeModus)
+                if (_isNormal == value || !IsModusWechselErlaubt())
                 {
                     return;
                 }
@@ -101,13 +71,7 @@ namespace PeripherieBus.Contract
             get { return _isSchwenken; }
             set
             {
-                if (_isSchwenken == value)
-                {
-                    return;
-                }
-
-                KameraModusBlockedChanged?.Invoke(CanChangeModus);
-                if (!CanChangeModus)
+                if (_isSchwenken == value || !IsModusWechselErlaubt())
                 {
                     return;
                 }
@@ -125,40 +89,6 @@ namespace PeripherieBus.Contract
             }
         }
 
-        public double DrehWinkel
-        {
-            get { return _drehWinkel; }
-            set
-            {
-                if (_drehWinkel != value)
-                {
-                    _drehWinkel = value;
-                    OnPropertyChanged(nameof(DrehWinkel));
-                }
-            }
-        }
-
-        public double SchwenkWinkel
-        {
-            get { return _schwenkWinkel; }
-            set
-            {
-                if (_schwenkWinkel != value)
-                {
-                    _schwenkWinkel = value;
-                    OnPropertyChanged(nameof(SchwenkWinkel));
-                }
-            }
-        }
-
-        public double MaxSchwenkWinkel => 135;
-
-        public int? UhrzeitKameraBlickRichtung => FahrwagenRenveno.GetUhrzeitKameraBlickRichtung(_schwenkWinkel, _drehWinkel);
-
-        public int? UhrzeitKameraBlickRichtungOhneOffset => UhrzeitKameraBlickRichtung;
-
-        public override double FieldOfView => 48;
-
         public override bool IsVermessenModusAktiv
         {
             get { return IsNormal; }
@@ -174,40 +104,6 @@ namespace PeripherieBus.Contract
                 }
             }
         }
-
-        public override bool IsChangeStationierungBlickwinkel => !IsVermessenModusAktiv;
-
-        public double Temperatur
-        {
-            get { return _temperatur; }
-            set
-            {
-                if (_temperatur != value)
-                {
-                    _temperatur = value;
-                    OnPropertyChanged(nameof(Temperatur));
-                    OnPropertyChanged(nameof(IsTemperaturZuHoch));
-                }
-            }
-        }
-
-        public bool IsTemperaturZuHoch => _temperatur > 60;
-
-        public double Feuchtigkeit
-        {
-            get { return _feuchtigkeit; }
-            set
-            {
-                if (_feuchtigkeit != value)
-                {
-                    _feuchtigkeit = value;
-                    OnPropertyChanged(nameof(Feuchtigkeit));
-                    OnPropertyChanged(nameof(IsFeuchtigkeitZuHoch));
-                }
-            }
-        }
-
-        public bool IsFeuchtigkeitZuHoch => _feuchtigkeit > 80;
 
         public void SetMove(sbyte x, sbyte y)
         {
@@ -271,7 +167,7 @@ namespace PeripherieBus.Contract
             KameraDigitalZoom.StopZoomAnimation();
         }
 
-        public void Ausrichten()
+        public override void Ausrichten()
         {
             var msg = _canMessageProvider.GetAusrichtenMessage();
             msg.IP_ADDRESS = (uint)IPAdresse;
@@ -286,13 +182,6 @@ namespace PeripherieBus.Contract
             CameraMoved?.Invoke(false);
         }
 
-        public void MakroAusrichten()
-        {
-            Ausrichten();
-            Licht = LichtAusrichten;
-            Focus = FocusAusrichten;
-        }
-
         public override void SetzeVermessenModus()
         {
             IsNormal = true;
@@ -301,19 +190,6 @@ namespace PeripherieBus.Contract
         public override void SetzeFeststellungModus()
         {
             IsSchwenken = true;
-        }
-
-        public override void SetzeKameraModus(int modus)
-        {
-            switch (modus)
-            {
-                case 0:
-                    IsSchwenken = true;
-                    break;
-                case 1:
-                    IsNormal = true;
-                    break;
-            }
         }
 
         public void Dispose()

@@ -15,9 +15,8 @@ namespace PeripherieBus.Contract
     /// die Blickrichtung, im SCHWENKBETRIEB bewegt der Joystick den Kopf frei, NURMECHANISCHDREHEN
     /// (langer Druck) dreht ohne Bildnachführung.
     /// </summary>
-    public abstract class KameraRenvenoSchwenkkopfHD : KameraRenvenoHD, IKameraMove, IKameraMoveExponential, IKameraSchwenkPos,
-        IKameraRaumkoordinatenVector, IKameraRenvenoAutoPilot, IKameraModusChanged, IMakroAusrichten, ILichtAusrichten,
-        IKameraTemperatur, IKameraFeuchtigkeit, IKameraVerlaufsmessung, IDisposable
+    public abstract class KameraRenvenoSchwenkkopfHD : KameraRenvenoSchwenkbarHD, IKameraMove, IKameraMoveExponential, IKameraSchwenkPos,
+        IKameraRaumkoordinatenVector, IKameraRenvenoAutoPilot, IKameraModusChanged, IKameraVerlaufsmessung, IDisposable
     {
         public enum SchwenkkopfHDModus
         {
@@ -33,16 +32,11 @@ namespace PeripherieBus.Contract
 
         private readonly AutoPilot _autoPilot;
         private SchwenkkopfHDModus _modus = SchwenkkopfHDModus.NORMAL;
-        private double _drehWinkel;
-        private double _schwenkWinkel;
         private double _zielKippWinkelGrad;
         private double _zielDrehWinkelGrad;
         private Vector3 _zielRichtungKopf = new Vector3(0, 0, -1);
         private bool _autoPilotAktiv;
         private bool _autoPilotGeradeAktiv;
-        private bool _canChangeModus = true;
-        private double _temperatur;
-        private double _feuchtigkeit;
         private DateTime _lastManualInput = DateTime.MinValue;
         private double _lastX;
         private double _lastY;
@@ -62,8 +56,6 @@ namespace PeripherieBus.Contract
 
         public event Action KameraModusChanged;
 
-        public event Action<bool> KameraModusBlockedChanged;
-
         public event Action<bool> AutoPilotChanged;
 
         public event Action<bool> IsAutoPilotEnabledChanged;
@@ -73,13 +65,7 @@ namespace PeripherieBus.Contract
             get { return _modus; }
             set
             {
-                if (_modus == value)
-                {
-                    return;
-                }
-
-                KameraModusBlockedChanged?.Invoke(CanChangeModus);
-                if (!CanChangeModus)
+                if (_modus == value || !IsModusWechselErlaubt())
                 {
                     return;
                 }
@@ -115,19 +101,6 @@ namespace PeripherieBus.Contract
             }
         }
 
-        public bool CanChangeModus
-        {
-            get { return _canChangeModus; }
-            set
-            {
-                if (_canChangeModus != value)
-                {
-                    _canChangeModus = value;
-                    OnPropertyChanged(nameof(CanChangeModus));
-                }
-            }
-        }
-
         /// <summary>
         /// Für die Easy (HardwareManager): Die Kamera läuft an einem Easy-Grundgerät.
         /// </summary>
@@ -139,41 +112,13 @@ namespace PeripherieBus.Contract
 
         public short DrehWinkelBeiWechselInFallrohr { get; set; }
 
-        public double DrehWinkel
-        {
-            get { return _drehWinkel; }
-            set
-            {
-                if (_drehWinkel != value)
-                {
-                    _drehWinkel = value;
-                    OnPropertyChanged(nameof(DrehWinkel));
-                }
-            }
-        }
+        public float IstDrehWinkelGrad => (float)DrehWinkel;
 
-        public double SchwenkWinkel
-        {
-            get { return _schwenkWinkel; }
-            set
-            {
-                if (_schwenkWinkel != value)
-                {
-                    _schwenkWinkel = value;
-                    OnPropertyChanged(nameof(SchwenkWinkel));
-                }
-            }
-        }
+        public float IstKippWinkelGrad => (float)SchwenkWinkel;
 
-        public virtual double MaxSchwenkWinkel => 135;
+        public float OsdDrehWinkelGrad => (float)DrehWinkel;
 
-        public float IstDrehWinkelGrad => (float)_drehWinkel;
-
-        public float IstKippWinkelGrad => (float)_schwenkWinkel;
-
-        public float OsdDrehWinkelGrad => (float)_drehWinkel;
-
-        public float OsdKippWinkelGrad => (float)Math.Abs(_schwenkWinkel);
+        public float OsdKippWinkelGrad => (float)Math.Abs(SchwenkWinkel);
 
         /// <summary>
         /// Aktuelle Bilddrehung (Grad) im Fallrohr.
@@ -182,11 +127,7 @@ namespace PeripherieBus.Contract
 
         public Vector3 ZielRichtungKopf => _zielRichtungKopf;
 
-        public int LichtAusrichten { get; set; } = 70;
-
         public int LichtSchwenken { get; set; } = 70;
-
-        public int FocusAusrichten { get; set; } = 100;
 
         public int FocusSchwenken { get; set; } = 100;
 
@@ -194,51 +135,11 @@ namespace PeripherieBus.Contract
 
         public Vector3D VectorSchwenken { get; set; } = new Vector3D(0, -1, 0);
 
-        public int? UhrzeitKameraBlickRichtung => FahrwagenRenveno.GetUhrzeitKameraBlickRichtung(_schwenkWinkel, _drehWinkel);
-
-        public int? UhrzeitKameraBlickRichtungOhneOffset => UhrzeitKameraBlickRichtung;
-
-        public override double FieldOfView => 48;
-
         public override bool IsVermessenModusAktiv
         {
             get { return _modus == SchwenkkopfHDModus.NORMAL; }
             set { Modus = value ? SchwenkkopfHDModus.NORMAL : SchwenkkopfHDModus.SCHWENKBETRIEB; }
         }
-
-        public override bool IsChangeStationierungBlickwinkel => !IsVermessenModusAktiv;
-
-        public double Temperatur
-        {
-            get { return _temperatur; }
-            set
-            {
-                if (_temperatur != value)
-                {
-                    _temperatur = value;
-                    OnPropertyChanged(nameof(Temperatur));
-                    OnPropertyChanged(nameof(IsTemperaturZuHoch));
-                }
-            }
-        }
-
-        public bool IsTemperaturZuHoch => _temperatur > 60;
-
-        public double Feuchtigkeit
-        {
-            get { return _feuchtigkeit; }
-            set
-            {
-                if (_feuchtigkeit != value)
-                {
-                    _feuchtigkeit = value;
-                    OnPropertyChanged(nameof(Feuchtigkeit));
-                    OnPropertyChanged(nameof(IsFeuchtigkeitZuHoch));
-                }
-            }
-        }
-
-        public bool IsFeuchtigkeitZuHoch => _feuchtigkeit > 80;
 
         public bool AutoPilotAktiv
         {
@@ -269,18 +170,26 @@ namespace PeripherieBus.Contract
         }
 
         /// <summary>
-        /// Fährt den Kopf auf eine Richtung im Kamerakoordinatensystem (0, 0, -1 = geradeaus,
-        /// y nach oben). Kippwinkel = Winkel zur Geradeausrichtung, Drehwinkel = Richtung um die
-        /// Längsachse (0° = oben, im Uhrzeigersinn).
+        /// Fährt den Kopf auf eine Richtung im Kamerakoordinatensystem (siehe BerechneKopfWinkel).
         /// </summary>
         public void SetZielRichtung(Vector3 zielrichtung, out double drehWinkelGrad, out double kippWinkelGrad, bool nurMechanisch = false, bool reset = false)
+        {
+            _zielRichtungKopf = BerechneKopfWinkel(zielrichtung, out drehWinkelGrad, out kippWinkelGrad);
+            SendeKopfPosition(kippWinkelGrad, drehWinkelGrad, nurMechanisch, reset);
+        }
+
+        /// <summary>
+        /// Kopfwinkel zu einer Richtung im Kamerakoordinatensystem (0, 0, -1 = geradeaus, y nach
+        /// oben; auch für den Kopf des FahrwagenRenvenoHD). Kippwinkel = Winkel zur
+        /// Geradeausrichtung, Drehwinkel = Richtung um die Längsachse (0° = oben, im
+        /// Uhrzeigersinn). Gibt die normierte Richtung zurück.
+        /// </summary>
+        internal static Vector3 BerechneKopfWinkel(Vector3 zielrichtung, out double drehWinkelGrad, out double kippWinkelGrad)
         {
             var ziel = zielrichtung.LengthSquared() > 0 ? Vector3.Normalize(zielrichtung) : new Vector3(0, 0, -1);
             kippWinkelGrad = Math.Acos(Math.Max(-1, Math.Min(1, -ziel.Z))) * 180.0 / Math.PI;
             drehWinkelGrad = kippWinkelGrad < 1e-6 ? 0 : Math.Atan2(ziel.X, ziel.Y) * 180.0 / Math.PI;
-
-            _zielRichtungKopf = ziel;
-            SendeKopfPosition(kippWinkelGrad, drehWinkelGrad, nurMechanisch, reset);
+            return ziel;
         }
 
         protected void SendeKopfPosition(double kippWinkelGrad, double drehWinkelGrad, bool nurMechanisch, bool reset)
@@ -382,18 +291,11 @@ namespace PeripherieBus.Contract
         /// <summary>
         /// Kopf geradeaus (Reset der Kopfposition).
         /// </summary>
-        public virtual void Ausrichten()
+        public override void Ausrichten()
         {
             _zielRichtungKopf = new Vector3(0, 0, -1);
             SendeKopfPosition(0, 0, false, true);
             CameraMoved?.Invoke(false);
-        }
-
-        public void MakroAusrichten()
-        {
-            Ausrichten();
-            Licht = LichtAusrichten;
-            Focus = FocusAusrichten;
         }
 
         public override void SetzeVermessenModus()
@@ -404,19 +306,6 @@ namespace PeripherieBus.Contract
         public override void SetzeFeststellungModus()
         {
             Modus = SchwenkkopfHDModus.SCHWENKBETRIEB;
-        }
-
-        public override void SetzeKameraModus(int modus)
-        {
-            switch (modus)
-            {
-                case 0:
-                    SetzeFeststellungModus();
-                    break;
-                case 1:
-                    SetzeVermessenModus();
-                    break;
-            }
         }
 
         /// <summary>
