@@ -228,10 +228,16 @@ inline float2 ChromaPosition(float2 p)
     return (float2)((p.x + 0.5f) * 0.5f - 0.5f, (p.y + 0.5f) * 0.5f - 0.5f);
 }
 
-__kernel void InterpolateNearestNeighborTranslate8x8(__global const uchar* src, int inputWidth, int inputHeight,
-                                                     __global uchar* dstY, __global uchar* dstU, __global uchar* dstV,
-                                                     float angle, float zoomX, float zoomY, float offsetX, float offsetY,
-                                                     float k1, float k2, float k3, float lensOffsetX, float lensOffsetY)
+// the two geometry kernels differ only in how the planes are sampled
+inline uchar Sample(__global const uchar* plane, int w, int h, float2 p, int bilinear)
+{
+    return bilinear ? SampleBilinear(plane, w, h, p) : SampleNearest(plane, w, h, p);
+}
+
+inline void Translate8x8(__global const uchar* src, int inputWidth, int inputHeight,
+                         __global uchar* dstY, __global uchar* dstU, __global uchar* dstV,
+                         float angle, float zoomX, float zoomY, float offsetX, float offsetY,
+                         float k1, float k2, float k3, float lensOffsetX, float lensOffsetY, int bilinear)
 {
     const int bx = get_global_id(0);
     const int by = get_global_id(1);
@@ -253,9 +259,9 @@ __kernel void InterpolateNearestNeighborTranslate8x8(__global const uchar* src, 
             if (Inside(p, inputWidth, inputHeight))
             {
                 const float2 c = ChromaPosition(p);
-                dstY[o] = SampleNearest(src, inputWidth, inputHeight, p);
-                dstU[o] = SampleNearest(srcU, cw, ch, c);
-                dstV[o] = SampleNearest(srcV, cw, ch, c);
+                dstY[o] = Sample(src, inputWidth, inputHeight, p, bilinear);
+                dstU[o] = Sample(srcU, cw, ch, c, bilinear);
+                dstV[o] = Sample(srcV, cw, ch, c, bilinear);
             }
             else
             {
@@ -267,43 +273,20 @@ __kernel void InterpolateNearestNeighborTranslate8x8(__global const uchar* src, 
     }
 }
 
+__kernel void InterpolateNearestNeighborTranslate8x8(__global const uchar* src, int inputWidth, int inputHeight,
+                                                     __global uchar* dstY, __global uchar* dstU, __global uchar* dstV,
+                                                     float angle, float zoomX, float zoomY, float offsetX, float offsetY,
+                                                     float k1, float k2, float k3, float lensOffsetX, float lensOffsetY)
+{
+    Translate8x8(src, inputWidth, inputHeight, dstY, dstU, dstV, angle, zoomX, zoomY, offsetX, offsetY, k1, k2, k3, lensOffsetX, lensOffsetY, 0);
+}
+
 __kernel void InterpolateBilinearTranslate8x8(__global const uchar* src, int inputWidth, int inputHeight,
                                               __global uchar* dstY, __global uchar* dstU, __global uchar* dstV,
                                               float angle, float zoomX, float zoomY, float offsetX, float offsetY,
                                               float k1, float k2, float k3, float lensOffsetX, float lensOffsetY)
 {
-    const int bx = get_global_id(0);
-    const int by = get_global_id(1);
-    const int outW = get_global_size(0) * 8;
-    const int outH = get_global_size(1) * 8;
-    const int cw = inputWidth / 2;
-    const int ch = inputHeight / 2;
-    __global const uchar* srcU = src + inputWidth * inputHeight;
-    __global const uchar* srcV = srcU + cw * ch;
-
-    for (int y = 0; y < 8; y++)
-    {
-        const int oy = by * 8 + y;
-        for (int x = 0; x < 8; x++)
-        {
-            const int ox = bx * 8 + x;
-            const int o = oy * outW + ox;
-            const float2 p = SourcePosition(ox, oy, outW, outH, inputWidth, inputHeight, angle, zoomX, zoomY, offsetX, offsetY, k1, k2, k3, lensOffsetX, lensOffsetY);
-            if (Inside(p, inputWidth, inputHeight))
-            {
-                const float2 c = ChromaPosition(p);
-                dstY[o] = SampleBilinear(src, inputWidth, inputHeight, p);
-                dstU[o] = SampleBilinear(srcU, cw, ch, c);
-                dstV[o] = SampleBilinear(srcV, cw, ch, c);
-            }
-            else
-            {
-                dstY[o] = BLACK_Y;
-                dstU[o] = BLACK_C;
-                dstV[o] = BLACK_C;
-            }
-        }
-    }
+    Translate8x8(src, inputWidth, inputHeight, dstY, dstU, dstV, angle, zoomX, zoomY, offsetX, offsetY, k1, k2, k3, lensOffsetX, lensOffsetY, 1);
 }
 
 // input and output have the same size: copy Y, repeat each chroma sample 2x2

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
+using DirectShowLib.StandIn;
 
 namespace DSFilter.FilterWrapper
 {
@@ -69,12 +70,12 @@ namespace DSFilter.FilterWrapper
 		}
 	}
 
-	/// <summary>Lader Elecard.Utilities.Filter (32-Bit-Prozess).</summary>
-	public class FilterWrapper : IFilterWrapper
+	/// <summary>Beide Lader stammen von FilterLoader (stubs/DirectShowLib) und haben dieselbe ModuleConfig.</summary>
+	public abstract class FilterLoaderWrapper : IFilterWrapper
 	{
-		private readonly Elecard.Utilities.Filter _filter;
+		private readonly FilterLoader _filter;
 
-		public FilterWrapper(Elecard.Utilities.Filter filter)
+		protected FilterLoaderWrapper(FilterLoader filter)
 		{
 			_filter = filter;
 		}
@@ -83,99 +84,60 @@ namespace DSFilter.FilterWrapper
 
 		public IntPtr GetIUnknown => _filter.GetIUnknown();
 
-		public IModulConfigFilter GetConfigInterface()
-		{
-			var config = _filter.GetConfigInterface();
-			return new ModulConfigFilter(
-				(ref Guid p) => config.IsParamSupported(ref p),
-				(ref Guid p, object d) => config.GetParamValue(ref p, d),
-				(ref Guid p, object v) => config.SetParamValue(ref p, v),
-				(ref Guid p) => config.GetParamName(ref p),
-				config.EnumParams, config.CommitChanges, config.Dispose);
-		}
+		public IModulConfigFilter GetConfigInterface() => new ModulConfigFilter(_filter.GetConfigInterface());
 
 		public void ShowPropPage(Control parent, string title) => _filter.ShowPropPage(parent, title);
 
 		public void Dispose() => _filter.Dispose();
+	}
+
+	/// <summary>Lader Elecard.Utilities.Filter (32-Bit-Prozess).</summary>
+	public class FilterWrapper : FilterLoaderWrapper
+	{
+		public FilterWrapper(Elecard.Utilities.Filter filter)
+			: base(filter)
+		{
+		}
 	}
 
 	/// <summary>Lader Allatra.Utilities.Filter (64-Bit-Prozess).</summary>
-	public class FilterWrapper_x64 : IFilterWrapper
+	public class FilterWrapper_x64 : FilterLoaderWrapper
 	{
-		private readonly Allatra.Utilities.Filter _filter;
-
 		public FilterWrapper_x64(Allatra.Utilities.Filter filter)
+			: base(filter)
 		{
-			_filter = filter;
 		}
-
-		public string Name => _filter.Name;
-
-		public IntPtr GetIUnknown => _filter.GetIUnknown();
-
-		public IModulConfigFilter GetConfigInterface()
-		{
-			var config = _filter.GetConfigInterface();
-			return new ModulConfigFilter(
-				(ref Guid p) => config.IsParamSupported(ref p),
-				(ref Guid p, object d) => config.GetParamValue(ref p, d),
-				(ref Guid p, object v) => config.SetParamValue(ref p, v),
-				(ref Guid p) => config.GetParamName(ref p),
-				config.EnumParams, config.CommitChanges, config.Dispose);
-		}
-
-		public void ShowPropPage(Control parent, string title) => _filter.ShowPropPage(parent, title);
-
-		public void Dispose() => _filter.Dispose();
 	}
 
-	/// <summary>IModulConfigFilter über die ModuleConfig eines der beiden Lader.</summary>
+	/// <summary>IModulConfigFilter über die ModuleConfig des Laders.</summary>
 	internal class ModulConfigFilter : IModulConfigFilter
 	{
-		internal delegate bool ParamTest(ref Guid param);
-		internal delegate object ParamGet(ref Guid param, object defaultValue);
-		internal delegate void ParamSet(ref Guid param, object value);
-		internal delegate string ParamName(ref Guid param);
+		private readonly ModuleConfig _config;
 
-		private readonly ParamTest _isSupported;
-		private readonly ParamGet _get;
-		private readonly ParamSet _set;
-		private readonly ParamName _name;
-		private readonly Func<ArrayList> _enum;
-		private readonly Action _commit;
-		private readonly Action _dispose;
-
-		internal ModulConfigFilter(ParamTest isSupported, ParamGet get, ParamSet set, ParamName name, Func<ArrayList> enumParams,
-			Action commit, Action dispose)
+		internal ModulConfigFilter(ModuleConfig config)
 		{
-			_isSupported = isSupported;
-			_get = get;
-			_set = set;
-			_name = name;
-			_enum = enumParams;
-			_commit = commit;
-			_dispose = dispose;
+			_config = config;
 		}
 
-		public bool IsParamSupported(ref Guid param) => _isSupported(ref param);
+		public bool IsParamSupported(ref Guid param) => _config.IsParamSupported(ref param);
 
-		public object GetParamValue(ref Guid param, object defaultValue) => _get(ref param, defaultValue);
+		public object GetParamValue(ref Guid param, object defaultValue) => _config.GetParamValue(ref param, defaultValue);
 
-		public void SetParamValue(ref Guid param, object value) => _set(ref param, value);
+		public void SetParamValue(ref Guid param, object value) => _config.SetParamValue(ref param, value);
 
-		public ArrayList EnumParams() => _enum();
+		public ArrayList EnumParams() => _config.EnumParams();
 
 		public ParamConfig GetParamConfig(ref Guid param)
 		{
-			if (!_isSupported(ref param))
+			if (!_config.IsParamSupported(ref param))
 			{
 				throw new ArgumentException("Parameter not supported: " + param);
 			}
-			return new ParamConfig(_name(ref param));
+			return new ParamConfig(_config.GetParamName(ref param));
 		}
 
-		public void CommitChanges() => _commit();
+		public void CommitChanges() => _config.CommitChanges();
 
-		public void Dispose() => _dispose();
+		public void Dispose() => _config.Dispose();
 	}
 }

@@ -8,19 +8,19 @@ using System;
 
 namespace LiveVideoProvider.DirectShow
 {
-    public class DirectShowLiveVideoSource : ILiveVideoSource
+    /// <summary>
+    /// What the DirectShow device source and the DirectShow video source have in common.
+    /// </summary>
+    public abstract class DirectShowSourceBase : ILiveVideoSource
     {
-        public DirectShowLiveVideoSource(string name, int forceInputPinIndex)
+        protected DirectShowSourceBase(string name)
         {
             Name = name ?? throw new ArgumentNullException(nameof(name));
-            ForceInputPinIndex = forceInputPinIndex;
         }
 
         public string Name { get; }
-        public int ForceInputPinIndex { get; }
 
-        public bool IsSurfaceCamera => Name.ToLower().StartsWith("microsoft camera") || Name.ToLower().StartsWith("surface camera");
-        public bool HasSignal => LiveVideoProvider.IsReallyRunning(this);
+        public virtual bool IsSurfaceCamera => false;
         public bool IsRunning { get; private set; }
         public bool Publish { get; set; } = true;
         public DateTime LastReceived { get; private set; } = DateTime.MinValue;
@@ -43,38 +43,29 @@ namespace LiveVideoProvider.DirectShow
         }
     }
 
-    public class DirectShowVideoSource : ILiveVideoSource
+    public class DirectShowLiveVideoSource : DirectShowSourceBase
+    {
+        public DirectShowLiveVideoSource(string name, int forceInputPinIndex)
+            : base(name)
+        {
+            ForceInputPinIndex = forceInputPinIndex;
+        }
+
+        public int ForceInputPinIndex { get; }
+
+        public override bool IsSurfaceCamera => Name.ToLower().StartsWith("microsoft camera") || Name.ToLower().StartsWith("surface camera");
+        public bool HasSignal => LiveVideoProvider.IsReallyRunning(this);
+    }
+
+    public class DirectShowVideoSource : DirectShowSourceBase
     {
         public DirectShowVideoSource(string name)
+            : base(name)
         {
-            Name = name ?? throw new ArgumentNullException(nameof(name));
         }
 
-        public string Name { get; }
         public int VideoWidth { get; private set; }
         public int VideoHeight { get; private set; }
-
-        public bool IsSurfaceCamera => false;
-        public bool IsRunning { get; private set; }
-        public bool Publish { get; set; } = true;
-        public DateTime LastReceived { get; private set; } = DateTime.MinValue;
-
-        public event Action<ReceivedImage> ImageReceived;
-
-        public void Run(bool useSurfaceCamera)
-        {
-            IsRunning = true;
-        }
-
-        public void Stop()
-        {
-            IsRunning = false;
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
     }
 
     public class DirectShowLiveVideoSourceProvider : LiveVideoSourceProviderBase<DirectShowLiveVideoSource>
