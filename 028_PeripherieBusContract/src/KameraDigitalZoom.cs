@@ -21,7 +21,7 @@ namespace PeripherieBus.Contract
 
         public KameraDigitalZoom(KameraRenvenoHD kamera)
         {
-            _kamera = kamera ?? throw new ArgumentNullException(nameof(kamera));
+            _kamera = kamera;
         }
 
         public event Action ZoomFinished;

@@ -7,9 +7,9 @@ namespace PeripherieBus.Contract
     public class StationierungRenvenoDigitalVorschub : StationierungRenvenoDigital
     {
         private IPeripherie _peripherie;
-        private double _maxGeschwindigkeitRecord;
-        private double _maxGeschwindigkeitVorwärts;
-        private double _maxGeschwindigkeitRückwärts;
+        private double _maxGeschwindigkeitRecord = 150;
+        private double _maxGeschwindigkeitVorwärts = 100;
+        private double _maxGeschwindigkeitRückwärts = 100;
         private bool _isRecord = false;
         private DigitalVorschubFahreAufStationierung _digitalVorschubFahreAufStationierung = null;
         private int _geschwindigkeit;

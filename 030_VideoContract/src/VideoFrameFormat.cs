@@ -16,7 +16,7 @@ namespace VideoContract
         FormatYUV420HD = 11,
         FormatYUV420SD = 12,
         FormatYUV420HD1440 = 13,
-        RGB32 = 14,
+        RGB32 = HD1080x1080_20FPS_H264_MKV,
         RGB24 = 15
     }
 }

@@ -45,7 +45,7 @@ public sealed class Geraete : IDisposable
         Kamera.Close();
     }
 
-    private static UdpClient Peer(string address, int port)
+    public static UdpClient Peer(string address, int port)
     {
         var peer = new UdpClient(new IPEndPoint(IPAddress.Parse(address), port));
         peer.Client.ReceiveTimeout = 3000;

@@ -1,11 +1,15 @@
+using System;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using CamEasy.Hardware;
 using HidLibrary;
+using InputCommands;
 using Joystick.Manager;
+using PeripherieBus.Contract;
 using Xunit;
 
-// CE-07, CE-15: HardwareManager on a bus whose devices are UDP peers on 127.10.x.y.
+// CE-07, CE-15, HW-09: HardwareManager on a bus whose devices are UDP peers on 127.10.x.y.
 public class HardwareJobTests
 {
     private static HardwareManager EasyHd(Geraete g)
@@ -17,21 +21,19 @@ public class HardwareJobTests
     }
 
     [Fact]
-    public void CE07_CameraPowerFrameGoesToTheReel_BatteryBelow17501mVRefuses()
+    public void CE07_BatteryIsReadAndCameraPowerFrameGoesToTheReel()
     {
         using (var g = new Geraete())
         {
             var hwm = EasyHd(g);
             Assert.True(hwm.IsEasyHd);
 
-            // battery report of the reel: 17500 mV is too little to switch a camera on
+            // battery reports of the reel (the live tab refuses a camera below 17501 mV)
             g.Sende(g.Haspel, 790, 6, 17500, 1500, 10);
             Assert.True(Geraete.Irgendwann(() => g.Bus.AkkuRenveno?.Spannung == 17500));
-            Assert.True(hwm.IsAkkuZuSchwachFürKamera);
 
             g.Sende(g.Haspel, 790, 6, 17501, 1500, 10);
             Assert.True(Geraete.Irgendwann(() => g.Bus.AkkuRenveno?.Spannung == 17501));
-            Assert.False(hwm.IsAkkuZuSchwachFürKamera);
 
             // camera on (2 = all cameras but the K28 HD), then off: CAN 0x10 to 10.10.1.200
             hwm.AktiviereKamera();
@@ -69,6 +71,41 @@ public class HardwareJobTests
             finally
             {
                 HidDevices.Detach(zaehler);
+            }
+        }
+    }
+
+    // HW-09: DigitalVorschubManager.Aktiv switches the digital feed on (SetDigitalVorschub); the stick's stepless
+    // feed command (x5) reaches the feed as 0x203, scaled by the feed's maxima (forward/backward 100 %, record 150 %).
+    [Fact]
+    public void HW09_StickSpeedReachesTheFeedForwardBackwardWhileRecording_ZeroStops()
+    {
+        using (var g = new Geraete())
+        using (var feed = Geraete.Peer("127.10.11.65", ((IPEndPoint)g.Haspel.Client.LocalEndPoint).Port))
+        {
+            Assert.True(g.Bus.Open());
+            g.Bus.SetDigitalVorschub(true);
+            var vorschub = Assert.IsType<StationierungRenvenoDigitalVorschub>(g.Bus.Stationierung);
+            try
+            {
+                g.Sende(feed, 1809, 2, 100);
+                Assert.True(Geraete.Irgendwann(() => vorschub.IPAdresse == (IP_Devices)0x0A0A0B41u));
+                var stick = new InputCommandVorschubEinheitStufenlos();
+                short Speed(int value)
+                {
+                    stick.Value = value;
+                    stick.DoCommand(g.Bus, null);
+                    return BitConverter.ToInt16(Geraete.Empfange(feed, 0x203), 4);
+                }
+                Assert.Equal(200, Speed(40));
+                Assert.Equal(-200, Speed(-40));
+                vorschub.SetIsRecord(true);
+                Assert.Equal(300, Speed(40));
+                Assert.Equal(0, Speed(0));
+            }
+            finally
+            {
+                vorschub.Dispose();
             }
         }
     }

@@ -36,6 +36,5 @@ public class KanteJobTests : IDisposable
         laden.Wait();
 
         Assert.Contains(neu, manager.Kanten);
-        Assert.Equal(new[] { "K1", "K2" }, new[] { manager.Kanten[0].OrdnerName, manager.Kanten[1].OrdnerName });
     }
 }

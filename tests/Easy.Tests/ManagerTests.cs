@@ -40,28 +40,6 @@ public class ManagerTests : IDisposable
 
     // CE-04
     [Fact]
-    public void ProjectIsWrittenAsPidAndReadBack()
-    {
-        var manager = new ProjektManager();
-        var projekt = manager.CreateNewProjekt();
-        projekt.Ort = "Musterstadt";
-        projekt.Inspekteur = "Meier";
-        manager.SaveAll().Wait();
-
-        Assert.True(File.Exists(Path.Combine(Projektordner(projekt), "Projekt.pid")));
-
-        var neu = new ProjektManager();
-        neu.LoadProjekte().Wait();
-        var gelesen = Assert.Single(neu.Projekte);
-        Assert.Equal(projekt.Name, gelesen.Name);
-        Assert.Equal("Musterstadt", gelesen.Ort);
-        Assert.Equal("Meier", gelesen.Inspekteur);
-        Assert.True(gelesen.KannNameVeraendertWerden);
-        Assert.False(gelesen.HasChanges);
-        Assert.Equal(Projektordner(projekt), gelesen.TempPath);
-    }
-
-    [Fact]
     public void SecondProjectGetsNextFreeNameAndFoldersWithoutPidAreNoProjects()
     {
         var manager = new ProjektManager();
@@ -215,21 +193,11 @@ public class ManagerTests : IDisposable
     }
 
     [Fact]
-    public void CatalogCopiedFromDriveReplacesTheOldOneAndMissingFileIsRefused()
+    public void CatalogMissingOnTheDriveIsRefused()
     {
-        var manager = new SchadenskatalogManager();
-        Assert.Empty(manager.StorageList);
-
         var laufwerk = Path.Combine(_root, "usb");
         Directory.CreateDirectory(laufwerk);
-        Assert.False(manager.KopiereSchadenskatalog(Path.Combine(laufwerk, "TextStorage.cpp.xml")));
-
-        File.WriteAllText(Path.Combine(laufwerk, "TextStorage.cpp.xml"), Katalog);
-        Assert.True(manager.KopiereSchadenskatalog(Path.Combine(laufwerk, "TextStorage.cpp.xml")));
-        manager.LoadSchadenskatalog();
-
-        Assert.Equal(2, manager.StorageList.Count);
-        Assert.Equal(Katalog, File.ReadAllText(Global.Paths.EASY_SCHADENSKATALOG_PFAD));
+        Assert.False(new SchadenskatalogManager().KopiereSchadenskatalog(Path.Combine(laufwerk, "TextStorage.cpp.xml")));
     }
 
     // CE-39

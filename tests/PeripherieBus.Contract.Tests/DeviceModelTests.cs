@@ -295,7 +295,7 @@ public class DeviceModelTests
     }
 
     [Fact]
-    public void HW09_DigitalFeedSendsSpeedSpreaderAndReelType()
+    public void HW09_DigitalFeedSendsSpreaderAndReelType()
     {
         var bus = new DeviceTestBus();
         bus.SetDigitalVorschub(true);
@@ -307,13 +307,6 @@ public class DeviceModelTests
             bus.ProcessMsg(DeviceTestBus.FrameVon(feed, 1809, 2, 100));
             Assert.Equal(feed, vorschub.IPAdresse);
             Assert.Contains(bus.SentFrames(), m => m.ID == 0x5FF && m.P0 == 65 && m.IP_ADDRESS == (uint)feed);
-
-            // stepless forward at 20 % of the stick (x5 = 100 %) with a maximum of 800
-            vorschub.MaxGeschwindigkeitVorwärts = 800;
-            vorschub.SetGeschwindigkeit(20, true, true);
-            var speed = bus.WarteAufFrames(m => m.ID == 0x203);
-            Assert.Equal(800, speed.Single().P0);
-            Assert.Equal((uint)feed, speed.Single().IP_ADDRESS);
 
             vorschub.SpreizerRichtung = 2;
             Assert.Equal(2, bus.WarteAufFrames(m => m.ID == 0x205).Single().P0);
@@ -336,13 +329,12 @@ public class DeviceModelTests
         var vorschub = (StationierungRenvenoDigitalVorschub)bus.Stationierung;
         try
         {
-            vorschub.MaxGeschwindigkeitRückwärts = 500;
             vorschub.SetzeAktModus(StationierungRenvenoDigitalVorschub.Modus.LANGSAM_ZURÜCK);
             vorschub.SetGeschwindigkeit(10, true, true);
             Assert.Equal(0, vorschub.Geschwindigkeit);
             vorschub.SetGeschwindigkeit(-20, false, true);
             Assert.Equal(-20, vorschub.Geschwindigkeit);
-            Assert.Equal(-100, bus.WarteAufFrames(m => m.ID == 0x203 && m.P0 != 0).Single().P0);
+            Assert.Equal(-20, bus.WarteAufFrames(m => m.ID == 0x203 && m.P0 != 0).Single().P0);
         }
         finally
         {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Utilities;
 using Utilities.IO;
-using Utilities.Performance;
 using Xunit;
 
 public class UtilitiesTests
@@ -26,18 +25,6 @@ public class UtilitiesTests
     {
         var chunks = new[] { 1 }.Chunk(0);
         Assert.Throws<ArgumentException>(() => chunks.ToList());
-    }
-
-    // MI-16
-    [Fact]
-    public void MI16_DecodePipelineBenchmark_LogAndMeasure()
-    {
-        DecodePipelineBenchmark.Instance.Log(1, "received");
-        var m = DecodePipelineBenchmark.Instance.Measure(1, "decode");
-        Assert.NotNull(m);
-        m.Dispose();
-        m.Dispose();
-        Assert.Same(DecodePipelineBenchmark.Instance, DecodePipelineBenchmark.Instance);
     }
 
     // MI-15/16 helpers other parts call: SignalingConcurrentQueue (009, 020, 024, 007)

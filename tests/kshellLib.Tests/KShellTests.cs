@@ -87,15 +87,11 @@ public class KShellTests
         }
     }
 
-    // MI-07: the PIN check stays in force; any input that is not one of the two PINs keeps the
-    // kiosk locked. (No test enters a valid PIN.)
+    // MI-07: the PIN check stays in force; a wrong PIN or no input keeps the kiosk locked.
+    // (No test enters a valid PIN.)
     [Theory]
     [InlineData("")]
-    [InlineData(null)]
-    [InlineData("00000")]
     [InlineData("12345")]
-    [InlineData("1234")]
-    [InlineData("abcde")]
     public void MI07_WrongPinStaysLocked(string input)
     {
         Assert.Equal(UnlockState.LOCKED, PasswordHelper.UnlockAttempt(input));

@@ -547,11 +547,6 @@ namespace CamEasy.Hardware
 			_isBlitzlicht = false;
 		}
 
-		/// <summary>
-		/// Unter 17501 mV reicht der Akku nicht, um eine Kamera einzuschalten (Meldung s2489/s2490 im Live-Tab).
-		/// </summary>
-		internal bool IsAkkuZuSchwachFürKamera => _peripherieBus.AkkuRenveno?.Spannung < 17501;
-
 		internal decimal GetStationierung()
 		{
 			if (_peripherieBus?.Stationierung != null)

@@ -57,8 +57,7 @@ namespace CamEasy.ViewModels
                     dispatcher.Invoke(showNotZipDialog);
                 }
 
-                // Ja/Nein: die Meldung gibt Yes zurück (OK nur bei OK/OKCancel)
-                if (msgBoxResult == CMessageBoxResult.OK || msgBoxResult == CMessageBoxResult.Yes)
+                if (msgBoxResult == CMessageBoxResult.Yes)
                 {
                     if (SchadenskatalogÜbernehmen())
                     {

@@ -565,7 +565,7 @@ namespace CamEasy.ViewModels
             else
             {
                 if (CamEasyMessageBox.Show(App.GetResourceString("s726"), App.GetResourceString("s1110"),
-                              CMessageBoxButton.YesNo) is var nochmal && (nochmal == CMessageBoxResult.OK || nochmal == CMessageBoxResult.Yes))
+                              CMessageBoxButton.YesNo) == CMessageBoxResult.Yes)
                 {
                     EjectUSB();
                 }
@@ -650,7 +650,7 @@ namespace CamEasy.ViewModels
                             {
                                 if (CamEasyMessageBox.Show(item.Name + " " + App.GetResourceString("s384"),
                                     App.GetResourceString("s385"),
-                                    CMessageBoxButton.YesNo) is var überschreiben && (überschreiben == CMessageBoxResult.OK || überschreiben == CMessageBoxResult.Yes))
+                                    CMessageBoxButton.YesNo) == CMessageBoxResult.Yes)
                                 {
                                     await ViewerAnlegen();
                                     await Task.Run(() =>
@@ -686,7 +686,7 @@ namespace CamEasy.ViewModels
                 {
                     if (anySuccessfulExport)
                     {
-                        if (CamEasyMessageBox.Show(App.GetResourceString("s2748"), App.GetResourceString("s259"), CMessageBoxButton.YesNo) is var nichtMehr && (nichtMehr == CMessageBoxResult.Cancel || nichtMehr == CMessageBoxResult.No))
+                        if (CamEasyMessageBox.Show(App.GetResourceString("s2748"), App.GetResourceString("s259"), CMessageBoxButton.YesNo) == CMessageBoxResult.No)
                         {
                             Settings.Default.ZeigeUpdateMeldungViewer = false;
                             Settings.Default.Save();
@@ -977,7 +977,7 @@ namespace CamEasy.ViewModels
         {
             if (IsDoingWork)
             {
-                if (CamEasyMessageBox.Show(App.GetResourceString("s2157") + System.Environment.NewLine + App.GetResourceString("s608"), App.GetResourceString("s210"), CMessageBoxButton.YesNo) is var abbrechen && (abbrechen == CMessageBoxResult.OK || abbrechen == CMessageBoxResult.Yes))
+                if (CamEasyMessageBox.Show(App.GetResourceString("s2157") + System.Environment.NewLine + App.GetResourceString("s608"), App.GetResourceString("s210"), CMessageBoxButton.YesNo) == CMessageBoxResult.Yes)
                 {
                     if (_directoryCopierSync != null)
                     {
@@ -1019,7 +1019,7 @@ namespace CamEasy.ViewModels
         public void Bearbeiten()
         {
             if (CamEasyMessageBox.Show(pelriRel.App.GetResourceString("s2755"), pelriRel.App.GetResourceString("s2141"),
-                CMessageBoxButton.YesNo) is var bearbeiten && (bearbeiten == CMessageBoxResult.OK || bearbeiten == CMessageBoxResult.Yes))
+                CMessageBoxButton.YesNo) == CMessageBoxResult.Yes)
             {
                 foreach (var item in AktProjekte)
                 {

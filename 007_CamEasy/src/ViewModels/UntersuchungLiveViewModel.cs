@@ -1541,7 +1541,7 @@ namespace CamEasy.ViewModels
         {
             K50HDAusrichtung = HorizontalAlignment.Left;
 
-            if (_hardwareManager.IsAkkuZuSchwachFürKamera && !IsEasyTab && !GetIsAnyKameraAktiv)
+            if (HardwareManager.PeripherieBus.AkkuRenveno?.Spannung < 17501 && !IsEasyTab && !GetIsAnyKameraAktiv)
             {
                 if (Global.Overlay.ViewModel != null)
                     Global.Overlay.ShowGlobalOverlay(new MeldungViewModel
@@ -2174,6 +2174,7 @@ namespace CamEasy.ViewModels
             _groessteStationierung = new decimal();
             _rohrendeMeldungGezeigt = false;
             Global.State.LiveVideoProviderManager.FrameChanged -= LiveVideoProviderManager_FrameChanged;
+            _hardwareManager.PeripherieBus.FotoErzeugen -= PeripherieBus_FotoErzeugen;
             UntersuchungViewModel = _untersuchungManager.GetUntersuchung();
             if (UntersuchungViewModel != null)
             {
@@ -2183,6 +2184,7 @@ namespace CamEasy.ViewModels
             }
 
             Global.State.LiveVideoProviderManager.FrameChanged += LiveVideoProviderManager_FrameChanged;
+            _hardwareManager.PeripherieBus.FotoErzeugen += PeripherieBus_FotoErzeugen;
             NotifyOfPropertyChange(() => CanStarteUntersuchung);
             NotifyOfPropertyChange(() => IsRecordButtonEnabled);
         }
@@ -2673,6 +2675,12 @@ namespace CamEasy.ViewModels
                     ShowUntersuchungAbgeschlossenMeldung();
                 }
             }
+        }
+
+        // Fotoknopf des Joysticks (InputCommandTabletFotoButton -> FotoErzeugen des Busses)
+        private void PeripherieBus_FotoErzeugen()
+        {
+            Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, (NoArgDelegate)(() => AddFoto()));
         }
 
         public void AddFoto()
@@ -4216,6 +4224,7 @@ namespace CamEasy.ViewModels
             Global.OSD.AddOSD(false);
 
             Global.State.LiveVideoProviderManager.FrameChanged -= LiveVideoProviderManager_FrameChanged;
+            _hardwareManager.PeripherieBus.FotoErzeugen -= PeripherieBus_FotoErzeugen;
             _videoRecord.CloseRecord();
             _videoRecordInitialized = false;
             IsSurfaceKameraEnabled = true;

@@ -15,7 +15,7 @@ namespace LiveVideoProvider.DirectShow
     {
         protected DirectShowSourceBase(string name)
         {
-            Name = name ?? throw new ArgumentNullException(nameof(name));
+            Name = name;
         }
 
         public string Name { get; }

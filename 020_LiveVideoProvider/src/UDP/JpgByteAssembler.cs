@@ -33,11 +33,6 @@ namespace LiveVideoProvider.UDP
 
         public JpgByteAssembler(int numberOfBuffers, int maxJpgSize)
         {
-            if (numberOfBuffers < 1)
-            {
-                throw new ArgumentOutOfRangeException(nameof(numberOfBuffers));
-            }
-
             _maxJpgSize = maxJpgSize;
             _buffers = new UdpLiveVideoSource.ReceiveBuffer[numberOfBuffers];
             for (int i = 0; i < numberOfBuffers; i++)

@@ -20,7 +20,6 @@ namespace Utilities.Command
 
     public DelegateCommand(Action<object> execute, Func<object, bool> canExecute)
     {
-      if (execute == null) throw new ArgumentNullException(nameof(execute));
       _execute = execute;
       _canExecute = canExecute;
     }

@@ -19,7 +19,6 @@ namespace Utilities.TaskManager.Task
 
     public Task(string name, Action<Task> work, ITaskAction afterWork = null)
     {
-      if (work == null) throw new ArgumentNullException(nameof(work));
       Name = name;
       _work = work;
       _afterWork = afterWork;

@@ -6,9 +6,9 @@ namespace Utilities.TaskManager.Task
   public enum TaskState
   {
     NOT_STARTED,
-    WAITING,
     RUNNING,
     DONE,
-    ERROR
+    ERROR,
+    WAITING
   }
 }
