@@ -2,7 +2,6 @@
 // commercial and not served here. Only the members 010 LeadToolsMultimediax calls. The licence check
 // stays in force: this stand-in knows no key and refuses every unlock; locking is always accepted.
 using System;
-using System.Diagnostics;
 
 namespace Leadtools.Multimedia.Common
 {
@@ -18,13 +17,11 @@ namespace Leadtools.Multimedia.Common
 	{
 		public static void UnlockModule(string unlockKey, LockType type, string appId)
 		{
-			Trace.WriteLine("Leadtools stand-in: UnlockModule(" + type + ") refused");
 			throw new InvalidOperationException("LEADTOOLS stand-in: the unlock key for " + type + " is not valid; modules stay locked.");
 		}
 
 		public static void LockModules(LockType type, string appId)
 		{
-			Trace.WriteLine("Leadtools stand-in: LockModules(" + type + ")");
 		}
 	}
 }
