@@ -17,8 +17,8 @@ namespace DirectShowFilter
 
 		public LeadH264Encoder() : base("LEAD H264 Encoder (4.0)")
 		{
-			_in = AddPin(PinDirection.Input, "XForm In");
-			AddPin(PinDirection.Output, "XForm Out");
+			_in = AddPin(PinDirection.Input);
+			AddPin(PinDirection.Output);
 			AddParam(Quality, "Quality", 0);
 		}
 
@@ -48,14 +48,14 @@ namespace DirectShowFilter
 
 		public Mp4Multiplexer() : base("MainConcept MP4 Multiplexer")
 		{
-			AddPin(PinDirection.Input, "Input 1");
-			_out = AddPin(PinDirection.Output, "Output");
+			AddPin(PinDirection.Input);
+			_out = AddPin(PinDirection.Output);
 			AddParam(SyncMode, "Sync mode", 0);
 		}
 
 		public override bool AcceptInput(StandInPin input, AMMediaType type)
 		{
-			return type.majorType == MediaType.Video && (type.subType == MediaSubType.H264 || type.subType == MediaSubType.Mpeg2Video);
+			return type.majorType == MediaType.Video && type.subType == MediaSubType.H264;
 		}
 
 		public override AMMediaType GetOutputType(StandInPin output)

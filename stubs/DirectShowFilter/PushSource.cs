@@ -29,7 +29,7 @@ namespace DirectShowFilter
 
 			public PushSource() : base("CamMobile PushSource")
 			{
-				_out = AddPin(PinDirection.Output, "Output");
+				_out = AddPin(PinDirection.Output);
 			}
 
 			public int set_FrameNr(int frame)
@@ -144,9 +144,7 @@ namespace DirectShowFilter
 						{
 							Buffer = sampleBuffer,
 							Length = size,
-							Start = frameNr * period,
-							Stop = (frameNr + 1) * period,
-							SyncPoint = true
+							Start = frameNr * period
 						};
 						_out.Deliver(sample);
 						sent++;

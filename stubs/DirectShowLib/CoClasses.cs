@@ -115,7 +115,6 @@ namespace DirectShowLib
             input.MediaType = StandInFilter.CopyType(type);
             output.ConnectedTo = input;
             input.ConnectedTo = output;
-            input.Owner.InputConnected(input);
             return HResult.S_OK;
         }
 
@@ -264,8 +263,8 @@ namespace DirectShowLib
 
         public SampleGrabber() : base("SampleGrabber")
         {
-            _in = AddPin(PinDirection.Input, "Input");
-            _out = AddPin(PinDirection.Output, "Output");
+            _in = AddPin(PinDirection.Input);
+            _out = AddPin(PinDirection.Output);
         }
 
         public int SetMediaType(AMMediaType pmt)
@@ -339,7 +338,7 @@ namespace DirectShowLib
 
         public FileWriter() : base("File Writer")
         {
-            AddPin(PinDirection.Input, "in");
+            AddPin(PinDirection.Input);
         }
 
         public int SetFileName(string pszFileName, AMMediaType pmt)
@@ -416,7 +415,7 @@ namespace DirectShowLib
 
         public AsyncReader() : base("File Source (Async.)")
         {
-            _out = AddPin(PinDirection.Output, "Output");
+            _out = AddPin(PinDirection.Output);
         }
 
         public int Load(string pszFileName, AMMediaType pmt)
@@ -463,7 +462,7 @@ namespace DirectShowLib
                 int n;
                 while (!_stop && (n = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    var sample = StandInSample.FromBytes(buffer, n, 0, 0);
+                    var sample = StandInSample.FromBytes(buffer, n);
                     try
                     {
                         _out.Deliver(sample);

@@ -12,8 +12,6 @@ namespace DirectShowLib
     {
         int Stop();
 
-        int Pause();
-
         int Run(long tStart);
     }
 

@@ -24,7 +24,6 @@ namespace DirectShowLib.StandIn
         public const int VFW_E_NOT_IN_GRAPH = unchecked((int)0x8004025F);
         public const int VFW_E_DUPLICATE_NAME = unchecked((int)0x8004027E);
         public const int VFW_E_NOT_FOUND = unchecked((int)0x80040216);
-        public const int VFW_E_WRONG_STATE = unchecked((int)0x80040227);
     }
 
     /// <summary>One media sample: data in unmanaged memory owned by the sender, times in 100 ns.</summary>
@@ -33,8 +32,6 @@ namespace DirectShowLib.StandIn
         public IntPtr Buffer;
         public int Length;
         public long Start;
-        public long Stop;
-        public bool SyncPoint;
 
         public byte[] ToArray()
         {
@@ -44,9 +41,9 @@ namespace DirectShowLib.StandIn
         }
 
         /// <summary>A sample holding a copy of the given bytes; Free releases it.</summary>
-        public static StandInSample FromBytes(byte[] data, int count, long start, long stop)
+        public static StandInSample FromBytes(byte[] data, int count)
         {
-            var sample = new StandInSample { Length = count, Start = start, Stop = stop, SyncPoint = true };
+            var sample = new StandInSample { Length = count };
             sample.Buffer = Marshal.AllocHGlobal(Math.Max(1, count));
             Marshal.Copy(data, 0, sample.Buffer, count);
             return sample;
@@ -82,16 +79,14 @@ namespace DirectShowLib.StandIn
     {
         private bool _endOfStream;
 
-        public StandInPin(StandInFilter owner, PinDirection direction, string name)
+        public StandInPin(StandInFilter owner, PinDirection direction)
         {
             Owner = owner;
             Direction = direction;
-            Name = name;
         }
 
         public StandInFilter Owner { get; }
         public PinDirection Direction { get; }
-        public string Name { get; }
         public StandInPin ConnectedTo { get; internal set; }
         public AMMediaType MediaType { get; internal set; }
 
@@ -165,9 +160,9 @@ namespace DirectShowLib.StandIn
         public FilterState State { get; private set; } = FilterState.Stopped;
         public IEnumerable<StandInPin> Pins => _pins;
 
-        protected StandInPin AddPin(PinDirection direction, string name)
+        protected StandInPin AddPin(PinDirection direction)
         {
-            var pin = new StandInPin(this, direction, name);
+            var pin = new StandInPin(this, direction);
             _pins.Add(pin);
             return pin;
         }
@@ -188,11 +183,6 @@ namespace DirectShowLib.StandIn
         public virtual bool AcceptInput(StandInPin input, AMMediaType type)
         {
             return true;
-        }
-
-        /// <summary>Input pin got its connection (type fixed).</summary>
-        public virtual void InputConnected(StandInPin input)
-        {
         }
 
         public virtual int Receive(StandInPin input, StandInSample sample)
@@ -327,22 +317,15 @@ namespace DirectShowLib.StandIn
         public static AMMediaType VideoType(Guid subType, int width, int height, short bitCount, long avgTimePerFrame)
         {
             var vih = new VideoInfoHeader();
-            vih.SrcRect.right = vih.TargetRect.right = width;
-            vih.SrcRect.bottom = vih.TargetRect.bottom = height;
             vih.AvgTimePerFrame = avgTimePerFrame;
-            vih.BmiHeader.Size = Marshal.SizeOf(typeof(BitmapInfoHeader));
             vih.BmiHeader.Width = width;
             vih.BmiHeader.Height = height;
-            vih.BmiHeader.Planes = 1;
             vih.BmiHeader.BitCount = bitCount;
-            vih.BmiHeader.ImageSize = width * height * bitCount / 8;
             var type = new AMMediaType
             {
                 majorType = DirectShowLib.MediaType.Video,
                 subType = subType,
                 formatType = FormatType.VideoInfo,
-                fixedSizeSamples = bitCount != 0,
-                sampleSize = vih.BmiHeader.ImageSize,
                 formatSize = Marshal.SizeOf(typeof(VideoInfoHeader))
             };
             type.formatPtr = Marshal.AllocCoTaskMem(type.formatSize);
@@ -366,9 +349,6 @@ namespace DirectShowLib.StandIn
             dst = dst ?? new AMMediaType();
             dst.majorType = src.majorType;
             dst.subType = src.subType;
-            dst.fixedSizeSamples = src.fixedSizeSamples;
-            dst.temporalCompression = src.temporalCompression;
-            dst.sampleSize = src.sampleSize;
             dst.formatType = src.formatType;
             dst.formatSize = src.formatSize;
             dst.formatPtr = IntPtr.Zero;

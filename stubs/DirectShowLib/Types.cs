@@ -44,14 +44,9 @@ namespace DirectShowLib
     public static class MediaSubType
     {
         public static readonly Guid RGB32 = new Guid("E436EB7E-524F-11CE-9F53-0020AF0BA770");
-        public static readonly Guid RGB24 = new Guid("E436EB7D-524F-11CE-9F53-0020AF0BA770");
         public static readonly Guid UYVY = new Guid("59565955-0000-0010-8000-00AA00389B71");
-        public static readonly Guid YUY2 = new Guid("32595559-0000-0010-8000-00AA00389B71");
-        public static readonly Guid Mpeg2Video = new Guid("E06D8026-DB46-11CF-B4D1-00805F6CBBEA");
         public static readonly Guid H264 = new Guid("34363248-0000-0010-8000-00AA00389B71");
         public static readonly Guid Mpeg2Program = new Guid("E06D8022-DB46-11CF-B4D1-00805F6CBBEA");
-        public static readonly Guid Mpeg2Transport = new Guid("E06D8023-DB46-11CF-B4D1-00805F6CBBEA");
-        public static readonly Guid None = Guid.Empty;
     }
 
     public static class FormatType
@@ -65,47 +60,22 @@ namespace DirectShowLib
     {
         public Guid majorType;
         public Guid subType;
-        [MarshalAs(UnmanagedType.Bool)] public bool fixedSizeSamples;
-        [MarshalAs(UnmanagedType.Bool)] public bool temporalCompression;
-        public int sampleSize;
         public Guid formatType;
-        public IntPtr unkPtr;
         public int formatSize;
         public IntPtr formatPtr;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
-    public struct DsRect
-    {
-        public int left;
-        public int top;
-        public int right;
-        public int bottom;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 2)]
     public struct BitmapInfoHeader
     {
-        public int Size;
         public int Width;
         public int Height;
-        public short Planes;
         public short BitCount;
-        public int Compression;
-        public int ImageSize;
-        public int XPelsPerMeter;
-        public int YPelsPerMeter;
-        public int ClrUsed;
-        public int ClrImportant;
     }
 
     [StructLayout(LayoutKind.Sequential)]
     public class VideoInfoHeader
     {
-        public DsRect SrcRect;
-        public DsRect TargetRect;
-        public int BitRate;
-        public int BitErrorRate;
         public long AvgTimePerFrame;
         public BitmapInfoHeader BmiHeader;
     }

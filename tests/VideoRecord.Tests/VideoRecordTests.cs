@@ -20,8 +20,8 @@ public class VideoRecordTests : IDisposable
 
     // VI-11: record as UntersuchungLiveViewModel does (InitRecord, SetFileName, StartRecord; the auto-pause
     // countdown pauses through StopPushSource; resume with ResetAutoPause + StartPushSource; StopRecordEasy).
-    // Every frame given while recording is in the file; while paused nothing is counted; a new graph that
-    // appends to the file continues the frame count.
+    // Every frame given while recording is in the file (the stand-in filters write each frame as it is);
+    // while paused nothing is counted; a new graph that appends to the file continues it and the frame count.
     [Fact]
     public void RecordAutoPauseResumeStopWritesEveryGivenFrame()
     {
@@ -63,21 +63,50 @@ public class VideoRecordTests : IDisposable
             rec.StopRecordEasy();
             Assert.Equal(given, rec.GetFrameNr());
             Assert.Equal(given, Interlocked.Read(ref frameEvents));
-            Assert.Equal(rec.FileSizeBytes, new FileInfo(_file).Length);
-            // the grabber hands the top-down picture on bottom-up (DIB order): the frame data starts with its bottom row
-            byte[] head = new byte[200000];
+            Assert.Equal((long)given * W * H * 4, rec.FileSizeBytes);
+            // the grabber hands the top-down picture on bottom-up (DIB order): a frame starts with its bottom row
+            byte[] head = new byte[W * 4 + 1];
             using (var f = File.OpenRead(_file))
                 f.Read(head, 0, head.Length);
-            int slice = 0;
-            while (!(head[slice] == 0 && head[slice + 1] == 0 && head[slice + 2] == 1 && head[slice + 3] == 1))
-                slice++;
-            Assert.Equal(0xEE, head[slice + 4]);
-            Assert.Equal(0x11, head[slice + 4 + W * 4]);
+            Assert.Equal(0xEE, head[0]);
+            Assert.Equal(0x11, head[W * 4]);
 
             rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
                 1, null, null, map);
-            rec.SetFileName(_file, -1);
+            rec.SetFileName(_file, given);
+            paused.Reset();
+            rec.ResetAutoPause();
+            rec.StartRecord();
+            given = GiveUntilAutoPause(rec, map, ack, paused, given);
+            rec.StopRecordEasy();
             Assert.Equal(given, rec.GetFrameNr());
+            Assert.Equal((long)given * W * H * 4, new FileInfo(_file).Length);
+        }
+        finally
+        {
+            rec.CloseRecord();
+        }
+    }
+
+    // VI-11: appending to a recording without its frame count goes on from the length of the file (MpegInfo:
+    // first to last video time stamp plus one frame). The stand-ins write no MPEG, so the file is made here.
+    [Fact]
+    public void AppendingGoesOnFromTheLengthOfTheFile()
+    {
+        // sequence header 720x576 at 25 frames/s; video packets with time stamps 0 and 176400 (49 frames at 90 kHz)
+        File.WriteAllBytes(_file, new byte[]
+        {
+            0, 0, 1, 0xB3, 0x2D, 0x02, 0x40, 0x13,
+            0, 0, 1, 0xE0, 0, 8, 0x80, 0x80, 5, 0x21, 0x00, 0x01, 0x00, 0x01,
+            0, 0, 1, 0xE0, 0, 8, 0x80, 0x80, 5, 0x21, 0x00, 0x0B, 0x62, 0x21
+        });
+        var rec = new Video.VideoRecord();
+        rec.InitRecord(VideoContainerFormat.DVVR_MPEG2, VideoFrameFormat.SD720x576_25FPS_H264_MP2, VideoQuality.CCIR_xxx_Medium,
+            1, null, null, new FakeMap(W * H * 4, W * 4, _frame));
+        try
+        {
+            rec.SetFileName(_file, -1);
+            Assert.Equal(50, rec.GetFrameNr());
         }
         finally
         {
