@@ -282,11 +282,8 @@ namespace Cloo
 
     public class ComputeBuffer<T> : ComputeMemory where T : struct
     {
-        public long Count { get; }
-
         public unsafe ComputeBuffer(ComputeContext context, ComputeMemoryFlags flags, long count, IntPtr dataPtr)
         {
-            Count = count;
             Size = count * Marshal.SizeOf(typeof(T));
             int error;
             Handle = Native.Api.CreateBuffer(context.Handle, (MemFlags)(ulong)flags, new UIntPtr((ulong)Size), dataPtr.ToPointer(), &error);

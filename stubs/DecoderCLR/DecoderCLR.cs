@@ -16,7 +16,6 @@ namespace DecoderCLR
     {
         private const uint FourCcJpeg = 'J' + ('P' << 8) + ('E' << 16) + ((uint)'G' << 24);
 
-        private uint _videoType;
         private bool _initialized;
         private byte[] _nv12;
 
@@ -30,7 +29,6 @@ namespace DecoderCLR
                 throw new NotSupportedException("Only JPEG is supported (video type " + videoType + ")");
             }
 
-            _videoType = videoType;
             _initialized = true;
             ProcessBuffer(buffer, bufferLength);
         }

@@ -45,8 +45,6 @@ namespace HidLibrary
             DevicePath = device.DevicePath;
         }
 
-        internal HidSharp.HidDevice HidSharpDevice => _hidSharpDevice;
-
         public int VendorId { get; }
         public int ProductId { get; }
         public string DevicePath { get; }

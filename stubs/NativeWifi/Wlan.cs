@@ -97,7 +97,6 @@ namespace NativeWifi
         {
             public string profileName;
             public Dot11Ssid dot11Ssid;
-            public Dot11BssType dot11BssType;
             public uint wlanSignalQuality;
             public Dot11AuthAlgorithm dot11DefaultAuthAlgorithm;
         }
@@ -105,22 +104,18 @@ namespace NativeWifi
         public struct WlanBssEntry
         {
             public Dot11Ssid dot11Ssid;
-            public Dot11BssType dot11BssType;
-            public int rssi;
             public uint linkQuality;
         }
 
         public struct WlanAssociationAttributes
         {
             public Dot11Ssid dot11Ssid;
-            public Dot11BssType dot11BssType;
             public uint wlanSignalQuality;
         }
 
         public struct WlanConnectionAttributes
         {
             public WlanInterfaceState isState;
-            public WlanConnectionMode wlanConnectionMode;
             public string profileName;
             public WlanAssociationAttributes wlanAssociationAttributes;
         }
@@ -129,16 +124,11 @@ namespace NativeWifi
         {
             public WlanNotificationSource notificationSource;
             public int notificationCode;
-            public Guid interfaceGuid;
         }
 
         public struct WlanConnectionNotificationData
         {
-            public WlanConnectionMode wlanConnectionMode;
             public string profileName;
-            public Dot11Ssid dot11Ssid;
-            public Dot11BssType dot11BssType;
-            public bool securityEnabled;
         }
 
         /// <summary>Builds the SSID of a network name (the bytes of the name, at most 32).</summary>

@@ -48,11 +48,6 @@ namespace NativeWifi
                 _networkInterface = networkInterface;
             }
 
-            public string InterfaceName
-            {
-                get { return _networkInterface.Name; }
-            }
-
             public Wlan.WlanInterfaceState InterfaceState
             {
                 get
@@ -75,9 +70,8 @@ namespace NativeWifi
                     return new Wlan.WlanConnectionAttributes
                     {
                         isState = Wlan.WlanInterfaceState.Connected,
-                        wlanConnectionMode = Wlan.WlanConnectionMode.Profile,
                         profileName = name,
-                        wlanAssociationAttributes = new Wlan.WlanAssociationAttributes { dot11Ssid = Wlan.ToDot11Ssid(name), dot11BssType = Wlan.Dot11BssType.Infrastructure }
+                        wlanAssociationAttributes = new Wlan.WlanAssociationAttributes { dot11Ssid = Wlan.ToDot11Ssid(name) }
                     };
                 }
             }
@@ -175,7 +169,7 @@ namespace NativeWifi
             {
                 WlanConnectionNotification?.Invoke(
                     new Wlan.WlanNotificationData { notificationSource = Wlan.WlanNotificationSource.ACM, notificationCode = (int)code },
-                    new Wlan.WlanConnectionNotificationData { profileName = profile, dot11Ssid = Wlan.ToDot11Ssid(profile), wlanConnectionMode = Wlan.WlanConnectionMode.Profile });
+                    new Wlan.WlanConnectionNotificationData { profileName = profile });
             }
         }
     }

@@ -18,7 +18,6 @@ namespace System.Windows.Media
     {
         public static PixelFormat Bgra32 => new PixelFormat(32);
         public static PixelFormat Bgr32 => new PixelFormat(32);
-        public static PixelFormat Bgr24 => new PixelFormat(24);
     }
 }
 

@@ -12,9 +12,9 @@ namespace System.Windows.Media.Media3D
             Z = z;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
 
         public static Point3D operator +(Point3D p, Vector3D v) => new Point3D(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Vector3D operator -(Point3D a, Point3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -72,9 +72,6 @@ namespace System.Windows.Media.Media3D
         public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3D operator -(Vector3D v) => new Vector3D(-v.X, -v.Y, -v.Z);
         public static Vector3D operator *(Vector3D v, double s) => new Vector3D(v.X * s, v.Y * s, v.Z * s);
-        public static Vector3D operator *(double s, Vector3D v) => v * s;
-        public static Vector3D operator /(Vector3D v, double s) => new Vector3D(v.X / s, v.Y / s, v.Z / s);
-        public static double operator *(Vector3D a, Vector3D b) => DotProduct(a, b);
         public static bool operator ==(Vector3D a, Vector3D b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3D a, Vector3D b) => !(a == b);
         public override bool Equals(object o) => o is Vector3D v && this == v;
@@ -110,18 +107,13 @@ namespace System.Windows.Media.Media3D
     /// </summary>
     public class AxisAngleRotation3D : Rotation3D
     {
-        public AxisAngleRotation3D()
-        {
-            Axis = new Vector3D(0, 1, 0);
-        }
-
         public AxisAngleRotation3D(Vector3D axis, double angle)
         {
             Axis = axis;
             Angle = angle;
         }
 
-        public Vector3D Axis { get; set; }
+        public Vector3D Axis { get; }
 
         public double Angle { get; set; }
 
@@ -141,23 +133,17 @@ namespace System.Windows.Media.Media3D
     {
         public abstract Vector3D Transform(Vector3D vector);
 
-        public abstract Point3D Transform(Point3D point);
-
         public abstract Matrix3D Value { get; }
     }
 
     public class RotateTransform3D : Transform3D
     {
-        public RotateTransform3D()
-        {
-        }
-
         public RotateTransform3D(Rotation3D rotation)
         {
             Rotation = rotation;
         }
 
-        public Rotation3D Rotation { get; set; }
+        public Rotation3D Rotation { get; }
 
         public override Vector3D Transform(Vector3D vector) => Rotation == null ? vector : Rotation.Rotate(vector);
 
@@ -173,12 +159,6 @@ namespace System.Windows.Media.Media3D
                 Vector3D z = Transform(new Vector3D(0, 0, 1));
                 return new Matrix3D { M11 = x.X, M12 = x.Y, M13 = x.Z, M21 = y.X, M22 = y.Y, M23 = y.Z, M31 = z.X, M32 = z.Y, M33 = z.Z };
             }
-        }
-
-        public override Point3D Transform(Point3D point)
-        {
-            var v = Transform(new Vector3D(point.X, point.Y, point.Z));
-            return new Point3D(v.X, v.Y, v.Z);
         }
     }
 }

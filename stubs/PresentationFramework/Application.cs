@@ -2,7 +2,7 @@
 // program's classes in tests (run time under Mono only): the application type (base class of
 // pelriRel.App and CamEasy.App; its dispatcher is the one of the thread that first asks, which
 // runs no message loop, so work queued with BeginInvoke waits) and the resource-dictionary type of
-// pelriRel's loaded language texts (none are loaded in tests).
+// pelriRel's loaded language texts (none are loaded in tests, so it holds no key).
 using System.Windows.Threading;
 
 namespace System.Windows
@@ -27,17 +27,13 @@ namespace System.Windows
 
     public class ResourceDictionary
     {
-        private readonly System.Collections.Generic.Dictionary<object, object> _eintraege = new System.Collections.Generic.Dictionary<object, object>();
-
         public object this[object key]
         {
-            get { return _eintraege.TryGetValue(key, out var wert) ? wert : null; }
-            set { _eintraege[key] = value; }
+            get { return null; }
         }
     }
 
     public class StartupEventArgs : EventArgs
     {
-        public string[] Args { get; } = new string[0];
     }
 }

@@ -99,10 +99,7 @@ namespace SimpleWifi
     {
         public AuthRequest(AccessPoint accessPoint)
         {
-            AccessPoint = accessPoint;
         }
-
-        public AccessPoint AccessPoint { get; }
 
         public string Password { get; set; }
     }

@@ -25,27 +25,6 @@ namespace SimpleWifi
             }
         }
 
-        /// <summary>A network goes out of reach; a connection to it is lost.</summary>
-        public static void RemoveNetwork(string name)
-        {
-            bool lost;
-
-            lock (_sync)
-            {
-                _networks.Remove(name);
-                lost = _connectedNetwork == name;
-                if (lost)
-                {
-                    _connectedNetwork = null;
-                }
-            }
-
-            if (lost)
-            {
-                StatusChanged?.Invoke(WifiStatus.Disconnected);
-            }
-        }
-
         /// <summary>Name of the network connected to, or null.</summary>
         public static string ConnectedNetwork
         {

@@ -323,16 +323,7 @@ namespace System.Windows.Interactivity
     {
         public DefaultTriggerAttribute(Type targetType, Type triggerType, object parameter)
         {
-            TargetType = targetType;
-            TriggerType = triggerType;
-            Parameter = parameter;
         }
-
-        public Type TargetType { get; }
-
-        public Type TriggerType { get; }
-
-        public object Parameter { get; }
     }
 
     /// <summary>The element type an action or behaviour can be attached to.</summary>
@@ -341,9 +332,6 @@ namespace System.Windows.Interactivity
     {
         public TypeConstraintAttribute(Type constraint)
         {
-            Constraint = constraint;
         }
-
-        public Type Constraint { get; }
     }
 }
