@@ -114,6 +114,27 @@ public class VideoRecordTests : IDisposable
         }
     }
 
+    // CE-08: 007 records CamEasy's live Map (1080x1080, 20 fps) with InitRecord(MPEG4, RGB32, High, ...)
+    [Fact]
+    public void CE08_RecordCallOf007SetsTheGraphUpFor1080x1080At20Fps()
+    {
+        IntPtr buffer = Marshal.AllocHGlobal(1080 * 1080 * 4);
+        var rec = new Video.VideoRecord();
+        try
+        {
+            rec.InitRecord(VideoContainerFormat.MPEG4, VideoFrameFormat.RGB32, VideoQuality.High, 1, null, null,
+                new FakeMap(1080 * 1080 * 4, 1080 * 4, buffer));
+            Assert.Equal(1080, rec.VideoWidthRecord);
+            Assert.Equal(1080, rec.VideoHeightRecord);
+            Assert.Equal(20, rec.FrameRate);
+        }
+        finally
+        {
+            rec.CloseRecord();
+            Marshal.FreeHGlobal(buffer);
+        }
+    }
+
     private int GiveUntilAutoPause(Video.VideoRecord rec, Map map, AutoResetEvent ack, ManualResetEventSlim paused, int given)
     {
         while (!paused.IsSet)
