@@ -45,7 +45,7 @@ namespace CompactPlusTextstorageEditorDataProvider
             }
             catch
             {
-                return string.Empty;
+                throw;
             }
             return path;
         }
@@ -62,7 +62,7 @@ namespace CompactPlusTextstorageEditorDataProvider
             }
             catch 
             {
-                return string.Empty;
+                throw;
             }
 
             return path;
