@@ -24,8 +24,8 @@ namespace DetectOtherCpuUsage
         private PerformanceCounter[] _performanceCounterOk;
         private Thread _thread;
         /// <summary>
-        /// The loop tests this flag once per pass, so after Stop one more sample may still be
-        /// published.
+        /// The loop tests this flag once per pass, so one more sample may still be published
+        /// while Stop waits for the pass to end.
         /// </summary>
         private Boolean _threadRunning;
 
@@ -217,7 +217,22 @@ namespace DetectOtherCpuUsage
             this.IsOpen = false;
 
             this._threadRunning = false;
+            if (this._thread != null && this._thread != Thread.CurrentThread)
+            {
+                this._thread.Join();
+            }
             this._thread = null;
+
+            this._performanceCounterTotal?.Dispose();
+            this._performanceCounterTotal = null;
+            if (this._performanceCounterOk != null)
+            {
+                foreach (PerformanceCounter counter in this._performanceCounterOk)
+                {
+                    counter?.Dispose();
+                }
+                this._performanceCounterOk = null;
+            }
         }
     }
 }
