@@ -20,7 +20,8 @@ namespace DSFilter
         {
             set
             {
-                _fileSinkFilter.SetFileName(value, null);
+                int hr = _fileSinkFilter.SetFileName(value, null);
+                DsError.ThrowExceptionForHR(hr);
             }
         }
 
