@@ -91,6 +91,8 @@ namespace DSFilter
             {
                 var samp = new SampleGrabber();
                 aBaseFilter = (IBaseFilter)samp;
+                if (sampGrabber != null)
+                    Marshal.ReleaseComObject(sampGrabber);
                 sampGrabber = (ISampleGrabber)samp;
                 ConfigureSampleGrabber((ISampleGrabber)samp);
             }
@@ -135,10 +137,10 @@ namespace DSFilter
                     Marshal.ReleaseComObject(aPinOut);
                     aPinOut = null;
                 }
-                if (aPinOut != null)
+                if (aPinIn != null)
                 {
-                    Marshal.ReleaseComObject(aPinOut);
-                    aPinOut = null;
+                    Marshal.ReleaseComObject(aPinIn);
+                    aPinIn = null;
                 }
                 if (aBaseFilter != null)
                 {
