@@ -24,7 +24,8 @@ namespace DSFilter
         private const int PACKET_SIZE = 63100;
 
         private byte[] _data;
-        private bool _runThread = true;
+        private readonly object _dataLock = new object();
+        private volatile bool _runThread = true;
 
         public FilterSampleGrabberLiveUYVY(string destIP) :
             base(true)
@@ -64,15 +65,23 @@ namespace DSFilter
 
             while (_runThread)
             {
-                if (_newFrame && _remoteEndPoint != null)
+                byte[] frame = null;
+                lock (_dataLock)
                 {
-                    _newFrame = false;
+                    if (_newFrame && _remoteEndPoint != null)
+                    {
+                        _newFrame = false;
+                        frame = (byte[])_data.Clone();
+                    }
+                }
+                if (frame != null)
+                {
 
                     Int32 position = 0;
                     byte[] paket = new byte[63104];
                     int? tempRest = null;
                     Int32 currentFrameNr = 0;
-                    for (; position < _data.Length; position += PACKET_SIZE)
+                    for (; position < frame.Length; position += PACKET_SIZE)
                     {
                         byte[] currentFrameNrByte = BitConverter.GetBytes(currentFrameNr);
                         paket[0] = currentFrameNrByte[0];
@@ -82,12 +91,12 @@ namespace DSFilter
                         currentFrameNr += PACKET_SIZE;
                         for (int i = 4; i < 63104; i++)
                         {
-                            if (position + i >= _data.Length)
+                            if (position + i - 4 >= frame.Length)
                             {
-                                tempRest = _data.Length - position;
+                                tempRest = frame.Length - position;
                                 break;
                             }
-                            paket[i] = _data[position + i];
+                            paket[i] = frame[position + i - 4];
                         }
 
                         if (tempRest != null)
@@ -101,6 +110,7 @@ namespace DSFilter
                     }
                 }
             }
+            _client.Close();
         }
 
         public override void Dispose()
@@ -113,6 +123,16 @@ namespace DSFilter
                 Marshal.ReleaseComObject(aBaseFilter);
                 aBaseFilter = null;
             }
+            if (aPinIn != null)
+            {
+                Marshal.ReleaseComObject(aPinIn);
+                aPinIn = null;
+            }
+            if (aPinOut != null)
+            {
+                Marshal.ReleaseComObject(aPinOut);
+                aPinOut = null;
+            }
             if (elFilter != null)
                 elFilter.Dispose();
             if (aModuleConfig != null)
@@ -122,10 +142,13 @@ namespace DSFilter
 
         int ISampleGrabberCB.BufferCB(double sampleTime, IntPtr pBuffer, int bufferLen)
         {
-            if (_data == null)
-                _data = new byte[bufferLen];
-            Marshal.Copy(pBuffer, _data, 0, bufferLen);
-            _newFrame = true;
+            lock (_dataLock)
+            {
+                if (_data == null || _data.Length != bufferLen)
+                    _data = new byte[bufferLen];
+                Marshal.Copy(pBuffer, _data, 0, bufferLen);
+                _newFrame = true;
+            }
             return 0;
         }
 
@@ -141,10 +164,10 @@ namespace DSFilter
             var index = 0;
             for (var i = 0; i < imagebytes.Length; i = i + 4)
             {
-                byte y0 = imagebytes[i];
-                byte u0 = imagebytes[i + 1];
-                byte y1 = imagebytes[i + 2];
-                byte v0 = imagebytes[i + 3];
+                byte u0 = imagebytes[i];
+                byte y0 = imagebytes[i + 1];
+                byte v0 = imagebytes[i + 2];
+                byte y1 = imagebytes[i + 3];
 
                 byte r0 = (byte)(y0 + (u0 / 0.493));
                 byte g0 = (byte)(y0 + (v0 / 0.877));
@@ -154,26 +177,28 @@ namespace DSFilter
                 byte g1 = (byte)(y1 + (v0 / 0.877));
                 byte b1 = (byte)(y1 - 0.39466 * u0 - 0.5806 * v0);
 
-                array[index] = r0;
-                index++;
                 array[index] = b0;
                 index++;
                 array[index] = g0;
                 index++;
-
-                array[index] = r1;
+                array[index] = r0;
                 index++;
+
                 array[index] = b1;
                 index++;
                 array[index] = g1;
+                index++;
+                array[index] = r1;
                 index++;
             }
 
             var intPtr = Marshal.AllocHGlobal(array.Length);
             Marshal.Copy(array, 0, intPtr, array.Length);
 
-            var image = new Bitmap(720, 576, 720 * 3, PixelFormat.Format24bppRgb, intPtr);
-            image.Save("C:\\Temp\\RemoteBild.jpg");
+            using (var image = new Bitmap(720, 576, 720 * 3, PixelFormat.Format24bppRgb, intPtr))
+            {
+                image.Save("C:\\Temp\\RemoteBild.jpg");
+            }
             Marshal.FreeHGlobal(intPtr);
             return (null);
         }
