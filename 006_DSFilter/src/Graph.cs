@@ -90,9 +90,15 @@ namespace DSFilter
             var ptrFetched = IntPtr.Zero;
             if (enumFilters.Next(1, pte1, ptrFetched) == 0)
                 foundFilter = pte1[0];
+            Marshal.ReleaseComObject(enumFilters);
 
             if(foundFilter!=null)
+            {
+                if (lastPin != null)
+                    Marshal.ReleaseComObject(lastPin);
                 lastPin = DsFindPin.ByDirection(foundFilter, PinDirection.Output, 0);
+                Marshal.ReleaseComObject(foundFilter);
+            }
         }
 
 
