@@ -92,7 +92,7 @@ namespace DSFilter
 
             _fileWriter = new FileWriter() as IFileSinkFilter2;
             _fileWriter.SetMode(AMFileSinkFlags.OverWrite);
-            _fileWriter.SetFileName(_outputFileName, null);
+            DsError.ThrowExceptionForHR(_fileWriter.SetFileName(_outputFileName, null));
             AddFilter(_graphBuilder, _fileWriter as IBaseFilter, "FileWriter");
 
 
@@ -148,7 +148,7 @@ namespace DSFilter
             try
             {
                 _mediaControl.GetState(250, out FilterState state);
-                if (state == FilterState.Paused)
+                if (state == FilterState.Running)
                     _mediaControl.Pause();
 
                 // Thread.Sleep gibt es, damit die ffdshow DLL von anderen Threads
@@ -170,14 +170,14 @@ namespace DSFilter
             _demuxer?.Dispose();
             _muxer?.Dispose();
 
-            Marshal.ReleaseComObject(_fileSource);
-            Marshal.ReleaseComObject(_sampleGrabber);
-            Marshal.ReleaseComObject(_fileWriter);
+            if (_fileSource != null) Marshal.ReleaseComObject(_fileSource);
+            if (_sampleGrabber != null) Marshal.ReleaseComObject(_sampleGrabber);
+            if (_fileWriter != null) Marshal.ReleaseComObject(_fileWriter);
 
-            Marshal.ReleaseComObject(_mediaEvent);
-            Marshal.ReleaseComObject(_mediaControl);
-            Marshal.ReleaseComObject(_mediaSeeking);
-            Marshal.ReleaseComObject(_graphBuilder);
+            if (_mediaEvent != null) Marshal.ReleaseComObject(_mediaEvent);
+            if (_mediaControl != null) Marshal.ReleaseComObject(_mediaControl);
+            if (_mediaSeeking != null) Marshal.ReleaseComObject(_mediaSeeking);
+            if (_graphBuilder != null) Marshal.ReleaseComObject(_graphBuilder);
         }
 
         public class GraphHangingException : Exception
