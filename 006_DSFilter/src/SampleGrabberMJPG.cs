@@ -53,6 +53,7 @@ namespace DSFilter
             base.Dispose();
             if (!_disposed)
             {
+                UnregisterCallback();
                 _disposed = true;
 
                 if (_pictureReady != null) _pictureReady.Close();
