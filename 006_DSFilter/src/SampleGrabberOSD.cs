@@ -82,6 +82,21 @@ namespace DSFilter
             uint dwNumberOfBytesToMap);
 
 
+        [DllImport("kernel32.dll", EntryPoint = "UnmapViewOfFile", SetLastError = true)]
+        private static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
+
+
+        [DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
+
+
+        private void ReleaseSection()
+        {
+            if (_map != IntPtr.Zero) { UnmapViewOfFile(_map); _map = IntPtr.Zero; }
+            if (_section != IntPtr.Zero) { CloseHandle(_section); _section = IntPtr.Zero; }
+        }
+
+
         public Image LiveImage
         {
             get { return _image; }
@@ -91,6 +106,7 @@ namespace DSFilter
                 _image.LayoutTransform = new ScaleTransform(1.0, -1.0);
                 uint buffersize = (uint)(_videoWidth * _videoHeight *
                                          PixelFormats.Bgr32.BitsPerPixel / 8);
+                ReleaseSection();
                 _section = CreateFileMapping((IntPtr)(-1), IntPtr.Zero,
                     0x04, 0, buffersize, null);
 
@@ -152,6 +168,7 @@ namespace DSFilter
             base.Dispose();
             if (!_disposed)
             {
+                UnregisterCallback();
                 _disposed = true;
 
                 _interopBitmap = null;
@@ -162,7 +179,6 @@ namespace DSFilter
 
                 if (sampGrabber != null)
                 {
-                    UnregisterCallback();
                     Marshal.ReleaseComObject(sampGrabber); sampGrabber = null;
                 }
                 if (aBaseFilter != null)
@@ -173,8 +189,9 @@ namespace DSFilter
                 if (aMediaSeeking != null)
                 {
                     Marshal.ReleaseComObject(aMediaSeeking); aMediaSeeking = null;
-                    _mreRender.Dispose();
                 }
+                _mreRender.Dispose();
+                ReleaseSection();
             }
         }
 
