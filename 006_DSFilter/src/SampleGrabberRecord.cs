@@ -117,6 +117,7 @@ namespace DSFilter
             base.Dispose();
             if (!_disposed)
             {
+                UnregisterCallback();
                 _disposed = true;
                 if (_pictureReady != null)
                 {
