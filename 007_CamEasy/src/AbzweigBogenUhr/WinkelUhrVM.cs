@@ -689,6 +689,8 @@ namespace CamEasy.AbzweigBogenUhr
                 }
             }
 
+            if(updateAnzeige)
+                AnzeigeValue = _liste.Last() + _einheit;
             return 1;
         }
 
@@ -743,8 +745,8 @@ namespace CamEasy.AbzweigBogenUhr
                     AktWinkel = _liste[0];
                 }
 
-                AktWinkel = GetWinkel(winkelKamera / 90);
-                AktLänge = GetLänge(winkelKamera / 90);
+                AktWinkel = GetWinkel(Math.Abs(winkelKamera) / 90);
+                AktLänge = GetLänge(Math.Abs(winkelKamera) / 90);
                 AnzeigeValue = AktWinkel + _einheit;
 
                 UpdatePolygonPoints();
@@ -791,6 +793,7 @@ namespace CamEasy.AbzweigBogenUhr
                     if(durchmesserGemessen >= currenIndex)
                     {
                         Durchmesser = currenIndex;
+                        index = i + 1;
                     }
                 }
                 }
