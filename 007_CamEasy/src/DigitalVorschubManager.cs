@@ -44,6 +44,7 @@ namespace CamEasy
         private IPeripherie _peripherie;
 
         Timer _pushBuddySpeedTimer;
+        private readonly object _pushBuddySpeedTimerLock = new object();
         Timer _releasePushBuddyTimer;
         /// <summary>
         /// Last non-zero speed after clamping, in the range -500 to 500. It is used to detect
@@ -139,21 +140,27 @@ namespace CamEasy
                     // A non-zero hardware value immediately runs the timer handler, which raises
                     // the speed step and re-enters this method with fromHardware false, so the
                     // recursion stops after one level. The outer call then continues with its own
-                    // value.
+                    // value, or with 0 if the inner call braked.
                     if (fromHardware && geschwindigkeit != 0)
                     {
                         // I'm definitly fine and not torqued
+                        int lastSpeedBeforeStep = _lastPushBuddySpeed;
                         PushBuddySpeedTimer_Elapsed(null, null);
+                        if (lastSpeedBeforeStep != 0 && _lastPushBuddySpeed == 0)
+                            geschwindigkeit = 0;
                     }
                     // A repeating 200 ms timer starts only after an earlier non-zero speed and
                     // while no release is pending. Its handler runs on a thread-pool thread, not
                     // the UI thread.
-                    if (_pushBuddySpeedTimer == null && _releasePushBuddyTimer == null && _lastPushBuddySpeed != 0)
+                    lock (_pushBuddySpeedTimerLock)
                     {
-                        _pushBuddySpeedTimer = new Timer();
-                        _pushBuddySpeedTimer.Interval = 200;
-                        _pushBuddySpeedTimer.Elapsed += PushBuddySpeedTimer_Elapsed;
-                        _pushBuddySpeedTimer.Start();
+                        if (_pushBuddySpeedTimer == null && _releasePushBuddyTimer == null && _lastPushBuddySpeed != 0)
+                        {
+                            _pushBuddySpeedTimer = new Timer();
+                            _pushBuddySpeedTimer.Interval = 200;
+                            _pushBuddySpeedTimer.Elapsed += PushBuddySpeedTimer_Elapsed;
+                            _pushBuddySpeedTimer.Start();
+                        }
                     }
                     var wishSpeed = _untersuchungLiveViewModel.MaxPushbuddyGeschwindigkeit;
                     // Input back at zero replays the last speed, e.g. a last speed of 300 keeps
@@ -286,6 +293,8 @@ namespace CamEasy
                 if (peripherie!=null)
                 {
                     peripherie.SetDigitalVorschubStationierung(obj);
+                    if (_digitalVorschub == null)
+                        return;
                     // if we lost the contact with the pushbuddy we want to lower speed if currently driving
                     if (_lastStationierung > 1 && _digitalVorschub.StationierungMeter <= 1)
                     {
