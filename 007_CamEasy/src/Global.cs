@@ -349,6 +349,7 @@ namespace CamEasy
         MemoryStream memoryStream = new MemoryStream();
         encoder.Frames.Add(BitmapFrame.Create((BitmapSource)image.Source));
         encoder.Save(memoryStream);
+        memoryStream.Position = 0;
 
         System.Drawing.Image wpfImage = null;
         using (var bmp = new System.Drawing.Bitmap(memoryStream))  // this Bitmap object has an unknown pixelformat
@@ -360,6 +361,9 @@ namespace CamEasy
 
             gr.DrawImageUnscaled(wpfImage, 0, 0);
           }
+          var kopie = new System.Drawing.Bitmap(wpfImage);
+          wpfImage.Dispose();
+          wpfImage = kopie;
           memoryStream.Close();
         }
 
