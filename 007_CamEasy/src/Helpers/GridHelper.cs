@@ -60,7 +60,7 @@ namespace CamEasy.Helpers
 
                             if (s.ToLower().Contains("x"))
                             {
-                                var newString = s.Split('x');
+                                var newString = s.Split('x', 'X');
                                 s = newString[0];
                                 if (newString.Length < 2)
                                 {
@@ -169,7 +169,7 @@ namespace CamEasy.Helpers
                             int iCnt = 1;
                             if (s.ToLower().Contains("x"))
                             {
-                                var newString = s.Split('x');
+                                var newString = s.Split('x', 'X');
                                 s = newString[0];
                                 if (newString.Length < 2)
                                 {
