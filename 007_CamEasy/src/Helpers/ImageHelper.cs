@@ -20,17 +20,22 @@ namespace CamEasy.Helpers
                 var picSaveViewModel = new LoadingAnimationViewModel {DisplayName = App.GetResourceString("s943"), ShowAlternativenText = true};
                 Global.Overlay.ShowGlobalOverlay(picSaveViewModel);
 
-                using (var memory = new MemoryStream())
+                try
                 {
-                    var encoder = new JpegBitmapEncoder {QualityLevel = qualityLevel};
-                    encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
-                    encoder.Save(memory);
+                    using (var memory = new MemoryStream())
+                    {
+                        var encoder = new JpegBitmapEncoder {QualityLevel = qualityLevel};
+                        encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
+                        encoder.Save(memory);
 
-                    File.WriteAllBytes(fileName, memory.ToArray());
+                        File.WriteAllBytes(fileName, memory.ToArray());
+                    }
                 }
-
-                //Message schließen
-                picSaveViewModel.Close();
+                finally
+                {
+                    //Message schließen
+                    picSaveViewModel.Close();
+                }
             }
         }
 
@@ -65,7 +70,10 @@ namespace CamEasy.Helpers
                           .OrderByDescending(i => i)
                           .FirstOrDefault();
 
-            var name = Path.Combine(pfad, "Foto" + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")+ ".jpg");
+            var stamp = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
+            var name = Path.Combine(pfad, "Foto" + stamp + ".jpg");
+            for (var i = 2; File.Exists(name); i++)
+                name = Path.Combine(pfad, "Foto" + stamp + " (" + i + ").jpg");
 
             SaveJpg(img, name, 92);
             return name;
