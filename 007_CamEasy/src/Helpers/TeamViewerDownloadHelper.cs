@@ -18,6 +18,7 @@ namespace CamEasy.Helpers
         private readonly string _teamViewerExe;
         private readonly string _teamViewerDownloadExe;
         private int _downloadCounter;
+        private volatile bool _downloadRunning;
         private LoadingAnimationViewModel _viewModel = new LoadingAnimationViewModel();
         private const string SYSTEMDRIVE = "SYSTEMDRIVE";
         public string SystemDrive { get { return Environment.GetEnvironmentVariable(SYSTEMDRIVE) + "\\"; } }
@@ -134,11 +135,12 @@ namespace CamEasy.Helpers
                 }
 
                 // exe noch nicht da, dann verzögert runterladen
-                if (!File.Exists(_teamViewerExe) && !_timer.Enabled)
+                if (!File.Exists(_teamViewerExe) && !_timer.Enabled && !_downloadRunning)
                 {
+                    _downloadRunning = true;
                     _timer.Start();
-                    retVal = true;
                 }
+                retVal = _downloadRunning;
             }
             return retVal;
         }
@@ -170,9 +172,14 @@ namespace CamEasy.Helpers
                     }
                     catch (Exception)
                     {
-
+                        _downloadRunning = false;
+                        if (TeamViewerDownloadFailed != null)
+                        {
+                            TeamViewerDownloadFailed();
+                        }
                     }
                 }
+                _downloadRunning = false;
             }
             else // Versuch es noch einmal nach 5 Versuchen sag ok
             {
@@ -183,6 +190,7 @@ namespace CamEasy.Helpers
                     return;
                 }
                 _downloadCounter = 0;
+                _downloadRunning = false;
                 if (TeamViewerDownloadFailed != null)
                 {
                     TeamViewerDownloadFailed();
