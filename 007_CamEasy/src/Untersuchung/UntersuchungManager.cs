@@ -45,28 +45,25 @@ namespace CamEasy.Untersuchung
 
         internal Task Save(UntersuchungViewModel uvm)
         {
+            if (uvm == null || !(bool)uvm.HasChanges)
+            {
+                return Task.FromResult(0);
+            }
+
+            uvm.HasChanges = false;
+            UntersuchungInfo info = new UntersuchungInfo();
+            info.IsInFließrichtung = uvm.IsInFließrichtung;
+            info.ErstellungsDatum = uvm.ErstellungsDatum;
+            info.SpeicherPfad = uvm.SpeicherPfad;
+            info.VideoDateiName = uvm.VideoDateiName;
+            info.Feststellungen = GetFeststellungInfoModels(uvm.Feststellungen);
+            info.UntersuchungFertig = uvm.UntersuchungFertig;
+
+
+            var filePath = System.IO.Path.Combine(Global.Paths.LOCAL_ROOT, _untersuchungDateiPfad);
             return Task.Run(() =>
             {
-                if (uvm == null)
-                {
-                    return;
-                }
-
-                if ((bool)uvm.HasChanges)
-                {
-                    uvm.HasChanges = false;
-                    UntersuchungInfo info = new UntersuchungInfo();
-                    info.IsInFließrichtung = uvm.IsInFließrichtung;
-                    info.ErstellungsDatum = uvm.ErstellungsDatum;
-                    info.SpeicherPfad = uvm.SpeicherPfad;
-                    info.VideoDateiName = uvm.VideoDateiName;
-                    info.Feststellungen = GetFeststellungInfoModels(uvm.Feststellungen);
-                    info.UntersuchungFertig = uvm.UntersuchungFertig;
-
-
-                    var filePath = System.IO.Path.Combine(Global.Paths.LOCAL_ROOT, _untersuchungDateiPfad);
-                    Helpers.SerializationHelper.SerializeToFile(info, filePath);
-                }
+                Helpers.SerializationHelper.SerializeToFile(info, filePath);
             });
         }
 
