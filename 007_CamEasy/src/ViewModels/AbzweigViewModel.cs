@@ -123,6 +123,7 @@ namespace CamEasy.ViewModels
         public void FotoLoeschen(Grid g, MouseButtonEventArgs mbea)
         {
             ImageSource = null;
+            ImageSourceName = null;
             NotifyOfPropertyChange(() => ImageSource);
         }
 
@@ -164,7 +165,7 @@ namespace CamEasy.ViewModels
         {
             if (rb != null)
             {
-                Durchmesser = rb.Content.ToString() + " mm";
+                Durchmesser = rb.Content.ToString() + "mm";
             }
         }
 
