@@ -117,9 +117,11 @@ namespace CamEasy.ViewModels.BerichtVM
                     {
                         xpsFilePath = Path.Combine(zielOrdner, dateiNamePdf + ".xps");
                     }
-                    FileStream outputStream = new FileStream(xpsFilePath, FileMode.Create);
-                    ConvertToXps(fixedDoc, outputStream);
-                    outputStream.Close();
+                    using (FileStream outputStream = new FileStream(xpsFilePath, FileMode.Create))
+                    {
+                        ConvertToXps(fixedDoc, outputStream);
+                        outputStream.Close();
+                    }
                     if (Settings.Default.Sprache != "HE")
                     {
                         var pdfDateiPfad = Path.Combine(zielOrdner, dateiNamePdf + ".pdf");
@@ -137,6 +139,7 @@ namespace CamEasy.ViewModels.BerichtVM
             }
             catch (Exception exception)
             {
+                Global.MeldungViewModel.Show(MELDUNG_TYP.ERROR, exception.Message);
             }
         }
         public void ConvertToXps(FixedDocument fixedDoc, Stream outputStream)
