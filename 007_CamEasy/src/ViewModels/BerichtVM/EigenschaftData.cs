@@ -112,7 +112,7 @@ namespace CamEasy.ViewModels.BerichtVM
             {
                 xTextColourBeschreibung = value;
                 TextBrushBeschreibung = null;
-                OnPropertyChanged("xTextColourBeschreibung");
+                OnPropertyChanged("TextColourBeschreibung");
             }
         }
 
@@ -135,7 +135,7 @@ namespace CamEasy.ViewModels.BerichtVM
             {
                 xTextColourWert = value;
                 TextBrushWert = null;
-                OnPropertyChanged("xTextColourWert");
+                OnPropertyChanged("TextColourWert");
             }
         }
 
