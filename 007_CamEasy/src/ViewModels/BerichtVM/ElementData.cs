@@ -286,8 +286,8 @@ namespace CamEasy.ViewModels.BerichtVM
             {
                 return;
             }
-            // Every refresh leaves the preview control fully transparent.
-            this.ucVisual.Opacity = 0.0;
+            // Every refresh leaves the preview control fully opaque.
+            this.ucVisual.Opacity = 1.0;
 
             // For LinieData, only finite positive sizes are copied, and otherwise the control
             // keeps its current size and no default is written back.
@@ -329,9 +329,9 @@ namespace CamEasy.ViewModels.BerichtVM
                 }
             }
 
-            // Positioning always uses the first-page Top and Left, whatever Folgeseite holds.
-            Canvas.SetTop(this.ucVisual, this.Top);
-            Canvas.SetLeft(this.ucVisual, this.Left);
+            // Positioning uses the continuation-page Top and Left while Folgeseite is set, else the first-page values.
+            Canvas.SetTop(this.ucVisual, this.folgeseite ? this.TopFolgeSeite : this.Top);
+            Canvas.SetLeft(this.ucVisual, this.folgeseite ? this.LeftFolgeSeite : this.Left);
         }
 
         [XmlIgnore]
