@@ -117,7 +117,7 @@ namespace CamEasy.ViewModels.BerichtVM
             Left = x1;
             Top = y1;
             X2 = x2;
-            Top = y2;
+            Y2 = y2;
         }
         #endregion
 
