@@ -191,7 +191,10 @@ namespace CamEasy.ViewModels
                         case ".tiff":
                         case ".tif":
                             ImageSourceFileInfo = new FileInfo(Path.Combine(Global.Paths.GetFestwortspeicherFolder(), selectedFileInfo.Name));
-                            File.Copy(selectedFileInfo.FullName, ImageSourceFileInfo.FullName, true);
+                            if (!string.Equals(selectedFileInfo.FullName, ImageSourceFileInfo.FullName, System.StringComparison.OrdinalIgnoreCase))
+                            {
+                                File.Copy(selectedFileInfo.FullName, ImageSourceFileInfo.FullName, true);
+                            }
                             ImageSource = BitmapImageFromFile(ImageSourceFileInfo.FullName);
                             IsLogoVorhanden = true;
                             if (IsLogoLinksbuendig)
