@@ -762,6 +762,7 @@ namespace CamEasy.ViewModels
                 }
                 catch { }
             }
+            ausgabeProcess.Dispose();
         }
         #endregion -   Methods   -
     }
