@@ -49,7 +49,7 @@ namespace CamEasy.ViewModels
 		{
 			if (this.ShowWindow == true)
 			{
-				this.ShowWindow = false;
+				this.ShowWindow = true;
 			}
 			else
 			{
