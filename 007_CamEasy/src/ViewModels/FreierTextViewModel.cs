@@ -72,6 +72,7 @@ namespace CamEasy.ViewModels
 		private void VonPunktBisPunktViewModel_UhrzeitChanged(int uhrzeit)
 		{
 			_uhrzeitVon = uhrzeit;
+			_uhrzeitBis = null;
 		}
 		#endregion ctor
 
@@ -95,6 +96,7 @@ namespace CamEasy.ViewModels
 		public void FotoLoeschen(Grid g, MouseButtonEventArgs mbea)
 		{
 			this.ImageSource = null;
+			this.ImageSourceName = null;
 			NotifyOfPropertyChange("ImageSource");
 		}
 
