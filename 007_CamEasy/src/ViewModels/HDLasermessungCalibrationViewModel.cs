@@ -81,6 +81,14 @@ namespace CamEasy.ViewModels
 					Gemessen1Px = info?.AbstandPixel;
 					Image1 = info?.ImageSource;
 				}
+				catch (Exception ex)
+				{
+					Gemessen1Mm = null;
+					Gemessen1QualitätProzent = null;
+					Gemessen1Px = null;
+					Image1 = null;
+					System.Windows.MessageBox.Show(ex.Message, Title);
+				}
 				finally
 				{
 					IsLoading = false;
@@ -100,6 +108,14 @@ namespace CamEasy.ViewModels
 					Gemessen2QualitätProzent = info?.QualitätProzent;
 					Gemessen2Px = info?.AbstandPixel;
 					Image2 = info?.ImageSource;
+				}
+				catch (Exception ex)
+				{
+					Gemessen2Mm = null;
+					Gemessen2QualitätProzent = null;
+					Gemessen2Px = null;
+					Image2 = null;
+					System.Windows.MessageBox.Show(ex.Message, Title);
 				}
 				finally
 				{
