@@ -692,7 +692,7 @@ namespace CamEasy.ViewModels
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (länge > 0)
+                    if (länge > 0 && !MessungFinished)
                     {
                         if (istDrehWinkel != null)
                         {
@@ -736,6 +736,11 @@ namespace CamEasy.ViewModels
 
         public void Dispose()
         {
+            _lasermessung.LaserpunktBerechnet -= Lasermessung_LaserpunktBerechnet;
+            if (_kameraLasermessung != null)
+                _kameraLasermessung.LasermessungFertig -= _kameraLasermessung_LasermessungFertig;
+            if (_joystickManager != null && _joystickManager.InputCommandReceiver == this)
+                _joystickManager.InputCommandReceiver = null;
         }
 
         public void SetMoveX(int x)
