@@ -62,9 +62,9 @@ namespace CamEasy.ViewModels
             }
         }
 
-        public void NeuMessen()
+        public async void NeuMessen()
         {
-            Messen();
+            await Messen();
         }
 
         public string Title => App.GetResourceString("s418");
@@ -333,6 +333,7 @@ namespace CamEasy.ViewModels
             _neverShowOk = neverShowOk;
             _lasermessungHelper = new LasermessungHelper(kameraHDLasermessung, true);
             _lasermessungHelper.MitZentrierWagen = _lastMitZentrierWagen;
+            _lasermessungHelper.MitNeuemZentrierWagen = _lastMitNeuemZentrierWagen;
         }
 
         private async Task Messen()
@@ -361,6 +362,7 @@ namespace CamEasy.ViewModels
 
         public void Dispose()
         {
+            _lasermessungHelper.Dispose();
         }
         internal BitmapSource GetImageWithText()
         {
