@@ -20,6 +20,7 @@ namespace CamEasy.ViewModels
         private int _hardwareTyp;
         private string _hardwareInfo;
         private Timer _timer;
+        private readonly object _flashLock = new object();
 
         private int _anzahlFlashVersuche = 5;
         private string _infoTextFlashVersuch;
@@ -70,76 +71,82 @@ namespace CamEasy.ViewModels
 
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _timer.Stop();
-            if(RestartFlash())
-                _timer.Start();
+            lock (_flashLock)
+            {
+                _timer.Stop();
+                if(RestartFlash())
+                    _timer.Start();
+            }
         }
 
         private void _peripherie_ReceivedCanBus(CANMsg receivedMsg)
         {
-            _timer.Stop();
-            if (receivedMsg.ID == (int)SW_UpdateHandCube.CanMsgFromMCU.InitUpdateAck)
+            lock (_flashLock)
             {
-                if (_updateInitialize)
+                _timer.Stop();
+                if (receivedMsg.ID == (int)SW_UpdateHandCube.CanMsgFromMCU.InitUpdateAck)
                 {
-                    _updateFileProgress.UpdateBeginnen();
-                    _updateInitialize = false;
-                    CANMsg nextMsg = _updateFileProgress.GetNextPackage();
-                    SendCanMsgUpdater(nextMsg);
-                }
-            }
-            else if(receivedMsg.ID == (int)SW_UpdateHandCube.CanMsgFromMCU.PaketCheckSumResp)
-            {
-                string errorTxt = "";
-                // Prüfsumme testen
-                if (receivedMsg.P0 == _updateFileProgress.FlashOffset)
-                {
-                    if ((ushort)receivedMsg.P1 != _updateFileProgress.PrüfSumme_S1)
-                        errorTxt = "PrüfSumme_S1 ist falsch: " + _updateFileProgress.PrüfSumme_S1.ToString();
-                    if ((ushort)receivedMsg.P2 != _updateFileProgress.PrüfSumme_S2)
-                        errorTxt += "PrüfSumme_S2 ist falsch: " + _updateFileProgress.PrüfSumme_S2.ToString();
-                }
-                else
-                {
-                    errorTxt = "FlashOffset ist falsch: " + _updateFileProgress.FlashOffset.ToString();
-                }
-                // Prüfsumme ist ok
-                if (string.IsNullOrEmpty(errorTxt))
-                {
-                    if (_updateFileProgress.IsLastPaket)
+                    if (_updateInitialize)
                     {
-                        CANMsg updateMsg = _updateFileProgress.GetFFPackage();
-                        SendCanMsgUpdater(updateMsg);
+                        _updateFileProgress.UpdateBeginnen();
+                        _updateInitialize = false;
+                        CANMsg nextMsg = _updateFileProgress.GetNextPackage();
+                        SendCanMsgUpdater(nextMsg);
                     }
-                    else if (_updateFileProgress.IsFertig)
+                }
+                else if(receivedMsg.ID == (int)SW_UpdateHandCube.CanMsgFromMCU.PaketCheckSumResp)
+                {
+                    string errorTxt = "";
+                    // Prüfsumme testen
+                    if (receivedMsg.P0 == _updateFileProgress.FlashOffset)
                     {
-                        _updateSuccess = true;
-                        NotifyOfPropertyChange("CanOk");
-                        InfoText1 = pelriRel.App.GetResourceString("s1453");
-                        InfoText2 = pelriRel.App.GetResourceString("s864");
+                        if ((ushort)receivedMsg.P1 != _updateFileProgress.PrüfSumme_S1)
+                            errorTxt = "PrüfSumme_S1 ist falsch: " + _updateFileProgress.PrüfSumme_S1.ToString();
+                        if ((ushort)receivedMsg.P2 != _updateFileProgress.PrüfSumme_S2)
+                            errorTxt += "PrüfSumme_S2 ist falsch: " + _updateFileProgress.PrüfSumme_S2.ToString();
                     }
                     else
                     {
-                        CANMsg updateMsg = _updateFileProgress.GetNextPackage();
-                        SendCanMsgUpdater(updateMsg);
+                        errorTxt = "FlashOffset ist falsch: " + _updateFileProgress.FlashOffset.ToString();
+                    }
+                    // Prüfsumme ist ok
+                    if (string.IsNullOrEmpty(errorTxt))
+                    {
+                        if (_updateFileProgress.IsLastPaket)
+                        {
+                            CANMsg updateMsg = _updateFileProgress.GetFFPackage();
+                            SendCanMsgUpdater(updateMsg);
+                        }
+                        else if (_updateFileProgress.IsFertig)
+                        {
+                            _updateSuccess = true;
+                            NotifyOfPropertyChange("CanOk");
+                            InfoText1 = pelriRel.App.GetResourceString("s1453");
+                            InfoText2 = pelriRel.App.GetResourceString("s864");
+                        }
+                        else
+                        {
+                            CANMsg updateMsg = _updateFileProgress.GetNextPackage();
+                            SendCanMsgUpdater(updateMsg);
+                        }
+                    }
+                    // Fehler bei Prüfsumme
+                    else if (AktuellerFlashVersuch >= _anzahlFlashVersuche)
+                    {
+                        InfoText1 = pelriRel.App.GetResourceString("s1284");
+                        InfoText2 = pelriRel.App.GetResourceString("s864");
+                        _updateSuccess = false;
+                        NotifyOfPropertyChange("CanOk");
+                    }
+                    else
+                    {
+                        RestartFlash();
                     }
                 }
-                // Fehler bei Prüfsumme
-                else if (AktuellerFlashVersuch >= _anzahlFlashVersuche)
-                {
-                    InfoText1 = pelriRel.App.GetResourceString("s1284");
-                    InfoText2 = pelriRel.App.GetResourceString("s864");
-                    _updateSuccess = false;
-                    NotifyOfPropertyChange("CanOk");
-                }
-                else
-                {
-                    RestartFlash();
-                }
-            }
 
-            if (!_updateSuccess.HasValue)
-                _timer.Start();
+                if (!_updateSuccess.HasValue)
+                    _timer.Start();
+            }
         }
 
         public PeripherieBus.Contract.HardwareUpdate.UpdateFileProgress UpdateFileProgress
@@ -292,6 +299,8 @@ namespace CamEasy.ViewModels
             if (MessageBox.Show("Wirklich neu starten?", "Flash von vorne starten", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 _timer.Stop();
+                _updateSuccess = null;
+                NotifyOfPropertyChange("CanOk");
                 AktuellerFlashVersuch = 1;
                 if (RestartFlash())
                     _timer.Start();
