@@ -278,7 +278,7 @@ namespace CamEasy.ViewModels
             SendeListe("XL", "100 i");
         }
 
-        public void SendeListe(string aktGroesse, string aktLaenge)
+        public async void SendeListe(string aktGroesse, string aktLaenge)
         {
             string[] files = Directory.GetFiles(Global.Paths.GetHaspelFolder());
             FileInfo aktHaspelListe = null;
@@ -291,6 +291,18 @@ namespace CamEasy.ViewModels
                     aktHaspelListe = fileInfo;
                     break;
                 }
+            }
+
+            if (aktHaspelListe == null)
+            {
+                MeldungViewModel = new MeldungViewModel
+                {
+                    Message = Path.Combine(Global.Paths.GetHaspelFolder(), "HD_" + aktGroesse + "_" + aktLaenge) + " not found",
+                    ShowWindow = true,
+                    MeldungTyp = MELDUNG_TYP.ERROR
+                };
+                await ShowOverlayWithoutBorder(MeldungViewModel);
+                return;
             }
 
             SendeListeHD(aktHaspelListe);
