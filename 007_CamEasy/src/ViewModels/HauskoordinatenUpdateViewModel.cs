@@ -122,7 +122,10 @@ namespace CamEasy.ViewModels
           Directory.CreateDirectory(tempDir);
         }
 
-        TryDownloadFile(new Uri(downloadUrl), GetPathInside(tempDir, name));
+        if (!TryDownloadFile(new Uri(downloadUrl), GetPathInside(tempDir, name)))
+        {
+          return;
+        }
 
         using (var archive = ZipFile.Open(GetPathInside(tempDir, name), ZipArchiveMode.Read, Encoding.GetEncoding(850)))
         {
