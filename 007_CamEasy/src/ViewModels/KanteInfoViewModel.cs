@@ -172,6 +172,7 @@ namespace CamEasy.ViewModels
             OrdnerNummer = k.OrdnerNummer;
             VideoAngelegt = k.VideoAngelegt;
             Nutzung = k.Nutzung;
+            HasChanges = false;
         }
 
         private void SetHasChanges()
