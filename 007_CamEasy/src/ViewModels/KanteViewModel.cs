@@ -453,7 +453,7 @@ namespace CamEasy.ViewModels
 
         void MeldungViewModel_ResultChanged(bool obj)
         {
-            if (obj)
+            if (obj && SelectedKante != null)
             {
                 SelectedKante.IsGeloescht = true;
 
