@@ -106,15 +106,17 @@ namespace CamEasy.ViewModels
 
         public void LaufwerkAktualisieren()
         {
+            var driveList = new List<DriveInfo>();
             
             foreach (var drive in DriveInfo.GetDrives().ToList())
             {
                 if (drive.DriveType == DriveType.Removable)
                 {
-                    DriveList.Add(drive);
-                    NotifyOfPropertyChange(nameof(DriveList));
+                    driveList.Add(drive);
                 }
             }
+            DriveList = driveList;
+            NotifyOfPropertyChange(nameof(DriveList));
         }
 
         public void OpenDropdown(Grid sender, System.EventArgs e)
