@@ -133,6 +133,16 @@ namespace CamEasy.ViewModels
             _untersuchungLiveViewModel = untersuchungLiveViewModel;
         }
 
+        protected override void OnDeactivate(bool close)
+        {
+            if (close)
+            {
+                Global.State.LiveVideoProviderManager.FrameChanged -= LiveVideoProviderManager_FrameChanged;
+                Global.State.LiveVideoProviderManager.AutoFokusHDChanged -= LiveVideoProviderManager_AutoFokusHDChanged;
+            }
+            base.OnDeactivate(close);
+        }
+
         private void LiveVideoProviderManager_AutoFokusHDChanged(int autoFokusWert)
         {
             PeripherieBus.PeripherieBus peripherieBus = Global.PeripherieManagement.GetPeripherieInstance();
