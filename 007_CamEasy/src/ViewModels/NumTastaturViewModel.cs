@@ -79,6 +79,7 @@ namespace CamEasy.ViewModels
                 _text = value;
                 TextChanged?.Invoke(value);
                 NotifyOfPropertyChange(nameof(Text));
+                NotifyOfPropertyChange(nameof(CanOk));
             }
         }
 
@@ -197,7 +198,7 @@ namespace CamEasy.ViewModels
         {
             if (Text is null) return;
 
-            if (Text.StartsWith("-") && Text.Length > 1)
+            if (Text.StartsWith("-"))
             {
                 Text = Text.Substring(1);
             }
@@ -294,23 +295,21 @@ namespace CamEasy.ViewModels
 
             // If the text is empty and the user types in a separator, we'll
             // automatically convert it to  "0(decimal separator)"
-            if (string.IsNullOrEmpty(sResult) && value == ",")
+            if (string.IsNullOrEmpty(sResult) && value == NumberDecimalSeparator)
             {
                 sResult = "0";
                 selectionStart++;
-                CaretIndex++;
             }
 
             // Insert the requested text.
             sResult = sResult.Insert(selectionStart, value);
 
             // Check whether the result is valid.
-            var caretIndex = CaretIndex;
             if (TextEinfügenCheckValid(sResult))
             {
                 Text = sResult;
+                CaretIndex = selectionStart + value.Length;
             }
-            CaretIndex = caretIndex + 1;
         }
     }
 }
