@@ -109,6 +109,22 @@ namespace CamEasy.ViewModels
             _joystickManager = Global.JoystickManagement.GetManagerInstance();
         }
 
+        protected override void OnDeactivate(bool close)
+        {
+            base.OnDeactivate(close);
+            if (close)
+            {
+                if (_peripherie != null)
+                    _peripherie.PlatinenSoftwareNummernItemsChanged -= _peripherie_PlatinenSoftwareNummernChanged;
+                if (_timerJoystickWerte != null)
+                {
+                    _timerJoystickWerte.Stop();
+                    _timerJoystickWerte.Tick -= _timerJoystickWerte_Tick;
+                    _timerJoystickWerte = null;
+                }
+            }
+        }
+
         public void Betriebsstunden()
         {
             Global.Overlay.ShowGlobalOverlay(new PlatinenBetriebsstundenViewModel(_peripherie));
@@ -198,7 +214,7 @@ namespace CamEasy.ViewModels
                 var values = _joystickManager.JoystickEasyHD_2023.AxisValues;
                 int i = 0;
 
-                joystickText += "JoystickEasyTab" + System.Environment.NewLine;
+                joystickText += "JoystickEasyHD_2023" + System.Environment.NewLine;
                 foreach (var value in values)
                 {
                     joystickText += i + " = " + value + System.Environment.NewLine;
