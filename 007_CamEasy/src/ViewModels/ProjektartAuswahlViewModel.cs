@@ -146,11 +146,13 @@ namespace CamEasy.ViewModels
 
     public void SetProjektartEasy()
     {
+      IsZalvoDorProjekt = false;
       IsEasyProjekt = true;
     }
 
     public void SetProjektartZalvoDor()
     {
+      IsEasyProjekt = false;
       IsZalvoDorProjekt = true;
     }
 
@@ -167,7 +169,7 @@ namespace CamEasy.ViewModels
 
       if (ShowWindow)
       {
-        ShowWindow = false;
+        ShowWindow = true;
       }
       else
       {
