@@ -58,6 +58,30 @@ namespace CamEasy.ViewModels
             }
         }
 
+        protected override void OnActivate()
+        {
+            base.OnActivate();
+
+            _pushBuddyManager.ConnectionResult -= _pushBuddyManager_ConnectionResult;
+            _pushBuddyManager.ConnectionConfirmed -= _pushBuddyManager_ConnectionConfirmed;
+            _pushBuddyManager.ConnectionLost -= _pushBuddyManager_ConnectionLost;
+            _pushBuddyManager.ConnectionResult += _pushBuddyManager_ConnectionResult;
+            _pushBuddyManager.ConnectionConfirmed += _pushBuddyManager_ConnectionConfirmed;
+            _pushBuddyManager.ConnectionLost += _pushBuddyManager_ConnectionLost;
+        }
+
+        protected override void OnDeactivate(bool close)
+        {
+            if (close)
+            {
+                _pushBuddyManager.ConnectionResult -= _pushBuddyManager_ConnectionResult;
+                _pushBuddyManager.ConnectionConfirmed -= _pushBuddyManager_ConnectionConfirmed;
+                _pushBuddyManager.ConnectionLost -= _pushBuddyManager_ConnectionLost;
+            }
+
+            base.OnDeactivate(close);
+        }
+
         void _pushBuddyManager_ConnectionLost()
         {
             ShowPushButtonOnPushBuddy = false;
