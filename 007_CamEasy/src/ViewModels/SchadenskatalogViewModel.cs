@@ -130,6 +130,7 @@ namespace CamEasy.ViewModels
         void VonPunktBisPunktViewModel_UhrzeitChanged(int uhrzeit)
         {
             _uhrzeitDown = uhrzeit;
+            _uhrzeitUp = null;
         }
 
         public void FeststellungAbbruch()
