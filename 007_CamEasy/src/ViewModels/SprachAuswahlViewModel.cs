@@ -52,7 +52,7 @@ namespace CamEasy.ViewModels
 
         public void SpracheOk()
         {
-            if (AktSpracheItem.Key != null)
+            if (AktSpracheItem?.Key != null)
             {
                 if (AktSpracheItem.Key != Settings.Default.Sprache)
                 {
