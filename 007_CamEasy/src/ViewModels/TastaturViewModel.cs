@@ -312,16 +312,16 @@ namespace CamEasy.ViewModels
             #endregion
             #region FOURTH ROW
             LettersFourthRow = new ObservableCollection<LetterVM>();
-            LettersFourthRow.Add(new LetterVM("Z", "z", "|", isVisibleClein: true));  
-            LettersFourthRow.Add(new LetterVM("X", "x", "y", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM("C", "c", "x", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM("V", "v", "c", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM("B", "b", "v", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM("N", "n", "b", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM("M", "m", "n", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM(";", ",", "µ", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM(":", ".", ",", isVisibleClein: true));   
-            LettersFourthRow.Add(new LetterVM("_", "-", ".", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("Z", "z", "z", isVisibleClein: true));  
+            LettersFourthRow.Add(new LetterVM("X", "x", "x", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("C", "c", "c", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("V", "v", "v", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("B", "b", "b", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("N", "n", "n", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM("M", "m", "µ", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM(";", ",", ",", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM(":", ".", ".", isVisibleClein: true));   
+            LettersFourthRow.Add(new LetterVM("_", "-", "-", isVisibleClein: true));
             #endregion
         }
 
@@ -449,8 +449,8 @@ namespace CamEasy.ViewModels
             LettersFourthRow.Add(new LetterVM("B", "b", "b", isVisibleClein: true));
             LettersFourthRow.Add(new LetterVM("N", "n", "n", isVisibleClein: true));
             LettersFourthRow.Add(new LetterVM("M", "m", "m", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM(",", ",", ",", isVisibleClein: true));
-            LettersFourthRow.Add(new LetterVM(".", ".", ".", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM(";", ",", ",", isVisibleClein: true));
+            LettersFourthRow.Add(new LetterVM(":", ".", ".", isVisibleClein: true));
             LettersFourthRow.Add(new LetterVM("_", "-", "-", isVisibleClein: true));
             LettersFourthRow.Add(new LetterVM("Ł", "ł", "ł", isVisibleClein: true));
             #endregion
