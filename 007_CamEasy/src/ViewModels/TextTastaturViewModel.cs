@@ -276,11 +276,11 @@ namespace CamEasy.ViewModels
 
             newText = newText.Insert(start, value);
 
-            int caretindex = CaretIndex;
+            int caretindex = start + value.Length;
 
             Text = newText;
 
-            CaretIndex = caretindex + 1;
+            CaretIndex = caretindex;
 
             FestwortspeicherVorschläge = _festwortspeicherEinträge.Where(w => w.Bezeichnung.ToLower().Contains(Text.ToLower()));
         }
@@ -306,8 +306,10 @@ namespace CamEasy.ViewModels
 
         private void TastaturViewModel_TextEingabeFertig()
         {
-            Ok();
-            TryClose();
+            if (CanOk)
+            {
+                Ok();
+            }
         }
 
         public void TastaturLoaded()
