@@ -1639,7 +1639,7 @@ namespace CamEasy.ViewModels
         {
             if (IsEasyHd)
             {
-                if (HardwareManager.PeripherieBus.AkkuRenveno.Spannung < 17501 && !IsEasyTab && !GetIsAnyKameraAktiv)
+                if (HardwareManager.PeripherieBus.AkkuRenveno?.Spannung < 17501 && !IsEasyTab && !GetIsAnyKameraAktiv)
                 {
                     Global.Overlay.ShowGlobalOverlay(new MeldungViewModel
                     {
@@ -1776,6 +1776,7 @@ namespace CamEasy.ViewModels
         }
 
         private decimal _groessteStationierung = new decimal();
+        private decimal _letzteVideoPosStationierung = new decimal();
         private bool _rohrendeMeldungGezeigt;
         private MeldungViewModel _rohrendeVergessenVM;
 
@@ -2194,7 +2195,7 @@ namespace CamEasy.ViewModels
             if (GetIsAnyKameraAktiv)
             {
                 var vorhanden =
-                    UntersuchungViewModel.Feststellungen.Where(f => f.FeststellungTyp == FESTSTELLUNG_TYP.ANFANG)
+                    UntersuchungViewModel?.Feststellungen.Where(f => f.FeststellungTyp == FESTSTELLUNG_TYP.ANFANG)
                         .FirstOrDefault();
 
                 if (!IsFunctionChosen && vorhanden == null)
@@ -2240,6 +2241,11 @@ namespace CamEasy.ViewModels
                     if (Global.State.LiveVideoProviderManager.IsSurfaceCamera)
                         DeaktiviereSurfaceKamera();
 
+                    if (_timerStromAn == null)
+                    {
+                        _timerStromAn = new System.Timers.Timer(1000);
+                        _timerStromAn.Elapsed += _timerStromAn_Elapsed;
+                    }
                     _timerStromAn.Elapsed += _timerStromAn_AddRohranfang_Elapsed;
                     buttonStromAnAus();
                 }
@@ -3038,6 +3044,11 @@ namespace CamEasy.ViewModels
                     DeaktiviereSurfaceKamera();
                     if (IsEasyTab)
                     {
+                        if (_timerStromAn == null)
+                        {
+                            _timerStromAn = new System.Timers.Timer(1000);
+                            _timerStromAn.Elapsed += _timerStromAn_Elapsed;
+                        }
                         _timerStromAn.Elapsed += _timerStromAn_RecordPauseToggle_Elapsed;
                         buttonStromAnAus();
                     }
@@ -3247,7 +3258,7 @@ namespace CamEasy.ViewModels
                         _videoRecord?.ResetAutoPause();
                     }));
 
-                decimal last = new decimal();
+                decimal last = _letzteVideoPosStationierung;
 
                 if (UntersuchungViewModel != null && !UntersuchungViewModel.UntersuchungFertig &&
                     UntersuchungViewModel.Mode == UntersuchungMode.Start &&
@@ -3256,6 +3267,7 @@ namespace CamEasy.ViewModels
                     try
                     {
                         last = obj;
+                        _letzteVideoPosStationierung = obj;
                         var res = _videoRecord?.GetFrameNr();
                         _videoPosListe.Enqueue(new VideoPosEintrag()
                         {
@@ -3537,7 +3549,7 @@ namespace CamEasy.ViewModels
             FeststellungInfo feststellungInfo = new FeststellungInfo
             {
                 Durchmesser = durchmesser,
-                Winkel = Convert.ToDouble(grad.Replace("°", "").Replace(".", ",")),
+                Winkel = ParseWinkel(grad),
                 VonUhrzeit = uhrzeit,
                 FeststellungTyp = FESTSTELLUNG_TYP.ABZWEIG,
                 FotoName = lFotoName,
@@ -3601,7 +3613,7 @@ namespace CamEasy.ViewModels
                 leerzeichen2 = ", ";
 
             var winkelOhneEinheit = grad;
-            var winkelDouble = Convert.ToDouble(winkelOhneEinheit.Replace("°", "").Replace(".", ","));
+            var winkelDouble = ParseWinkel(winkelOhneEinheit);
             FeststellungInfo feststellungInfo = new FeststellungInfo
             {
                 Winkel = winkelDouble,
@@ -3650,6 +3662,14 @@ namespace CamEasy.ViewModels
                 }
             }
             DisposeBogenViewModel();
+        }
+
+        private static double ParseWinkel(string grad)
+        {
+            var wert = (grad ?? "").Replace("°", "").Replace(".", ",").Trim();
+            if (wert.Length == 0)
+                return 0d;
+            return Convert.ToDouble(wert, new CultureInfo("de-DE"));
         }
 
         private void RohranfangViewModel_RohranfangStationierungChanged(decimal stationierung, FileInfo fotoName, bool inFließrichtung, bool isFallrohr)
