@@ -53,6 +53,7 @@ namespace CamEasy.ViewModels
         private bool _mediaOpened;
         private bool _isPlaying;
         private bool _isEnabled;
+        private bool _updatingFromTimer;
 
         private SolidColorBrush _background_Play;
         private SolidColorBrush _background_Pause;
@@ -166,7 +167,7 @@ namespace CamEasy.ViewModels
                 NotifyOfPropertyChange(() => ProgressValue);
                 // Before MediaElementLoaded has run, only the bound value changes and no seek
                 // happens.
-                if (_mediaElement != null)
+                if (_mediaElement != null && !_updatingFromTimer)
                 {
                     _mediaElement.Position = TimeSpan.FromMilliseconds(_progressValue);
                 }
@@ -266,9 +267,11 @@ namespace CamEasy.ViewModels
 
         private void _dtProgress_Tick(object sender, EventArgs e)
         {
-            // This goes through the ProgressValue setter, so on every tick the element is also
-            // assigned this position and the finding selection is refreshed.
+            // This goes through the ProgressValue setter without seeking the element, so only the
+            // bar and the finding selection are refreshed.
+            _updatingFromTimer = true;
             ProgressValue = _mediaElement.Position.TotalMilliseconds;
+            _updatingFromTimer = false;
         }
 
         protected override void OnActivate()
@@ -295,6 +298,7 @@ namespace CamEasy.ViewModels
 
         public void MediaElementUnloaded()
         {
+            Pause();
             _mediaElement.Close();
         }
 
@@ -426,6 +430,7 @@ namespace CamEasy.ViewModels
 
         public void Dispose()
         {
+            _dtProgress.Stop();
         }
     }
 }
