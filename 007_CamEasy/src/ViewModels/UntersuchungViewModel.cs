@@ -38,7 +38,7 @@ namespace CamEasy.ViewModels
         {
             get { return _mode; }
             // PLAY is refused with InvalidOperationException when no file exists at
-            // VideoDateiName, so playback mode is never entered without a video; File.Exists is
+            // VideoDateiNamePlayer, so playback mode is never entered without a video; File.Exists is
             // false for a null or empty name, so those are refused too. Other modes are accepted
             // without checks.
             set
@@ -46,7 +46,7 @@ namespace CamEasy.ViewModels
                 if (value == _mode) return;
                 if (value == UntersuchungMode.PLAY)
                 {
-                    if (!File.Exists(VideoDateiName))
+                    if (string.IsNullOrEmpty(VideoDateiName) || !File.Exists(VideoDateiNamePlayer))
                         throw new InvalidOperationException("Modus kann nicht auf PLAY gesetzt werden wenn kein Video existiert");
                 }
                 _mode = value;
