@@ -375,6 +375,8 @@ namespace CamEasy.ViewModels
                 }
             }
 
+            if (!File.Exists(tutorialFile))
+                return;
             var videoNames = File.ReadAllLines(tutorialFile);
             foreach (var videoName in videoNames)
             {
@@ -447,6 +449,7 @@ namespace CamEasy.ViewModels
 
         public void MediaElementUnloaded()
         {
+            Pause();
             _mediaElement.Close();
         }
 
@@ -454,8 +457,6 @@ namespace CamEasy.ViewModels
         // um die Dauer des Videos für den Slider herauszufinden
         private void _mediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
-            _mediaElement.MediaOpened -= _mediaElement_MediaOpened;
-
             ProgressMin = 0;
 
             // Hier ist es nicht wichtig,
@@ -525,12 +526,16 @@ namespace CamEasy.ViewModels
         {
             Pause();
             ProgressValue -= 50;
+            if (_mediaElement != null)
+                _mediaElement.Position = TimeSpan.FromMilliseconds(_progressValue);
         }
 
         public void OneFrameForward()
         {
             Pause();
             ProgressValue += 50;
+            if (_mediaElement != null)
+                _mediaElement.Position = TimeSpan.FromMilliseconds(_progressValue);
         }
 
         public void ProgressMouseMove(ProgressBar pb, MouseEventArgs mea)
