@@ -90,7 +90,7 @@ namespace CamEasy.ViewModels
             WlanAvailableNetwork = wlanAvailableNetwork;
             try
             {
-                Ssid = Encoding.ASCII.GetString(wlanAvailableNetwork.dot11Ssid.SSID, 0, (int)wlanAvailableNetwork.dot11Ssid.SSIDLength);
+                Ssid = Encoding.UTF8.GetString(wlanAvailableNetwork.dot11Ssid.SSID, 0, (int)wlanAvailableNetwork.dot11Ssid.SSIDLength);
                 SignalQuality = (wlanAvailableNetwork.wlanSignalQuality);
             }
             catch (Exception)
