@@ -95,7 +95,7 @@ namespace CamEasy.ViewModels
                 }
                 else
                 {
-                    CamEasy.Properties.Settings.Default.WlanAutoConnectName = (SelectedNetwork.Ssid);
+                    CamEasy.Properties.Settings.Default.WlanAutoConnectName = (SelectedNetwork?.Ssid ?? string.Empty);
                 }
 
                 CamEasy.Properties.Settings.Default.Save();
@@ -146,7 +146,7 @@ namespace CamEasy.ViewModels
         {
             base.OnActivate();
 
-            if (AutoConnect && Settings.Default.WlanAutoConnect && !IsConnectionEnabled)
+            if (_autoConnect && Settings.Default.WlanAutoConnect && !IsConnectionEnabled)
             {
                 TryAutoConnectWlan();
             }
@@ -204,6 +204,7 @@ namespace CamEasy.ViewModels
         {
             if (_updating)
                 return Task.Delay(1);
+            _updating = true;
 
             return Task.Run(() =>
             {
@@ -218,6 +219,8 @@ namespace CamEasy.ViewModels
                 return _networkFunctions.GetAvailableNetworks();
             }).ContinueWith(t =>
             {
+              try
+              {
                 var res = t.Result;
 
                 if (res != null)
@@ -254,7 +257,11 @@ namespace CamEasy.ViewModels
                     Check_WlanConnected();
                 }
 
+              }
+              finally
+              {
                 _updating = false;
+              }
             });
         }
 
