@@ -37,7 +37,12 @@ namespace CamEasy.Views
 
         private void PLZ_Drop(object sender, DragEventArgs e)
         {
-            string tempText = e.Data.GetData(DataFormats.Text).ToString();
+            object data = e.Data.GetData(DataFormats.Text);
+            if (data == null)
+            {
+                return;
+            }
+            string tempText = data.ToString();
             string replaceText = PLZTextblock.Text;
             PLZTextblock.Text = tempText;
             if (StrasseTextblock.Text.Equals(tempText))
@@ -73,7 +78,12 @@ namespace CamEasy.Views
 
         private void Strasse_Drop(object sender, DragEventArgs e)
         {
-            string tempText = e.Data.GetData(DataFormats.Text).ToString();
+            object data = e.Data.GetData(DataFormats.Text);
+            if (data == null)
+            {
+                return;
+            }
+            string tempText = data.ToString();
             string replaceText = StrasseTextblock.Text;
             StrasseTextblock.Text = tempText;
             if (PLZTextblock.Text.Equals(tempText))
@@ -111,7 +121,12 @@ namespace CamEasy.Views
 
         private void Hausnummer_Drop(object sender, DragEventArgs e)
         {
-            string tempText = e.Data.GetData(DataFormats.Text).ToString();
+            object data = e.Data.GetData(DataFormats.Text);
+            if (data == null)
+            {
+                return;
+            }
+            string tempText = data.ToString();
             string replaceText = HausnummerTextblock.Text;
             HausnummerTextblock.Text = tempText;
             if (PLZTextblock.Text.Equals(tempText))
