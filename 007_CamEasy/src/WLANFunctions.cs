@@ -346,7 +346,7 @@ namespace CamEasy
 		{
 			try
 			{
-				if (_firstWlanInterface != null && _firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
+				if (FirstWlanInterface != null && _firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
 				{
 					SignalStrength = _firstWlanInterface.CurrentConnection.wlanAssociationAttributes.wlanSignalQuality;
 					ConnectedWlanSsid = GetStringForSSID(_firstWlanInterface.CurrentConnection.wlanAssociationAttributes.dot11Ssid);
@@ -367,7 +367,7 @@ namespace CamEasy
 			string currentSsid = null;
 			try
 			{
-				if (_firstWlanInterface != null && _firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
+				if (FirstWlanInterface != null && _firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
 				{
 					currentSsid = GetStringForSSID(_firstWlanInterface.CurrentConnection.wlanAssociationAttributes.dot11Ssid);
 				}
@@ -388,7 +388,7 @@ namespace CamEasy
 
 		private string GetStringForSSID(Wlan.Dot11Ssid ssid)
 		{
-			return Encoding.ASCII.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
+			return Encoding.UTF8.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
 		}
 
 		#endregion
