@@ -85,7 +85,7 @@ namespace zalvoDor.Bericht.Element.Maßstab
                 // Example: Maßstab 250 makes Text "1:250". The default 100 does not fill Text
                 // until this setter runs, so Text starts empty.
                 this.Text = "1:" + this._maßstab.ToString();
-                this.OnPropertyChanged("Seite");
+                this.OnPropertyChanged("Maßstab");
             }
         }
 
