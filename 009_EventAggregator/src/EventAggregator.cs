@@ -25,7 +25,7 @@ namespace EventAggregator
         /// Created on first access. The private constructor makes this property the only way to get
         /// an instance.
         /// </summary>
-        public static EventAggregator Instance => _instance ?? (_instance = new EventAggregator());
+        public static EventAggregator Instance => _instance ?? (Interlocked.CompareExchange(ref _instance, new EventAggregator(), null) ?? _instance);
         /// <summary>
         /// Keyed by closed interface type such as ISubscriber&lt;string&gt;. A subscriber that
         /// implements two ISubscriber&lt;T&gt; interfaces sits in two lists.
@@ -44,12 +44,20 @@ namespace EventAggregator
             // Matching is by the compile-time TEventType. Publishing a string as TEventType object
             // reaches only ISubscriber<object> subscribers, not ISubscriber<string> ones.
             Type t = generictype.MakeGenericType(typeof(TEventType));
-            if (_eventSubscribers.TryGetValue(t, out List<ISubscriberBase> subscribers))
+            ISubscriberBase[] snapshot = null;
+            lock (_subscriberDictionaryLockObject)
+            {
+                if (_eventSubscribers.TryGetValue(t, out List<ISubscriberBase> subscribers))
+                {
+                    snapshot = subscribers.ToArray();
+                }
+            }
+            if (snapshot != null)
             {
                 // A snapshot is used so that a CURRENT_THREAD handler can subscribe or unsubscribe
                 // without changing the list being enumerated. Changing the list directly would
                 // make List enumeration throw.
-                foreach (var subscriber in subscribers.ToArray())
+                foreach (var subscriber in snapshot)
                 {                    
                     if (subscriber is ISubscriber<TEventType> sub)
                     {
@@ -179,13 +187,17 @@ namespace EventAggregator
                         // All subscribers of one message type run one after another on the same
                         // thread, in enqueue order. Different message types run on different
                         // threads.
-                        var worker = _separateThreads.GetOrAdd(typeof(TEventType), _ =>
+                        Worker<Action> worker;
+                        lock (_separateThreads)
                         {
-                            return new Worker<Action>(array =>
+                            worker = _separateThreads.GetOrAdd(typeof(TEventType), _ =>
                             {
-                                array.ToList().ForEach(b => b.Invoke());
+                                return new Worker<Action>(array =>
+                                {
+                                    array.ToList().ForEach(b => b.Invoke());
+                                });
                             });
-                        });
+                        }
                         worker.Enqueue(() => subscriber.OnEventHandler(eventToPublish));
                         break;
                     }
