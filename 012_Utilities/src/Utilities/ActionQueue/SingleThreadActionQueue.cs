@@ -54,6 +54,7 @@ namespace Utilities.ActionQueue
       lock ( _queueLockObject )
       {
         _queue.Enqueue( ai );
+        this._isBusy = true;
       }
 
       return ai;
@@ -102,11 +103,17 @@ namespace Utilities.ActionQueue
             }
           }
         }
-        
+        catch ( Exception ex )
+        {
+          System.Diagnostics.Debug.WriteLine( ex );
+        }
         finally
         {
           //完全結束
-          this._isBusy = false;
+          lock ( _queueLockObject )
+          {
+            if ( _queue.Count == 0 ) this._isBusy = false;
+          }
         }
         
 
