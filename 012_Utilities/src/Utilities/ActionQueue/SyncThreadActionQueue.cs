@@ -83,7 +83,14 @@ namespace Utilities.ActionQueue
           {
             ai = _queue.Dequeue();
           }
-          ai.DoWork();
+          try
+          {
+            ai.DoWork();
+          }
+          catch ( Exception ex )
+          {
+            System.Diagnostics.Debug.WriteLine( ex );
+          }
 
           lock ( _keepWorkingLockObject )
           {
@@ -112,6 +119,24 @@ namespace Utilities.ActionQueue
       _thread.Join();
 
       _thread.Join();
+
+      while (true)
+      {
+        ActionInfo ai;
+        lock (_queueLockObject)
+        {
+          if (_queue.Count == 0) break;
+          ai = _queue.Dequeue();
+        }
+        try
+        {
+          ai.DoWork();
+        }
+        catch (Exception ex)
+        {
+          System.Diagnostics.Debug.WriteLine(ex);
+        }
+      }
 
       lock (_queueLockObject)
       {
