@@ -27,6 +27,7 @@ namespace Utilities.Helper
         private readonly string _teamViewerDownloadExe;
 
         private int _downloadCounter = 0;
+        private volatile bool _downloadRunning;
 
         public bool TeamViewerFileExists
         {
@@ -124,11 +125,12 @@ namespace Utilities.Helper
                 }
                 if (!File.Exists(_teamViewerExe))
                 {
-                    if (!_timer.Enabled)
+                    if (!_timer.Enabled && !_downloadRunning)
                     {
+                        _downloadRunning = true;
                         _timer.Start();
-                        downloadStartet = true;
                     }
+                    downloadStartet = _downloadRunning;
                 }
             }
             return downloadStartet;
@@ -153,9 +155,11 @@ namespace Utilities.Helper
                     }
                     catch (Exception)
                     {
-                        // ignored
+                        _downloadRunning = false;
+                        TeamViewerDownloadFailed?.Invoke();
                     }
                 }
+                _downloadRunning = false;
             }
             else
             {
@@ -166,6 +170,7 @@ namespace Utilities.Helper
                     return;
                 }
                 _downloadCounter = 0;
+                _downloadRunning = false;
                 TeamViewerDownloadFailed?.Invoke();
             }
         }
