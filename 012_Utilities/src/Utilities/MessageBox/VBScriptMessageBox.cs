@@ -105,8 +105,9 @@ namespace Utilities.MessageBox
             string msgbox_message = message.Replace("\"", "\"\"").Replace(Environment.NewLine, "\" & vbCrLf & \"");
             string msgbox_title = (title ?? string.Empty).Replace("\"", "\"\"");
 
-            // For message Hi, type 64 and title Info, the script reads MSGBOX "Hi",64,"Info".
-            string vbs_script = "MSGBOX \"{0}\",{1},\"{2}\"";
+            // For message Hi, type 64 and title Info, the script's first line reads MSGBOX "Hi",64,"Info".
+            // The second line removes the script file once the box is closed.
+            string vbs_script = "MSGBOX \"{0}\",{1},\"{2}\"" + "\r\n" + "CreateObject(\"Scripting.FileSystemObject\").DeleteFile WScript.ScriptFullName";
             vbs_script = string.Format(vbs_script, msgbox_message, type, msgbox_title);
 
             File.WriteAllText(vbs.FullName, vbs_script);
@@ -120,11 +121,18 @@ namespace Utilities.MessageBox
                 }
             };
 
-            string params_script = "/Q /C \"call " + vbs.FullName + "\"";
+            string params_script = "/Q /C \"call \"" + vbs.FullName + "\"\"";
             string p_args = string.Format(params_script, guid);
             p.StartInfo.Arguments = p_args;
 
-            p.Start();
+            try
+            {
+                p.Start();
+            }
+            finally
+            {
+                p.Dispose();
+            }
         }
     }
 }
