@@ -4,6 +4,7 @@
  * then hands this pipe to the reader callback.
  */
 using System;
+using System.IO;
 using System.IO.Pipes;
 
 namespace Utilities.Network.NamedPipes
@@ -28,7 +29,15 @@ namespace Utilities.Network.NamedPipes
 
         protected void PipeConnected(IAsyncResult ar)
         {
-            serverPipeStream.EndWaitForConnection(ar);
+            try
+            {
+                serverPipeStream.EndWaitForConnection(ar);
+            }
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is IOException || ex is OperationCanceledException)
+            {
+                // The pipe was closed before a client connected.
+                return;
+            }
             Connected?.Invoke(this, new EventArgs());
             asyncReaderStart(this);
         }
