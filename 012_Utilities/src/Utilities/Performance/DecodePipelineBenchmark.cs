@@ -11,6 +11,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 
 namespace Utilities.Performance
 {
@@ -41,7 +42,7 @@ namespace Utilities.Performance
             {
                 if (_instance == null)
                 {
-                    _instance = new DecodePipelineBenchmark();
+                    Interlocked.CompareExchange(ref _instance, new DecodePipelineBenchmark(), null);
                 }
 
                 return _instance;
@@ -77,18 +78,21 @@ namespace Utilities.Performance
                     // 10, 25 and 40 ms get 15, 15 and 0.
                     _dict.Values.ToList().ForEach(l =>
                     {
-                        for (var i = 1; i < l.Count; i++)
+                        lock (l)
                         {
-                            var a = l[i - 1];
-                            var b = l[i];
+                            for (var i = 1; i < l.Count; i++)
+                            {
+                                var a = l[i - 1];
+                                var b = l[i];
 
-                            a.DurationTillNextMs = (b.Time - a.Time).TotalMilliseconds;
+                                a.DurationTillNextMs = (b.Time - a.Time).TotalMilliseconds;
+                            }
                         }
                     });
 
                     // Flattens all frames and groups entries by their message text, so one step is
                     // averaged across frames.
-                    var grouped = _dict.Values.ToList().SelectMany(l => l).GroupBy(a => a.Message);
+                    var grouped = _dict.Values.ToList().SelectMany(l => { lock (l) { return l.ToArray(); } }).GroupBy(a => a.Message);
                     // Average over the nullable durations ignores nulls and yields null if every
                     // entry came from Log.
                     grouped
@@ -102,7 +106,7 @@ namespace Utilities.Performance
 
                     // Only frames with two or more entries count; each span is the last entry's
                     // time minus the first, e.g. 10 ms to 130 ms gives 120.
-                    var durationTotalMs = _dict.Values.Where(l => l.Count > 1)
+                    var durationTotalMs = _dict.Values.Select(l => { lock (l) { return l.ToArray(); } }).Where(l => l.Length > 1)
                         .Select(l => (l.LastOrDefault().Time - l.FirstOrDefault().Time).TotalMilliseconds).ToArray();
 
                     // Average, Min and Max throw on an empty array.
@@ -115,6 +119,7 @@ namespace Utilities.Performance
 
                     // After clearing, the next summary needs the count to reach 200 again.
                     _dict.Clear();
+                    logs = _dict.GetOrAdd(key, _ => new List<LogMessage>());
                 }
             }
 
