@@ -43,12 +43,12 @@ namespace Utilities.TaskManager
 			if(task.Owner != null) throw new ArgumentException("task already added");
 
 			task.Owner = this;
-			_tasks.Add(task);
+			lock(_tasks) _tasks.Add(task);
 		}
 
 		public void RemoveTask(Task.Task task)
 		{
-			_tasks.Remove(task);
+			lock(_tasks) _tasks.Remove(task);
 		}
 
 		private void DoWork()
@@ -57,7 +57,13 @@ namespace Utilities.TaskManager
 			while(run)
 			{
 				var somethingGoingOn = false;
-				foreach(var task in _tasks)
+				Task.Task[] snapshot;
+				lock(_tasks)
+				{
+					snapshot = new Task.Task[_tasks.Count];
+					_tasks.CopyTo(snapshot, 0);
+				}
+				foreach(var task in snapshot)
 				{
 					task.UpdateTaskState();
 					var ts = task.TaskState;
