@@ -226,8 +226,8 @@ namespace Hauskoordinaten
                 {
                     if (_updateUmkreissuche)
                     {
-                        UpdateUmkreissuche();
                         _updateUmkreissuche = false;
+                        UpdateUmkreissuche();
                     }
                     if (_searchChanged)
                     {
@@ -258,7 +258,7 @@ namespace Hauskoordinaten
                                 }
                             }
                         }
-                        else if (_lastSearchTyp == SearchTyp.StrassenHausnummern)
+                        else if (_lastSearchTyp == SearchTyp.StrassenHausnummern && _initPGOSHFinished && _byteArrayPGOSH != null)
                         {
                             _searchChanged = false;
                             var result = SearchStrassenHausnummern(_search);
@@ -409,11 +409,11 @@ namespace Hauskoordinaten
 
         public void Search(string search, IIds ids)
         {
+            _searchIds = ids;
+            _search = search;
             _lastSearchTyp = SearchTyp.StrassenHausnummern;
             _searchStrasse = null;
             _searchHausnummer = null;
-            _search = search;
-            _searchIds = ids;
             _searchChanged = true;
         }
 
@@ -503,7 +503,7 @@ namespace Hauskoordinaten
                 UInt16* gemeinde_ptr = (UInt16*)(mapping_ptr_PGO + 2);
                 UInt16* ortsteil_ptr = (UInt16*)(mapping_ptr_PGO + 4);
 
-                byte[] data = _byteArrayPGO;
+                byte[] data = _byteArrayPGO ?? new byte[0];
                 for (int i = 0; i < data.Length / 8; i++)
                 {
                     UInt16 postleitzahlIndex = plz_ptr[i * 8 / 2];
