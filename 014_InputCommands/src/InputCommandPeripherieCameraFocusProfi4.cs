@@ -53,8 +53,9 @@ namespace InputCommands
                 var duration = DateTime.Now - _lastValueAbfrage;
                 if (duration.TotalSeconds > 2)
                 {
-                    fw = null;
-                    _lastVal = null;
+                    fw = peripherie.KameraFocus as FahrwagenRenveno;
+                    _lastVal = peripherie.KameraFocus.Focus;
+                    _lastValueAbfrage = DateTime.Now;
                 }
 
                 if (Value > 0)
