@@ -14,7 +14,7 @@ namespace InputCommands
             }
             else
             {
-                newVal = 3.688 * Math.Exp(0.033 * Math.Abs(joystickVal)); ;
+                newVal = faktor * 3.688 * Math.Exp(0.033 * Math.Abs(joystickVal)); ;
                 if (joystickVal < 0)
                 {
                     newVal *= -1;
