@@ -110,7 +110,7 @@ namespace Joystick.USB
             }
             else if (report.ReportNr == 3)
             {
-                if (report.Data[0] == 1)
+                if ((report.Data[0] & 1) != 0)
                 {
                     _button1 = true; ;
                 }
@@ -119,7 +119,7 @@ namespace Joystick.USB
                     _button1 = false;
                 }
 
-                if (report.Data[0] == 2)
+                if ((report.Data[0] & 2) != 0)
                 {
                     _button2 = true;
                 }
