@@ -219,6 +219,11 @@ namespace Joystick.USB
         {
             if (inputCommand != null)
             {
+                Action<IInputCommand> handler = InputCommandReceived;
+                if (handler != null)
+                {
+                    handler(inputCommand);
+                }
                 inputCommand.DoCommand(_peripherie, InputCommandReceiver);
             }
         }
@@ -231,10 +236,18 @@ namespace Joystick.USB
                 {
                     HidDevice.Inserted -= DeviceAttachedHandler;
                     HidDevice.Removed -= DeviceRemovedHandler;
+                    HidDevice.CloseDevice();
                     HidDevice = null;
                 }
 
                 CloseThread();
+                foreach (RepeatingCommand repeatingCommand in _repeatingCommandsButtons.Concat(_repeatingCommandsAxes))
+                {
+                    repeatingCommand.Elapsed -= repeatingCommand_Elapsed;
+                    repeatingCommand.Dispose();
+                }
+                _repeatingCommandsButtons.Clear();
+                _repeatingCommandsAxes.Clear();
             }
         }
 
@@ -279,9 +292,10 @@ namespace Joystick.USB
                     return;
             }
 
-            if (Attached && HidDevice != null)
+            HidDevice hidDevice = HidDevice;
+            if (Attached && hidDevice != null)
             {
-                HidDevice.ReadReport(OnReport);
+                hidDevice.ReadReport(OnReport);
             }
 
         }
@@ -462,6 +476,8 @@ namespace Joystick.USB
                 {
                     _isWriting = true;
 
+                    try
+                    {
                     if (!Directory.Exists(@"C:\Temp"))
                     {
                         Directory.CreateDirectory(@"C:\Temp");
@@ -486,6 +502,10 @@ namespace Joystick.USB
                         {
                             writer.WriteLine("axisValues == null");
                         }
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
                     _isWriting = false;
                 }
