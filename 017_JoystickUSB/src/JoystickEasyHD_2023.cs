@@ -210,6 +210,7 @@ namespace Joystick.USB
 
                         if (_isAusrichten)
                         {
+                            valueZ = 0;
                             axisValues.Add(0);
                         }
                         else
@@ -264,6 +265,7 @@ namespace Joystick.USB
 
                         if (_isAusrichten)
                         {
+                            valueR2 = 0;
                             axisValues.Add(0);
                         }
                         else
@@ -290,7 +292,7 @@ namespace Joystick.USB
                         }
 
                         JoystickX = valueR2;
-                        JoystickY = valueY;
+                        JoystickY = valueZ;
                         JoystickZ = z;
                         axisValues.Add(z);
 
