@@ -972,10 +972,11 @@ namespace Joystick.USB
                         byte platinenIDPower = data[39]; //0=SD-Renveno, 1=RoverHD, 2=RoverSD, 3=CamFlexHd, 4=CamFlex
                         ushort platinenRevisionPower = new ushort();
                         platinenRevisionPower = BitConverter.ToUInt16(new byte[] { data[40], data[41] }, 0);
-                        // Assigns only on a difference; the setter raises no event either way.
+                        // Assigns only on a difference and then raises SeriennummerPowerChanged.
                         if (BitConverter.ToUInt32(new byte[] { data[42], data[43], data[44], data[45] }, 0) != SeriennummerPower)
                         {
                             SeriennummerPower = BitConverter.ToUInt32(new byte[] { data[42], data[43], data[44], data[45] }, 0);
+                            OnSeriennummerPowerChanged(SeriennummerPower);
                         }
 
                         sbyte taster2Oben = 0;
@@ -1008,7 +1009,7 @@ namespace Joystick.USB
                             // Byte 50 becomes the 13th entry: readings from -15 to 15 become 0,
                             // and others pass through unchanged, so -20 stays -20.
                             var reserveDrehen = (sbyte)data[50];
-                            if (Math.Abs(reserveDrehen) < 16)
+                            if (Math.Abs((int)reserveDrehen) < 16)
                             {
                                 axisValues.Add((int)(0));
                             }
@@ -1467,7 +1468,7 @@ namespace Joystick.USB
                                 }
                                 else
                                 {
-                                    DistanceMeasurementError?.Invoke($"Float Parse Error: {testByteMM}{testByteDM}{testByteCM}{testByteMM}");
+                                    DistanceMeasurementError?.Invoke($"Float Parse Error: {resultHexRow}");
                                 }
                             }
                         }
