@@ -778,7 +778,10 @@ namespace Joystick.USB
                         short axisValueZ = 0;
                         axisValueZ = BitConverter.ToInt16(new byte[] { data[6], data[7] }, 0);
                         if (_isAusrichten)
+                        {
+                            axisValueZ = 0;
                             axisValues.Add(0);
+                        }
                         else
                         {
                             deadzone = 25;
@@ -815,7 +818,10 @@ namespace Joystick.USB
                         short axisValueDrehRadRechts = 0;
                         axisValueDrehRadRechts = BitConverter.ToInt16(new byte[] { data[10], data[11] }, 0);
                         if (_isAusrichten)
+                        {
+                            axisValueDrehRadRechts = 0;
                             axisValues.Add(0);
+                        }
                         else
                         {
                             deadzone = 25;
@@ -877,7 +883,7 @@ namespace Joystick.USB
 
                         if ((data[12] & 0x40) == 0x40)
                         {
-                            axisValues.Add((sbyte)data[12] & 100);
+                            axisValues.Add((sbyte)data[12] & 0x40);
                         }
                         else if ((data[12] & 0x80) == 0x80)
                         {
@@ -967,7 +973,10 @@ namespace Joystick.USB
 
                         tmp = new byte[] { data[42], data[43], data[44], data[45] };
                         if (BitConverter.ToUInt32(tmp, 0) != SeriennummerPower)
+                        {
                             SeriennummerPower = BitConverter.ToUInt32(tmp, 0);
+                            OnSeriennummerPowerChanged(SeriennummerPower);
+                        }
 
                         sbyte axisValueKameraFokus = 0;
                         sbyte axisValueKameraLicht = 0;
@@ -1076,13 +1085,13 @@ namespace Joystick.USB
                                 peripherie.PlatinenSoftwareNummern.Remove(_platinenSoftwareNummerSteuer);
 
                             // The new ID is stored before remapping because the default peripheral
-                            // mapping reads it: ID 34 there selects the Makro Ausrichten command
+                            // mapping reads it: ID 34 or 52 there selects the Makro Ausrichten command
                             // on axis 5. Remapping happens only when the ID changes, not on every
                             // report.
                             if (_platinenSoftwareNummerSteuer.SoftwareID != softwareIdSteuer)
                             {
                                 _platinenSoftwareNummerSteuer.SoftwareID = softwareIdSteuer;
-                                if (softwareIdSteuer == 34)
+                                if (softwareIdSteuer == 34 || softwareIdSteuer == 52)
                                 {
                                     SetJoystickMappingPeripherie(false);
                                 }
@@ -1326,7 +1335,7 @@ namespace Joystick.USB
                                 if (float.TryParse(laserValue, NumberStyles.Any, CultureInfo.InvariantCulture, out floatValue))
                                     DistanceMeasurement?.Invoke(floatValue);
                                 else
-                                    DistanceMeasurementError?.Invoke("Float Parse Error: " + mm.ToString() + dm.ToString() + cm.ToString() + mm.ToString());
+                                    DistanceMeasurementError?.Invoke("Float Parse Error: " + laserValue);
                             }
                         }
                     }
