@@ -500,6 +500,7 @@ namespace Joystick.USB
             private set
             {
                 _seriennummerPower = value;
+                OnSeriennummerPowerChanged(value);
             }
         }
 
@@ -791,6 +792,7 @@ namespace Joystick.USB
 
                         if (_isAusrichten)
                         {
+                            joystickXvalueHell = 0;
                             axisValues.Add(0);
                         }
                         else
@@ -844,6 +846,7 @@ namespace Joystick.USB
                         joystickYvalueHell = BitConverter.ToInt16(new byte[] { data[10], data[11] }, 0);
                         if (_isAusrichten)
                         {
+                            joystickYvalueHell = 0;
                             axisValues.Add(0);
                         }
                         else
@@ -1398,7 +1401,7 @@ namespace Joystick.USB
                                 }
                                 else
                                 {
-                                    DistanceMeasurementError?.Invoke($"Float Parse Error: {p0mm}{p0dm}{p0cm}{p0mm}");
+                                    DistanceMeasurementError?.Invoke($"Float Parse Error: {floatString}");
                                 }
                             }
                             
