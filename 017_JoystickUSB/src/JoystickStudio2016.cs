@@ -167,9 +167,12 @@ namespace Joystick.USB
                         axisValues.Add(poti);
                     }
 
-                    //Fahrwagen Drehfunktion wert holen
-                    int wheel = (int)data[7]; ;
-                    axisValues.Add(wheel);
+                    if (data.Length > 7)
+                    {
+                        //Fahrwagen Drehfunktion wert holen
+                        int wheel = (int)data[7]; ;
+                        axisValues.Add(wheel);
+                    }
                 }
             }
         }
