@@ -177,7 +177,7 @@ namespace Joystick.USB
             Geschwindigkeit geschwindigkeit = Geschwindigkeit.STOP;
 
             //Stufenlos
-            if (geschwindigkeitStufe == 50)
+            if (geschwindigkeitStufe == 70)
             {
                 geschwindigkeit = Geschwindigkeit.VORWÄRTS_NORMAL;
             }
@@ -186,7 +186,7 @@ namespace Joystick.USB
                 geschwindigkeit = Geschwindigkeit.VORWÄRTS_SCHNELL;
                 tempomat = true;
             }
-            if (geschwindigkeitStufe == -50)
+            if (geschwindigkeitStufe == -70)
             {
                 geschwindigkeit = Geschwindigkeit.RÜCKWÄRTS_NORMAL;
             }
