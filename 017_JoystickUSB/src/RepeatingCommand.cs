@@ -31,12 +31,14 @@ namespace Joystick.USB
 
         private void timer_Elapsed(object state) 
         { 
-            OnElapsed(_command); 
+            var command = _command; 
+            if (command != null) 
+                OnElapsed(command); 
         } 
 
         public void StartRepeating() 
         { 
-            _timer.Change(0, (int)_interval.TotalMilliseconds); 
+            _timer.Change((int)_interval.TotalMilliseconds, (int)_interval.TotalMilliseconds); 
             OnElapsed(_command); 
         } 
 
