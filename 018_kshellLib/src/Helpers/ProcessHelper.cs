@@ -13,13 +13,15 @@ namespace kshellLib.Helpers
     {
         public static void StartProcess(string fileName, string arguments = "", bool startHidden = false)
         {
-            Process exeProcess = new Process();
-            // Run the external process without waiting for it
-            exeProcess.StartInfo.FileName = fileName;
-            exeProcess.StartInfo.Arguments = arguments;
-            if (startHidden)
-                exeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            exeProcess.Start();
+            using (Process exeProcess = new Process())
+            {
+                // Run the external process without waiting for it
+                exeProcess.StartInfo.FileName = fileName;
+                exeProcess.StartInfo.Arguments = arguments;
+                if (startHidden)
+                    exeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                exeProcess.Start();
+            }
         }
     }
 }
