@@ -4,7 +4,8 @@
  * last one found (zalvoDor, then Easy, then CompactPlus) becomes the default. The Start methods
  * launch a known path, but only while none of the found programs is running. A never-ending
  * BackgroundWorker loop polls the process list each second. It raises IsEnabledStateChanged and
- * IsNeustartStateChanged only when the computed state differs from the last state it sent.
+ * IsNeustartStateChanged only when the computed state differs from the last state it sent, and
+ * IsEnabledStateChanged also on its first pass.
  */
 #region using directives
 
@@ -36,6 +37,7 @@ namespace kshellLib.Helpers
 
         private readonly BackgroundWorker _bgwCheckRunning;
         private bool _lastIsEnabled;
+        private bool _isEnabledSent;
         private bool _lastIsEnabledNeustart;
         private readonly string _processName;
         private int _foundApplictions;
@@ -118,7 +120,6 @@ namespace kshellLib.Helpers
             // zero or several, the caller must pick one through the Start methods.
             if (FoundApplictions == 1 & startIfOnlyOneFound)
             {
-                OnIsEnabledChanged(false);
                 StartRenvenoApplication(RenvenoApplicationExePath);
             }
 
@@ -198,10 +199,19 @@ namespace kshellLib.Helpers
             if (!_processNames.Any())
                 return false;
 
-            foreach (Process process in Process.GetProcesses())
+            Process[] processes = Process.GetProcesses();
+            try
             {
-                if (_processNames.Contains(process.ProcessName))
-                    return true;
+                foreach (Process process in processes)
+                {
+                    if (_processNames.Contains(process.ProcessName))
+                        return true;
+                }
+            }
+            finally
+            {
+                foreach (Process process in processes)
+                    process.Dispose();
             }
             return false;
         }
@@ -212,10 +222,19 @@ namespace kshellLib.Helpers
         /// </summary>
         private bool IsRenvenoApplicationConfiguring()
         {
-            foreach (Process process in Process.GetProcesses())
+            Process[] processes = Process.GetProcesses();
+            try
             {
-                if (process.MainWindowTitle == "configuring zalvoDor...")
-                    return true;
+                foreach (Process process in processes)
+                {
+                    if (process.MainWindowTitle == "configuring zalvoDor...")
+                        return true;
+                }
+            }
+            finally
+            {
+                foreach (Process process in processes)
+                    process.Dispose();
             }
 
             return false;
@@ -263,7 +282,7 @@ namespace kshellLib.Helpers
                 {
                     // Any exception from Process.Start is swallowed, so the caller gets no signal
                     // that the launch failed.
-                    Process.Start(startInfo);
+                    Process.Start(startInfo)?.Dispose();
                 }
                 catch (Exception)
                 {
@@ -293,13 +312,14 @@ namespace kshellLib.Helpers
                 if (IsRenvenoApplicationConfiguring())
                     isEnabledY = false;
 
-                // Both last-state fields start false. If nothing is running, the first pass
-                // therefore raises IsEnabledStateChanged(true) and IsNeustartStateChanged(true) at
-                // once.
-                if (isEnabled != _lastIsEnabled)
+                // Both last-state fields start false. The first pass always raises
+                // IsEnabledStateChanged, and IsNeustartStateChanged(true) too if nothing is
+                // configuring.
+                if (isEnabled != _lastIsEnabled || !_isEnabledSent)
                 {
                     OnIsEnabledChanged(isEnabled);
                     _lastIsEnabled = isEnabled;
+                    _isEnabledSent = true;
                 }
 
                 if (isEnabledY != _lastIsEnabledNeustart)
