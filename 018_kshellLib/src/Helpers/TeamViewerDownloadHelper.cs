@@ -13,6 +13,7 @@ namespace kshellLib.Helpers
         private readonly string _teamViewerPath;
         private readonly string _teamViewerExe;
         private readonly string _teamViewerDownloadExe; 
+        private volatile bool _downloadRunning;
         #endregion
         #region Events
         public event Action TeamViewerDownloadSuccessful;
@@ -41,7 +42,7 @@ namespace kshellLib.Helpers
             }
 
             //Versuch des Downloads!
-            if (Directory.Exists(_teamViewerPath) && !File.Exists(_teamViewerExe) && !_timer.Enabled)
+            if (Directory.Exists(_teamViewerPath) && !File.Exists(_teamViewerExe) && !_timer.Enabled && !_downloadRunning)
             {
                 _timer.Start();
             }
@@ -51,6 +52,7 @@ namespace kshellLib.Helpers
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             _timer.Stop();
+            _downloadRunning = true;
 
             //Bei erfolgreichem Download wird die heruntergeladene Datei umbenannt
             if (TryDownloadFile(_teamViewerDownloadUri, _teamViewerDownloadExe))
@@ -70,13 +72,21 @@ namespace kshellLib.Helpers
                             });
                         }
                     }
-                    catch (Exception ) { }
+                    catch (Exception )
+                    {
+                        //Umbenennen fehlgeschlagen, erneuter Versuch
+                        if (!File.Exists(_teamViewerExe))
+                        {
+                            _timer.Start();
+                        }
+                    }
                 }
             }
             else
             {
                 _timer.Start();
             }
+            _downloadRunning = false;
         }
 
         /// <summary>
