@@ -62,6 +62,8 @@ namespace kshellLib.Helpers
                         }
                         catch(Exception)
                         {
+                            try { File.Delete(tempFileName); } catch (Exception) { }
+                            return;
                             
                         }
 
