@@ -55,12 +55,12 @@ namespace kshellLib.Helpers
             try
             {
                 string load = String.Format("StateFlags{0:0000}", STATE_FLAG_NUMBER);
-                RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\VolumeCaches");
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\VolumeCaches"))
                 if (reg != null)
                     foreach (string sub in reg.GetSubKeyNames())
                         if (_subFolderNames.Contains(sub))
                         {
-                            RegistryKey sub_reg = reg.OpenSubKey(sub, true);
+                            using (RegistryKey sub_reg = reg.OpenSubKey(sub, true))
                             if (sub_reg != null)
                             {
                                 object val = sub_reg.GetValue(load);
@@ -84,7 +84,7 @@ namespace kshellLib.Helpers
                         }
                         else
                         {
-                            RegistryKey sub_reg = reg.OpenSubKey(sub, true);
+                            using (RegistryKey sub_reg = reg.OpenSubKey(sub, true))
                             if (sub_reg != null && sub_reg.GetValue(load) != null)
                                 try { sub_reg.DeleteValue(load); }
                                 catch (Exception)
