@@ -175,7 +175,10 @@ namespace kshellLib
                var exePath = Path.Combine(TEMP_PATH, "CompactPlusUpdate.exe");
                if (File.Exists(exePath))
                {
-                   new Process { EnableRaisingEvents = false, StartInfo = { FileName = exePath, Arguments = "/v\" /qb!\"" } }.Start();
+                   using (var updateProcess = new Process { EnableRaisingEvents = false, StartInfo = { FileName = exePath, Arguments = "/v\" /qb!\"" } })
+                   {
+                       updateProcess.Start();
+                   }
                }
             }
             
