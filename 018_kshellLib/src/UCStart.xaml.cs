@@ -260,7 +260,7 @@ namespace kshellLib
         {
             try
             {
-                var key = Registry.CurrentUser.OpenSubKey(@"Software\Renveno GmbH");
+                using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Renveno GmbH"))
                 if (key != null)
                 {
                     var autostart = key.GetValue("KShellAutostart");
