@@ -154,12 +154,12 @@ namespace kshellLib.Windows
         /// </summary>
         private static string GetStringForSSID(Wlan.Dot11Ssid ssid)
         {
-            return Encoding.ASCII.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
+            return Encoding.UTF8.GetString(ssid.SSID, 0, (int)ssid.SSIDLength);
         }
 
         /// <summary>
-        /// Any exception from the native calls below is caught and discarded, so a failed connect
-        /// leaves no message.
+        /// Any exception from the native calls below is caught and shown in a message, so a failed
+        /// connect is reported.
         /// </summary>
         private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
@@ -217,7 +217,7 @@ namespace kshellLib.Windows
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show("Verbindung fehlgeschlagen: " + ex.Message);
             }
         }
 
@@ -325,7 +325,14 @@ namespace kshellLib.Windows
                 {
                     
 
-                    tbConnectionState.Text = _firstWlanInterface.InterfaceState.ToString();
+                    try
+                    {
+                        tbConnectionState.Text = _firstWlanInterface.InterfaceState.ToString();
+                    }
+                    catch (Exception)
+                    {
+                        tbConnectionState.Text = "Fehler beim auslesen";
+                    }
 
                     try
                     {
@@ -358,12 +365,11 @@ namespace kshellLib.Windows
 
 
 
-                    // The BSS list has one entry per access point, so the loop below can match
-                    // several entries for one SSID.
-                    var networkBbsList = _firstWlanInterface.GetNetworkBssList();
-
                     try
                     {
+                        // The BSS list has one entry per access point, so the loop below can match
+                        // several entries for one SSID.
+                        var networkBbsList = _firstWlanInterface.GetNetworkBssList();
 
 
                         if (_firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
