@@ -98,6 +98,7 @@ namespace LiveVideoProvider
         /// </summary>
         readonly System.Timers.Timer _t = new System.Timers.Timer();
         bool _timerEnabled = false;
+        readonly object _selectionLock = new object();
         /// <summary>
         /// Set first in Dispose. Frame handlers, Publish and EnsureSelection check it and return
         /// early, so no new frame is processed and no source is selected while teardown runs.
@@ -1189,6 +1190,7 @@ namespace LiveVideoProvider
 
                 if (_lastAbsRotationInDegree != totalRotation)
                 {
+                    _lastAbsRotationInDegree = totalRotation;
                     var e1 = new BildRotationChanged
                     {
                         BildRotationInGrad = totalRotation,
@@ -1379,6 +1381,11 @@ namespace LiveVideoProvider
         /// </summary>
         private void Publish(IntPtr bufferPtr, int bufferSize, int outputWidth, int outputHeight, int fokusAbsolut, double imgDiffFactor, bool shouldRecord, uint frameNo, bool isDebugVideoSource, JpgHelper.HeaderInfo? headerInfo)
         {
+            if (bufferPtr != IntPtr.Zero && (_disposing || ImageReceived == null))
+            {
+                FreeMemory(bufferPtr, bufferSize);
+                return;
+            }
             if (bufferPtr != IntPtr.Zero && !_disposing)
             {
                 if (FeatureToggles.WriteMotionDetectionInfoIntoLiveVideo)
@@ -1455,23 +1462,26 @@ namespace LiveVideoProvider
         /// </summary>
         private void EnsureSelection()
         {
-            DisableTimer();
-
-            // vorzeitiger abbruch, wenn gerade gecleant wird
-            if (_disposing)
+            lock (_selectionLock)
             {
-                return;
-            }
+                DisableTimer();
+
+                // vorzeitiger abbruch, wenn gerade gecleant wird
+                if (_disposing)
+                {
+                    return;
+                }
 
 
-            if (Strategy == SourceSelectionStrategy.SURFACE_CAMERA)
-            {
-                _updateSurface = true;
-                EnableTimer();
-            }
-            else
-            {
-                SelectSource();
+                if (Strategy == SourceSelectionStrategy.SURFACE_CAMERA)
+                {
+                    _updateSurface = true;
+                    EnableTimer();
+                }
+                else
+                {
+                    SelectSource();
+                }
             }
         }
 
@@ -1679,11 +1689,19 @@ namespace LiveVideoProvider
             // vom EventAggregator abmelden
             EventAggregator.EventAggregator.Instance.Unsubscribe(this);
 
+            lock (_selectionLock)
+            {
+                DisableTimer();
+            }
+
             // aufräumen (wichtig!)
             SelectedSource = null;
             _directShowVideoSourceProvider.Dispose();
             _directShowLiveVideoSourceProvider.Dispose();
             _udpLiveVideoSourceProvider.Dispose();
+            _t.Dispose();
+            _font.Dispose();
+            _mresScreenshot.Dispose();
         }
 
         /// <summary>
@@ -1702,18 +1720,28 @@ namespace LiveVideoProvider
 
         /// <summary>
         /// Stops the timer while SelectSource runs, so the next tick does not overlap a slow pass;
-        /// finally restarts it even when selection throws.
+        /// finally restarts it even when selection throws, unless the timer was disabled meanwhile.
         /// </summary>
         void _t_Elapsed(object sender, ElapsedEventArgs e)
         {
-            try
+            lock (_selectionLock)
             {
-                _t.Stop();
-                SelectSource();
-            }
-            finally
-            {
-                _t.Start();
+                if (_disposing)
+                {
+                    return;
+                }
+                try
+                {
+                    _t.Stop();
+                    SelectSource();
+                }
+                finally
+                {
+                    if (_timerEnabled)
+                    {
+                        _t.Start();
+                    }
+                }
             }
         }
 
@@ -2227,6 +2255,7 @@ namespace LiveVideoProvider
 
             if (_lastInputWidth == 720 && _lastInputHeight == 576)
             {
+                _lastShouldRecord = true;
                 return true;
             }
             bool shouldRecord = false;
