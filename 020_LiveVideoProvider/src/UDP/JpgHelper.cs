@@ -376,6 +376,27 @@ namespace LiveVideoProvider.UDP
 
     public static HeaderInfo? ParseRenvenoHeader(byte[] jpgBytes, bool copyRawHeader = false)
     {
+      bool Fits(int offset, int count) => offset >= 0 && count >= 0 && offset <= jpgBytes.Length - count;
+
+      int FieldLength(byte blockMarker, int offset)
+      {
+        switch (blockMarker)
+        {
+          case 0xC0: return 5;
+          case 0xE0: return 12;
+          case 0xFE:
+            if (!Fits(offset, 1)) return 1;
+            switch (jpgBytes[offset])
+            {
+              case 1: return 14;
+              case 2: return 30;
+              case 3: return 38;
+              default: return 1;
+            }
+          default: return 0;
+        }
+      }
+
       HeaderInfo? result = null;
 
       ushort? width = null;
@@ -416,8 +437,10 @@ namespace LiveVideoProvider.UDP
         {
           var marker = jpgBytes[i++];
           if (marker == 0x00 || marker == 0xD8 || marker == 0xD9) { continue;} // empty, SOI (Start of image), EOI (End of image)
+          if (!Fits(i, 2)) break;
           var position = i;
           var blockLength = jpgBytes[i++] << 8 | jpgBytes[i++];
+          if (!Fits(i, FieldLength(marker, i))) break;
           /* @format:off */
           switch (marker)
           {
@@ -433,7 +456,7 @@ namespace LiveVideoProvider.UDP
               break;
             case 0xFE: //COM Analyze Parameter des Jpg-Kerns
               headerVersion = jpgBytes[i++];
-              if (copyRawHeader)
+              if (copyRawHeader && Fits(position + 2, blockLength - 2))
               {
                 var rawLength = blockLength - 2; //dont include length (2 Bytes)
                 raw = new byte[rawLength];
@@ -609,6 +632,7 @@ namespace LiveVideoProvider.UDP
             byte marker = jpgBytes[i++];
             if (marker == 0xd8 || marker == 0xd9) {continue;} // SOI (Start of image), EOI (End of image)
 
+            if (i + 1 >= jpgBytes.Length) break;
             int blockLength = (jpgBytes[i++] << 8) | jpgBytes[i++];
             switch (marker)
             {
