@@ -190,6 +190,10 @@ namespace LiveVideoProvider.UDP
                         }
                     }
                 }
+                else if (decodeds is { Length: > 0 } && decodeds[decodeds.Length - 1] != null)
+                {
+                    _bufferPoolDecoded.ReturnBuffer(decodeds[decodeds.Length - 1].BufferPtr, decodeds[decodeds.Length - 1].BufferLength);
+                }
 
                 // Alle anderen freigeben
                 if (decodeds is { Length: > 1 })
@@ -294,7 +298,7 @@ namespace LiveVideoProvider.UDP
 
                 // Queues leeren, Buffer zurückgeben
                 _receivedPackets?.GetNextItems();
-                _receivedJpgs?.GetNextItems();
+                _receivedJpgs?.GetNextItems()?.Where(i => i != null && i.Buffer != IntPtr.Zero).ToList().ForEach(i => _bufferPoolAssembled.ReturnBuffer(i.Buffer, MAX_JPG_SIZE));
                 _decodedJpgs?.GetNextItems()?.ToList().ForEach(i => _bufferPoolDecoded.ReturnBuffer(i.BufferPtr, i.BufferLength));
 
                 // Falls Thread gerade auf Queue wartet, Thread "entblocken"
@@ -403,6 +407,7 @@ namespace LiveVideoProvider.UDP
                                     _lastPixelHeight = height;
                                 }
 
+                                bufferPtr = IntPtr.Zero;
                                 using (Utilities.Performance.DecodePipelineBenchmark.Instance.Measure(b.FrameNr, "Jpg decode"))
                                 {
                                     unsafe
