@@ -28,7 +28,7 @@ namespace LiveVideoProvider.UDP
             if (!_keepWorking)
             {
                 _keepWorking = true;
-                _task = Task.Factory.StartNew(DoWork, TaskCreationOptions.LongRunning);
+                _task = Task.Factory.StartNew(DoWork, TaskCreationOptions.LongRunning).Unwrap();
             }
         }
 
@@ -38,7 +38,8 @@ namespace LiveVideoProvider.UDP
             {
                 _keepWorking = false;
                 _cancel?.Invoke();
-                _task?.Wait();
+                // Stop goes on as before when the loop ended with an error, e.g. the port was taken.
+                try { _task?.Wait(); } catch (AggregateException) { }
                 _task = null;
             }
         }
