@@ -12,6 +12,7 @@ namespace LiveVideoProviderManager
         readonly int _startPosX;
         readonly int _startPosY;
         Dictionary<int, long> _dictionaryImageSize;
+        readonly object _dictionaryLock = new object();
         const int ANZAHL_FRAMES_GESAMT = 25;
         const int AUSSCHNITT_PIXEL_GESAMT = 160;
 
@@ -30,7 +31,7 @@ namespace LiveVideoProviderManager
         {
 
             _startPosX = posX - AUSSCHNITT_PIXEL_GESAMT / 2;
-            if (_startPosX <= AUSSCHNITT_PIXEL_GESAMT / 2)
+            if (_startPosX < 0)
             {
                 _startPosX = 0;
             }
@@ -39,7 +40,7 @@ namespace LiveVideoProviderManager
                 _startPosX = videoOutputWidth - AUSSCHNITT_PIXEL_GESAMT;
             }
             _startPosY = posY - AUSSCHNITT_PIXEL_GESAMT / 2;
-            if (_startPosY <= AUSSCHNITT_PIXEL_GESAMT / 2)
+            if (_startPosY < 0)
             {
                 _startPosY = 0;
             }
@@ -110,15 +111,19 @@ namespace LiveVideoProviderManager
                     InitFrameCheckTimer();
                 }
 
+                _croppedImage?.Dispose();
                 _croppedImage = bitmap.Clone(new Rectangle(_startPosX, _startPosY, AUSSCHNITT_PIXEL_GESAMT, AUSSCHNITT_PIXEL_GESAMT), bitmap.PixelFormat);
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
                 {
                     long jpegQuality = 99;
                     SetCodecJPEGQuallity(jpegQuality);
                     _croppedImage.Save(ms, _jpgCodecInfo, _customEncParameters);
-                    if (!_dictionaryImageSize.ContainsKey(focusAbsolute))
+                    lock (_dictionaryLock)
                     {
-                        _dictionaryImageSize.Add(focusAbsolute, ms.Length);
+                        if (!_dictionaryImageSize.ContainsKey(focusAbsolute))
+                        {
+                            _dictionaryImageSize.Add(focusAbsolute, ms.Length);
+                        }
                     }
                     _counter++;
                 }
@@ -139,13 +144,16 @@ namespace LiveVideoProviderManager
         {
             int retVal = -1;
             var dictionaryImageSize = _dictionaryImageSize;
-            if (dictionaryImageSize != null && dictionaryImageSize.Count > 0)
+            lock (_dictionaryLock)
             {
-                long maxImageSize = dictionaryImageSize.Max(m => m.Value);
-                System.Collections.Generic.KeyValuePair<int, long> longestImageElement = dictionaryImageSize.FirstOrDefault(x => x.Value == maxImageSize);
-                if (longestImageElement.Key > 0)
+                if (dictionaryImageSize != null && dictionaryImageSize.Count > 0)
                 {
-                    retVal = longestImageElement.Key;
+                    long maxImageSize = dictionaryImageSize.Max(m => m.Value);
+                    System.Collections.Generic.KeyValuePair<int, long> longestImageElement = dictionaryImageSize.FirstOrDefault(x => x.Value == maxImageSize);
+                    if (longestImageElement.Key > 0)
+                    {
+                        retVal = longestImageElement.Key;
+                    }
                 }
             }
             AutoFokusHDChanged?.Invoke(retVal);
