@@ -36,6 +36,8 @@ namespace LiveVideoProviderManager
 
         Pen _penPunktewolke = new Pen(Brushes.Blue, 3);
 
+        Font _fontDurchmesser = new Font("Arial", 14);
+
         public bool FindeLaserpunkteImmer { get => _findeLaserpunkteImmer; set => _findeLaserpunkteImmer = value; }
         public IPeripherie Peripherie
         {
@@ -342,7 +344,7 @@ namespace LiveVideoProviderManager
                             double? aktDrehWinkel = null;
                             if (headerInfo != null)
                             {
-                                aktDrehWinkel = headerInfo.Value.IstDrehWinkelZehntelGrad.Value / 10.0;
+                                aktDrehWinkel = headerInfo.Value.IstDrehWinkelZehntelGrad / 10.0;
                             }
 
                             var distWith1920 = distF / skalierung;
@@ -364,7 +366,7 @@ namespace LiveVideoProviderManager
                                 double? aktDrehWinkel = null;
                                 if (headerInfo != null)
                                 {
-                                    aktDrehWinkel = headerInfo.Value.IstDrehWinkelZehntelGrad.Value / 10.0;
+                                    aktDrehWinkel = headerInfo.Value.IstDrehWinkelZehntelGrad / 10.0;
                                 }
 
                                 var distWith1920 = distF / skalierung;
@@ -433,7 +435,7 @@ namespace LiveVideoProviderManager
                 if (_videoBildAnalyzer.AlleDurchmesserBerechnet.Count > 0)
                 {
                     var text = Math.Round(_videoBildAnalyzer.AlleDurchmesserBerechnet.Last().Item1, 0).ToString() + " mm";
-                    grfx.DrawString(text, new Font("Arial", 14), Brushes.Yellow, 100, 100);
+                    grfx.DrawString(text, _fontDurchmesser, Brushes.Yellow, 100, 100);
                 }
             }
         }
