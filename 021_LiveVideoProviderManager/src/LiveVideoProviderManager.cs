@@ -1224,9 +1224,6 @@ namespace LiveVideoProviderManager
                     CopyMemory(Map.BufferPtr, rgbaBuffer.BufferPtr, Map.BufferSize);
                     Map.ImageDiffFactor = rgbaBuffer.ImgDiffFactor;
                     Map.ShouldRecord = rgbaBuffer.ShouldRecord;
-                    // From here the buffer belongs to the UI callback below, which disposes it, so
-                    // it must not be disposed on this path.
-                    _backBufferQueue.Enqueue(rgbaBuffer);
                     // Frames go to the sender only while it exists and reports clients. It is null
                     // after DisableWlanBild.
                     if (_liveVideoSender != null && _liveVideoSender.HasClients)
@@ -1236,6 +1233,9 @@ namespace LiveVideoProviderManager
                             _liveVideoSender.SetData(rgbaBuffer.BufferPtr, Map.BufferSize, rgbaBuffer.Width, rgbaBuffer.Height);
                         }
                     }
+                    // From here the buffer belongs to the UI callback below, which disposes it, so
+                    // it must not be disposed on this path.
+                    _backBufferQueue.Enqueue(rgbaBuffer);
 
                     // No UI work is posted once the dispatcher is shutting down. The check is
                     // repeated inside the callback because shutdown can start in between.
@@ -1281,7 +1281,7 @@ namespace LiveVideoProviderManager
                                                     if (_useWriteableBitmap)
                                                     {
                                                         _writeableBitmap?.Lock();
-                                                        CopyMemory(_writeableBitmap.BackBuffer, buffer.BufferPtr, (uint)buffer.BufferSize);
+                                                        CopyMemory(_writeableBitmap.BackBuffer, buffer.BufferPtr, (uint)Math.Min((long)buffer.BufferSize, (long)_writeableBitmap.BackBufferStride * _writeableBitmap.PixelHeight));
                                                         _writeableBitmap?.AddDirtyRect(new Int32Rect(0, 0, _writeableBitmap.PixelWidth, _writeableBitmap.PixelHeight));
                                                     }
                                                     else
@@ -1531,6 +1531,20 @@ namespace LiveVideoProviderManager
 
                 ((IDisposable)_iLiveVideoProvider).Dispose();
             }
+
+            FreeFakeMap(ref _mapHd);
+            FreeFakeMap(ref _mapHd1440);
+            FreeFakeMap(ref _mapPal);
+            FreeFakeMap(ref _mapSurfaceCamera);
+        }
+
+        private static void FreeFakeMap(ref VideoContract.Map map)
+        {
+            if (map != null)
+            {
+                Marshal.FreeHGlobal(map.BufferPtr);
+                map = null;
+            }
         }
 
         /// <summary>
@@ -1605,6 +1619,10 @@ namespace LiveVideoProviderManager
             // Replaces any existing sender with a new one bound to this manager.
             _liveVideoSender?.Dispose();
             _liveVideoSender = new LiveVideoSender(this);
+            if (Peripherie != null)
+            {
+                _liveVideoSender.Peripherie = Peripherie;
+            }
         }
 
         /// <summary>
