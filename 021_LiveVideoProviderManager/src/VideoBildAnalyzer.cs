@@ -525,11 +525,13 @@ namespace LiveVideoProviderManager
                 var linksPol = sumLinks / anzahlLinks;
                 var rechtsPol = sumRechts / anzahlRechts;
                 var diff = Math.Round(rechtsPol - linksPol, 2);
-				g.DrawString(diff.ToString() + "px", new System.Drawing.Font("Arial", 14), System.Drawing.Brushes.White, new System.Drawing.PointF(10f, 10f));
+				using (var font = new System.Drawing.Font("Arial", 14))
+				g.DrawString(diff.ToString() + "px", font, System.Drawing.Brushes.White, new System.Drawing.PointF(10f, 10f));
 	            if (!double.IsNaN(linksPol))
 	            {
 		            var x = (int)linksPol;
-		            g.DrawLine(new System.Drawing.Pen(System.Drawing.Brushes.White, 2),
+		            using (var pen = new System.Drawing.Pen(System.Drawing.Brushes.White, 2))
+		            g.DrawLine(pen,
 			            new System.Drawing.PointF(x, 10),
 			            new System.Drawing.PointF(x, 550));
 				}
@@ -537,7 +539,8 @@ namespace LiveVideoProviderManager
 	            if (!double.IsNaN(rechtsPol))
 	            {
 		            var x = (int)rechtsPol;
-		            g.DrawLine(new System.Drawing.Pen(System.Drawing.Brushes.White, 2),
+		            using (var pen = new System.Drawing.Pen(System.Drawing.Brushes.White, 2))
+		            g.DrawLine(pen,
 			            new System.Drawing.PointF(x, 10),
 			            new System.Drawing.PointF(x, 550));
 	            }
@@ -709,14 +712,16 @@ namespace LiveVideoProviderManager
             {
                 if (!double.IsNaN(linksPol))
                 {
-                    g.DrawLine(new System.Drawing.Pen(System.Drawing.Brushes.White, 5),
+                    using (var pen = new System.Drawing.Pen(System.Drawing.Brushes.White, 5))
+                    g.DrawLine(pen,
                         new System.Drawing.PointF(linksPol, 10),
                         new System.Drawing.PointF(linksPol, 550));
                 }
 
                 if (!double.IsNaN(rechtsPol))
                 {
-                    g.DrawLine(new System.Drawing.Pen(System.Drawing.Brushes.White, 5),
+                    using (var pen = new System.Drawing.Pen(System.Drawing.Brushes.White, 5))
+                    g.DrawLine(pen,
                         new System.Drawing.PointF(rechtsPol, 10),
                         new System.Drawing.PointF(rechtsPol, 550));
                 }
@@ -1167,7 +1172,7 @@ namespace LiveVideoProviderManager
                 _qmKalListe[i + 9] = pixelWert - (diffPixelWert * 0.9f);
             }
 
-            for (int i = 30; i < 700; i++)
+            for (int i = 30; i <= 700; i++)
             {
                 _qmKalListe[i] = _qmKalListe[i] * 0.845f;
             }
