@@ -14,6 +14,7 @@ namespace MemoryTools
         private readonly object _lockObject = new object();
         private readonly Dictionary<int, HashSet<IntPtr>> _available = new Dictionary<int, HashSet<IntPtr>>();
         private readonly Dictionary<int, HashSet<IntPtr>> _rented = new Dictionary<int, HashSet<IntPtr>>();
+        private bool _disposed;
 
         public UnmanagedBufferPool(IMemoryAllocator allocator)
         {
@@ -68,6 +69,11 @@ namespace MemoryTools
         {
             lock(_lockObject)
             {
+                if (_disposed)
+                {
+                    return false;
+                }
+
                 var rentedBufferCollection = EnsureBufferCollection(_rented, bufferSize);
                 // try find where the point is rented to
                 if (!rentedBufferCollection.Contains(ptr))
@@ -106,6 +112,9 @@ namespace MemoryTools
                 _available.SelectMany(kvp => kvp.Value).ToList().ForEach(_allocator.Free);
                 // free all unmanaged memory being used
                 _rented.SelectMany(kvp => kvp.Value).ToList().ForEach(_allocator.Free);
+                _available.Clear();
+                _rented.Clear();
+                _disposed = true;
             }
         }
     }
