@@ -51,7 +51,7 @@ namespace PeripherieBus
         usb.enableUsbBufferEvent(usb_DataReceived);
         usb.startRead();
       }
-      catch { }
+      catch { _deviceFound = false; }
     }
 
     private void usb_DataReceived(object sender, EventArgs e)
@@ -102,7 +102,7 @@ namespace PeripherieBus
 
     public void StopKeepRunning()
     {
-      usb.StopKeepRunning();
+      if (usb != null) usb.StopKeepRunning();
     }
     
   }
