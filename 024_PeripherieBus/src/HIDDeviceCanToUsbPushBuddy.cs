@@ -102,6 +102,7 @@ namespace PeripherieBus
         query.EventClassName = "__InstanceCreationEvent";
         query.WithinInterval = new TimeSpan(0, 0, 5);
         query.Condition = @"TargetInstance ISA 'Win32_USBControllerDevice' ";
+        StopWatcher(_managementEventWatcher);
         _managementEventWatcher = new ManagementEventWatcher(scope, query);
         _managementEventWatcher.EventArrived += new EventArrivedEventHandler(UsbEventArrived);
         _managementEventWatcher.Start();
@@ -113,9 +114,20 @@ namespace PeripherieBus
     }
 
 
+    private ManagementEventWatcher _removeEventWatcher;
+
+    private static void StopWatcher(ManagementEventWatcher watcher)
+    {
+      if (watcher == null) return;
+      watcher.Stop();
+      watcher.Dispose();
+    }
+
     private void AddRemoveUSBHandler()
     {
       ManagementEventWatcher watcher = null;
+      StopWatcher(_removeEventWatcher);
+      _removeEventWatcher = null;
 
       ManagementScope scope = new ManagementScope("root\\CIMV2");
       scope.Options.EnablePrivileges = true;
@@ -128,6 +140,7 @@ namespace PeripherieBus
         query.Condition = @"TargetInstance ISA 'Win32_USBControllerdevice'";
         watcher = new ManagementEventWatcher(scope, query);
         watcher.EventArrived += new EventArrivedEventHandler(UsbEventRemoved);
+        _removeEventWatcher = watcher;
         watcher.Start();
       }
       catch (Exception e)
@@ -172,6 +185,8 @@ namespace PeripherieBus
           {
             if (!DeviceFound) return;
             DeviceFound = false;
+            if (HidDevice != null) HidDevice.CloseDevice();
+            HidDevice = null;
             if (DeviceRemoved != null) DeviceRemoved();
             return;
           }
@@ -193,8 +208,13 @@ namespace PeripherieBus
     {
       if (HidDevice != null)
       {        
+        HidDevice.CloseDevice();
         HidDevice = null;
       }
+      StopWatcher(_managementEventWatcher);
+      _managementEventWatcher = null;
+      StopWatcher(_removeEventWatcher);
+      _removeEventWatcher = null;
     }
 
     public event Action DeviceAttached;
