@@ -76,7 +76,11 @@ namespace PeripherieBus
           Console.WriteLine(e.Message);
         }
       }
-      catch { }
+      catch (Exception e)
+      {
+        _deviceFound = false;
+        Console.WriteLine(e.Message);
+      }
     }
 
 
@@ -94,6 +98,9 @@ namespace PeripherieBus
 
       _hidDevice.Inserted -= DeviceAttachedHandler;
       _hidDevice.Removed -= DeviceRemovedHandler;      
+      _attached = false;
+      _hidDevice.MonitorDeviceEvents = false;
+      _hidDevice.CloseDevice();
       _hidDevice = null;
 
     }    
@@ -120,9 +127,10 @@ namespace PeripherieBus
         }
       }
 
-      if (_attached)
+      var device = _hidDevice;
+      if (_attached && device != null)
       {
-        _hidDevice.ReadReport(OnReport);
+        device.ReadReport(OnReport);
       }
     }
 
@@ -150,7 +158,10 @@ namespace PeripherieBus
         {
           if (mbo.Properties["Dependent"].Value.ToString().Contains("VID_0483&PID_FFFD"))
           {
+            _managementEventWatcher.EventArrived -= new EventArrivedEventHandler(UsbEventArrived);
             _managementEventWatcher.Stop();
+            _managementEventWatcher.Dispose();
+            _managementEventWatcher = null;
             Open();
             return;
           }
