@@ -73,7 +73,11 @@ namespace PeripherieBus
                 this._usbListener.StationierungMeterChanged += _usbListener_StationierungMeterChanged;
                 this._usbListener.StationierungHaspelChanged += _usbListener_StationierungHaspelChanged;
                 this._usbListener.Open();
+            }
+            catch (Exception) { }
 
+            try
+            {
                 this._udpListener = new UDPListener();
                 this._udpListener.ReceivedCanBus += Peripherie_ReceivedCanBus;
                 this._udpListener.ReceiveCanMsgEx += _udpListener_ReceiveCanMsgEx;
@@ -727,7 +731,17 @@ namespace PeripherieBus
                 return;
 
             System.Net.IPEndPoint adress = null;
-            byte[] empfangBuffer = _udpReceiveAndSend.EndReceive(ar, ref adress);
+            byte[] empfangBuffer;
+            try
+            {
+                empfangBuffer = _udpReceiveAndSend.EndReceive(ar, ref adress);
+            }
+            catch (SocketException)
+            {
+                if (_keepRunning)
+                    _udpReceiveAndSend.BeginReceive(new AsyncCallback(ReceiveCallback), _udpReceiveAndSend);
+                return;
+            }
             System.Net.IPAddress ipAdress = VomGeraetenetz(adress.Address);
 
             _endPointEmpfang = adress;
