@@ -162,7 +162,7 @@ namespace PeripherieBus
 
         internal void UpdateTexteinblendung(IStationierung stationierung)
         {
-            if (_usbTextEinblendung != null)
+            if (_usbTextEinblendung != null && _usbTextEinblendung.DeviceFound)
             {
                 string diameterText = "";
                 if (ExtTexteinblendung.ExterneTexteinblendungShowDiameter)
