@@ -34,7 +34,7 @@ namespace NetworkSettings.Functions
             string command8 = $"Disable-NetAdapterBinding -InterfaceAlias {alias} -ComponentID ms_lltdio";//Link-Layer Topology Discovery Mapper I/O Driver
             
 
-            RunPowerShellCommand(string.Concat(command1, System.Environment.NewLine, command2, System.Environment.NewLine, command3, System.Environment.NewLine, command4, System.Environment.NewLine, command5, System.Environment.NewLine, command6, System.Environment.NewLine, command7, System.Environment.NewLine, command8));
+            RunPowerShellCommand(string.Join("; ", command1, command2, command3, command4, command5, command6, command7, command8));
             
         }
 
@@ -67,6 +67,7 @@ namespace NetworkSettings.Functions
             };
             proc.StartInfo = info;
             proc.Start();
+            proc.Dispose();
         }
         private static void RunCommand(string arg)
         {
@@ -82,6 +83,7 @@ namespace NetworkSettings.Functions
             };
             proc.Start();
             proc.WaitForExit();
+            proc.Dispose();
         }
     }
 }
