@@ -45,7 +45,7 @@ namespace OpenCLNET
             
             _kernel = _program.CreateKernel("BilinearInterpolation");
 
-            _mbOutput = new ComputeBuffer<byte>(_context, ComputeMemoryFlags.ReadOnly | ComputeMemoryFlags.UseHostPointer, _output);
+            _mbOutput = new ComputeBuffer<byte>(_context, ComputeMemoryFlags.WriteOnly | ComputeMemoryFlags.UseHostPointer, _output);
             _kernel.SetMemoryArgument(6, _mbOutput);
         }
 
