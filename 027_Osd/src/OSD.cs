@@ -667,7 +667,7 @@ namespace Osd
 
                 if (_osdFrameNr != null && _osdFrameNr.OsdItem != null && _osdFrameNr.OsdItem.OsdSichtbarkeit == OsdSichtbarkeit.NurBeiAufnahme)
                 {
-                    _osdRecordTime.Frame = aktFrameNr;
+                    _osdFrameNr.FrameNr = aktFrameNr;
                     _osdFrameNr.Zeichne(g, _forceUpdateOsd);
                 }
 
@@ -1643,7 +1643,7 @@ namespace Osd
             {
                 listeFeststellungen.RemoveAt(existingIndex);
             }
-            else
+            else if (!remove)
             {
                 if (sonderEigenschaftNr == 17)
                 {
