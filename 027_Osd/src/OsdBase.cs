@@ -134,7 +134,10 @@ namespace Osd
             // the new bitmap and owns it.
             Bitmap bmp = new Bitmap(inputImage.Width, inputImage.Height);
             bmp.SetResolution(96, 96);
-            Graphics.FromImage(bmp).DrawImage(inputImage, 0, 0);
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.DrawImage(inputImage, 0, 0);
+            }
 
             for (int y = 0; y < bmp.Height; y++)
             {
