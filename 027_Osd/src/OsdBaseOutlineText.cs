@@ -53,8 +53,8 @@ namespace Osd
         private string[] _aktTexte;
         private string _text;
         /// <summary>
-        /// Scale factors used for the cached single-line path. A change forces a rebuild on the
-        /// next single-line draw.
+        /// Scale factors used for the cached path. A change forces a rebuild on the
+        /// next draw.
         /// </summary>
         private double _lastScaleX;
         private double _lastScaleY;
@@ -201,10 +201,12 @@ namespace Osd
             if (texte == null)
                 return;
 
-            // Reference comparison: the path is rebuilt only when a different array instance is
-            // passed, so a caller must hand over a new array to show new text.
-            if (texte != _aktTexte)
+            // Reference comparison: the path is rebuilt when a different array instance is passed
+            // or the scale factors change, so a caller must hand over a new array to show new text.
+            if (texte != _aktTexte || this._lastScaleX != this.ScaleX_OSD || this._lastScaleY != this.ScaleY_OSD)
             {
+                this._lastScaleX = this.ScaleX_OSD;
+                this._lastScaleY = this.ScaleY_OSD;
                 _aktTexte = texte;
                 _pth.Reset();
                 for (int i = 0; i < texte.Length; i++)
@@ -372,10 +374,12 @@ namespace Osd
         {
             // Measures the text at the unscaled position. The width depends only on the font and
             // the text, not on PosLeft.
-            GraphicsPath pth2 = new GraphicsPath();
-            pth2.AddString(text, this.aFontFamily, (int)this.aFontStyle, this.aFontSize, new Point(this.PosLeft, this.PosTop), StringFormat.GenericTypographic);
+            using (GraphicsPath pth2 = new GraphicsPath())
+            {
+                pth2.AddString(text, this.aFontFamily, (int)this.aFontStyle, this.aFontSize, new Point(this.PosLeft, this.PosTop), StringFormat.GenericTypographic);
 
-            return pth2.GetBounds().Width;
+                return pth2.GetBounds().Width;
+            }
         }
 
 
