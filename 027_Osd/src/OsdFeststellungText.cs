@@ -89,7 +89,7 @@ namespace Osd
                             // follow each other. An empty token fails the t != "" test and so
                             // forces a line break, which is how a CRLF in the text starts a new
                             // line.
-                            string[] txte = this._feststellungText.Split(new string[] { " ", "\r\n" }, StringSplitOptions.None);
+                            string[] txte = this._feststellungText.Replace(" \r\n", "\r\n").Replace("\r\n ", "\r\n").Replace("\r\n", " \r\n").Replace("\r\n ", "\r\n").Split(new string[] { " ", "\r\n" }, StringSplitOptions.None);
                             ArrayList zeilen = new ArrayList();
                             // The available width runs from the scaled left position to the scaled
                             // right edge: PosLeft 100 with ScaleX 1 gives 620 pixels.
@@ -155,7 +155,7 @@ namespace Osd
                         if (this._feststellungText != this._aktFeststellungText)
                         {
                             this._aktFeststellungText = this._feststellungText;
-                            string[] txte = this._feststellungText.Split(new string[] { " ", "\r\n" }, StringSplitOptions.None);
+                            string[] txte = this._feststellungText.Replace(" \r\n", "\r\n").Replace("\r\n ", "\r\n").Replace("\r\n", " \r\n").Replace("\r\n ", "\r\n").Split(new string[] { " ", "\r\n" }, StringSplitOptions.None);
                             ArrayList zeilen = new ArrayList();
                             double osdBreite = 720.0 * this.ScaleX_OSD - this.PosLeft * this.ScaleX_OSD;
 
