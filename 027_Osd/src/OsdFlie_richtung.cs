@@ -90,6 +90,7 @@ namespace Osd
 
             if (this._lastFarbenId != this._osdFarbenid)
             {
+                Image vorher = this._iPfeil;
                 if (this._osdFarbenid == 2)
                 {
                     this._iPfeil = this._fließrichtung == true ? Resource1.In_2 : Resource1.Gegen_2;
@@ -117,7 +118,12 @@ namespace Osd
 
                 // The resource is copied into a new 50x50 bitmap, which is the size Zeichne draws
                 // and the bitmap that Dispose releases.
-                this._iPfeil = new Bitmap(this._iPfeil, new Size(50, 50));
+                using (Image quelle = this._iPfeil)
+                    this._iPfeil = new Bitmap(quelle, new Size(50, 50));
+                if (vorher != null)
+                {
+                    vorher.Dispose();
+                }
             }
 
         }
