@@ -39,8 +39,8 @@ namespace Osd
         {
             if (KameraLogo != null)
             {
-                // The item must be an OsdItemImage, because its Scale is read here.
-                double actScale = _osdItemImage.Scale;
+                // The Scale is read from an OsdItemImage; other items draw the logo unscaled.
+                double actScale = _osdItemImage != null ? _osdItemImage.Scale : 1;
 
                 if (actScale > 1)
                     actScale = 1;
