@@ -104,7 +104,7 @@ namespace Osd
         }
 
         /// <summary>
-        /// Releases the pen and drops the small font reference before the base cleanup.
+        /// Releases the pen, the fonts and the brushes before the base cleanup.
         /// </summary>
         public void Dispose()
         {
@@ -116,7 +116,23 @@ namespace Osd
 
             if (_fontArial8 != null)
             {
+                _fontArial8.Dispose();
                 _fontArial8 = null;
+            }
+            if (_fontArialGross != null)
+            {
+                _fontArialGross.Dispose();
+                _fontArialGross = null;
+            }
+            if (_backgroundBrush != null)
+            {
+                _backgroundBrush.Dispose();
+                _backgroundBrush = null;
+            }
+            if (_background != null)
+            {
+                _background.Dispose();
+                _background = null;
             }
             base.Dispose();
         }
@@ -128,6 +144,7 @@ namespace Osd
         /// </summary>
         public override void Zeichne(Graphics g, bool force = false)
         {
+            Matrix backupMtx = null;
             try
             {
                 // Nothing is drawn while hidden or while the CamFlexHD camera reports IsEntlasten.
@@ -143,7 +160,7 @@ namespace Osd
 
                 // Saves the current transform so the rotations applied below can be undone at the
                 // end.
-                var backupMtx = g.Transform;
+                backupMtx = g.Transform;
 
                 // Umgebende Ellipse um den Kreis
                 int ellipsenLeft = (int)(this.PosLeft * ScaleX_OSD);
@@ -273,7 +290,8 @@ namespace Osd
                             double left = 55 - diff / 2 + ellipsenLeft;
                             double top = 55 - diff / 2 + ellipsenTop;
 
-                            g.FillPie(new SolidBrush(Color.FromArgb(255, 173, 255, 47)), (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
+                            using (var pieBrush = new SolidBrush(Color.FromArgb(255, 173, 255, 47)))
+                                g.FillPie(pieBrush, (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
                         }
 
                         // GradText
@@ -341,7 +359,8 @@ namespace Osd
                             double left = 55 - diff / 2 + ellipsenLeft;
                             double top = 55 - diff / 2 + ellipsenTop;
 
-                            g.FillPie(new SolidBrush(Color.FromArgb(255, 173, 255, 47)), (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
+                            using (var pieBrush = new SolidBrush(Color.FromArgb(255, 173, 255, 47)))
+                                g.FillPie(pieBrush, (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
                         }
 
                         // GradText
@@ -405,7 +424,8 @@ namespace Osd
                         double left = 55 - diff / 2 + ellipsenLeft;
                         double top = 55 - diff / 2 + ellipsenTop;
 
-                        g.FillPie(new SolidBrush(Color.FromArgb(255, 173, 255, 47)), (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
+                        using (var pieBrush = new SolidBrush(Color.FromArgb(255, 173, 255, 47)))
+                            g.FillPie(pieBrush, (float)left, (float)top, (float)diff, (float)diff, (float)newAngle2D - 15 - 90, 30);
                     }
 
                     // GradText
@@ -704,7 +724,15 @@ namespace Osd
             }
             catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                if (backupMtx != null)
+                {
+                    g.Transform = backupMtx;
+                    backupMtx.Dispose();
+                }
             }
         }
 
