@@ -19,6 +19,7 @@ namespace Osd
         /// </summary>
         decimal? _freezeStationierungValue;
         private Timer _timerFreezeStationierung;
+        private readonly object _freezeLock = new object();
 
         public string Formatierung
         {
@@ -43,15 +44,18 @@ namespace Osd
             }
             set
             {
-                if (value)
+                lock (_freezeLock)
                 {
-                    _freezeStationierungValue = Stationierung;
-                    _timerFreezeStationierung.Stop();
-                    _freezeStationierung = value;
-                }
-                else
-                {
-                    _timerFreezeStationierung.Start();
+                    if (value)
+                    {
+                        _freezeStationierungValue = Stationierung;
+                        _timerFreezeStationierung.Stop();
+                        _freezeStationierung = value;
+                    }
+                    else
+                    {
+                        _timerFreezeStationierung.Start();
+                    }
                 }
             }
         }
@@ -83,22 +87,35 @@ namespace Osd
         /// </summary>
         private void _timerFreezeStationierung_Tick(object sender, System.EventArgs e)
         {
-            //Kill Ticker
-            _timerFreezeStationierung.Stop();
-            _freezeStationierungValue = Stationierung;
-            _freezeStationierung = false;
+            lock (_freezeLock)
+            {
+                // A tick from a timer already stopped by a new freeze is ignored
+                if (sender != null && !_timerFreezeStationierung.Enabled)
+                    return;
+                //Kill Ticker
+                _timerFreezeStationierung.Stop();
+                _freezeStationierungValue = Stationierung;
+                _freezeStationierung = false;
+            }
         }
 
         public override void Zeichne(Graphics g, bool force)
         {
             if (Visibility)
             {
-                if (_freezeStationierungValue != null && FreezeStationierung)
+                decimal? freezeValue;
+                bool freeze;
+                lock (_freezeLock)
                 {
-                    string text = _freezeStationierungValue.Value.ToString(_formatierung);
+                    freezeValue = _freezeStationierungValue;
+                    freeze = _freezeStationierung;
+                }
+                if (freezeValue != null && freeze)
+                {
+                    string text = freezeValue.Value.ToString(_formatierung);
                     // Frozen at 12.50 with the current distance at 15.75 gives "12.50m" and
                     // "3.25m" on two lines.
-                    decimal min = Stationierung - _freezeStationierungValue.Value;
+                    decimal min = Stationierung - freezeValue.Value;
                     text += System.Environment.NewLine;
                     text += min.ToString(_formatierung);
                     ZeichneOutLineText(g, text, force);
