@@ -204,6 +204,11 @@ namespace Osd
             {
                 _listeWrapping.Clear();
             }
+
+            _pth.Dispose();
+            _pthUpdateListeWrapping.Dispose();
+            _pushBuddy.Dispose();
+            font.Dispose();
         }
 
         Image _pushBuddy;
@@ -256,7 +261,9 @@ namespace Osd
                 {
                     // The key is measured alone and shifted left by its width, so the label ends
                     // near the value column.
-                    SizeF sizeKey = g.MeasureString(s, new Font(font.FontFamily, font.Size, GraphicsUnit.Pixel));
+                    Font measureFont = new Font(font.FontFamily, font.Size, GraphicsUnit.Pixel);
+                    SizeF sizeKey = g.MeasureString(s, measureFont);
+                    measureFont.Dispose();
                     _pth.AddString(s + ":", font.FontFamily, (int)font.Style, font.Size, new PointF(_leftStartWertText - sizeKey.Width, y), StringFormat.GenericTypographic);
                 }
 
@@ -333,6 +340,9 @@ namespace Osd
                 // rows and the badge and stays on top of both.
                 g.DrawImage(_pushBuddy, left + 200, y - 90);
             }
+
+            sbWeiß.Dispose();
+            sbTransparent.Dispose();
         }
     }
 }
