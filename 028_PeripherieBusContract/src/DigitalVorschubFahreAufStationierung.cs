@@ -40,6 +40,7 @@ namespace PeripherieBus.Contract
                 return;
             }
 
+            DisposeTimer();
             IsAktiv = true;
             _wunschStationierungen = stationierungen;
             SetzeAktuelleWunschposition();
