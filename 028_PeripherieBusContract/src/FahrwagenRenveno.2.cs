@@ -866,7 +866,7 @@ namespace PeripherieBus.Contract
                 {
                     // Digitalen Zoom komplett ausnutzen
                     _aktZoomDigital -= zoomFrei;
-                    _aktZoom += (short)(zoomRelativ - zoomFrei);
+                    _aktZoom += (short)(zoomRelativ + zoomFrei);
                 }
 
 
@@ -986,7 +986,7 @@ namespace PeripherieBus.Contract
         /// <param name="rohrDurchmesserINmm"></param>
         public double BerechneHubarmWinkel(double rohrDurchmesserINmm)
         {
-            double kameraHöhe = RaddurchmesserInMm / 2 + 40;
+            double kameraHöhe = RaddurchmesserInMm / 2 + UNTERSCHIED_RADMITTE_ZU_KAMERAMITTE_IN_MM;
             return BerechneHubarmWinkel(rohrDurchmesserINmm, kameraHöhe, RadAbstand);
         }
         /// <summary>
@@ -1413,7 +1413,7 @@ namespace PeripherieBus.Contract
                 {
                     msgBoxResult = Utilities.RenvenoMessageBox.Show(frage, überschrift, Utilities.KMessageBoxButton.YesNo);
                 };
-                var disp = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+                var disp = Application.Current?.Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher;
                 if (disp.CheckAccess()) act();
                 else disp.Invoke(act);
 
@@ -1570,7 +1570,7 @@ namespace PeripherieBus.Contract
             {
                 GerundeterDurchmesser = 150;
             }
-            else if (durchm > 800)
+            else if (durchm > 800 && GerundeterDurchmesser == 0.0)
             {
                 GerundeterDurchmesser = 800;
             }
