@@ -38,7 +38,8 @@ namespace PeripherieBus.Contract
     {
       if (this._aktUmdrehung < 0)
       {
-        this._aktUmdrehung = 0;
+        this._aktUmdrehung = canMsg.P1;
+        this._lastStationierungAbsolut = (Int16)canMsg.P0;
       }
       else
       {
@@ -151,6 +152,7 @@ namespace PeripherieBus.Contract
     bool? _isRecord = false;
     Timer _timerPrüfeRadDurchmesser;
     int _millisecondsPrüfeRadDurchmesser = 10000;
+    private readonly object _timerPrüfeRadDurchmesserLock = new object();
 
     private bool _innendruckInitialValueReceived;
 
@@ -681,11 +683,14 @@ namespace PeripherieBus.Contract
 
     private void DisposeTimerPrüfeRadDurchmesser()
     {
-      if (_timerPrüfeRadDurchmesser != null)
+      lock (_timerPrüfeRadDurchmesserLock)
       {
-        _timerPrüfeRadDurchmesser.Stop();
-        _timerPrüfeRadDurchmesser.Dispose();
-        _timerPrüfeRadDurchmesser = null;
+        if (_timerPrüfeRadDurchmesser != null)
+        {
+          _timerPrüfeRadDurchmesser.Stop();
+          _timerPrüfeRadDurchmesser.Dispose();
+          _timerPrüfeRadDurchmesser = null;
+        }
       }
     }
 
@@ -748,7 +753,14 @@ namespace PeripherieBus.Contract
 
     private void _timerPrüfeRadDruchmesser_Tick(object sender, EventArgs e)
     {
-      DisposeTimerPrüfeRadDurchmesser();
+      lock (_timerPrüfeRadDurchmesserLock)
+      {
+        if (sender != _timerPrüfeRadDurchmesser)
+        {
+          return;
+        }
+        DisposeTimerPrüfeRadDurchmesser();
+      }
       IPrüfePrüfeRadDurchmesser prüfePrüfeRadDurchmesser = _peripherie.Stationierung as IPrüfePrüfeRadDurchmesser;
       if (prüfePrüfeRadDurchmesser != null && prüfePrüfeRadDurchmesser.Master == StationierungMaster.Kabeltrommel)
       {
