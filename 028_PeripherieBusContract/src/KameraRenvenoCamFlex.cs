@@ -62,7 +62,7 @@ namespace PeripherieBus.Contract
                             {
                                 uhrzeit = 4;
                             }
-                            else if (_neigung < 0 && _neigung >= -10)
+                            else if (_neigung <= 0 && _neigung >= -10)
                             {
                                 uhrzeit = 3;
                             }
@@ -96,7 +96,7 @@ namespace PeripherieBus.Contract
                             {
                                 uhrzeit = 8;
                             }
-                            else if (_neigung < 0 && _neigung >= -10)
+                            else if (_neigung <= 0 && _neigung >= -10)
                             {
                                 uhrzeit = 9;
                             }
@@ -506,7 +506,7 @@ namespace PeripherieBus.Contract
         public void SetDurchmesser(double durchmesser)
         {
             _aktDurchmesser = durchmesser;
-            if (AktCamFlexModus == CamFlexModus.HALTEBETRIEB_Z)
+            if (AktCamFlexModus == CamFlexModus.HALTEBETRIEB_Z && SetCamFlexModusChange != null)
             {
                 SetCamFlexModusChange(CamFlexModus.HALTEBETRIEB_Z, (_aktDurchmesser - 70) / 2d);
             }
