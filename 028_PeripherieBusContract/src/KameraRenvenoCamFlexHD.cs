@@ -293,6 +293,7 @@ namespace PeripherieBus.Contract
                                 _tickProInterval = _lastBildShift / tickAnzahl;
                                 var outputZoomSize = (720f - (720f / Zoom)) / 2;
                                 _tickIncrement = outputZoomSize * 40 / 4000;
+                                _zielZoom = 1;
                                 _timerBildShift.Start();
                             }
 
@@ -490,6 +491,10 @@ namespace PeripherieBus.Contract
                             return;
                         }
                     }
+                    else
+                    {
+                        return;
+                    }
 
 
                     if (value)
@@ -548,6 +553,10 @@ namespace PeripherieBus.Contract
                         {
                             return;
                         }
+                    }
+                    else
+                    {
+                        return;
                     }
 
                     if (value)
@@ -651,7 +660,7 @@ namespace PeripherieBus.Contract
                             {
                                 value = 4;
                             }
-                            else if (_neigung < 0 && _neigung >= -10)
+                            else if (_neigung <= 0 && _neigung >= -10)
                             {
                                 value = 3;
                             }
@@ -686,7 +695,7 @@ namespace PeripherieBus.Contract
                             {
                                 value = 8;
                             }
-                            else if (_neigung < 0 && _neigung >= -10)
+                            else if (_neigung <= 0 && _neigung >= -10)
                             {
                                 value = 9;
                             }
