@@ -25,6 +25,7 @@ namespace PeripherieBus.Contract
         float _rotationInGrad;
         bool _offsetChanged;
         float? _lastDigitalZoom;
+        readonly object _haltebetriebLock = new object();
 
         // Skalierung derHaltebetriebswerte entspricht der
         // Joystick Auflösung
@@ -154,6 +155,7 @@ namespace PeripherieBus.Contract
         /// <param name="y">Gesetzter Y-Wert auf den zurückzusetzen ist</param>
         public void Reset(double x, double y, bool clearJoystickValues = true)
         {
+            lock (_haltebetriebLock)
             try
             {
                 _timerHaltebetriebMove.Stop();
@@ -220,6 +222,8 @@ namespace PeripherieBus.Contract
 
         void _timerHaltebetriebMove_Elapsed(object sender, ElapsedEventArgs e)
         {
+            lock (_haltebetriebLock)
+            {
             _timerHaltebetriebMove?.Stop();
 
             var zoom = _kameraDigitalZoom?.Zoom;
@@ -247,6 +251,7 @@ namespace PeripherieBus.Contract
 
             if (!_disposed)
                 _timerHaltebetriebMove.Start();
+            }
         }
 
         public bool SetHalteBetriebValues(double x, double y, bool calculateOffsets = false)
