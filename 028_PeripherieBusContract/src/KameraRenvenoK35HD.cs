@@ -788,7 +788,7 @@ namespace PeripherieBus.Contract
         {
             _keepBildShiftAnimationRunning = false;
             var t = _bildShiftAnimation;
-            if (t != null && t.Status == TaskStatus.Running)
+            if (t != null && !t.IsCompleted)
             {
                 t.Wait();
             }
@@ -810,7 +810,6 @@ namespace PeripherieBus.Contract
                 try
                 {
                     _isBildshiftFertig = false;
-                    _keepBildShiftAnimationRunning = true;
 
                     var winkelRad = RichtungsWinkelZehntelGrad / 10 / 180 * Math.PI;
                     Vector current = new Vector(Math.Sin(winkelRad), Math.Cos(winkelRad));
@@ -851,8 +850,6 @@ namespace PeripherieBus.Contract
                     {
                         OffsetX += (float)offsetPerSchritt.X;
                         OffsetY += (float)offsetPerSchritt.Y;
-                        KameraHaltebetriebMove.OffsetX += (float)offsetPerSchritt.X;
-                        KameraHaltebetriebMove.OffsetY += (float)offsetPerSchritt.Y;
                         PublishZoomChanged();
 
                         currentDir += arthimetischerMittelwert;
@@ -960,6 +957,7 @@ namespace PeripherieBus.Contract
             }
 
             UpdateVerdrehung(rotationWinkelGrad, correctShift: true);
+            BildShiftAnKameraSchicken(xPercent.Value, yPercent.Value, autoPilot);
         }
 
         public void UpdateAutoPilotEnabled()
