@@ -838,7 +838,7 @@ namespace PeripherieBus.Contract
       public void StoppeBildShiftTimer()
       {
          _keepBildShiftAnimationRunning = false;
-         if (_bildShiftAnimation is Task task && task.Status == TaskStatus.Running)
+         if (_bildShiftAnimation is Task task && !task.IsCompleted)
          {
             task.Wait();
          }
@@ -857,7 +857,6 @@ namespace PeripherieBus.Contract
             try
             {
                _isBildshiftFertig = false;
-               _keepBildShiftAnimationRunning = true;
                var start = RichtungsWinkelZehntelGrad / 10;
                var startwinkel = (start) / 180 * Math.PI;
                Vector startVector = new(Math.Sin(startwinkel), Math.Cos(startwinkel));
@@ -905,9 +904,6 @@ namespace PeripherieBus.Contract
                {
                   this.OffsetX += (float)shiftOffset.X;
                   this.OffsetY += (float)shiftOffset.Y;
-
-                  KameraHaltebetriebMove.OffsetX += (float)shiftOffset.X;
-                  KameraHaltebetriebMove.OffsetY += (float)shiftOffset.Y;
 
                   PublishZoomChanged();
                   shiftStart += stepSize;
