@@ -88,10 +88,14 @@ namespace PeripherieBus.Contract
                             var frmt = PixelFormat.Format24bppRgb;
                             data = img.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, frmt);
 
-                            int bytes = data.Stride * height;
+                            int rowBytes = width * 3;
+                            int bytes = rowBytes * height;
                             pixels = new byte[bytes];
 
-                            Marshal.Copy(data.Scan0, pixels, 0, bytes);
+                            for (int row = 0; row < height; row++)
+                            {
+                                Marshal.Copy(IntPtr.Add(data.Scan0, row * data.Stride), pixels, row * rowBytes, rowBytes);
+                            }
                         }
                         finally
                         {
@@ -371,9 +375,15 @@ namespace PeripherieBus.Contract
                 {
                     while (!_isDisposing && sw.ElapsedMilliseconds < timeOutMs && (BestMessung == null || BestMessung.QualitätProzent < minQualityPercent))
                     {
-                        if (Messungen.Count > 0)
+                        LasermessungBild[] messungen;
+                        lock (Messungen)
                         {
-                            var ret = Messungen.GroupBy(m => m.Ergebnis).OrderByDescending(g => g.Count()).Select(g => g.Key)
+                            messungen = Messungen.ToArray();
+                        }
+
+                        if (messungen.Length > 0)
+                        {
+                            var ret = messungen.GroupBy(m => m.Ergebnis).OrderByDescending(g => g.Count()).Select(g => g.Key)
                                 .FirstOrDefault();
 
                             int newMinBrightness = _config.MinBrightness;
@@ -395,7 +405,10 @@ namespace PeripherieBus.Contract
                             _config.MinBrightness = (byte) (newMinBrightness);
                         }
 
-                        Messungen.Clear();
+                        lock (Messungen)
+                        {
+                            Messungen.Clear();
+                        }
 
                         _kameraHDLasermessung.StopLaserMode();
 
@@ -469,7 +482,10 @@ namespace PeripherieBus.Contract
                                 qualität,
                                 result.Zustand);
 
-                            Messungen.Add(lsBild);
+                            lock (Messungen)
+                            {
+                                Messungen.Add(lsBild);
+                            }
                         }
                         SelectBestMessung();
                     }
@@ -495,7 +511,11 @@ namespace PeripherieBus.Contract
 
         private void SelectBestMessung()
         {
-            var messungen = Messungen.Where(m => m.AbstandPixel > 0).ToArray();
+            LasermessungBild[] messungen;
+            lock (Messungen)
+            {
+                messungen = Messungen.Where(m => m.AbstandPixel > 0).ToArray();
+            }
             if (messungen.Length > 0)
             {
                 var avgDistPx = messungen.Average(m => m.AbstandPixel);
@@ -531,6 +551,7 @@ namespace PeripherieBus.Contract
 
                     var stream = new MemoryStream();
                     bmp.Save(stream, ImageFormat.Png);
+                    stream.Position = 0;
 
                     var result = new BitmapImage();
                     result.BeginInit();
