@@ -98,6 +98,8 @@ namespace PeripherieBus.Contract.MakroBefehle
                     if (_isAbbruch)
                     {
                         _peripherie.FahrwagenRenveno.SetTempomat(true);
+                        if (_peripherie.Stationierung != null)
+                            _peripherie.Stationierung.StationierungChange -= Stationierung_StationierungChange;
                     }
                 }
             }
