@@ -61,7 +61,7 @@ namespace PeripherieBus.Contract.MakroBefehle
 
             Vector3D[] vectors = new Vector3D[(int)((360 / _geschwindigkeitMuffeAbfahren) + 1)];
             var count = 0;
-            for (double i = 0; i <= 360; i = i + _geschwindigkeitMuffeAbfahren)
+            for (double i = 0; i <= 360 && count < vectors.Length; i = i + _geschwindigkeitMuffeAbfahren)
             {
                 axis.Angle = i;
                 var vector  = transformation.Transform(_startVector);
