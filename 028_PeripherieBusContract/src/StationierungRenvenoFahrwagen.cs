@@ -349,7 +349,7 @@ namespace PeripherieBus.Contract
         /// </summary>
         private void CheckStationierungMasterChange()
         {
-            decimal stationierungMeter = StationierungMeter;
+            decimal stationierungMeter = _isRückwärts ? -StationierungMeter : StationierungMeter;
             if (stationierungMeter > 2.0m && _master == StationierungMaster.Fahrwagen)
             {
                 //obergrenze fahrwagen überschritten
@@ -359,7 +359,7 @@ namespace PeripherieBus.Contract
                 // at the switch.
                 _stationierungOffset = Math.Round(stationierungMeter - StationierungHaspel - _stationierungOffsetBildVorsatz, 2);
             }
-            else if (stationierungMeter <= 2.0m && _master == StationierungMaster.Kabeltrommel)
+            else if (stationierungMeter <= 2.0m && _master == StationierungMaster.Kabeltrommel && !(_peripherieBus.FahrwagenRenveno is FahrwagenRenvenoKlein))
             {
                 //2er variante untergrenze
                 _master = StationierungMaster.Fahrwagen;
