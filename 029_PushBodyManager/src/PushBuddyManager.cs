@@ -401,6 +401,8 @@ namespace PushBodyManager
                 {
                     _akkuVoltage = value;
 
+                    AkkuWarnung = _akkuVoltage < AKKUWARNUNGWERT;
+
                     if (_akkuVoltage < 17.5 + 0.001)
                     {
                         AkkuRot = true;
@@ -899,8 +901,12 @@ namespace PushBodyManager
             {
                 if (!_isDisposing)
                 {
-                    bytes = _udpClient.EndReceive(ar, ref _ipEndPoint);
+                    IPEndPoint remoteEndPoint = null;
+                    bytes = _udpClient.EndReceive(ar, ref remoteEndPoint);
                 }
+            }
+            catch (SocketException)
+            {
             }
             finally
             {
@@ -909,7 +915,7 @@ namespace PushBodyManager
                     _udpClient.BeginReceive(ReceiveCallback, null);
                 }
 
-                if (!_isDisposing)
+                if (!_isDisposing && bytes != null)
                 {
                     ProcessReceived(bytes);
                 }
@@ -1019,7 +1025,7 @@ namespace PushBodyManager
                 IsConnectConfirmed = true;
             }
             
-            if (bytes.Length != 32)
+            if (bytes.Length != 32 && bytes.Length >= 15)
             {
                 byte akkuspannung = bytes[0];
                 short stationierung = (short)((bytes[1] << 8) | bytes[2]);
@@ -1148,6 +1154,8 @@ namespace PushBodyManager
             }
 
             _doSendWork = false;
+
+            _udpClient?.Close();
         }
 
         public void SetGeschwindigkeit(int geschwindigkeit)
