@@ -85,6 +85,7 @@ namespace VideoContract
             set
             {
                 _entfernung = value;
+                _pointVerdreht = null;
             }
         }
 
@@ -133,6 +134,7 @@ namespace VideoContract
             set
             {
                 _zeile = value;
+                _pointVerdreht = null;
             }
         }
 
