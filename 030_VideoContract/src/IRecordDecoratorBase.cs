@@ -134,7 +134,7 @@ namespace VideoContract
 
         public virtual void StopRecordEasy()
         {
-            _record.StopRecord();
+            _record.StopRecordEasy();
         }
 
         #endregion
