@@ -178,7 +178,11 @@ namespace VideoContract
 
                     if (_keepWorking)
                     {
-                        _mre.Reset();
+                        lock (_lockObject)
+                        {
+                            if (_queue.Count == 0)
+                                _mre.Reset();
+                        }
                     }
                 }
             }
