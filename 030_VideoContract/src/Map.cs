@@ -43,6 +43,11 @@ namespace VideoContract
             BufferStride = (uint) ((rgbaBufferWidth * bitsPerPixel) / 8);
             BufferSize = ((uint) rgbaBufferHeight)*BufferStride;
 
+            if (_bufferPtr != IntPtr.Zero)
+                UnmapViewOfFile(_bufferPtr);
+            if (_section != IntPtr.Zero)
+                CloseHandle(_section);
+
             _section = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, 0x04 /* PAGE_READWRITE */, 0, BufferSize, null);
             BufferPtr = MapViewOfFile(_section, 0xF001F /* FILE_MAP_ALL_ACCESS */, 0, 0, BufferSize);
         }
@@ -99,6 +104,12 @@ namespace VideoContract
             uint dwFileOffsetHigh,
             uint dwFileOffsetLow,
             uint dwNumberOfBytesToMap);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
         #endregion
     }
 }
