@@ -38,6 +38,7 @@ namespace VideoRecord
 
             polygon.AddPolygon(points);
             pMonitor.Region = new Region(polygon);
+            polygon.Dispose();
         }
 
         private void WFUCLive_SizeChanged(object sender, EventArgs e)
