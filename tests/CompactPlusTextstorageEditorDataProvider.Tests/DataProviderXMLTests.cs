@@ -84,4 +84,20 @@ public class DataProviderXMLTests : IDisposable
             if (!hadInstall) File.Delete(install);
         }
     }
+
+    // A data folder that cannot be created (a file stands in its way) gives an error, not a storage
+    // path relative to the working directory.
+    [Fact]
+    public void StoragePath_ThrowsWhenDataFolderCannotBeCreated()
+    {
+        File.WriteAllText(_root, "");
+        try
+        {
+            Assert.ThrowsAny<IOException>(() => new DataProviderXML(_root).StoragePath());
+        }
+        finally
+        {
+            File.Delete(_root);
+        }
+    }
 }
