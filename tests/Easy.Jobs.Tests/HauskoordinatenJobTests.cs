@@ -77,4 +77,53 @@ public class HauskoordinatenJobTests
                 Directory.Delete(ordner, true);
         }
     }
+
+    // CE-27: a download that fails (HTTP 404) ends the update without an error and unpacks nothing
+    [Fact]
+    public void CE27_FailedDownloadEndsTheUpdateWithoutUnpacking()
+    {
+        var ordner = Path.Combine(Path.GetTempPath(), "EasyHK_" + Guid.NewGuid().ToString("N"));
+        var frei = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        frei.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)frei.LocalEndpoint).Port;
+        frei.Stop();
+
+        var server = new HttpListener();
+        server.Prefixes.Add(url + "/");
+        server.Start();
+        Task.Run(() =>
+        {
+            while (server.IsListening)
+            {
+                HttpListenerContext c;
+                try { c = server.GetContext(); } catch (Exception) { return; }
+                if (c.Request.Url.AbsolutePath == "/api/Hauskoordinaten/0/0/0")
+                {
+                    var antwort = Encoding.UTF8.GetBytes("\"" + url + "/files/HK_2025.zip\"");
+                    c.Response.OutputStream.Write(antwort, 0, antwort.Length);
+                }
+                else
+                    c.Response.StatusCode = 404;
+                c.Response.Close();
+            }
+        });
+
+        Settings.Default.HauskoordinatenUpdateUrl = url;
+        Global.Paths.HAUSKOORDINATEN_ORDNER = ordner + Path.DirectorySeparatorChar;
+        try
+        {
+            var update = new HauskoordinatenUpdateViewModel();
+            update.UpdateHauskoordinaten().Wait();
+            Assert.False(File.Exists(Path.Combine(ordner, "HauskoordinatenPGO.bin")));
+            Assert.Null(update.HkOnline);
+        }
+        finally
+        {
+            server.Close();
+            Global.Paths.HAUSKOORDINATEN_ORDNER = null;
+            Settings.Default.HauskoordinatenUpdateUrl = "http://update-files.example";
+            if (Directory.Exists(ordner))
+                Directory.Delete(ordner, true);
+        }
+    }
 }
