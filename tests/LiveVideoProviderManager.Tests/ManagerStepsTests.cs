@@ -85,6 +85,30 @@ public class ManagerStepsTests
     }
 
     [Fact]
+    public void LaserPointsInRangeGiveADistanceAlsoWhenTheHeaderHasNoTurnAngle()
+    {
+        var lm = K70HdLasermessung();
+        // header version 1: no tilt or turn angle
+        var v1 = new JpgHelper.HeaderInfo(1080, 1080, 1, 1, 1, 0, 1080, 1080, 20, null, 0, false, null,
+            null, null, null, null, null, null, null, null, null, null, null);
+
+        var result = Measure(lm, Frame(1080, new Point(440, 540), new Point(640, 540)), v1).Single();
+
+        Assert.InRange(result.Item2, 198, 202);
+        Assert.True(result.Item1 > 0);
+        Assert.Null(result.Item3);
+    }
+
+    [Fact]
+    public void K70Plus2022TableKeepsFallingUpToItsLastEntry()
+    {
+        var analyzer = new VideoBildAnalyzer { AktModus = VideoBildAnalyzer.Modi.K70Plus2022 };
+
+        Assert.True(analyzer.QmKalListe[700] < analyzer.QmKalListe[699]);
+        Assert.Equal(35.8f * 0.845f, analyzer.QmKalListe[700], 3);
+    }
+
+    [Fact]
     public void LiveSenderSendsOnlyToTheAllowedAddress()
     {
         int controlPort;
