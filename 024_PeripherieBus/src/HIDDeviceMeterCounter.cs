@@ -48,7 +48,7 @@ namespace PeripherieBus
         usb.enableUsbBufferEvent(usb_DataReceived);
         usb.startRead();
       }
-      catch { }
+      catch { _deviceFound = false; }
     }
 
     private void usb_DataReceived(object sender, EventArgs e)
@@ -104,7 +104,7 @@ namespace PeripherieBus
     public event Action<Decimal> NewStationierung;
     public void StopKeepRunning()
     {
-      usb.StopKeepRunning();
+      if (usb != null) usb.StopKeepRunning();
     }
   }
 }
