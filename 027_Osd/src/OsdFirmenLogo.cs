@@ -1,7 +1,7 @@
 /*
  * Draws a logo image at the item's position. The logo is shrunk by the item's image scale when
  * that scale is below 1, and shifted further right and down as the frame grows beyond the 720 OSD
- * space. The configuration item must be an OsdItemImage, since its Scale is read on every draw.
+ * space. The scale is read from an OsdItemImage; other items draw the logo unscaled.
  */
 using System;
 using System.Drawing;
@@ -40,7 +40,7 @@ namespace Osd
             if (this.FirmenLogo != null)
             {
                 // Scales above 1 are clamped, so the logo is never enlarged.
-                double actScale = _osdItemImage.Scale;
+                double actScale = _osdItemImage != null ? _osdItemImage.Scale : 1;
 
                 if (actScale > 1)
                     actScale = 1;
