@@ -246,6 +246,25 @@ public class DeviceModelTests
     }
 
     [Fact]
+    public void HW05_ZoomingOutPastTheDigitalZoomTakesOnlyTheRestFromTheAnalogZoom()
+    {
+        var bus = new DeviceTestBus();
+        bus.ProcessMsg(Frame(1943, 8, 0, 11963));
+        var camRover = Assert.IsType<FahrwagenRenveno>(bus.FahrwagenRenveno);
+
+        // analog zoom up to 100, then 20 more digital
+        camRover.SetZoom((short)100);
+        camRover.SetZoom((short)20);
+        var zoom = bus.SentFrames().Last(m => m.ID == 0x20B);
+        Assert.Equal(new short[] { 100, 120 }, new[] { zoom.P0, zoom.P1 });
+
+        // zooming out by 50 uses up the 20 digital and takes the other 30 from the analog zoom
+        camRover.SetZoom((short)-50);
+        zoom = bus.SentFrames().Last(m => m.ID == 0x20B);
+        Assert.Equal(new short[] { 70, 100 }, new[] { zoom.P0, zoom.P1 });
+    }
+
+    [Fact]
     public void HW08_MeterCounterFramesDriveTheStationing()
     {
         var bus = new DeviceTestBus();
@@ -292,6 +311,22 @@ public class DeviceModelTests
         neu.SetStationierungHaspel(5.50m);
         neu.SetStationierungHaspel(6.00m);
         Assert.Equal(40.50m, neu.StationierungMeter);
+    }
+
+    [Fact]
+    public void HW08_ReelAbove2mStaysMasterWhenCountingBackwards()
+    {
+        var bus = new DeviceTestBus();
+        // restored total of 5 m: the reel is master
+        var stationierung = new StationierungRenvenoFahrwagen(0m, 5.00m, bus);
+        stationierung.SetStationierungHaspel(1.00m);
+        Assert.Equal(6.00m, stationierung.StationierungMeter);
+
+        stationierung.IsRückwärts = true;
+        Assert.Equal(-6.00m, stationierung.StationierungMeter);
+        stationierung.SetStationierungHaspel(1.50m);
+        Assert.Equal(StationierungMaster.Kabeltrommel, stationierung.Master);
+        Assert.Equal(-6.50m, stationierung.StationierungMeter);
     }
 
     [Fact]
@@ -405,6 +440,20 @@ public class DeviceModelTests
         var anzahl = bus.SentFrames().Count(m => m.ID == 0x50D);
         Thread.Sleep(200);
         Assert.Equal(anzahl, bus.SentFrames().Count(m => m.ID == 0x50D));
+    }
+
+    [Fact]
+    public void HW13_K35HDJoystickMoveSendsTheImageShift()
+    {
+        var bus = new DeviceTestBus();
+        bus.ProcessMsg(DeviceTestBus.FrameVon(IP_Devices.K35_HD, 1931, 8));
+        var k35 = Assert.IsType<KameraRenvenoK35HD>(bus.KameraRenveno);
+        bus.ClearSent();
+
+        // 50 % to the right: direction 90.0 degrees, 150 of the 300 shift pixels
+        k35.SetMove(50, 0);
+        Assert.Contains(bus.SentFrames(), m => m.ID == 0x517 && m.P0 == 900 && m.P3 == 150
+            && m.IP_ADDRESS == (uint)IP_Devices.K35_HD);
     }
 
     [Fact]
