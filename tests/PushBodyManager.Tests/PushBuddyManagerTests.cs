@@ -97,6 +97,33 @@ public class PushBuddyManagerTests : IDisposable
     }
 
     [Fact]
+    public void LowBatteryReplyRaisesTheWarning()
+    {
+        var (manager, results) = Connect("PUSHBUDDY_4321", "10004321");
+        try
+        {
+            Assert.True(results.TryTake(out var ok, 5000) && ok);
+            Assert.NotNull(ReceiveUntil(t => t.StartsWith("0,")));
+
+            var stationierung = new BlockingCollection<decimal>();
+            manager.StationierungChanged += s => stationierung.Add(s);
+            var reply = new byte[18];
+            reply[0] = 180;                    // 18.0 V, below the 18.7 V warning
+            reply[1] = 0x00; reply[2] = 0x64;  // 100 -> 1.00 m
+            _peer.Send(reply, reply.Length, _manager);
+
+            Assert.True(stationierung.TryTake(out var meter, 5000));
+            Assert.Equal(1.00M, meter);
+            Assert.True(manager.AkkuWarnung);
+        }
+        finally
+        {
+            manager.DisconnectPushBuddy();
+            manager.Dispose();
+        }
+    }
+
+    [Fact]
     public void CE23_ConnectAndDisconnect_LeavesWlanAndStopsSending()
     {
         var (manager, results) = Connect("PB815", "14000815");
