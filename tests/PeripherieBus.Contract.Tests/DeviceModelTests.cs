@@ -538,6 +538,40 @@ public class DeviceModelTests
     }
 
     [Fact]
+    public void HW15_LaserPointsInAnImageWithPaddedRowsStayInPlace()
+    {
+        // 81 pixels of 3 bytes make rows of 243 bytes, padded to 244; two red laser dots at x 20 and x 60
+        byte[] png;
+        using (var bmp = new System.Drawing.Bitmap(81, 60, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+        {
+            foreach (var mitteX in new[] { 20, 60 })
+            {
+                for (int y = 38; y <= 42; y++)
+                {
+                    for (int x = mitteX - 2; x <= mitteX + 2; x++)
+                    {
+                        bmp.SetPixel(x, y, System.Drawing.Color.FromArgb(250, 0, 0));
+                    }
+                }
+            }
+
+            using (var stream = new MemoryStream())
+            {
+                bmp.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                png = stream.ToArray();
+            }
+        }
+
+        var ergebnis = LasermessungHelper.LaserMessung.GetLaserPointsFromImageBytes(png,
+            new LasermessungHelper.LaserMessung.Configuration());
+        Assert.Equal(LasermessungHelper.LaserMessung.MessErgebnis.State.SUCCESSFUL, ergebnis.Zustand);
+        var punkte = ergebnis.LaserPoints.OrderBy(p => p.X).ToArray();
+        Assert.Equal(20.0, punkte[0].X, 1);
+        Assert.Equal(60.0, punkte[1].X, 1);
+        Assert.All(punkte, p => Assert.Equal(40.0, p.Y, 1));
+    }
+
+    [Fact]
     public void HW16_FirmwarePacketsArePaddedAndChecksummed()
     {
         var datei = Path.GetTempFileName();
