@@ -98,6 +98,9 @@ namespace EventAggregator.Events.Debug
                         receivedBytes = _udpClient.EndReceive(ar, ref _ipEndPoint);
                     }
                 }
+                catch (SocketException)
+                {
+                }
                 finally
                 {
                     if (!_isDisposing)
