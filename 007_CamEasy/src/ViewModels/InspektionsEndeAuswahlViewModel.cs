@@ -54,7 +54,7 @@ namespace CamEasy.ViewModels
     {
       if (ShowWindow)
       {
-        ShowWindow = false;
+        ShowWindow = true;
       }
       else
       {
