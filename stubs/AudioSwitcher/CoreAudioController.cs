@@ -1,5 +1,5 @@
 // Stand-in for AudioSwitcher.AudioApi.CoreAudio (not served by any registry), with only the members
-// 007_CamEasy calls (VideoTutorialViewModel): the default playback device and its volume. There is
+// CamEasy calls (VideoTutorialViewModel): the default playback device and its volume. There is
 // no Core Audio here, so the device is this process's own volume setting, 0 to 100.
 using System;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 // Stand-in for the HidLibrary package (not served by any registry), written from the callers in
-// 017_JoystickUSB and 024_PeripherieBus. A device is either a real HID device reached through the
+// Joystick.USB and PeripherieBus. A device is either a real HID device reached through the
 // served package HidSharp, or one made with new HidDevice(vid, pid) and listed with
 // HidDevices.Attach, whose input reports come from FeedReport.
 using System;

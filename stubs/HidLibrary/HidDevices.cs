@@ -1,5 +1,5 @@
 // Stand-in for the HidLibrary package (not served by any registry), written from the callers in
-// 017_JoystickUSB and 024_PeripherieBus. Real HID devices are found through the served package
+// Joystick.USB and PeripherieBus. Real HID devices are found through the served package
 // HidSharp; devices attached with Attach (no hardware behind them) are listed the same way.
 using System;
 using System.Collections.Generic;

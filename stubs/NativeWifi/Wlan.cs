@@ -1,5 +1,5 @@
 // Stand-in for the Managed Wifi API (namespace NativeWifi, not served by any registry): the WLAN
-// data types, with only the members 018_kshellLib (WWlanTool) uses.
+// data types, with only the members kshellLib (WWlanTool) uses.
 using System;
 
 namespace NativeWifi

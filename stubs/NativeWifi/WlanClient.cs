@@ -1,6 +1,6 @@
 // Stand-in for the Managed Wifi API (namespace NativeWifi, not served by any registry):
-// WlanClient and its interfaces, with only the members 018_kshellLib (WWlanTool) and
-// 007_CamEasy (WLANFunctions: Scan, ConnectSynchronously, GetProfileXml) call.
+// WlanClient and its interfaces, with only the members kshellLib (WWlanTool) and
+// CamEasy (WLANFunctions: Scan, ConnectSynchronously, GetProfileXml) call.
 // The interfaces are this machine's wireless adapters (System.Net.NetworkInformation); the
 // stand-in has no radio access, so a scan finds no network in reach, profiles are kept in
 // memory, and a connect attempt ends with ConnectionAttemptFail.

@@ -1,5 +1,5 @@
 // Stand-in for PdfSharp.Xps (the PDFsharp XPS add-on, not served by any registry; PDFsharp itself
-// is served without it), with only the member 007_CamEasy calls: XpsConverter.Convert(xps, pdf,
+// is served without it), with only the member CamEasy calls: XpsConverter.Convert(xps, pdf,
 // docIndex). It writes a plain PDF with one page per fixed page of the XPS document, of the same
 // size, carrying the page's text (the Glyphs runs, in Helvetica at their position and size);
 // drawings and images of the XPS page are not carried over.

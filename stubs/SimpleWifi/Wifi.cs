@@ -1,5 +1,5 @@
 // Stand-in for the SimpleWifi library (not served by any registry), with only the members
-// 029_PushBodyManager calls; the networks come from WlanHost.
+// PushBodyManager calls; the networks come from WlanHost.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for System.Windows.Interactivity (Blend SDK, not served by any registry), with only what
-// 007_CamEasy uses: Behavior<T> with AssociatedObject, OnAttached and OnDetaching, so that its behaviour
+// CamEasy uses: Behavior<T> with AssociatedObject, OnAttached and OnDetaching, so that its behaviour
 // class compiles. No XAML or code of 007 attaches a behaviour, so nothing attaches one here and
 // AssociatedObject stays null. What Caliburn.Micro uses (triggers and actions) is in Triggers.cs.
 using System.Windows;

@@ -1,5 +1,5 @@
 // Stand-in for the USBHIDDRIVER library (not on any registry), with only the members
-// 024_PeripherieBus calls. The device is reached through the HidLibrary stand-in, which hands on
+// PeripherieBus calls. The device is reached through the HidLibrary stand-in, which hands on
 // to the served package HidSharp for real devices and also lists devices attached in-process
 // (HidLibrary.HidDevices.Attach) whose reports are fed without hardware.
 using System;
