@@ -1260,7 +1260,7 @@ namespace PeripherieBus.Contract
         {
             // w = Umfang des Laufrades in cm
             double w = (RaddurchmesserInMm / 10) * Math.PI;
-            int z = 72;     //eingebaute Zahnräder
+            int z = UNTERSETZUNG;     //eingebaute Zahnräder
             double rollRWiederstand = this.GetGeschwindigkeit(HL_Drehzahl, w, z);
             double rechtsHinten = this.GetGeschwindigkeit(HR_Drehzahl, w, z);
             double linksVorne = this.GetGeschwindigkeit(VL_Drehzahl, w, z);
