@@ -1183,15 +1183,15 @@ namespace PeripherieBus.Contract
             // Polarkoordinaten(Winkel, Länge)
             Vector convert = new Vector(x, y);
 
-            double retVal = convert.Length / VERHÄLTNIS_DREHEN_MEHR * 135;
+            double kippWinkel = convert.Length / VERHÄLTNIS_DREHEN_MEHR * 135;
             double winkel = Math.Atan2(x, y) * 180 / Math.PI;
             winkel -= 90;
-            var retlal = WinkelToVector((float)retVal, (float)winkel);
+            var richtungsVektor = WinkelToVector((float)kippWinkel, (float)winkel);
 
             var can = _canMessageProvider.GetKameraSteuerModus(
-                    (int)(-(retlal.Z * 100)),
-                    (int)(retlal.Y * 100),
-                    (int)(-(retlal.X * 100)));
+                    (int)(-(richtungsVektor.Z * 100)),
+                    (int)(richtungsVektor.Y * 100),
+                    (int)(-(richtungsVektor.X * 100)));
             bd.SendToCan(can);
         }
 
@@ -1261,11 +1261,11 @@ namespace PeripherieBus.Contract
             // w = Umfang des Laufrades in cm
             double w = (RaddurchmesserInMm / 10) * Math.PI;
             int z = UNTERSETZUNG;     //eingebaute Zahnräder
-            double rollRWiederstand = this.GetGeschwindigkeit(HL_Drehzahl, w, z);
+            double linksHinten = this.GetGeschwindigkeit(HL_Drehzahl, w, z);
             double rechtsHinten = this.GetGeschwindigkeit(HR_Drehzahl, w, z);
             double linksVorne = this.GetGeschwindigkeit(VL_Drehzahl, w, z);
             double rechtsVorne = this.GetGeschwindigkeit(VR_Drehzahl, w, z);
-            double durchschnitt = (rollRWiederstand + rechtsHinten + linksVorne + rechtsVorne) / 4;
+            double durchschnitt = (linksHinten + rechtsHinten + linksVorne + rechtsVorne) / 4;
 
             IstGeschwindigkeit = durchschnitt;
         }
