@@ -633,7 +633,7 @@ namespace PeripherieBus.Contract
                 var b = _lastPercent.Value * ShiftPixelProProzent;
                 if ((a - b).Length < 0.5)
                 {
-                    if (bg(RichtungsWinkelZehntelGrad) != bg(richtungWinkelZehntelGrad) || bg(ShiftPixel) != bg(shiftPixel))
+                    if (Runde(RichtungsWinkelZehntelGrad) != Runde(richtungWinkelZehntelGrad) || Runde(ShiftPixel) != Runde(shiftPixel))
                     {
                         willSend = false;
                     }
@@ -645,7 +645,7 @@ namespace PeripherieBus.Contract
                 _lastPercent = vecPercent;
                 RichtungsWinkelZehntelGrad = richtungWinkelZehntelGrad;
                 ShiftPixel = shiftPixel;
-                var rwzg = bg(richtungWinkelZehntelGrad);
+                var rwzg = Runde(richtungWinkelZehntelGrad);
                 var sp = (short)Math.Round(shiftPixel);
                 var msg = _canMessageProviderHD.GetCamFlexHD_Schwenken(rwzg, 0, 0, sp);
                 msg.IP_ADDRESS = (uint)IPAdresse;
@@ -794,7 +794,7 @@ namespace PeripherieBus.Contract
             }
         }
 
-        internal static short bg(double d)
+        internal static short Runde(double d)
         {
             return (short)Math.Round(d);
         }

@@ -739,7 +739,7 @@ namespace PeripherieBus.Contract
             Vector lastP = _lastPercent.Value * ShiftPixelProProzent;
             if ((p - lastP).Length < 0.5)
             {
-               if (bl(RichtungsWinkelZehntelGrad) != bl(winkel) || bl(ShiftPixel) != bl(shiftPixel))
+               if (Runde(RichtungsWinkelZehntelGrad) != Runde(winkel) || Runde(ShiftPixel) != Runde(shiftPixel))
                {
                   sendToCam = false;
                }
@@ -753,8 +753,8 @@ namespace PeripherieBus.Contract
             RichtungsWinkelZehntelGrad = (winkel);
             ShiftPixel = shiftPixel;
 
-            var winkelGerundet = bl(winkel);
-            var shiftPixelGerundet = bl(shiftPixel);
+            var winkelGerundet = Runde(winkel);
+            var shiftPixelGerundet = Runde(shiftPixel);
 
             CANMsg msg = _canMessageProviderHD.GetCamFlexHD_Schwenken(winkelGerundet, 0 , 0 , shiftPixelGerundet);
 
@@ -1214,7 +1214,7 @@ namespace PeripherieBus.Contract
 
       #endregion Private classes
 
-      internal static short bl(double d)
+      internal static short Runde(double d)
       {
          return (short)Math.Round(d);
       }
