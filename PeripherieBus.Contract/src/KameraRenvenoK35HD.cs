@@ -645,9 +645,9 @@ namespace PeripherieBus.Contract
                 _lastPercent = vecPercent;
                 RichtungsWinkelZehntelGrad = richtungWinkelZehntelGrad;
                 ShiftPixel = shiftPixel;
-                var rwzg = Runde(richtungWinkelZehntelGrad);
-                var sp = (short)Math.Round(shiftPixel);
-                var msg = _canMessageProviderHD.GetCamFlexHD_Schwenken(rwzg, 0, 0, sp);
+                var richtungsWinkelZehntelGradGerundet = Runde(richtungWinkelZehntelGrad);
+                var shiftPixelGerundet = (short)Math.Round(shiftPixel);
+                var msg = _canMessageProviderHD.GetCamFlexHD_Schwenken(richtungsWinkelZehntelGradGerundet, 0, 0, shiftPixelGerundet);
                 msg.IP_ADDRESS = (uint)IPAdresse;
                 bd.SendToCan(msg);
                 OnCameraMoved(autoPilot == false);
@@ -660,8 +660,8 @@ namespace PeripherieBus.Contract
 
                 if (autoPilot == true)
                 {
-                    LastAutoPilotSendInfo.RichtungsWinkelZehntelGradGerundet = rwzg;
-                    LastAutoPilotSendInfo.ShiftPixelGerundet = sp;
+                    LastAutoPilotSendInfo.RichtungsWinkelZehntelGradGerundet = richtungsWinkelZehntelGradGerundet;
+                    LastAutoPilotSendInfo.ShiftPixelGerundet = shiftPixelGerundet;
                     LastAutoPilotSendInfo.HalteBetriebVector = vectorRichtung;
                 }
                 KameraHaltebetriebMove.SetHalteBetriebValues(vectorRichtung.X, vectorRichtung.Y, true);
