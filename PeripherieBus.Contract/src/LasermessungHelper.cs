@@ -226,18 +226,18 @@ namespace PeripherieBus.Contract
 
                 if (pixels.Length > 0)
                 {
-                    var dctPpixels = pixels
+                    var pixelsByCoord = pixels
                         .ToDictionary(
                             p => GenerateCoordKey(p.PosX, p.PosY),
                             p => p
                         );
 
-                    while (dctPpixels.Count > 0 && (config.MaxObjects == -1 || objects.Count < config.MaxObjects))
+                    while (pixelsByCoord.Count > 0 && (config.MaxObjects == -1 || objects.Count < config.MaxObjects))
                     {
                         var pixel = new List<Pixel>();
-                        var px = dctPpixels.Values.FirstOrDefault();
+                        var px = pixelsByCoord.Values.FirstOrDefault();
                         pixel.Add(px);
-                        dctPpixels.Remove(GenerateCoordKey(px.PosX, px.PosY));
+                        pixelsByCoord.Remove(GenerateCoordKey(px.PosX, px.PosY));
 
                         for (var i = 0; i < pixel.Count; i++)
                         {
@@ -245,10 +245,10 @@ namespace PeripherieBus.Contract
                             var nbCoords = GetNeighborCoords(p.PosX, p.PosY);
                             for (var j = 0; j < nbCoords.Length; j++)
                             {
-                                if (dctPpixels.TryGetValue(nbCoords[j], out Pixel npx))
+                                if (pixelsByCoord.TryGetValue(nbCoords[j], out Pixel npx))
                                 {
                                     pixel.Add(npx);
-                                    dctPpixels.Remove(GenerateCoordKey(npx.PosX, npx.PosY));
+                                    pixelsByCoord.Remove(GenerateCoordKey(npx.PosX, npx.PosY));
                                 }
                             }
                         }
@@ -520,9 +520,9 @@ namespace PeripherieBus.Contract
             {
                 var avgDistPx = messungen.Average(m => m.AbstandPixel);
 
-                var weigefMessungen = messungen.OrderByDescending(m => m.QualitätProzent);
+                var sortierteMessungen = messungen.OrderByDescending(m => m.QualitätProzent);
 
-                var bestMessung = weigefMessungen.FirstOrDefault();
+                var bestMessung = sortierteMessungen.FirstOrDefault();
 
                 BestMessung = bestMessung;
             }
