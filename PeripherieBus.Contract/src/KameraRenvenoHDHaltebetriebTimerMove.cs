@@ -233,18 +233,18 @@ namespace PeripherieBus.Contract
                 _offsetChanged = true;
             }
 
-            var xx = LastX;
-            var xy = LastY;
-            var tt = SetHalteBetriebValuesInternal(_haltebetriebX + xx, _haltebetriebY + xy);
+            var lastX = LastX;
+            var lastY = LastY;
+            var changed = SetHalteBetriebValuesInternal(_haltebetriebX + lastX, _haltebetriebY + lastY);
 
             BerechneZoomOffsets(AktHalteBetriebX, AktHalteBetriebY);
 
-            if ((tt && (xx != 0 || xy != 0)
+            if ((changed && (lastX != 0 || lastY != 0)
                 || _offsetChanged)
                 || _forceHalteBetriebValuesChanged)
             {
                 _forceHalteBetriebValuesChanged = false;
-                _ikameraMove.SetMoveExpo(AktHalteBetriebX, AktHalteBetriebY, xx / _relValue, xy / _relValue);
+                _ikameraMove.SetMoveExpo(AktHalteBetriebX, AktHalteBetriebY, lastX / _relValue, lastY / _relValue);
                 if (_offsetChanged)
                     _offsetChanged = false;
             }
@@ -334,8 +334,8 @@ namespace PeripherieBus.Contract
                 }
                 else
                 {
-                    var k60 = _ikameraMove as KameraRenvenoCamFlexHD;
-                    if (k60 != null && k60.IsSchwenkbetrieb)
+                    var camFlexHD = _ikameraMove as KameraRenvenoCamFlexHD;
+                    if (camFlexHD != null && camFlexHD.IsSchwenkbetrieb)
                     {
                         _offsetChanged = true;
                     }
