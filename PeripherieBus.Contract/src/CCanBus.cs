@@ -1496,9 +1496,9 @@ namespace PeripherieBus.Contract {
                 return;
             }
 
-            var kkk35 = this.KameraRenveno as KameraRenvenoK35HD;
-            if (kkk35 != null) {
-                kkk35.KameraHaltebetriebMove.Reset(kkk35.LastX, kkk35.LastY, true);
+            var vorhandeneKamera = this.KameraRenveno as KameraRenvenoK35HD;
+            if (vorhandeneKamera != null) {
+                vorhandeneKamera.KameraHaltebetriebMove.Reset(vorhandeneKamera.LastX, vorhandeneKamera.LastY, true);
             }
 
         }
@@ -1524,9 +1524,9 @@ namespace PeripherieBus.Contract {
                 this.GetKalibrierungswerte(ipAdresse);
             }
             else {
-                KameraRenvenoK50HD kkkk = this.KameraRenveno as KameraRenvenoK50HD;
-                if (kkkk != null) {
-                    kkkk.KameraHaltebetriebMove.Reset(kkkk.LastX, kkkk.LastY, true);
+                KameraRenvenoK50HD vorhandeneKamera = this.KameraRenveno as KameraRenvenoK50HD;
+                if (vorhandeneKamera != null) {
+                    vorhandeneKamera.KameraHaltebetriebMove.Reset(vorhandeneKamera.LastX, vorhandeneKamera.LastY, true);
                 }
             }
         }
@@ -2491,9 +2491,9 @@ namespace PeripherieBus.Contract {
                 // Only p0 = 1 starts the alignment macro of the HD crawler.
                 case 600: {
                     if (p0 == 1) {
-                        var fwy = fahrwagenRenveno as FahrwagenRenvenoHD;
-                        if (fwy != null) {
-                            fwy.MakroAusrichten();
+                        var fwHd = fahrwagenRenveno as FahrwagenRenvenoHD;
+                        if (fwHd != null) {
+                            fwHd.MakroAusrichten();
                         }
                     }
 
@@ -2634,13 +2634,13 @@ namespace PeripherieBus.Contract {
                 // Applies the minimum, standard and maximum focus plus the brightness to HD
                 // cameras that support focus calibration, then notifies once.
                 case 1402: {
-                    var kkchd = this.KameraRenveno as IKameraHDFokusKalibriert;
-                    if (kkchd != null) {
-                        kkchd.MinFokus = aMsg.P0;
-                        kkchd.StandardFokus = aMsg.P1;
-                        kkchd.MaxFokus = aMsg.P2;
-                        kkchd.Helligkeit = aMsg.P3;
-                        kkchd.SendFokusMinMaxStandardChanged();
+                    var fokusKalibriert = this.KameraRenveno as IKameraHDFokusKalibriert;
+                    if (fokusKalibriert != null) {
+                        fokusKalibriert.MinFokus = aMsg.P0;
+                        fokusKalibriert.StandardFokus = aMsg.P1;
+                        fokusKalibriert.MaxFokus = aMsg.P2;
+                        fokusKalibriert.Helligkeit = aMsg.P3;
+                        fokusKalibriert.SendFokusMinMaxStandardChanged();
                     }
 
                     break;
@@ -2822,11 +2822,11 @@ namespace PeripherieBus.Contract {
                         KameraSchwenkPos.DrehWinkel = p0;
                     }
 
-                    var kkt = this.KameraRenveno as KameraRenvenoSchwenkkopfHD;
-                    if (kkt != null) {
-                        kkt.MotorSteigungZehntelGrad = p1;
-                        kkt.MotorRotationGrad = p0;
-                        kkt.DrehWinkelBeiWechselInFallrohr = p2;
+                    var schwenkkopfHD = this.KameraRenveno as KameraRenvenoSchwenkkopfHD;
+                    if (schwenkkopfHD != null) {
+                        schwenkkopfHD.MotorSteigungZehntelGrad = p1;
+                        schwenkkopfHD.MotorRotationGrad = p0;
+                        schwenkkopfHD.DrehWinkelBeiWechselInFallrohr = p2;
                     }
                     else {
                         var fwHd = this.KameraRenveno as FahrwagenRenvenoHD;
@@ -2994,8 +2994,8 @@ namespace PeripherieBus.Contract {
                     else {
                         // Otherwise only the HD articulated camera is handled. LEN decides the
                         // layout, and any other length changes nothing.
-                        var ccfhd = this.KameraRenveno as KameraRenvenoCamFlexHD;
-                        if (ccfhd == null) {
+                        var camFlexHD = this.KameraRenveno as KameraRenvenoCamFlexHD;
+                        if (camFlexHD == null) {
                             break;
                         }
 
@@ -3005,14 +3005,14 @@ namespace PeripherieBus.Contract {
                             double winkel = (p0 / 10d);
                             double blickWinkel = (p1 / 10d);
 
-                            ccfhd.BlickWinkel = blickWinkel;
-                            ccfhd.BlickwinkelBereich = GetBlinkwinkelBereich(blickWinkel, winkel);
-                            ccfhd.Bereich = this.GetBereich(blickWinkel);
-                            ccfhd.Winkel = winkel;
-                            ccfhd.KnickWinkelHinten = (winkel / 2);
-                            ccfhd.BlickWinkelHinten = blickWinkel;
-                            ccfhd.KnickWinkelVorne = (winkel / 2);
-                            ccfhd.BlickWinkelVorne = blickWinkel;
+                            camFlexHD.BlickWinkel = blickWinkel;
+                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blickWinkel, winkel);
+                            camFlexHD.Bereich = this.GetBereich(blickWinkel);
+                            camFlexHD.Winkel = winkel;
+                            camFlexHD.KnickWinkelHinten = (winkel / 2);
+                            camFlexHD.BlickWinkelHinten = blickWinkel;
+                            camFlexHD.KnickWinkelVorne = (winkel / 2);
+                            camFlexHD.BlickWinkelVorne = blickWinkel;
                         }
                         else if (aMsg.LEN == 8) {
                             double knickVorne = (p0 / 10d);
@@ -3021,14 +3021,14 @@ namespace PeripherieBus.Contract {
                             double blickHinten = (p3 / 10d);
                             // The total knick angle is the sum of both knick values. Area and zone
                             // come from the second view and knick pair.
-                            ccfhd.Winkel = knickVorne + knickHinten;
-                            ccfhd.BlickWinkel = blickHinten;
-                            ccfhd.BlickwinkelBereich = GetBlinkwinkelBereich(blickHinten, knickHinten);
-                            ccfhd.Bereich = this.GetBereich(blickHinten);
-                            ccfhd.KnickWinkelHinten = knickVorne;
-                            ccfhd.BlickWinkelHinten = blickVorne;
-                            ccfhd.KnickWinkelVorne = knickHinten;
-                            ccfhd.BlickWinkelVorne = blickHinten;
+                            camFlexHD.Winkel = knickVorne + knickHinten;
+                            camFlexHD.BlickWinkel = blickHinten;
+                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blickHinten, knickHinten);
+                            camFlexHD.Bereich = this.GetBereich(blickHinten);
+                            camFlexHD.KnickWinkelHinten = knickVorne;
+                            camFlexHD.BlickWinkelHinten = blickVorne;
+                            camFlexHD.KnickWinkelVorne = knickHinten;
+                            camFlexHD.BlickWinkelVorne = blickHinten;
                         }
 
                         else if (aMsg.LEN == 6) {
@@ -3039,15 +3039,15 @@ namespace PeripherieBus.Contract {
                             double winkelGanzesFallrohr = (p1 / 10d);
                             double layerWinkel = (p2 / 10d);
 
-                            ccfhd.BlickWinkel = blick;
-                            ccfhd.BlickwinkelBereich = GetBlinkwinkelBereich(blick, winkelGanzesFallrohr);
-                            ccfhd.Bereich = this.GetBereich(blick);
+                            camFlexHD.BlickWinkel = blick;
+                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blick, winkelGanzesFallrohr);
+                            camFlexHD.Bereich = this.GetBereich(blick);
 
-                            ccfhd.Winkel = (winkelGanzesFallrohr);
-                            ccfhd.KnickWinkelHinten = (winkelGanzesFallrohr / 2);
-                            ccfhd.BlickWinkelHinten = blick;
-                            ccfhd.KnickWinkelVorne = (winkelGanzesFallrohr / 2);
-                            ccfhd.BlickWinkelVorne = blick;
+                            camFlexHD.Winkel = (winkelGanzesFallrohr);
+                            camFlexHD.KnickWinkelHinten = (winkelGanzesFallrohr / 2);
+                            camFlexHD.BlickWinkelHinten = blick;
+                            camFlexHD.KnickWinkelVorne = (winkelGanzesFallrohr / 2);
+                            camFlexHD.BlickWinkelVorne = blick;
                         }
                     }
 
@@ -3202,9 +3202,9 @@ namespace PeripherieBus.Contract {
 
                 // Tilt of the HD articulated camera in tenths.
                 case 1808: {
-                    var kkci = this.KameraRenveno as KameraRenvenoCamFlexHD;
-                    if (kkci != null) {
-                        kkci.Neigung = ((double)aMsg.P0) / 10;
+                    var camFlexHD = this.KameraRenveno as KameraRenvenoCamFlexHD;
+                    if (camFlexHD != null) {
+                        camFlexHD.Neigung = ((double)aMsg.P0) / 10;
                     }
                     break;
                 }
@@ -3278,9 +3278,9 @@ namespace PeripherieBus.Contract {
 
                 // The three raw gravity words go to the HD camera, or otherwise to the HD crawler.
                 case 1816: {
-                    var kkchd = this.KameraRenveno as KameraRenvenoHD;
-                    if (kkchd != null) {
-                        kkchd.AddGravitätsdaten(aMsg.P0, aMsg.P1, aMsg.P2);
+                    var kameraHD = this.KameraRenveno as KameraRenvenoHD;
+                    if (kameraHD != null) {
+                        kameraHD.AddGravitätsdaten(aMsg.P0, aMsg.P1, aMsg.P2);
                     }
                     else {
                         var fw = this.KameraRenveno as FahrwagenRenvenoHD;
@@ -3296,14 +3296,14 @@ namespace PeripherieBus.Contract {
                 // index, so index 2 sits at 23.0.
                 case 1927: {
                     var pixelEntfernungen = new List<PixelEntfernung>();
-                    var kkk70hd = this.KameraRenveno as KameraRenvenoK70HD;
-                    if (kkk70hd != null) {
+                    var k70HD = this.KameraRenveno as KameraRenvenoK70HD;
+                    if (k70HD != null) {
                         for (var i = 0; i < aMsg.LEN; i++) {
                             var distance = BitConverter.ToInt16(aMsg.DATA, (i * 2));
                             pixelEntfernungen.Add(new PixelEntfernung((double)distance / 10, i));
                         }
 
-                        kkk70hd.PixelEntfernungs = pixelEntfernungen;
+                        k70HD.PixelEntfernungs = pixelEntfernungen;
                     }
 
                     var fw = this.KameraRenveno as FahrwagenRenvenoHD;
@@ -3326,21 +3326,21 @@ namespace PeripherieBus.Contract {
                 // both as shorts plus two distances in tenths.
                 case 1928: {
                     //Korrekturwerte für das Ausrichten der Kamera
-                    var kkk60 = this.KameraRenveno as KameraRenvenoK60HD;
-                    if (kkk60 != null) {
-                        kkk60.AusrichtenBildshiftX = (sbyte)p0;
-                        kkk60.AusrichtenBildshiftY = (sbyte)p1;
+                    var k60HD = this.KameraRenveno as KameraRenvenoK60HD;
+                    if (k60HD != null) {
+                        k60HD.AusrichtenBildshiftX = (sbyte)p0;
+                        k60HD.AusrichtenBildshiftY = (sbyte)p1;
                     }
                     else {
                         //nur die K61_HD brauch die Komplette Laser Messung
-                        var kkk61 = this.KameraRenveno as KameraRenvenoK61HD;
-                        if (kkk61 != null) {
+                        var k61HD = this.KameraRenveno as KameraRenvenoK61HD;
+                        if (k61HD != null) {
                             var p0Korrekturwert = (short)p0;
                             var p1Korrekturwert = (short)p1;
                             var p2Distanz = (double)p2 / 10;
                             var p3Distanz = (double)p3 / 10;
 
-                            kkk61.SetzeLasermessungKorrekturWerte(p0Korrekturwert, p1Korrekturwert, p2Distanz,
+                            k61HD.SetzeLasermessungKorrekturWerte(p0Korrekturwert, p1Korrekturwert, p2Distanz,
                                 p3Distanz);
                         }
                     }
@@ -3559,8 +3559,8 @@ namespace PeripherieBus.Contract {
                 // Passes an alignment error on to the HD articulated camera if that is the current
                 // camera.
                 case 1940: {
-                    var kkkcfhd = this.KameraRenveno as KameraRenvenoCamFlexHD;
-                    kkkcfhd?.SendAusrichtenError();
+                    var camFlexHD = this.KameraRenveno as KameraRenvenoCamFlexHD;
+                    camFlexHD?.SendAusrichtenError();
                     break;
                 }
 
@@ -4452,9 +4452,9 @@ namespace PeripherieBus.Contract {
                 }
                 else {
                     // Swivel-head HD cameras switch to purely mechanical rotation instead.
-                    var k70 = this.KameraRenveno as KameraRenvenoSchwenkkopfHD;
-                    if (k70 != null) {
-                        k70.IsNurMechanischDrehen = true;
+                    var schwenkkopfHD = this.KameraRenveno as KameraRenvenoSchwenkkopfHD;
+                    if (schwenkkopfHD != null) {
+                        schwenkkopfHD.IsNurMechanischDrehen = true;
                     }
                 }
             }
@@ -4482,17 +4482,17 @@ namespace PeripherieBus.Contract {
         /// aligns an HD crawler.
         /// </summary>
         private void JoystickPressedDoppelklick() {
-            var kkk = this.KameraRenveno as KameraRenvenoHD;
-            if (kkk != null) {
-                var makro = kkk as IMakroAusrichten;
+            var kameraHD = this.KameraRenveno as KameraRenvenoHD;
+            if (kameraHD != null) {
+                var makro = kameraHD as IMakroAusrichten;
                 if (makro != null) {
                     makro.MakroAusrichten();
                 }
             }
             else {
-                var fwh = this.KameraRenveno as FahrwagenRenvenoHD;
-                if (fwh != null) {
-                    fwh.MakroAusrichten();
+                var fwHd = this.KameraRenveno as FahrwagenRenvenoHD;
+                if (fwHd != null) {
+                    fwHd.MakroAusrichten();
                 }
             }
         }
@@ -4544,24 +4544,24 @@ namespace PeripherieBus.Contract {
                     }
                 }
                 else {
-                    var k70 = this.KameraRenveno as KameraRenvenoK60HD;
-                    if (k70 != null) {
+                    var k60HD = this.KameraRenveno as KameraRenvenoK60HD;
+                    if (k60HD != null) {
                         // The click is ignored while a laser measurement is active.
                         if (IsLasermessungAktiv) {
                             return;
                         }
 
                         // Toggles between normal and swivel, sending 10 with mode 1 or 0.
-                        if (k70.IsNormal) {
-                            k70.IsSchwenken = true;
+                        if (k60HD.IsNormal) {
+                            k60HD.IsSchwenken = true;
                             var canMsg = this.CanMessageProviderHD.SendHelligkeitsHistrogrammInfos(0, 0, 10, 1);
-                            canMsg.IP_ADDRESS = (uint)k70.IPAdresse;
+                            canMsg.IP_ADDRESS = (uint)k60HD.IPAdresse;
                             this.SendToCan(canMsg);
                         }
-                        else if (k70.IsSchwenken) {
-                            k70.IsNormal = true;
+                        else if (k60HD.IsSchwenken) {
+                            k60HD.IsNormal = true;
                             var canMsg = this.CanMessageProviderHD.SendHelligkeitsHistrogrammInfos(0, 0, 10, 0);
-                            canMsg.IP_ADDRESS = (uint)k70.IPAdresse;
+                            canMsg.IP_ADDRESS = (uint)k60HD.IPAdresse;
                             this.SendToCan(canMsg);
                         }
                     }
