@@ -2789,7 +2789,7 @@ namespace PeripherieBus.Contract {
                                 double minZusatzBeleuchtung = intervall * -1;
                                 double intervallZusatzLicht = kk70.MaxSchwenkWinkel - intervall;
                                 if (p0 > intervall || p0 < minZusatzBeleuchtung) {
-                                    short absSchwenk = Math.Abs((short)p0);
+                                    short absSchwenk = Math.Abs(p0);
                                     double schwenkLicht = ((kk70.MaxSchwenkWinkel - absSchwenk) * 100 /
                                                            intervallZusatzLicht);
                                     if (schwenkLicht < 0) {
@@ -3335,8 +3335,8 @@ namespace PeripherieBus.Contract {
                         //nur die K61_HD brauch die Komplette Laser Messung
                         var k61HD = this.KameraRenveno as KameraRenvenoK61HD;
                         if (k61HD != null) {
-                            var p0Korrekturwert = (short)p0;
-                            var p1Korrekturwert = (short)p1;
+                            var p0Korrekturwert = p0;
+                            var p1Korrekturwert = p1;
                             var p2Distanz = (double)p2 / 10;
                             var p3Distanz = (double)p3 / 10;
 

@@ -521,7 +521,7 @@ namespace PeripherieBus.Contract
                 boden = _fahrwagenMaxAnalogZoom - 100;
             else
                 boden = value - 100;
-            analog = (short)(((double)boden / (double)(_fahrwagenMaxAnalogZoom - 100)) * 100);
+            analog = (short)((boden / (double)(_fahrwagenMaxAnalogZoom - 100)) * 100);
 
 
             // und nun den Digitalen Anteil berechnen
