@@ -39,13 +39,13 @@ namespace PeripherieBus.Contract
       if (this._aktUmdrehung < 0)
       {
         this._aktUmdrehung = canMsg.P1;
-        this._lastStationierungAbsolut = (Int16)canMsg.P0;
+        this._lastStationierungAbsolut = canMsg.P0;
       }
       else
       {
         if (canMsg.P1 > this._aktUmdrehung)
         {
-          Int16 neuePos = (Int16)canMsg.P0;
+          Int16 neuePos = canMsg.P0;
           WriteLine(string.Format(ZEILE, this._aktUmdrehung + 1, neuePos - this._lastStationierungAbsolut));
           
           this._aktUmdrehung = canMsg.P1;

@@ -44,7 +44,7 @@ namespace PeripherieBus.Contract.MakroBefehle
                     var aktuelleKameraRichtungX = fk.KopfRichtungX;
                     var aktuelleKameraRichtungY = fk.KopfRichtungY;
                     var aktuelleKameraRichtungZ = fk.KopfRichtungZ;
-                    fk.SetKameraWinkelChanged((int)aktuelleKameraRichtungX, (int)aktuelleKameraRichtungY, (int)aktuelleKameraRichtungZ);
+                    fk.SetKameraWinkelChanged(aktuelleKameraRichtungX, aktuelleKameraRichtungY, aktuelleKameraRichtungZ);
                     _startVector = new Vector3D(aktuelleKameraRichtungX, aktuelleKameraRichtungY, aktuelleKameraRichtungZ);
 
                     var vectors = CalculateVectors();
