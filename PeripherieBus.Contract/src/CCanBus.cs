@@ -1915,12 +1915,12 @@ namespace PeripherieBus.Contract {
         /// 1.0 and 1.6 s therefore send just once, at 0. A following call at 3.0 s sends again.
         /// </summary>
         public void BearbeiteBildDa() {
-            var tmp = DateTime.Now;
+            var jetzt = DateTime.Now;
 
             if (_lastKameraArtNr != RenvenoKameras.MS_SURFACE) {
                 //Die Kamera-Art nicht bei jeder Meterzählung neu abfragen, sonst kommt je Meterzählung eine Platinen Version.
                 if (this._updateKamera != null) {
-                    if ((tmp - this._updateKamera)?.TotalSeconds > 1) //nur jede Sekunde das updaten auslösen ;-)
+                    if ((jetzt - this._updateKamera)?.TotalSeconds > 1) //nur jede Sekunde das updaten auslösen ;-)
                     {
                         this.SendeVersionsAbfrage();
                     }
@@ -1929,7 +1929,7 @@ namespace PeripherieBus.Contract {
                     this.SendeVersionsAbfrage();
                 }
 
-                this._updateKamera = tmp;
+                this._updateKamera = jetzt;
             }
         }
 
@@ -2949,11 +2949,11 @@ namespace PeripherieBus.Contract {
                             // 100 = 0.157, which is subtracted when IsRückwärts is set.
                             double extMeterzRadumfang =
                                 (stationierungExterneMeterzaehlung.ExtMeterzRadUmfang * Math.PI / 100);
-                            decimal upis = (decimal)((p0 * extMeterzRadumfang) /
+                            decimal strecke = (decimal)((p0 * extMeterzRadumfang) /
                                 (double)stationierungExterneMeterzaehlung.ExtMeterzPulseProU);
 
                             decimal neueStationierung = this.Stationierung.StationierungMeter +
-                                (this.Stationierung.IsRückwärts ? -upis : upis);
+                                (this.Stationierung.IsRückwärts ? -strecke : strecke);
 
                             // p1 = 1 sets the stationing to zero instead of adding the pulses.
                             if (p1 == 1) {
@@ -3268,10 +3268,10 @@ namespace PeripherieBus.Contract {
                     //Backup
                     UInt32 art = BitConverter.ToUInt32(aMsg.DATA, 0);
                     UInt16 time = BitConverter.ToUInt16(aMsg.DATA, 4);
-                    short lwgvalue = BitConverter.ToInt16(aMsg.DATA, 6);
+                    short rotationZehntelGrad = BitConverter.ToInt16(aMsg.DATA, 6);
 
                     EventAggregator.EventAggregator.Instance.Publish<HDKameraBildRotationCANChanged>(
-                        new HDKameraBildRotationCANChanged() { RotationWinkelGrad = -lwgvalue / 10f },
+                        new HDKameraBildRotationCANChanged() { RotationWinkelGrad = -rotationZehntelGrad / 10f },
                         PublishThread.UIThread);
                     break;
                 }
@@ -3310,9 +3310,9 @@ namespace PeripherieBus.Contract {
                     if (fw != null) {
                         for (var i = 0; i < aMsg.LEN; i++) {
                             //Fahrwagen hat abweichende Pixelentfernung
-                            var test = new PixelEntfernung((double)BitConverter.ToInt16(aMsg.DATA, (i * 2)) / 10,
+                            var pixelEntfernung = new PixelEntfernung((double)BitConverter.ToInt16(aMsg.DATA, (i * 2)) / 10,
                                 20 + i * 1.5);
-                            pixelEntfernungen.Add(test);
+                            pixelEntfernungen.Add(pixelEntfernung);
                         }
 
 
@@ -3404,19 +3404,19 @@ namespace PeripherieBus.Contract {
                             if (aMsg.IP_ADDRESS == 168428545) {
                                 //F10->Bescheid weil alter Fahrwagen SWID=SWRev da immer SWID=SWRev gilt
                                 short softwareID = aMsg.P2;
-                                short softwareRevison = aMsg.P3;
+                                short softwareRevision = aMsg.P3;
                                 var tempFw =
                                     new PlatinenSoftwareNummer() {
                                         PlatinenID = aMsg.P0,
                                         PlatinenRevision = aMsg.P1,
                                         SoftwareID = softwareID,
-                                        SoftwareRevision = softwareRevison,
+                                        SoftwareRevision = softwareRevision,
                                         IpAdresse = (IP_Devices)aMsg.IP_ADDRESS,
                                         FpgaTyp = fpgaTyp
                                     };
 
-                                if (softwareID > softwareRevison) {
-                                    tempFw.SoftwareID = softwareRevison;
+                                if (softwareID > softwareRevision) {
+                                    tempFw.SoftwareID = softwareRevision;
                                     tempFw.SoftwareRevision = softwareID;
                                 }
 
@@ -4029,15 +4029,15 @@ namespace PeripherieBus.Contract {
         /// Returns 0 for angles from 80 to 100 or from -80 to -100, 1 strictly between -80 and 80,
         /// and 2 for everything else. So 90 gives 0, 45 gives 1 and 135 gives 2.
         /// </summary>
-        private int GetBereich(double tmp) {
+        private int GetBereich(double blickWinkel) {
             var retVal = 0;
-            if ((tmp >= 80) && (tmp <= 100)) {
+            if ((blickWinkel >= 80) && (blickWinkel <= 100)) {
                 retVal = 0;
             }
-            else if ((tmp <= -80) && (tmp >= -100)) {
+            else if ((blickWinkel <= -80) && (blickWinkel >= -100)) {
                 retVal = 0;
             }
-            else if ((tmp < 80) && (tmp > -80)) {
+            else if ((blickWinkel < 80) && (blickWinkel > -80)) {
                 retVal = 1;
             }
             else {
@@ -4438,16 +4438,16 @@ namespace PeripherieBus.Contract {
             }
             else if (value >= 620) {
                 //standard joystick = 512  - Daumen auf dem Joystick = 512-622 (S1527K4L)
-                var val = this.KameraRenveno as KameraRenvenoCamFlexHD;
+                var camFlexHD = this.KameraRenveno as KameraRenvenoCamFlexHD;
                 // The HD articulated camera switches to relief mode and sends the histogram
                 // message with 10 and mode 0 to its own address.
-                if (val != null) {
-                    val.IsHaltebetrieb = false;
-                    val.IsSchwenkbetrieb = false;
-                    val.IsEntlasten = true;
+                if (camFlexHD != null) {
+                    camFlexHD.IsHaltebetrieb = false;
+                    camFlexHD.IsSchwenkbetrieb = false;
+                    camFlexHD.IsEntlasten = true;
 
                     var canMsg = this.CanMessageProviderHD.SendHelligkeitsHistrogrammInfos(0, 0, 10, 0);
-                    canMsg.IP_ADDRESS = (uint)val.IPAdresse;
+                    canMsg.IP_ADDRESS = (uint)camFlexHD.IPAdresse;
                     this.SendToCan(canMsg);
                 }
                 else {
