@@ -1853,8 +1853,7 @@ namespace PeripherieBus.Contract {
         /// null.
         /// </summary>
         public void SendGradMagnetSensorChanged(int? val) {
-            var tmp = this.GradMagnetSensor;
-            if (tmp != val) {
+            if (this.GradMagnetSensor != val) {
                 this.GradMagnetSensor = val;
             }
 
@@ -1871,8 +1870,7 @@ namespace PeripherieBus.Contract {
         /// fires every time.
         /// </summary>
         public void SendeStatusMagnetSensorChanged(int? statusMagnetSensor) {
-            var tmp = this.StatusMagnetSensor;
-            if (tmp != statusMagnetSensor) {
+            if (this.StatusMagnetSensor != statusMagnetSensor) {
                 this.StatusMagnetSensor = statusMagnetSensor;
             }
 
