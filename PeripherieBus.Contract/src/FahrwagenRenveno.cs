@@ -525,14 +525,14 @@ namespace PeripherieBus.Contract
 
 
             // und nun den Digitalen Anteil berechnen
-            short tb = (short)(value - _fahrwagenMaxAnalogZoom);
-            if (tb < 0)
+            short digitalAnteil = (short)(value - _fahrwagenMaxAnalogZoom);
+            if (digitalAnteil < 0)
             {
                 digital = 100;
                 return;
             }
-            double dTmp = ((double)tb / (double)_fahrwagenMaxAnalogZoom) * 100;
-            digital = (short)(dTmp + 100);
+            double digitalProzent = ((double)digitalAnteil / (double)_fahrwagenMaxAnalogZoom) * 100;
+            digital = (short)(digitalProzent + 100);
         }
 
         /// <summary>
