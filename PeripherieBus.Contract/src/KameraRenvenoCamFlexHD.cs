@@ -440,9 +440,9 @@ namespace PeripherieBus.Contract
                             }
                             _ = Task.Run(() =>
                               {
-                                  var hint = BlickWinkelHinten / 180 * Math.PI;
+                                  var hinterwinkelRad = BlickWinkelHinten / 180 * Math.PI;
                                   var vorderwinkelRad = BlickWinkelVorne / 180 * Math.PI;
-                                  Vector newGradHinten = new Vector(Math.Cos(hint), Math.Sin(hint));
+                                  Vector newGradHinten = new Vector(Math.Cos(hinterwinkelRad), Math.Sin(hinterwinkelRad));
                                   newGradHinten = newGradHinten.AsNormalized() * KnickWinkelHinten;
                                   Vector newGradVorne = new Vector(Math.Cos(vorderwinkelRad), Math.Sin(vorderwinkelRad));
                                   newGradVorne = newGradVorne.AsNormalized() * KnickWinkelVorne;
@@ -1192,13 +1192,13 @@ namespace PeripherieBus.Contract
                 GetMoveActionKombiniert(_richtungsWinkel, 0, 0, _richtungsWinkel, newBildShift, false)();
             }
 
-            var b = true;
+            var tickProIntervalGültig = true;
             if (double.IsNaN(_tickProInterval) || double.IsInfinity(_tickProInterval))
             {
-                b = false;
+                tickProIntervalGültig = false;
             }
 
-            if (b && _lastBildShift > 0 || !isSet)
+            if (tickProIntervalGültig && _lastBildShift > 0 || !isSet)
             {
                 _timerBildShift.Start();
             }
