@@ -603,15 +603,15 @@ namespace PeripherieBus.Contract
                 var offset = actual1Px - (gemessen1Px * multi + gemessen1Px * 1d);
                 ds.Add(new {multi, offset, diff2 = CalcDiff2(offset, multi)});
             }
-            var c = 0.1;
-            while (ds.Min(a => Math.Abs(a.diff2)) > c)
+            var toleranz = 0.1;
+            while (ds.Min(a => Math.Abs(a.diff2)) > toleranz)
             {
                 var nearest = ds.OrderBy(a => Math.Abs(a.diff2)).Take(2).ToArray();
                 var b1 = nearest[0];
                 var b2 = nearest[1];
                 var b1b2Diff = (b2.multi - b1.multi) / (b2.diff2 - b1.diff2);
-                var test = b1b2Diff * b1.diff2;
-                var multi = b1.multi - test;
+                var korrektur = b1b2Diff * b1.diff2;
+                var multi = b1.multi - korrektur;
                 var offset = actual1Px - (gemessen1Px * multi + gemessen1Px * 1d);
                 ds.Add(new {multi, offset, diff2=CalcDiff2(offset, multi)});
             }
