@@ -616,8 +616,7 @@ namespace PeripherieBus.Contract
                 ds.Add(new {multi, offset, diff2=CalcDiff2(offset, multi)});
             }
 
-            var dLast = ds[ds.Count-1];
-            var d = dLast;
+            var d = ds[ds.Count-1];
             var absDiff = CalcAbsDiff(d.offset, d.multi);
 
             if (d!=null)
