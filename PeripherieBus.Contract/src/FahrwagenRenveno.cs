@@ -716,9 +716,9 @@ namespace PeripherieBus.Contract
             _angleToPipeDiameterHelper = new AngleToPipeDiameterHelper();
         }
         #endregion Konstruktoren
-        internal void SetKameraWinkelChanged(int y, int x, int z)
+        internal void SetKameraWinkelChanged(int x, int y, int z)
         {
-            bd.SendToCan(_canMessageProvider.GetKameraSteuerModus(y, x, z));
+            bd.SendToCan(_canMessageProvider.GetKameraSteuerModus(x, y, z));
         }
 
         public void SendeLichtGeschwindigkeit(short value)
