@@ -3180,10 +3180,10 @@ namespace PeripherieBus.Contract {
                     var xMagn = aMsg.P0 / 1000f;
                     var yMagn = aMsg.P1 / 1000f;
 
-                    var kk = this.KameraRenveno as KameraRenvenoHD;
+                    var kameraHD = this.KameraRenveno as KameraRenvenoHD;
                     if ((aMsg.P2 != 0 || aMsg.P3 != 0 || aMsg.P0 != 0 || aMsg.P1 != 0)) {
-                        if (kk != null) {
-                            kk.UpdateLookDirection(xGrav, yGrav, xMagn, yMagn);
+                        if (kameraHD != null) {
+                            kameraHD.UpdateLookDirection(xGrav, yGrav, xMagn, yMagn);
                         }
                     }
 
@@ -3925,12 +3925,12 @@ namespace PeripherieBus.Contract {
         /// otherwise to the HD crawler, and is dropped if neither is current.
         /// </summary>
         private void SetzeKameraSeriennummer(CANMsg canMsg) {
-            var kk = this.KameraRenveno as KameraRenvenoHD;
+            var kameraHD = this.KameraRenveno as KameraRenvenoHD;
             int seriennummer;
-            if (kk != null) {
+            if (kameraHD != null) {
                 seriennummer = (canMsg.DATA[7] << 8) + canMsg.DATA[6] + (canMsg.DATA[4] << 16) +
                                (canMsg.DATA[5] << 24);
-                kk.Seriennummer = seriennummer;
+                kameraHD.Seriennummer = seriennummer;
                 return;
             }
 
@@ -4187,10 +4187,10 @@ namespace PeripherieBus.Contract {
                 Send96VStrom(false);
             }
             else {
-                StationierungRenveno kk = this.Stationierung as StationierungRenveno;
-                if (kk != null) {
-                    this._lastOffsetValue = kk.StationierungOffset;
-                    this._lastStationierungMeterGesamt = kk.StationierungMeterGesamt;
+                StationierungRenveno stationierungRenveno = this.Stationierung as StationierungRenveno;
+                if (stationierungRenveno != null) {
+                    this._lastOffsetValue = stationierungRenveno.StationierungOffset;
+                    this._lastStationierungMeterGesamt = stationierungRenveno.StationierungMeterGesamt;
 
                     if (this.Stationierung is StationierungRenvenoDigital) {
                         var statDigital = (StationierungRenvenoDigital)this.Stationierung;
@@ -4500,44 +4500,44 @@ namespace PeripherieBus.Contract {
         /// decides, and each HD camera sends its new mode to its own address.
         /// </summary>
         private void JoystickPressedNormal() {
-            var kk = this.KameraRenveno as IKameraCamFlex; //CamFlex
-            if (kk != null) {
+            var camFlex = this.KameraRenveno as IKameraCamFlex; //CamFlex
+            if (camFlex != null) {
                 // Advances from normal to hold. A click while already in both states changes
                 // nothing.
-                if (kk.IsNormal == false) {
-                    kk.IsNormal = true;
+                if (camFlex.IsNormal == false) {
+                    camFlex.IsNormal = true;
                 }
-                else if (kk.IsHaltebetrieb == false) {
-                    kk.IsHaltebetrieb = true;
+                else if (camFlex.IsHaltebetrieb == false) {
+                    camFlex.IsHaltebetrieb = true;
                 }
             }
             else {
-                var vTemp = this.KameraRenveno as KameraRenvenoCamFlexHD;
-                if (vTemp != null) {
+                var camFlexHD = this.KameraRenveno as KameraRenvenoCamFlexHD;
+                if (camFlexHD != null) {
                     // HD articulated camera cycle: hold goes to swivel, relief goes to hold, and
                     // swivel goes back to hold.
-                    if (vTemp.IsHaltebetrieb) {
-                        vTemp.IsSchwenkbetrieb = true;
+                    if (camFlexHD.IsHaltebetrieb) {
+                        camFlexHD.IsSchwenkbetrieb = true;
                     }
-                    else if (vTemp.IsEntlasten) {
-                        vTemp.IsHaltebetrieb = true;
+                    else if (camFlexHD.IsEntlasten) {
+                        camFlexHD.IsHaltebetrieb = true;
                     }
-                    else if (vTemp.IsSchwenkbetrieb) {
-                        vTemp.IsHaltebetrieb = true;
+                    else if (camFlexHD.IsSchwenkbetrieb) {
+                        camFlexHD.IsHaltebetrieb = true;
                     }
 
                     // Sends the zoom in tenths with mode 0 for hold or 1 for swivel. Zoom 2.5 is
                     // sent as 25.
-                    if (vTemp.IsHaltebetrieb) {
+                    if (camFlexHD.IsHaltebetrieb) {
                         var canMsg = this.CanMessageProviderHD.SendHelligkeitsHistrogrammInfos(0, 0,
-                            (short)(vTemp.Zoom * 10), 0);
-                        canMsg.IP_ADDRESS = (uint)vTemp.IPAdresse;
+                            (short)(camFlexHD.Zoom * 10), 0);
+                        canMsg.IP_ADDRESS = (uint)camFlexHD.IPAdresse;
                         this.SendToCan(canMsg);
                     }
-                    else if (vTemp.IsSchwenkbetrieb) {
+                    else if (camFlexHD.IsSchwenkbetrieb) {
                         var canMsg = this.CanMessageProviderHD.SendHelligkeitsHistrogrammInfos(0, 0,
-                            (short)(vTemp.Zoom * 10), 1);
-                        canMsg.IP_ADDRESS = (uint)vTemp.IPAdresse;
+                            (short)(camFlexHD.Zoom * 10), 1);
+                        canMsg.IP_ADDRESS = (uint)camFlexHD.IPAdresse;
                         this.SendToCan(canMsg);
                     }
                 }
@@ -4639,9 +4639,9 @@ namespace PeripherieBus.Contract {
                                             makro.MakroAusrichten();
                                         }
                                         else {
-                                            var temp2 = this.KameraRenveno as IKameraAusrichten;
-                                            if (temp2 != null) {
-                                                temp2.Ausrichten();
+                                            var kameraAusrichten = this.KameraRenveno as IKameraAusrichten;
+                                            if (kameraAusrichten != null) {
+                                                kameraAusrichten.Ausrichten();
                                             }
                                         }
                                     }
