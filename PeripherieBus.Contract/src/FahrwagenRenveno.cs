@@ -1248,7 +1248,7 @@ namespace PeripherieBus.Contract
         }
         private short _lastZoomGeschwindigkeitTmp;
 
-        #region NeueFunktionenWFIST3-891
+        #region NeueFunktionen
         internal void SetzeWinkel(double durchmesser)
         {
             var angle = BerechneHubarmWinkel(durchmesser);
@@ -1270,7 +1270,7 @@ namespace PeripherieBus.Contract
             IstGeschwindigkeit = durchschnitt;
         }
 
-        #endregion NeueFunktionenWFIST3-891
+        #endregion NeueFunktionen
 
         #region Makro ausrichten
         public void MakroAusrichten()
