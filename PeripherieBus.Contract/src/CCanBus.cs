@@ -3378,19 +3378,19 @@ namespace PeripherieBus.Contract {
                         }
                         else if (aMsg.LEN == 8) {
                             //Sonderfälle ohne narigitonsbyte setzen wir die FPGA idR auf A5
-                            if (aMsg.IP_ADDRESS == 168428835) {
+                            if (aMsg.IP_ADDRESS == (uint)IP_Devices.K35_HD) {
                                 //80h
                                 fpgaTyp = FPGA_TYP.CYCLONE_A5;
                             }
-                            else if (aMsg.IP_ADDRESS == 168428850) {
+                            else if (aMsg.IP_ADDRESS == (uint)IP_Devices.K50_HD) {
                                 //90h
                                 fpgaTyp = FPGA_TYP.CYCLONE_A5;
                             }
-                            else if (aMsg.IP_ADDRESS == 168428861) {
+                            else if (aMsg.IP_ADDRESS == (uint)IP_Devices.K61_HD) {
                                 //104h
                                 fpgaTyp = FPGA_TYP.CYCLONE_A5;
                             }
-                            else if (aMsg.IP_ADDRESS == 168428871) {
+                            else if (aMsg.IP_ADDRESS == (uint)IP_Devices.CAM_FLEX_HD) {
                                 //107h
                                 fpgaTyp = FPGA_TYP.CYCLONE_A5;
                             }
