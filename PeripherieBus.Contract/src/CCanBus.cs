@@ -257,7 +257,7 @@ namespace PeripherieBus.Contract {
         }
 
         /// <summary>
-        /// Has the same number that message 1943 matches as a literal to call InitOrtungssonde.
+        /// Message 1943 matches this number to call InitOrtungssonde.
         /// </summary>
         public enum RenvenoKameraZubehör {
             // Ortungssonde
@@ -3604,9 +3604,9 @@ namespace PeripherieBus.Contract {
                     // Only three crawler numbers are accepted. The field is written directly, so
                     // only KameraChanged is raised.
                     switch (p1) {
-                        case 11963:
-                        case 16315:
-                        case 17875: {
+                        case (short)RenvenoFahrwägen.CAMROVER:
+                        case (short)RenvenoFahrwägen.FWKLEIN:
+                        case (short)RenvenoFahrwägen.FWKLEIN_NEU: {
                             RenvenoFahrwägen fwAsEnum = (RenvenoFahrwägen)p1;
                             if (_lastFwArtNr != fwAsEnum) {
                                 _lastFwArtNr = fwAsEnum;
@@ -3621,14 +3621,14 @@ namespace PeripherieBus.Contract {
                     // reports the plain K70 number; it keeps its Plus type.
                     RenvenoKameras kameraAsEnum = (RenvenoKameras)p1;
                     switch (p1) {
-                        case 5629:
-                        case 7693:
-                        case 10464:
-                        case 11600:
-                        case 11963:
-                        case 14567:
-                        case 14954:
-                        case 18904: {
+                        case (short)RenvenoKameras.K70_HR07_K70_L:
+                        case (short)RenvenoKameras.K50:
+                        case (short)RenvenoKameras.CAM_FLEX:
+                        case (short)RenvenoKameras.K50_V2:
+                        case (short)RenvenoKameras.CAMROVER:
+                        case (short)RenvenoKameras.K28:
+                        case (short)RenvenoKameras.KM50:
+                        case (short)RenvenoKameras.KM50_V2: {
                             //Kamera 
                             if ((_lastKameraArtNr == kameraAsEnum) ||
                                 ((_lastKameraArtNr == RenvenoKameras.K70_PLUS ||
@@ -3642,7 +3642,7 @@ namespace PeripherieBus.Contract {
                             break;
                         }
 
-                        case 12425: {
+                        case (short)RenvenoKameraZubehör.ORTUNGSSONDE: {
                             //Ortungssonde
                             InitOrtungssonde();
                             break;
@@ -3650,8 +3650,8 @@ namespace PeripherieBus.Contract {
 
                         // Both K70 Plus numbers always raise KameraChanged, even when the type is
                         // unchanged.
-                        case 19796:
-                        case 26690: {
+                        case (short)RenvenoKameras.K70_PLUS:
+                        case (short)RenvenoKameras.K70_PLUS_2022: {
                             //K70 PLUS
                             LastKameraArtNr = (RenvenoKameras)p1;
                             OnKameraChanged();
