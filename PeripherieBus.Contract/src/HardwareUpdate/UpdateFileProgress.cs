@@ -57,11 +57,11 @@ namespace PeripherieBus.Contract.HardwareUpdate
 
             _byteArray = File.ReadAllBytes(updateFile.FullName);
 
-            var f = _byteArray.Length / (double) ANZAHL_BYTES_PRO_PAKET;
+            var paketeGesamt = _byteArray.Length / (double) ANZAHL_BYTES_PRO_PAKET;
 
             // Rounds up so a partial tail still gets a packet: 2500 bytes gives 2.44, so 3
             // packets.
-            PaketeGesamtGerundet = (int) Math.Ceiling(f);
+            PaketeGesamtGerundet = (int) Math.Ceiling(paketeGesamt);
 
             // Integer division counts whole tens of packets, so 250 packets shows as 25 and
             // anything under 10 shows as 0.
