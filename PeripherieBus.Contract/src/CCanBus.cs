@@ -448,7 +448,7 @@ namespace PeripherieBus.Contract {
         private IStationierung stationierung;
 
         /// <summary>
-        /// Tolerance used by GetBlinkwinkelBereich to treat a knick angle as exactly zero.
+        /// Tolerance used by GetBlickwinkelBereich to treat a knick angle as exactly zero.
         /// </summary>
         private const double EPSILON = 0.00000001;
 
@@ -2979,7 +2979,7 @@ namespace PeripherieBus.Contract {
                         double winkelKreisel = (p3 / 10d);
 
                         this.KameraCamFlex.BlickWinkel = blickWinkel;
-                        this.KameraCamFlex.BlickwinkelBereich = this.GetBlinkwinkelBereich(blickWinkel, winkel);
+                        this.KameraCamFlex.BlickwinkelBereich = this.GetBlickwinkelBereich(blickWinkel, winkel);
                         this.KameraCamFlex.Bereich = this.GetBereich(blickWinkel);
                         this.KameraCamFlex.Neigung = neigung;
 
@@ -3004,7 +3004,7 @@ namespace PeripherieBus.Contract {
                             double blickWinkel = (p1 / 10d);
 
                             camFlexHD.BlickWinkel = blickWinkel;
-                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blickWinkel, winkel);
+                            camFlexHD.BlickwinkelBereich = GetBlickwinkelBereich(blickWinkel, winkel);
                             camFlexHD.Bereich = this.GetBereich(blickWinkel);
                             camFlexHD.Winkel = winkel;
                             camFlexHD.KnickWinkelHinten = (winkel / 2);
@@ -3021,7 +3021,7 @@ namespace PeripherieBus.Contract {
                             // come from the second view and knick pair.
                             camFlexHD.Winkel = knickVorne + knickHinten;
                             camFlexHD.BlickWinkel = blickHinten;
-                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blickHinten, knickHinten);
+                            camFlexHD.BlickwinkelBereich = GetBlickwinkelBereich(blickHinten, knickHinten);
                             camFlexHD.Bereich = this.GetBereich(blickHinten);
                             camFlexHD.KnickWinkelHinten = knickVorne;
                             camFlexHD.BlickWinkelHinten = blickVorne;
@@ -3038,7 +3038,7 @@ namespace PeripherieBus.Contract {
                             double layerWinkel = (p2 / 10d);
 
                             camFlexHD.BlickWinkel = blick;
-                            camFlexHD.BlickwinkelBereich = GetBlinkwinkelBereich(blick, winkelGanzesFallrohr);
+                            camFlexHD.BlickwinkelBereich = GetBlickwinkelBereich(blick, winkelGanzesFallrohr);
                             camFlexHD.Bereich = this.GetBereich(blick);
 
                             camFlexHD.Winkel = (winkelGanzesFallrohr);
@@ -3952,7 +3952,7 @@ namespace PeripherieBus.Contract {
         /// zero. Negative angles are wrapped first: -45 becomes 315, which is UNTEN_RECHTS. The
         /// ranges are checked in order, so exactly 80 falls into OBEN_RECHTS and 350 into RECHTS.
         /// </summary>
-        private BlickwinkelBereiche GetBlinkwinkelBereich(double blickWinkel, double knickwinkel) {
+        private BlickwinkelBereiche GetBlickwinkelBereich(double blickWinkel, double knickwinkel) {
             //damit uns keine Floating Poitfehler reinziehen, muss 0 aber wirklich 0 sein ;oD
             if (blickWinkel < 0) {
                 blickWinkel = 360 + blickWinkel;

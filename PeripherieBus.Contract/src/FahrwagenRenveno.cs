@@ -484,7 +484,7 @@ namespace PeripherieBus.Contract
                 short digital = 0;
                 if (value < 100) value = 100;
 
-                BerechneZoomAnalaogDigital(out analog, out digital, value);
+                BerechneZoomAnalogDigital(out analog, out digital, value);
                 if (Math.Abs((analog - _lastAnalogZoom) + (digital - _lastDigitalZoom)) >= 1)
                 {
                     _lastAnalogZoom = analog;
@@ -512,7 +512,7 @@ namespace PeripherieBus.Contract
             return retVal * (digital / 100);
         }
 
-        private void BerechneZoomAnalaogDigital(out short analog, out short digital, short value)
+        private void BerechneZoomAnalogDigital(out short analog, out short digital, short value)
         {
             // als erstes den Anlogen wert berechnen
 

@@ -9,7 +9,7 @@ namespace PeripherieBus.Contract
         ZWÖLF_UHR_BIS_ZWÖLF_UHR,
         SCHON_VORHER,
         NOCH_ZEIT,
-        // Viewing direction from GetBlinkwinkelBereich
+        // Viewing direction from GetBlickwinkelBereich
         GERADE_AUS,
         RECHTS,
         OBEN_RECHTS,
