@@ -843,7 +843,7 @@ namespace PeripherieBus.Contract
                             offsetPerSchritt = (target * (IstShiftPixel * dirLenToOriginal) - currentOffset) / anzSchritte;
                         }
                     }
-                    var arthimetischerMittelwert = shiftDirAmountToMove / anzSchritte;
+                    var arithmetischerMittelwert = shiftDirAmountToMove / anzSchritte;
 
                     var currentDir = current;
                     for (int i = 0; i < anzSchritte && _keepBildShiftAnimationRunning; i++)
@@ -852,7 +852,7 @@ namespace PeripherieBus.Contract
                         OffsetY += (float)offsetPerSchritt.Y;
                         PublishZoomChanged();
 
-                        currentDir += arthimetischerMittelwert;
+                        currentDir += arithmetischerMittelwert;
                         BildShiftAnKameraSchicken(currentDir.X / ShiftPixelProProzent, currentDir.Y / ShiftPixelProProzent, false);
                         if (i != anzSchritte - 1 && _keepBildShiftAnimationRunning)
                         {
