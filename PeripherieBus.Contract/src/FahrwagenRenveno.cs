@@ -1203,8 +1203,7 @@ namespace PeripherieBus.Contract
 
             var matX = System.Numerics.Matrix4x4.CreateFromAxisAngle(crossProd, kippWinkelGrad / 180 * (float)Math.PI);
             var matY = System.Numerics.Matrix4x4.CreateFromAxisAngle(neuesZiel, drehWinkelGrad / 180 * (float)Math.PI);
-            var x = System.Numerics.Vector3.Normalize(System.Numerics.Vector3.Transform(System.Numerics.Vector3.Transform(neuesZiel, matX), matY)); //durch die Multiplikation der Matrize entsteht ein Verzerrung im Vektor, also wird der Vektor neu normalisiert                
-            return x;
+            return System.Numerics.Vector3.Normalize(System.Numerics.Vector3.Transform(System.Numerics.Vector3.Transform(neuesZiel, matX), matY)); //durch die Multiplikation der Matrize entsteht ein Verzerrung im Vektor, also wird der Vektor neu normalisiert                
         }
 
         #endregion Makro

@@ -448,8 +448,7 @@ namespace PeripherieBus.Contract
                     return null;
                 }
 
-                var imgBytes = LaserMessung.GetLaserPointsFromBufferBytes(e.RgbaBuffer, e.ImageWidth, e.ImageHeight, 4, 2, _config);
-                return imgBytes;
+                return LaserMessung.GetLaserPointsFromBufferBytes(e.RgbaBuffer, e.ImageWidth, e.ImageHeight, 4, 2, _config);
             }).ContinueWithDispatcher(t =>
             {
                 if (!_isDisposing)
