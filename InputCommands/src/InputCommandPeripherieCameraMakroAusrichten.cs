@@ -26,10 +26,10 @@ namespace InputCommands
                 {
                     if (Value == 0)
                     {
-                        IKameraAusrichten auss = peripherie.KameraRenveno as IKameraAusrichten;
-                        if (auss != null)
+                        IKameraAusrichten kameraAusrichten = peripherie.KameraRenveno as IKameraAusrichten;
+                        if (kameraAusrichten != null)
                         {
-                            auss.Ausrichten();
+                            kameraAusrichten.Ausrichten();
                         }
                     }
                 }

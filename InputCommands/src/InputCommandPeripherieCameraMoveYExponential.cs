@@ -38,10 +38,10 @@ namespace InputCommands
                 bool isSchwenken = false;
 
                 IKameraMoveExponential kameraExpo = peripherie.KameraRenveno as IKameraMoveExponential;
-                var isK60SchwenkK60 = peripherie.KameraRenveno as KameraRenvenoK60HD;
-                if (isK60SchwenkK60 != null)
+                var kameraK60HD = peripherie.KameraRenveno as KameraRenvenoK60HD;
+                if (kameraK60HD != null)
                 {
-                    if (isK60SchwenkK60.IsSchwenken )
+                    if (kameraK60HD.IsSchwenken )
                     {
                         isSchwenken = true;
                     }

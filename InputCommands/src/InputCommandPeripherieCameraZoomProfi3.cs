@@ -30,9 +30,9 @@ namespace InputCommands
 
         private void SetKameraZoom()
         {
-            if (_lastPeripherie?.Stationierung is StationierungRenvenoDigitalVorschub stuffelIn)
+            if (_lastPeripherie?.Stationierung is StationierungRenvenoDigitalVorschub digitalVorschub)
             {
-                stuffelIn.SetGeschwindigkeit(Value, true, false);
+                digitalVorschub.SetGeschwindigkeit(Value, true, false);
             }
             else if (_lastPeripherie?.KameraRenveno is KameraRenvenoHD hd && hd.IsZoomErlaubt)
             {

@@ -38,7 +38,7 @@ namespace InputCommands
         {
             if (peripherie?.FahrwagenRenveno != null)
             {
-                var isAboregt = false;
+                var isAbbruch = false;
                 if (peripherie is IMakro mak)
                 {
                     if (mak.Makro != null)
@@ -46,12 +46,12 @@ namespace InputCommands
                         if (mak.Makro.IsRoverMoveMakro)
                         {
                             mak.Makro.IsAbbruch = true;
-                            isAboregt = true;
+                            isAbbruch = true;
                         }
                     }
                 }
 
-                if (isAboregt == false)
+                if (isAbbruch == false)
                 {
                     if (_modus == MODUS.NIX || _useTempomat == false)
                     {

@@ -44,28 +44,28 @@ namespace InputCommands
                 }
                 _lastValue = Value;
 
-                if (peripherie.Stationierung is StationierungRenvenoDigitalVorschub stuffelIn)
+                if (peripherie.Stationierung is StationierungRenvenoDigitalVorschub digitalVorschub)
                 {
                     if (Value == 16)
                     {
-                        stuffelIn.SetBoost(true);
+                        digitalVorschub.SetBoost(true);
                         return; // Folgendes wird nicht mehr ausgeführt, da der Boost verwendet wird
                     }
                     else if (Value == 32)
                     {
-                        stuffelIn.SetBoost(false);
+                        digitalVorschub.SetBoost(false);
                         return; // Folgendes wird nicht mehr ausgeführt, da der Boost verwendet wird
                     }
                     else
                     {
-                        if (stuffelIn.IsBoostAktiv)
+                        if (digitalVorschub.IsBoostAktiv)
                         {
-                            stuffelIn.DeaktiviereBoost();
+                            digitalVorschub.DeaktiviereBoost();
                             return;
                         }
                     }
 
-                    stuffelIn.SetGeschwindigkeit(geschwindigkeit, include, false);
+                    digitalVorschub.SetGeschwindigkeit(geschwindigkeit, include, false);
                 }
             }
         }

@@ -34,9 +34,9 @@ namespace InputCommands
 
                 if (Value != _lastValue)
                 {
-                    if (peripherie.Stationierung is StationierungRenvenoDigitalVorschub stuffelIn)
+                    if (peripherie.Stationierung is StationierungRenvenoDigitalVorschub digitalVorschub)
                     {
-                        stuffelIn.SetGeschwindigkeit(Value, include, true);
+                        digitalVorschub.SetGeschwindigkeit(Value, include, true);
                     }
                 }
                 _lastValue = Value;
