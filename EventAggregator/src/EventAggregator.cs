@@ -84,12 +84,12 @@ namespace EventAggregator
                 {
                     // The first subscriber for an interface creates its list. Subscribing the same
                     // object twice adds it twice, so each publish calls its handler twice.
-                    if (_eventSubscribers.TryGetValue(type, out List<ISubscriberBase> _subscribers) == false)
+                    if (_eventSubscribers.TryGetValue(type, out List<ISubscriberBase> subscribers) == false)
                     {
-                        _subscribers = new List<ISubscriberBase>();
-                        _eventSubscribers.Add(type, _subscribers);
+                        subscribers = new List<ISubscriberBase>();
+                        _eventSubscribers.Add(type, subscribers);
                     }
-                    _subscribers.Add(subscriber);
+                    subscribers.Add(subscriber);
                 }
             }
         }
