@@ -30,8 +30,7 @@ namespace EventAggregator.Events.Debug
 
         public DebugOutput(object o)
         {
-            var s = JsonConvert.SerializeObject(o);
-            String = s;
+            String = JsonConvert.SerializeObject(o);
         }
 
 
