@@ -186,11 +186,11 @@ namespace Hauskoordinaten
         private void InitPGOSH()
         {
             #region Byte-Array PGOSH laden
-            string byteArrayUTM = _pfadName + "HauskoordinatenPGOSH.bin";
-            if (File.Exists(byteArrayUTM))
+            string byteArrayPGOSH = _pfadName + "HauskoordinatenPGOSH.bin";
+            if (File.Exists(byteArrayPGOSH))
             {
-                var fileInfo = new FileInfo(byteArrayUTM);
-                using (FileStream fStream = new FileStream(byteArrayUTM, FileMode.Open, FileAccess.Read))
+                var fileInfo = new FileInfo(byteArrayPGOSH);
+                using (FileStream fStream = new FileStream(byteArrayPGOSH, FileMode.Open, FileAccess.Read))
                 {
                     using (BinaryReader bReader = new BinaryReader(fStream))
                     {

@@ -55,13 +55,13 @@ namespace Hauskoordinaten
             {
                 FileInfo hk_HKPGO_Fileinfo = new FileInfo(Path.Combine(di.FullName, HK_HKPGO_FILENAME));
                 FileInfo hk_PGOSH_Fileinfo = new FileInfo(Path.Combine(di.FullName, HK_PGOSH_FILENAME));
-                FileInfo hk_UTM_Fileninfo = new FileInfo(Path.Combine(di.FullName, HK_UTM_FILENAME));
+                FileInfo hk_UTM_Fileinfo = new FileInfo(Path.Combine(di.FullName, HK_UTM_FILENAME));
 
-                if (hk_HKPGO_Fileinfo.Exists && hk_PGOSH_Fileinfo.Exists && hk_UTM_Fileninfo.Exists)
+                if (hk_HKPGO_Fileinfo.Exists && hk_PGOSH_Fileinfo.Exists && hk_UTM_Fileinfo.Exists)
                 {
                     yield return hk_HKPGO_Fileinfo;
                     yield return hk_PGOSH_Fileinfo;
-                    yield return hk_UTM_Fileninfo;
+                    yield return hk_UTM_Fileinfo;
                 }
             }
         }
