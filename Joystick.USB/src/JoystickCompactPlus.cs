@@ -89,8 +89,8 @@ namespace Joystick.USB
                     axisValues.Add(wertzoom); //Poti links
 
 					//Licht Regler bekommen -wert
-					int wertt = (sbyte)a[5];
-					axisValues.Add(wertt); //Licht Regler Poti rechts
+					int wertLicht = (sbyte)a[5];
+					axisValues.Add(wertLicht); //Licht Regler Poti rechts
 
 					//Für QR-Code
 					int wert3 = (sbyte)a[3];

@@ -1325,9 +1325,9 @@ namespace Joystick.USB
                         var testByteZ_m = (char)data[20];
                         var testByteH_m = (char)data[21];
 
-                        byte withBluetoothAngeschlossen = data[22];
+                        byte akkuStand = data[22];
                         // Battery level comes from byte 22 of this report.
-                        Akkufüllstand = withBluetoothAngeschlossen;
+                        Akkufüllstand = akkuStand;
 
                         // Neigung Carte nach hinten
                         var carteOrientationVertical =

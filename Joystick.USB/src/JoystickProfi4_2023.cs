@@ -1015,9 +1015,9 @@ namespace Joystick.USB
                         // Power board identifiers occupy data[38..49] in the same layout as the
                         // control board block.
                         UInt16 powerSoftwareNummer = BitConverter.ToUInt16(new byte[] { data[38], data[39] }, 0); 
-                        UInt16 powerSoftwareRevisonNummer = 0;
+                        UInt16 powerSoftwareRevisionNummer = 0;
                         test = new byte[] { data[40], data[41] };
-                        powerSoftwareRevisonNummer = BitConverter.ToUInt16(test, 0);
+                        powerSoftwareRevisionNummer = BitConverter.ToUInt16(test, 0);
                         UInt16 powerPlatinenId = BitConverter.ToUInt16(new byte[] { data[42], data[43] }, 0);
                         UInt16 powerPlatinenRevision = 0;
                         test = new byte[] { data[44], data[45] };
@@ -1111,7 +1111,7 @@ namespace Joystick.USB
                             }
 
                             _platinenSoftwareNummerPower.SoftwareID = powerSoftwareNummer;
-                            _platinenSoftwareNummerPower.SoftwareRevision = powerSoftwareRevisonNummer;
+                            _platinenSoftwareNummerPower.SoftwareRevision = powerSoftwareRevisionNummer;
                             _platinenSoftwareNummerPower.PlatinenID = powerPlatinenId;
                             _platinenSoftwareNummerPower.PlatinenRevision = powerPlatinenRevision;
                             Peripherie.PlatinenSoftwareNummern.Add(_platinenSoftwareNummerPower);
