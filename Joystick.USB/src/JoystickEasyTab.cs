@@ -1289,41 +1289,41 @@ namespace Joystick.USB
                     {
                         LaserVorhanden = true;
 
-                        var testP = new byte[] { data[0], data[1] };
-                        var testP2 = new byte[] { data[2], data[3] };
-                        var testP3 = new byte[] { data[4], data[5] };
+                        var quat1XBytes = new byte[] { data[0], data[1] };
+                        var quat1YBytes = new byte[] { data[2], data[3] };
+                        var quat1ZBytes = new byte[] { data[4], data[5] };
 
 
 
                         // First quaternion: bytes 6 and 7 are the real part, and the others follow
                         // from byte 0; the 2^-14 scale maps 16384 to 1.0, although normalizing
                         // later makes the scale irrelevant.
-                        float testX = BitConverter.ToInt16(new byte[] { data[6], data[7] }, 0) * (float)Math.Pow(2, -14);
-                        float testY = BitConverter.ToInt16(testP, 0) * (float)Math.Pow(2, -14);
-                        float testZ = BitConverter.ToInt16(testP2, 0) * (float)Math.Pow(2, -14);
-                        float testW = BitConverter.ToInt16(testP3, 0) * (float)Math.Pow(2, -14);
+                        float quat1W = BitConverter.ToInt16(new byte[] { data[6], data[7] }, 0) * (float)Math.Pow(2, -14);
+                        float quat1X = BitConverter.ToInt16(quat1XBytes, 0) * (float)Math.Pow(2, -14);
+                        float quat1Y = BitConverter.ToInt16(quat1YBytes, 0) * (float)Math.Pow(2, -14);
+                        float quat1Z = BitConverter.ToInt16(quat1ZBytes, 0) * (float)Math.Pow(2, -14);
 
-                        var testP5 = new byte[] { data[8], data[9] };
-                        var testP6 = new byte[] { data[10], data[11] };
-                        var testP7 = new byte[] { data[12], data[13] };
-                        var testP8 = new byte[] { data[14], data[15] };
+                        var quat2XBytes = new byte[] { data[8], data[9] };
+                        var quat2YBytes = new byte[] { data[10], data[11] };
+                        var quat2ZBytes = new byte[] { data[12], data[13] };
+                        var quat2WBytes = new byte[] { data[14], data[15] };
 
                         // Second quaternion at bytes 8 to 15 with a 2^-12 scale, where 4096 maps
                         // to 1.0; it is also normalized before use.
-                        float testX2 = BitConverter.ToInt16(testP5, 0) * (float)Math.Pow(2, -12);
-                        float testY2 = BitConverter.ToInt16(testP6, 0) * (float)Math.Pow(2, -12);
-                        float testZ2 = BitConverter.ToInt16(testP7, 0) * (float)Math.Pow(2, -12);
-                        float testW2 = BitConverter.ToInt16(testP8, 0) * (float)Math.Pow(2, -12);
+                        float quat2X = BitConverter.ToInt16(quat2XBytes, 0) * (float)Math.Pow(2, -12);
+                        float quat2Y = BitConverter.ToInt16(quat2YBytes, 0) * (float)Math.Pow(2, -12);
+                        float quat2Z = BitConverter.ToInt16(quat2ZBytes, 0) * (float)Math.Pow(2, -12);
+                        float quat2W = BitConverter.ToInt16(quat2WBytes, 0) * (float)Math.Pow(2, -12);
 
 
                         // Six laser bytes taken as characters, from the lowest digit at byte 16 to
                         // the highest at byte 21.
-                        var testByteMM = (char)data[16];
-                        var testByteCM = (char)data[17];
-                        var testByteDM = (char)data[18];
-                        var testByteM = (char)data[19];
-                        var testByteZ_m = (char)data[20];
-                        var testByteH_m = (char)data[21];
+                        var laserByteMM = (char)data[16];
+                        var laserByteCM = (char)data[17];
+                        var laserByteDM = (char)data[18];
+                        var laserByteM = (char)data[19];
+                        var laserByteZ_m = (char)data[20];
+                        var laserByteH_m = (char)data[21];
 
                         byte akkuStand = data[22];
                         // Battery level comes from byte 22 of this report.
@@ -1332,7 +1332,7 @@ namespace Joystick.USB
                         // Neigung Carte nach hinten
                         var carteOrientationVertical =
                             Matrix4x4.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)(Math.PI / 2.0)) *
-                            Matrix4x4.CreateFromQuaternion(Quaternion.Normalize(new Quaternion(testX2, -testY2, -testZ2, testW2))) *
+                            Matrix4x4.CreateFromQuaternion(Quaternion.Normalize(new Quaternion(quat2X, -quat2Y, -quat2Z, quat2W))) *
                             Matrix4x4.CreateFromAxisAngle(new Vector3(0, 1, 0), (float)(Math.PI / 1.0)) *
                             Matrix4x4.CreateFromAxisAngle(new Vector3(1, 0, 0), -(float)(Math.PI / 2.0));
 
@@ -1349,7 +1349,7 @@ namespace Joystick.USB
                         // Builds the same chain with the first quaternion to get the main pointing
                         // direction.
                         var rotationMatrix = Matrix4x4.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)(Math.PI / 2.0)) *
-                                            Matrix4x4.CreateFromQuaternion(Quaternion.Normalize(new Quaternion(testY, -testZ, -testW, testX))) *
+                                            Matrix4x4.CreateFromQuaternion(Quaternion.Normalize(new Quaternion(quat1X, -quat1Y, -quat1Z, quat1W))) *
                                             Matrix4x4.CreateFromAxisAngle(new Vector3(0, 1, 0), (float)(Math.PI / 1.0)) *
                                             Matrix4x4.CreateFromAxisAngle(new Vector3(1, 0, 0), -(float)(Math.PI / 2.0));
 
@@ -1424,36 +1424,36 @@ namespace Joystick.USB
 
 
                         // Fernbedienung Reedkontakt
-                        if (_lastLaserMM != testByteMM
-                            || _lastLaserCM != testByteCM
-                            || _lastLaserDM != testByteDM
-                            || _lastLaserM != testByteM
-                            || _lastLaserZ_m != testByteZ_m
-                            || _lastLaserH_m != testByteH_m
+                        if (_lastLaserMM != laserByteMM
+                            || _lastLaserCM != laserByteCM
+                            || _lastLaserDM != laserByteDM
+                            || _lastLaserM != laserByteM
+                            || _lastLaserZ_m != laserByteZ_m
+                            || _lastLaserH_m != laserByteH_m
                             )
                         {
                             // Laser Fingers
-                            _lastLaserMM = testByteMM;
+                            _lastLaserMM = laserByteMM;
                             // Stores the new characters, including an all-zero frame, so a reading
                             // after a zero frame fires again even when it equals the one before.
-                            _lastLaserCM = testByteCM;
-                            _lastLaserDM = testByteDM;
-                            _lastLaserM = testByteM;
-                            _lastLaserZ_m = testByteZ_m;
-                            _lastLaserH_m = testByteH_m;
+                            _lastLaserCM = laserByteCM;
+                            _lastLaserDM = laserByteDM;
+                            _lastLaserM = laserByteM;
+                            _lastLaserZ_m = laserByteZ_m;
+                            _lastLaserH_m = laserByteH_m;
 
                             // A frame of six NUL characters means no reading and raises nothing.
-                            if (testByteMM != 0
-                            || testByteCM != 0
-                            || testByteDM != 0
-                            || testByteM != 0
-                            || testByteZ_m != 0
-                            || testByteH_m != 0)
+                            if (laserByteMM != 0
+                            || laserByteCM != 0
+                            || laserByteDM != 0
+                            || laserByteM != 0
+                            || laserByteZ_m != 0
+                            || laserByteH_m != 0)
                             {
                                 // Joins the characters from highest to lowest with a fixed point
                                 // after the third. Example: '0','1','2','3','4','5' give
                                 // "012.345", which parses to 12.345.
-                                var resultHexRow = $"{testByteH_m}{ testByteZ_m}{ testByteM}{"."}{ testByteDM}{ testByteCM}{testByteMM}";
+                                var resultHexRow = $"{laserByteH_m}{ laserByteZ_m}{ laserByteM}{"."}{ laserByteDM}{ laserByteCM}{laserByteMM}";
                                 float floatResult = 0;
 
                                 // The bytes are used as characters, so only digit characters
