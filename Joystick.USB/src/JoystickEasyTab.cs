@@ -1011,7 +1011,7 @@ namespace Joystick.USB
                             var reserveDrehen = (sbyte)data[50];
                             if (Math.Abs((int)reserveDrehen) < 16)
                             {
-                                axisValues.Add((int)(0));
+                                axisValues.Add(0);
                             }
                             else
                             {
@@ -1380,7 +1380,7 @@ namespace Joystick.USB
                         // A zero vector normalizes to NaN, and the pitch is then left unchanged.
                         if (!float.IsNaN(angleNormalizedY))
                         {
-                            var v = (double)Math.Asin(angleNormalizedY);
+                            var v = Math.Asin(angleNormalizedY);
 
                             grad = v / Math.PI * 180;
 
@@ -1397,7 +1397,7 @@ namespace Joystick.USB
                         var angle2NormalizedY = angle2.Y;
                         if (!float.IsNaN(angle2NormalizedY))
                         {
-                            var v2 = (double)Math.Asin(angle2NormalizedY);
+                            var v2 = Math.Asin(angle2NormalizedY);
                             gradHorizontalRotation = v2 / Math.PI * 180;
                         }
 
