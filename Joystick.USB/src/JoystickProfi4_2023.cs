@@ -1315,12 +1315,12 @@ namespace Joystick.USB
                         LastRichtungsVectorRotation = new Vector3(-normalRotVector.X, normalRotVector.Y, -normalRotVector.Z);
                         LastRichtungsVectorRotationLiegend = new Vector3(-normalRotVectorLiegend.X, normalRotVectorLiegend.Y, -normalRotVectorLiegend.Z);
 
-                        // Worked numbers: vector (1, 0, 0) gives atan2 0, rad 90, Richtung2D -90.
+                        // Worked numbers: vector (1, 0, 0) gives atan2 0, winkel 90, Richtung2D -90.
                         // Vector (0, 0, 1) gives 90 + 90 = 180, Richtung2D -180. Vector (0, 0, -1)
                         // gives -90 + 90 = 0.
-                        var rad = (Math.Atan2(LastRichtungsVector.Z, LastRichtungsVector.X) / Math.PI * 180) + 90;
+                        var winkel = (Math.Atan2(LastRichtungsVector.Z, LastRichtungsVector.X) / Math.PI * 180) + 90;
 
-                        Richtung2D = -rad;
+                        Richtung2D = -winkel;
 
                         var lastRichtungsVectorNorm = Vector3.Normalize(LastRichtungsVector);
 
@@ -1350,18 +1350,18 @@ namespace Joystick.USB
                         // becomes 180.
                         if (Math.Abs(steigungRotation) > 45)
                         {
-                            var radRotation = (Math.Atan2(LastRichtungsVectorRotationLiegend.Z, LastRichtungsVectorRotationLiegend.X) / Math.PI * 180) - 180;
+                            var winkelRotation = (Math.Atan2(LastRichtungsVectorRotationLiegend.Z, LastRichtungsVectorRotationLiegend.X) / Math.PI * 180) - 180;
 
-                            Richtung2DRotation = -radRotation;
+                            Richtung2DRotation = -winkelRotation;
 
                             DistanceMeasurementRichtungsVectorChanged?.Invoke(LastRichtungsVector,
                                                                               LastRichtungsVectorRotation);
                         }
                         else
                         {
-                            var radRotation = (Math.Atan2(LastRichtungsVectorRotation.Z, LastRichtungsVectorRotation.X) / Math.PI * 180) + 90;
+                            var winkelRotation = (Math.Atan2(LastRichtungsVectorRotation.Z, LastRichtungsVectorRotation.X) / Math.PI * 180) + 90;
 
-                            Richtung2DRotation = -radRotation;
+                            Richtung2DRotation = -winkelRotation;
 
                             DistanceMeasurementRichtungsVectorChanged?.Invoke(LastRichtungsVector,
                                                                               LastRichtungsVectorRotation);
