@@ -101,9 +101,7 @@ namespace Utilities.ExpressionTree
         {
             // Each nested condition's text, which itself ends in = and its result, is wrapped in
             // parentheses, so every level of the tree shows its own value.
-            var s = string.Format("({0}) {1} ({2}) = {3}", Condition1, ConditionOperator, Condition2, Result);
-
-            return s;
+            return string.Format("({0}) {1} ({2}) = {3}", Condition1, ConditionOperator, Condition2, Result);
         }
     }
 
