@@ -1426,8 +1426,7 @@ namespace Joystick.USB
             short tmp = 0;
             buttonTmp = BitConverter.GetBytes(tmp);
 
-            var message = new byte[] { 0x02, generalByte[0], (byte)ein, buttonTmp[0], buttonTmp[1], 0, 0, 0, 0, 0, 0, 0, 0 };
-            return message;
+            return new byte[] { 0x02, generalByte[0], (byte)ein, buttonTmp[0], buttonTmp[1], 0, 0, 0, 0, 0, 0, 0, 0 };
         }
 
         /// <summary>
