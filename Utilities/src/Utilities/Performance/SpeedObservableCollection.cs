@@ -43,8 +43,7 @@ namespace Utilities.Performance
 
             if (fireCollectionChanged)
             {
-                var arg = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-                OnCollectionChanged(arg);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
         }
 
