@@ -62,17 +62,17 @@ namespace Utilities.ActionQueue
 
     private void DoWork()
     {
-      bool kw;
+      bool keepWorking;
       lock ( _keepWorkingLockObject )
       {
-        kw = _keepWorking;
+        keepWorking = _keepWorking;
       }
-      while (kw)
+      while (keepWorking)
       {
         // read 2 values, so use locker in read and write mode
         lock ( _keepWorkingLockObject )
         {
-          kw = _keepWorking;
+          keepWorking = _keepWorking;
         }
         int itemCount;
         lock ( _queueLockObject )
@@ -81,9 +81,9 @@ namespace Utilities.ActionQueue
         }
         try
         {
-          if ( itemCount > 0 && kw ) this._isBusy = true;
+          if ( itemCount > 0 && keepWorking ) this._isBusy = true;
 
-          while (itemCount > 0 && kw)
+          while (itemCount > 0 && keepWorking)
           {
             ActionInfo ai;
             lock ( _queueLockObject )
@@ -95,7 +95,7 @@ namespace Utilities.ActionQueue
 
             lock ( _keepWorkingLockObject )
             {
-              kw = _keepWorking;
+              keepWorking = _keepWorking;
             }
             lock ( _queueLockObject )
             {

@@ -60,23 +60,23 @@ namespace Utilities.ActionQueue
 
     private void DoWork()
     {
-      bool kw;
+      bool keepWorking;
       lock ( _keepWorkingLockObject )
       {
-        kw = _keepWorking;
+        keepWorking = _keepWorking;
       }
-      while ( kw )
+      while ( keepWorking )
       {
         lock ( _keepWorkingLockObject )
         {
-          kw = _keepWorking;
+          keepWorking = _keepWorking;
         }
         int itemCount;
         lock ( _queueLockObject )
         {
           itemCount = _queue.Count;
         }
-        while ( itemCount > 0 && kw )
+        while ( itemCount > 0 && keepWorking )
         {
           ActionInfo ai;
           lock ( _queueLockObject )
@@ -94,7 +94,7 @@ namespace Utilities.ActionQueue
 
           lock ( _keepWorkingLockObject )
           {
-            kw = _keepWorking;
+            keepWorking = _keepWorking;
           }
           lock ( _queueLockObject )
           {
