@@ -65,7 +65,7 @@ namespace Joystick.USB
         private HidDevice _hidDevice3DConnexion;
         private HidDevice _hidDeviceXbox360;
 
-        private ManagementEventWatcher w;
+        private ManagementEventWatcher _usbWatcher;
 
         internal void CloseStudioJoystick()
         {
@@ -142,22 +142,22 @@ namespace Joystick.USB
                 query.EventClassName = "__InstanceCreationEvent";
                 query.WithinInterval = new TimeSpan(0, 0, 3);
                 query.Condition = @"TargetInstance ISA 'Win32_USBControllerdevice'";
-                w = new ManagementEventWatcher(scope, query);
-                w.EventArrived += new EventArrivedEventHandler(USBInserted);
-                w.Start();
+                _usbWatcher = new ManagementEventWatcher(scope, query);
+                _usbWatcher.EventArrived += new EventArrivedEventHandler(USBInserted);
+                _usbWatcher.Start();
             }
             catch (Exception)
             {
-                if (w != null)
+                if (_usbWatcher != null)
                 {
-                    w.Stop();
+                    _usbWatcher.Stop();
                 }
             }
         }
 
         public void USBInserted(object sender, EventArgs e)
         {
-            w.Stop();
+            _usbWatcher.Stop();
             if (!_deviceFoundStudio && !_deviceFoundStudioV2)
             {
                 this.OpenJoystickStudio();
@@ -173,7 +173,7 @@ namespace Joystick.USB
             }
             this.OpenJoystick3DConnexion();
             this.OpenJoystickXbox360();
-            w.Start();
+            _usbWatcher.Start();
         }
 
         public void Open()
@@ -417,9 +417,9 @@ namespace Joystick.USB
                 this._hidDeviceXbox360.Removed -= DeviceRemovedHandlerXbox360;
             }
 
-            if (w != null)
+            if (_usbWatcher != null)
             {
-                w.Stop();
+                _usbWatcher.Stop();
             }
 
         }
