@@ -110,14 +110,12 @@ namespace Joystick.USB
 
         private string GetCpuName()
         {
-            string cpuName;
             try
             {
                 ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
                 foreach (ManagementObject queryObj in searcher1.Get())
                 {
-                    cpuName = queryObj["Name"].ToString();
-                    return cpuName;
+                    return queryObj["Name"].ToString();
                 }
             }
             catch (Exception) { return null; }
