@@ -151,12 +151,12 @@ namespace Joystick.USB
 
 			if (report != null)
 			{
-				var a = report.Data;
-				if (report.ReportNr == 2 && a.Length >= 4)
+				var data = report.Data;
+				if (report.ReportNr == 2 && data.Length >= 4)
 				{
 					var rawPower = (Int16)0;
 			
-					rawPower = BitConverter.ToInt16(new[] { a[2], a[3] }, 0);
+					rawPower = BitConverter.ToInt16(new[] { data[2], data[3] }, 0);
 					rawPower += 350;
 
 					//Ausrichten hat höchste Priorität
@@ -185,7 +185,7 @@ namespace Joystick.USB
 					var raw = (Int16) 0;
 					double hysterese = 50d; 
 					double divident = (350d - hysterese)/100d; 
-					raw = BitConverter.ToInt16(new[] {a[0], a[1]}, 0);
+					raw = BitConverter.ToInt16(new[] {data[0], data[1]}, 0);
 					if (raw < -hysterese)
 						raw += (Int16)hysterese; //Hysterese
 					else if (raw > hysterese)
@@ -200,7 +200,7 @@ namespace Joystick.USB
 
 					//Front
 					raw = 0;
-					raw = BitConverter.ToInt16(new[] {a[4], a[5]}, 0);
+					raw = BitConverter.ToInt16(new[] {data[4], data[5]}, 0);
 					// Live-Case /
 					hysterese = 50d;
 					divident = (350d - hysterese)/100d; // wegen Ecken
@@ -220,7 +220,7 @@ namespace Joystick.USB
 					//Back
 					var raw2 = (Int16)0;
 
-					raw2 = BitConverter.ToInt16(new[] { a[6], a[7] }, 0);
+					raw2 = BitConverter.ToInt16(new[] { data[6], data[7] }, 0);
 					if (_isAusrichten)
 					{
 						axisValues.Add(0);
@@ -245,7 +245,7 @@ namespace Joystick.USB
 					//Leiten
 					var raw3 = (Int16)0;
 					
-					raw3 = BitConverter.ToInt16(new[] { a[8], a[9] }, 0);
+					raw3 = BitConverter.ToInt16(new[] { data[8], data[9] }, 0);
 					if (_isAusrichten)
 					{
 						axisValues.Add(0);
@@ -264,7 +264,7 @@ namespace Joystick.USB
 					//Weiter
 					var raw4 = (Int16)0;
 
-					raw4 = BitConverter.ToInt16(new[] { a[10], a[11] }, 0);
+					raw4 = BitConverter.ToInt16(new[] { data[10], data[11] }, 0);
 					if (_isAusrichten)
 					{
 						axisValues.Add(0);
@@ -289,14 +289,14 @@ namespace Joystick.USB
 				
 					axisValues.Add(rawPower);
 					int oben;
-					if ((a[12] & 0b1) == 0b1)
+					if ((data[12] & 0b1) == 0b1)
 					{
-						oben = (SByte)a[12] & 0b1;
+						oben = (SByte)data[12] & 0b1;
 						axisValues.Add(oben);
 					}
-					else if ((a[12] & 0b10) == 0b10)
+					else if ((data[12] & 0b10) == 0b10)
 					{
-						var unten = (SByte) a[12] & 0b10;
+						var unten = (SByte) data[12] & 0b10;
 						axisValues.Add(unten);
 					}
 					else
@@ -307,14 +307,14 @@ namespace Joystick.USB
 					//Joystick links
 					int links;
 
-					if ((a[12] & 0b100) == 0b100)
+					if ((data[12] & 0b100) == 0b100)
 					{
-						links = (SByte)a[12] & 0b100;
+						links = (SByte)data[12] & 0b100;
 						axisValues.Add(links);
 					}
-					else if ((a[12] & 0b1000) == 0b1000)
+					else if ((data[12] & 0b1000) == 0b1000)
 					{
-						var rechts = (SByte) a[12] & 0b1000;
+						var rechts = (SByte) data[12] & 0b1000;
 						axisValues.Add(rechts);
 					}
 					else
@@ -324,14 +324,14 @@ namespace Joystick.USB
 
 					//Joystick rechts
 					int oben_rechts;
-					if ((a[12] & 0b10000) == 0b10000)
+					if ((data[12] & 0b10000) == 0b10000)
 					{
-						oben_rechts = (SByte)a[12] & 0b10000;
+						oben_rechts = (SByte)data[12] & 0b10000;
 						axisValues.Add(oben_rechts);
 					}
-					else if ((a[12] & 0b100000) == 0b100000)
+					else if ((data[12] & 0b100000) == 0b100000)
 					{
-						var oben_links = (SByte) a[12] & 0b100000;
+						var oben_links = (SByte) data[12] & 0b100000;
 						axisValues.Add(oben_links);
 					}
 					else
@@ -341,14 +341,14 @@ namespace Joystick.USB
 
 					//Joystick rechts
 					int unten_rechts;
-					if ((a[12] & 0b1000000) == 0b1000000)
+					if ((data[12] & 0b1000000) == 0b1000000)
 					{
-						unten_rechts = (SByte)a[12] & 0b1000000;
+						unten_rechts = (SByte)data[12] & 0b1000000;
 						axisValues.Add(unten_rechts);
 					}
-					else if ((a[12] & 0b10000000) == 0b10000000)
+					else if ((data[12] & 0b10000000) == 0b10000000)
 					{
-						var unten_links = (SByte) a[12] & 0b10000000;
+						var unten_links = (SByte) data[12] & 0b10000000;
 						axisValues.Add(unten_links);
 					}
 					else
@@ -358,15 +358,15 @@ namespace Joystick.USB
 
 					// Voltagewerte
 					UInt16 voltage = 0;
-					voltage = BitConverter.ToUInt16(new[] {a[13], a[14]}, 0);
+					voltage = BitConverter.ToUInt16(new[] {data[13], data[14]}, 0);
 					Int16 shockVoltage = 0;
-					shockVoltage = BitConverter.ToInt16(new[] { a[15], a[16] }, 0);
+					shockVoltage = BitConverter.ToInt16(new[] { data[15], data[16] }, 0);
 					UInt16 power48Voltage = 0;
-					power48Voltage = BitConverter.ToUInt16(new[] { a[17], a[18] }, 0);
+					power48Voltage = BitConverter.ToUInt16(new[] { data[17], data[18] }, 0);
 					UInt16 power24Voltage = 0;
-					power24Voltage = BitConverter.ToUInt16(new[] { a[19], a[20] }, 0);
-					int geraeteTemperatur = (SByte) a[21];
-					int boxTemperatur = (SByte) a[22];
+					power24Voltage = BitConverter.ToUInt16(new[] { data[19], data[20] }, 0);
+					int geraeteTemperatur = (SByte) data[21];
+					int boxTemperatur = (SByte) data[22];
 					if (Peripherie != null)
 					{
 						if (Peripherie.AkkuRenveno == null)
@@ -379,27 +379,27 @@ namespace Joystick.USB
 					if (_produktIDCompactHD == -1)
 					{
 						UInt16 produkt_id = 0;
-						produkt_id = BitConverter.ToUInt16(new[] {a[23], a[24]}, 0);
+						produkt_id = BitConverter.ToUInt16(new[] {data[23], data[24]}, 0);
 						_produktIDCompactHD = produkt_id;
 					}
 					if (_revisionID == -1)
 					{
-						_revisionID = a[25];
+						_revisionID = data[25];
 					}
 					UInt16 shockAlarmErrorCode;
-					shockAlarmErrorCode = BitConverter.ToUInt16(new[] { a[27], a[28] }, 0);
+					shockAlarmErrorCode = BitConverter.ToUInt16(new[] { data[27], data[28] }, 0);
 					UInt16 shockError;
-					shockError = BitConverter.ToUInt16(new[] { a[30], a[31] }, 0);
+					shockError = BitConverter.ToUInt16(new[] { data[30], data[31] }, 0);
 				
-					_seriennummerSteuer = BitConverter.ToUInt32(new[] {a[32], a[33], a[34], a[35] }, 0); // Seriennummer der USB-Steuerung
+					_seriennummerSteuer = BitConverter.ToUInt32(new[] {data[32], data[33], data[34], data[35] }, 0); // Seriennummer der USB-Steuerung
 					UInt32 powerId;
-					powerId = BitConverter.ToUInt32(new[] { a[42], a[43], a[44], a[45] }, 0); // Seriennummer vom Steueranschluss 48 V
+					powerId = BitConverter.ToUInt32(new[] { data[42], data[43], data[44], data[45] }, 0); // Seriennummer vom Steueranschluss 48 V
 					if (powerId != this.SeriennummerPower)
 						this.SeriennummerPower = powerId;
 
-					if (a.Length > 50)
+					if (data.Length > 50)
 					{
-						int drehpotiValue = (SByte)a[50];
+						int drehpotiValue = (SByte)data[50];
 						if (Math.Abs(drehpotiValue) < 16)
 						{
 							axisValues.Add(0);

@@ -73,39 +73,39 @@ namespace Joystick.USB
 
 			if (report != null)
 			{
-				var a = report.Data;
-				if(a.Length >= 4)
+				var data = report.Data;
+				if(data.Length >= 4)
 				{
 					//x-Werte bekommen
-					int wertX = (sbyte)a[1];
+					int wertX = (sbyte)data[1];
 					axisValues.Add(-wertX); //lrx
 
 					//y-Werte bekommen
-					int wertY = (sbyte)a[0];
+					int wertY = (sbyte)data[0];
 					axisValues.Add(wertY); //Axis1
 
                     //Zoomregler bekommen
-                    int wertzoom = (sbyte)a[2];
+                    int wertzoom = (sbyte)data[2];
                     axisValues.Add(wertzoom); //Poti links
 
 					//Licht Regler bekommen -wert
-					int wertLicht = (sbyte)a[5];
+					int wertLicht = (sbyte)data[5];
 					axisValues.Add(wertLicht); //Licht Regler Poti rechts
 
 					//Für QR-Code
-					int wert3 = (sbyte)a[3];
+					int wert3 = (sbyte)data[3];
 					axisValues.Add(wert3); // Button links unten - Up
 
 					//Button links und Rechts
 					// ok - Button
 					bool value1 = false;
 					bool value2 = false;   //Buttons am Joystick
-					if ((a[4] & 0b00010000) == 0b00010000)//Taster oben (links) prüfen
+					if ((data[4] & 0b00010000) == 0b00010000)//Taster oben (links) prüfen
 						value1 = true;
 					buttonValues.Add(value1);
 
 					//Awake
-					if ((a[4] & 1) == 1) //Awake und Ok prüfen
+					if ((data[4] & 1) == 1) //Awake und Ok prüfen
 						value2 = true;
 					buttonValues.Add(value2);
 				}
