@@ -26,13 +26,13 @@ namespace Utilities.Behavior
 
         static void OnHtmlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var camera = d as WebBrowser;
-            if (camera != null)
+            var browser = d as WebBrowser;
+            if (browser != null)
             {
                 if (e.NewValue is string content)
                 {
                     Stream stream = new MemoryStream(Encoding.Default.GetBytes(content));
-                    camera.NavigateToStream(stream);
+                    browser.NavigateToStream(stream);
                 }
             }
         }
