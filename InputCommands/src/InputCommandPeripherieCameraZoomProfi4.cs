@@ -31,12 +31,12 @@ namespace InputCommands
                     return;
                 }
 
-                var camFlxCamHD = peripherie.KameraRenveno as KameraRenvenoHD;
-                if (camFlxCamHD != null)
+                var kameraRenvenoHD = peripherie.KameraRenveno as KameraRenvenoHD;
+                if (kameraRenvenoHD != null)
                 {
-                    if (_hdZoom != camFlxCamHD.Zoom)
+                    if (_hdZoom != kameraRenvenoHD.Zoom)
                     {
-                        _hdZoom = camFlxCamHD.Zoom;
+                        _hdZoom = kameraRenvenoHD.Zoom;
                     }
                 }
                 else
