@@ -21,11 +21,11 @@ namespace InputCommands
                     Assembly.GetExecutingAssembly()
                 };
 
-                foreach (var rule in GetObjectsFor<IInputCommand>(assemblies))
+                foreach (var inputCommand in GetObjectsFor<IInputCommand>(assemblies))
                 {
                     try
                     {
-                        _dict.Add(rule.CommandId, rule.GetType());
+                        _dict.Add(inputCommand.CommandId, inputCommand.GetType());
                     }
                     catch (Exception)
                     {
@@ -55,9 +55,9 @@ namespace InputCommands
 
         IList<T> GetObjectsFor<T>(IEnumerable<Assembly> assemblies)
         {
-            var strategyType = typeof(T);
+            var baseType = typeof(T);
             return assemblies.SelectMany(assembly => assembly.GetTypes()
-                .Where(p => strategyType.IsAssignableFrom(p) && p.IsClass))
+                .Where(p => baseType.IsAssignableFrom(p) && p.IsClass))
                 .Select(type => (T)Activator.CreateInstance(type)).ToList();
         }
     }
