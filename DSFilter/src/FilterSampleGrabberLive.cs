@@ -12,7 +12,7 @@ namespace DSFilter
     public class FilterSampleGrabberLive : FilterBase, ISampleGrabberCB
     {
         private readonly int _videoWidth, _videoHeight, _stride;
-        private readonly bool _cameraRatation90;
+        private readonly bool _cameraRotation90;
         private readonly bool _flipHorizontal = true;
         private bool _deformationsMessung = false;
 
@@ -54,7 +54,7 @@ namespace DSFilter
 
         public bool CameraRatation90
         {
-            get { return _cameraRatation90; }
+            get { return _cameraRotation90; }
         }
 
         public bool FlipHorizontal
@@ -77,13 +77,13 @@ namespace DSFilter
 
         private bool _disposed = false;
 
-        public FilterSampleGrabberLive(int videoWidth, int videoHeight, bool flipHorizontal, bool cameraRatation90, Brush backgroundBrush, Brush foregroundBrush) :
+        public FilterSampleGrabberLive(int videoWidth, int videoHeight, bool flipHorizontal, bool cameraRotation90, Brush backgroundBrush, Brush foregroundBrush) :
              base(true)
         {
 
             sampGrabber = new SampleGrabber() as ISampleGrabber;
             _flipHorizontal = flipHorizontal;
-            _cameraRatation90 = cameraRatation90;
+            _cameraRotation90 = cameraRotation90;
             _videoWidth = videoWidth;
             _videoHeight = videoHeight;
             _stride = videoWidth * 4;

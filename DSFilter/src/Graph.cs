@@ -86,10 +86,10 @@ namespace DSFilter
 
             IBaseFilter foundFilter = null;
             // ReSharper disable once RedundantAssignment
-            var pte1 = new IBaseFilter[1];
+            var fetchedFilters = new IBaseFilter[1];
             var ptrFetched = IntPtr.Zero;
-            if (enumFilters.Next(1, pte1, ptrFetched) == 0)
-                foundFilter = pte1[0];
+            if (enumFilters.Next(1, fetchedFilters, ptrFetched) == 0)
+                foundFilter = fetchedFilters[0];
             Marshal.ReleaseComObject(enumFilters);
 
             if(foundFilter!=null)

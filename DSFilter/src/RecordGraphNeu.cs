@@ -333,8 +333,8 @@ namespace DSFilter
                 return;
             }
 
-            var zeitlbisPause = DateTime.Now - _letzteÄnderung;
-            AutoPauseIn(_autoPause - (int) zeitlbisPause.TotalSeconds);
+            var zeitSeitÄnderung = DateTime.Now - _letzteÄnderung;
+            AutoPauseIn(_autoPause - (int) zeitSeitÄnderung.TotalSeconds);
         }
 
         public override void Dispose()

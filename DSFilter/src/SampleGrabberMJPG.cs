@@ -78,7 +78,7 @@ namespace DSFilter
         }
 
 
-        private byte Linit255(double wert)
+        private byte Limit255(double wert)
         {
             if (wert < 0d) wert = 0d;
             if (wert > 255d) wert = 255d;
