@@ -232,7 +232,7 @@ namespace DSFilter
 
                     var stride = _videoWidth * 4;
                     IntPtr src = buffer;
-                    IntPtr dst = (IntPtr) _map.BufferPtr + (_videoHeight - 1) * stride;
+                    IntPtr dst = _map.BufferPtr + (_videoHeight - 1) * stride;
                     for (int y = 0; y < _videoHeight; ++y)
                     {
                         CopyMemory(src, dst, stride);
