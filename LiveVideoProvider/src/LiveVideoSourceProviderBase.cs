@@ -7,7 +7,7 @@ namespace LiveVideoProvider
         where T : ILiveVideoSource
     {
         private readonly Dictionary<string, ILiveVideoSource> _dict = new Dictionary<string, ILiveVideoSource>();
-        private readonly object _dictLockObect = new object();
+        private readonly object _dictLockObject = new object();
 
         public abstract string[] LiveVideoSources { get; }
 
@@ -20,7 +20,7 @@ namespace LiveVideoProvider
             {
                 if (!_isDisposing)
                 {
-                    lock (_dictLockObect)
+                    lock (_dictLockObject)
                     {
                         if (!_dict.TryGetValue(sourceName, out ILiveVideoSource liveVideoSource))
                         {
@@ -41,7 +41,7 @@ namespace LiveVideoProvider
         {
             _isDisposing = true;
             var keys = _dict.Keys.ToList();
-            lock (_dictLockObect)
+            lock (_dictLockObject)
             {
                 foreach (var liveVideoSourceKey in keys)
                 {

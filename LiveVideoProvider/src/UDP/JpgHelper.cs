@@ -19,10 +19,10 @@ namespace LiveVideoProvider.UDP
         if (bytes[i] == 0xFF && bytes[i + 1] == 0xC0)
         {     //find this 0xFFC0 byte pattern
           int start = i + 5; //plus 5 bytes, bingo! that's heigth and width.
-          int heigth = start + 2;
-          byte[] heigthByte = {bytes[start + 1], bytes[start]};
-          byte[] widthBytes = {bytes[heigth + 1], bytes[heigth]};
-          height = BitConverter.ToUInt16(heigthByte, 0);
+          int widthStart = start + 2;
+          byte[] heightBytes = {bytes[start + 1], bytes[start]};
+          byte[] widthBytes = {bytes[widthStart + 1], bytes[widthStart]};
+          height = BitConverter.ToUInt16(heightBytes, 0);
           width = BitConverter.ToUInt16(widthBytes, 0); //convert to integer
           break; //job done, end the loop.
         }
