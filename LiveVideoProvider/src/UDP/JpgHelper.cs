@@ -87,7 +87,7 @@ namespace LiveVideoProvider.UDP
       private readonly short? _digitalShiftZehntelPixelX;
       private readonly short? _digitalShiftZehntelPixelY;
 
-      private string Print<T>(T? field, T prop) where T : struct => (string) field?.ToString() ?? $"null (Fallback: {prop})";
+      private string Print<T>(T? field, T prop) where T : struct => field?.ToString() ?? $"null (Fallback: {prop})";
 
       public string ToFormattedString()
       {

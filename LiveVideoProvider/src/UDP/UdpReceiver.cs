@@ -76,7 +76,7 @@ namespace LiveVideoProvider.UDP
 
                     while (_keepWorking)
                     {
-                        var available = await Task<int>.Factory.FromAsync((callback, state) => socket.BeginReceiveFrom(buf, 0, buf.Length, SocketFlags.None, ref remoteEndPoint, callback, state) as IAsyncResult, ar => _keepWorking ? socket.EndReceiveFrom(ar, ref remoteEndPoint) : 0, null);
+                        var available = await Task<int>.Factory.FromAsync((callback, state) => socket.BeginReceiveFrom(buf, 0, buf.Length, SocketFlags.None, ref remoteEndPoint, callback, state), ar => _keepWorking ? socket.EndReceiveFrom(ar, ref remoteEndPoint) : 0, null);
 
                         if (_keepWorking && available > 0)
                         {
