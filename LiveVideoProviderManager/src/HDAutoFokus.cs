@@ -116,7 +116,7 @@ namespace LiveVideoProviderManager
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
                 {
                     long jpegQuality = 99;
-                    SetCodecJPEGQuallity(jpegQuality);
+                    SetCodecJPEGQuality(jpegQuality);
                     _croppedImage.Save(ms, _jpgCodecInfo, _customEncParameters);
                     lock (_dictionaryLock)
                     {
@@ -134,7 +134,7 @@ namespace LiveVideoProviderManager
             }
         }
 
-        private void SetCodecJPEGQuallity(long jpegQuality)
+        private void SetCodecJPEGQuality(long jpegQuality)
         {
             System.Drawing.Imaging.EncoderParameter vQualityParameter = new System.Drawing.Imaging.EncoderParameter(_customEncoder, jpegQuality);
             _customEncParameters.Param[0] = vQualityParameter;

@@ -22,10 +22,10 @@ namespace LiveVideoProviderManager
 
         protected override bool SetOutputFormat(SourceType inputSourceType, Size inputSize)
         {
-            var addBitmapOverlygSet = true;
+            var videoSizeMatches = true;
             _iLiveVideoProvider.OutputFormat = OutputFormat.RGB;
 
-            return addBitmapOverlygSet;
+            return videoSizeMatches;
         }
     }
 }

@@ -35,10 +35,10 @@ namespace LiveVideoProviderManager
 
         protected override bool SetOutputFormat(LiveVideoProvider.SourceType inputSourceType, System.Drawing.Size inputSize)
         {
-            var addBitmapOverlygSet = true;
+            var videoSizeMatches = true;
             _iLiveVideoProvider.OutputFormat = LiveVideoProvider.OutputFormat.RGB;
 
-            return addBitmapOverlygSet;
+            return videoSizeMatches;
         }
     }
 }

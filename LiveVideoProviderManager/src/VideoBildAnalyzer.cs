@@ -444,18 +444,18 @@ namespace LiveVideoProviderManager
 
         internal double GetEntfernung(double pixelAbstandKomma)
         {
-            double neareastEntfernung = 0;
+            double nearestEntfernung = 0;
             double minAbweichung = double.MaxValue;
             foreach (var e in _pixelEntfernungs)
             {
                 var abweichungPixel = Math.Abs(e.Pixel - pixelAbstandKomma);
                 if (abweichungPixel < minAbweichung)
                 {
-                    neareastEntfernung = e.Entfernung;
+                    nearestEntfernung = e.Entfernung;
                     minAbweichung = abweichungPixel;
                 }
             }
-            return neareastEntfernung + _abstandDrehachse;
+            return nearestEntfernung + _abstandDrehachse;
         }
 
         internal void FindeLaserpunkteK70Plus(IntPtr bufferPtr, int videoWidth, System.Drawing.Graphics g)
@@ -707,7 +707,7 @@ namespace LiveVideoProviderManager
 				return 0;
 			}
 
-			var neareastEntfernung = _qmKalListe[pixelAbstandKomma];
+			var entfernung = _qmKalListe[pixelAbstandKomma];
             if (AktModus == Modi.K60 || AktModus == Modi.K60HD)
             {
                 if (!double.IsNaN(linksPol))
@@ -729,7 +729,7 @@ namespace LiveVideoProviderManager
 
             if (AktModus == Modi.K60 || AktModus == Modi.K60HD)
             {
-                var radius1 = ((float)neareastEntfernung / 100f) * 80;
+                var radius1 = ((float)entfernung / 100f) * 80;
                 var radius1PointT = BerechnePunkt(radius1, -90);
 
                 var radius2 = 33.785f;
@@ -745,10 +745,10 @@ namespace LiveVideoProviderManager
                 {
                     AlleDurchmesserBerechnet.Clear();
                 }
-                AlleDurchmesserBerechnet.Add(new Tuple<double, float>(d, neareastEntfernung));
+                AlleDurchmesserBerechnet.Add(new Tuple<double, float>(d, entfernung));
             }
 
-            return neareastEntfernung;
+            return entfernung;
         }
 
         private Point BerechnePunkt(float länge, double winkel)
