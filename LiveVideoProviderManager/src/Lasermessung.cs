@@ -175,7 +175,7 @@ namespace LiveVideoProviderManager
             if (DetectMaxRgbValue)
             {
                 var copyBuffer = new byte[rgbaBuffer.BufferSize];
-                System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, (int)rgbaBuffer.BufferSize);
+                System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, rgbaBuffer.BufferSize);
 
                 byte maxValue = 0;
                 for (int i = 1; i < copyBuffer.Length; i += 4)
@@ -232,7 +232,7 @@ namespace LiveVideoProviderManager
                 if (UsePunktewolke)
                 {
                     var copyBuffer = new byte[rgbaBuffer.BufferSize];
-                    System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, (int)rgbaBuffer.BufferSize);
+                    System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, rgbaBuffer.BufferSize);
                     PeripherieBus.Contract.LasermessungHelper.LaserMessung.Configuration config = new PeripherieBus.Contract.LasermessungHelper.LaserMessung.Configuration();
                     config.BereichLaserpunkt = RectangleLaserpunkteSuchen;
                     if (_isK70HD)
@@ -300,7 +300,7 @@ namespace LiveVideoProviderManager
                 if (UsePunktewolke)
                 {
                     var copyBuffer = new byte[rgbaBuffer.BufferSize];
-                    System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, (int)rgbaBuffer.BufferSize);
+                    System.Runtime.InteropServices.Marshal.Copy(rgbaBuffer.BufferPtr, copyBuffer, 0, rgbaBuffer.BufferSize);
                     PeripherieBus.Contract.LasermessungHelper.LaserMessung.Configuration config = new PeripherieBus.Contract.LasermessungHelper.LaserMessung.Configuration();
                     config.BereichLaserpunkt = RectangleLaserpunkteSuchen;
                     if (_isK70HD)

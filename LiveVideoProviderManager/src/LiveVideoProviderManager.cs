@@ -1529,7 +1529,7 @@ namespace LiveVideoProviderManager
                     Thread.Sleep(1);
                 }
 
-                ((IDisposable)_iLiveVideoProvider).Dispose();
+                _iLiveVideoProvider.Dispose();
             }
 
             FreeFakeMap(ref _mapHd);

@@ -729,7 +729,7 @@ namespace LiveVideoProviderManager
 
             if (AktModus == Modi.K60 || AktModus == Modi.K60HD)
             {
-                var radius1 = ((float)entfernung / 100f) * 80;
+                var radius1 = (entfernung / 100f) * 80;
                 var radius1PointT = BerechnePunkt(radius1, -90);
 
                 var radius2 = 33.785f;
