@@ -601,8 +601,7 @@ namespace LiveVideoProviderManager
             var linksPol = sumLinks / anzahlLinks;
             var rechtsPol = sumRechts / anzahlRechts;
             var pixelAbstandKomma = rechtsPol - linksPol;
-            var results = new FindLaserpunkteResult(pixelAbstandKomma, linksPol, rechtsPol);
-            return results;
+            return new FindLaserpunkteResult(pixelAbstandKomma, linksPol, rechtsPol);
         }
 
         private float TestFindePunkteUndAnzeigen(byte[,] rotwerteBild, int videoWidth, System.Drawing.Graphics g)
