@@ -677,8 +677,8 @@ namespace LiveVideoProviderManager
 
             if (AktModus == Modi.K70 || AktModus == Modi.K70Plus || AktModus == Modi.K70FL)
             {
-                linksPol = (sumLinks / anzahlLinks * 768.0f / 720.0f);
-                rechtsPol = (sumRechts / anzahlRechts * 768.0f / 720.0f);
+                linksPol = (sumLinks / anzahlLinks * 768.0f / BREITE_CompactPlus);
+                rechtsPol = (sumRechts / anzahlRechts * 768.0f / BREITE_CompactPlus);
             }
 
             var pixelAbstandKomma = (ushort)(sumRechts / anzahlRechts) - (ushort)(sumLinks / anzahlLinks);
