@@ -51,9 +51,9 @@ namespace Osd
             // frame, plus 1, gives 6, so "00:01.06" is drawn. Minutes is the 0–59 component, so
             // whole hours are not shown.
             TimeSpan ts = TimeSpan.FromSeconds(this.Frame / this.FramesPerSecond);
-            double mili = (ts.Milliseconds / (1000.0 / this.FramesPerSecond) + 1);
+            double frameInSecond = (ts.Milliseconds / (1000.0 / this.FramesPerSecond) + 1);
 
-            ZeichneOutLineText(g, string.Format("{0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, mili), force);
+            ZeichneOutLineText(g, string.Format("{0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, frameInSecond), force);
 
         }
     }

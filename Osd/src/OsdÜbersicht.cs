@@ -136,8 +136,8 @@ namespace Osd
                             if (multiWrap.Length > 0)
                             {
                                 string firstString = multiWrap[0];
-                                string str1 = "";
-                                string str2 = "";
+                                string firstRow = "";
+                                string secondRow = "";
                                 bool wrapped = false;
 
                                 // Words are added greedily; for "Alpha Beta Gamma", if "Alpha
@@ -146,32 +146,32 @@ namespace Osd
                                 // words, without any further width check.
                                 for (int i = 1; i < multiWrap.Length; i++)
                                 {
-                                    string testLength = firstString + " " + multiWrap[i];
+                                    string candidate = firstString + " " + multiWrap[i];
 
                                     _pthUpdateListeWrapping.Reset();
-                                    _pthUpdateListeWrapping.AddString(testLength, font.FontFamily, (int)font.Style, font.Size, new PointF(_leftStartWertText + leftSpace, 0), StringFormat.GenericTypographic);
+                                    _pthUpdateListeWrapping.AddString(candidate, font.FontFamily, (int)font.Style, font.Size, new PointF(_leftStartWertText + leftSpace, 0), StringFormat.GenericTypographic);
 
                                     if (_pthUpdateListeWrapping.GetBounds().Width > maxWidth)
                                     {
-                                        str1 = firstString;
-                                        str2 = multiWrap[i];
+                                        firstRow = firstString;
+                                        secondRow = multiWrap[i];
                                         for (int j = i + 1; j < multiWrap.Length; j++)
                                         {
-                                            str2 += " " + multiWrap[j];
+                                            secondRow += " " + multiWrap[j];
                                         }
                                         wrapped = true;
                                         break;
                                     }
 
-                                    firstString = testLength;
+                                    firstString = candidate;
                                 }
 
                                 if (wrapped)
                                 {
-                                    _listeWrapping.Add(new DictionaryEntry(entry.Key, str1));
+                                    _listeWrapping.Add(new DictionaryEntry(entry.Key, firstRow));
                                     // An empty key makes Zeichne skip the label on this
                                     // continuation row.
-                                    _listeWrapping.Add(new DictionaryEntry("", str2));
+                                    _listeWrapping.Add(new DictionaryEntry("", secondRow));
                                 }
                                 else
                                 {
@@ -280,8 +280,8 @@ namespace Osd
                 if (item.Value != null)
                 {
                     _pth.Reset();
-                    string s2 = item.Value.ToString();
-                    _pth.AddString(s2, font.FontFamily, (int)font.Style, font.Size, new PointF(_leftStartWertText + leftSpaceValueText, y), StringFormat.GenericTypographic);
+                    string valueText = item.Value.ToString();
+                    _pth.AddString(valueText, font.FontFamily, (int)font.Style, font.Size, new PointF(_leftStartWertText + leftSpaceValueText, y), StringFormat.GenericTypographic);
                     g.FillPath(Brushes.Black, _pth);
                 }
 
