@@ -449,11 +449,11 @@ namespace OpenCLNET
                 ImageDiffFactor = imageDiffFactor;
                 if (ShouldRecordCalculationMethod?.Invoke(imageDiffFactor) ?? DefaultShouldRecordCalculationMethodInternal(imageDiffFactor))
                 {
-                    var yBuffer1 = _queue.Map(_mbOutputY, true, ComputeMemoryMappingFlags.Read, 0, _mbOutputY.Size, events);
-                    var yBuffer2 = _queue.Map(_mbPreviousOutputY, true, ComputeMemoryMappingFlags.Write, 0, _mbPreviousOutputY.Size, events);
-                    Buffer.MemoryCopy(yBuffer1.ToPointer(), yBuffer2.ToPointer(), _mbPreviousOutputY.Size, _mbOutputY.Size);
-                    _queue.Unmap(_mbPreviousOutputY, ref yBuffer2, events);
-                    _queue.Unmap(_mbOutputY, ref yBuffer1, events);
+                    var outputYPtr = _queue.Map(_mbOutputY, true, ComputeMemoryMappingFlags.Read, 0, _mbOutputY.Size, events);
+                    var previousOutputYPtr = _queue.Map(_mbPreviousOutputY, true, ComputeMemoryMappingFlags.Write, 0, _mbPreviousOutputY.Size, events);
+                    Buffer.MemoryCopy(outputYPtr.ToPointer(), previousOutputYPtr.ToPointer(), _mbPreviousOutputY.Size, _mbOutputY.Size);
+                    _queue.Unmap(_mbPreviousOutputY, ref previousOutputYPtr, events);
+                    _queue.Unmap(_mbOutputY, ref outputYPtr, events);
                 }
             }
         }
