@@ -100,13 +100,13 @@ namespace DSFilter
             {
                 if (_filterFileSink != null)
                 {
-                    long l = 0;
+                    long initBytes = 0;
                     if (FileSizeBytesInitRecord.HasValue)
                     {
-                        l = FileSizeBytesInitRecord.Value;
+                        initBytes = FileSizeBytesInitRecord.Value;
                     }
 
-                    return l + _filterFileSink.GetFileBytes();
+                    return initBytes + _filterFileSink.GetFileBytes();
                 }
 
                 return 0;
