@@ -76,19 +76,19 @@ namespace LiveVideoProvider.UDP
 
                     while (_keepWorking)
                     {
-                        var available = await Task<int>.Factory.FromAsync((callback, state) => socket.BeginReceiveFrom(buf, 0, buf.Length, SocketFlags.None, ref remoteEndPoint, callback, state), ar => _keepWorking ? socket.EndReceiveFrom(ar, ref remoteEndPoint) : 0, null);
+                        var receivedBytes = await Task<int>.Factory.FromAsync((callback, state) => socket.BeginReceiveFrom(buf, 0, buf.Length, SocketFlags.None, ref remoteEndPoint, callback, state), ar => _keepWorking ? socket.EndReceiveFrom(ar, ref remoteEndPoint) : 0, null);
 
-                        if (_keepWorking && available > 0)
+                        if (_keepWorking && receivedBytes > 0)
                         {
-                            HandleReceived(buf, available);
+                            HandleReceived(buf, receivedBytes);
 
                             while (_keepWorking && socket.Available > 0)
                             {
-                                var available2 = socket.ReceiveFrom(buf, buf.Length, SocketFlags.None, ref remoteEndPoint);
+                                var moreReceivedBytes = socket.ReceiveFrom(buf, buf.Length, SocketFlags.None, ref remoteEndPoint);
 
                                 if (_keepWorking)
                                 {
-                                    HandleReceived(buf, available2);
+                                    HandleReceived(buf, moreReceivedBytes);
                                 }
                             }
                         }
