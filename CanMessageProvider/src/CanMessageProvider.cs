@@ -173,7 +173,7 @@ namespace CanMessageProvider
 
         public CANMsg GetShutdownVerzögerungMessage(short verzögerungSekunden)
         {
-            return new PeripherieBus.Contract.CANMsg { ID = 0x320, LEN = 0x8, P0 = (short)5, P1 = (short)0, P2 = (short)verzögerungSekunden, P3 = (short)0 };
+            return new PeripherieBus.Contract.CANMsg { ID = 0x320, LEN = 0x8, P0 = (short)5, P1 = (short)0, P2 = verzögerungSekunden, P3 = (short)0 };
         }
 
         public CANMsg GetShutdownMessage(short zehntelSekunden)

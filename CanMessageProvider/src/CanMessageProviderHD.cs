@@ -207,9 +207,9 @@ namespace CanMessageProvider
 
         public CANMsg GetK61HD_Kippen_Drehen(short kippWinkelZehntelGrad, short drehWinkelZehntelGrad, bool nurMechanisch, bool kameraDeaktivieren, bool resetInShift = false, bool reset = false)
         {
-            int nurMechanischI = nurMechanisch == true ? (int)1 : (int)0;
-            int resetInShiftI = resetInShift == true ? ((int)1) << 1 : (int)0;
-            int resetI = reset == true ? ((int)1) << 2 : (int)0;
+            int nurMechanischI = nurMechanisch == true ? 1 : 0;
+            int resetInShiftI = resetInShift == true ? 1 << 1 : 0;
+            int resetI = reset == true ? 1 << 2 : 0;
             short all = (short)(nurMechanischI + resetInShiftI + resetI);
             return new CANMsg(8)
             {
