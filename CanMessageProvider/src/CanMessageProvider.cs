@@ -56,12 +56,11 @@ namespace CanMessageProvider
         public CANMsg GetFahrenMessage(short rechts, short links, short durchmesser)
         {
 
-            CANMsg msg = new CANMsg
+            return new CANMsg
                                    {
                                        ID = 0x203, LEN = 0x6,
                                        P0 = rechts, P1 = links, P2 = durchmesser
                                    };
-            return msg;
         }
 
         public CANMsg GetFahrwagenZoom(short zoom, short zoomDigital)

@@ -457,14 +457,12 @@ namespace CanMessageProvider
 
         public CANMsg SetKameraAuflösung(short id)
         {
-            var msg = new CANMsg(8)
+            return new CANMsg(8)
             {
                 ID = 0x57E,
                 P0 = (short)1,
                 P1 = id
             };
-
-            return msg;
         }
     }
 }
