@@ -37,18 +37,18 @@ namespace CanMessageProvider
             }
             else
             {
-                short maxGeschwindigkeitVorwärtsHalbe = 0;
-                short maxGeschwindigkeitRückwärtsHalbe = 0;
+                short geschwindigkeitStufe1 = 0;
+                short geschwindigkeitStufe2 = 0;
                 if (isVorwärts)
                 {
-                    maxGeschwindigkeitVorwärtsHalbe = (short)((maxGeschwindigkeitVorwärts * 2) / 3);
-                    maxGeschwindigkeitRückwärtsHalbe = maxGeschwindigkeitVorwärts; //der Höchstwert, wenn volle Fahrt gedrückt wurde
+                    geschwindigkeitStufe1 = (short)((maxGeschwindigkeitVorwärts * 2) / 3);
+                    geschwindigkeitStufe2 = maxGeschwindigkeitVorwärts; //der Höchstwert, wenn volle Fahrt gedrückt wurde
 
                 }
                 else
                 {
-                    maxGeschwindigkeitVorwärtsHalbe = (short)((maxGeschwindigkeitRückwärts * 2) / 3);
-                    maxGeschwindigkeitRückwärtsHalbe = maxGeschwindigkeitRückwärts;
+                    geschwindigkeitStufe1 = (short)((maxGeschwindigkeitRückwärts * 2) / 3);
+                    geschwindigkeitStufe2 = maxGeschwindigkeitRückwärts;
                 }
 
 
@@ -68,12 +68,12 @@ namespace CanMessageProvider
                 {
                     if (geschwindigkeit == 1)
                     {
-                        geschwindigkeitSend = maxGeschwindigkeitVorwärtsHalbe;
+                        geschwindigkeitSend = geschwindigkeitStufe1;
 
                     }
                     else if (geschwindigkeit == 2)
                     {
-                        geschwindigkeitSend = maxGeschwindigkeitRückwärtsHalbe;
+                        geschwindigkeitSend = geschwindigkeitStufe2;
                     }
                     else
                     {
