@@ -66,10 +66,10 @@ namespace PeripherieBus
 
             if (canMSg[0].ID == 0x706)
             {
-              Int32 stationerung = BitConverter.ToInt32(new Byte[] { canMSg[0].DATA[3], canMSg[0].DATA[2], canMSg[0].DATA[1], canMSg[0].DATA[0] }, 0);
-              decimal stationerung_result = stationerung / 100.0M;              
+              Int32 stationierung = BitConverter.ToInt32(new Byte[] { canMSg[0].DATA[3], canMSg[0].DATA[2], canMSg[0].DATA[1], canMSg[0].DATA[0] }, 0);
+              decimal stationierung_result = stationierung / 100.0M;              
 
-              if (NewStationierung != null) NewStationierung(stationerung_result);
+              if (NewStationierung != null) NewStationierung(stationierung_result);
             }
           }
         }

@@ -85,11 +85,11 @@ namespace PeripherieBus
             catch (Exception) { }
         }
 
-        private void _usbListener_StationierungHaspelChanged(decimal obj)
+        private void _usbListener_StationierungHaspelChanged(decimal stationierung)
         {
                 _ignoreAllCanBusMeter = true;
                 if (Stationierung != null)
-                    Stationierung.SetStationierungHaspel(obj);
+                    Stationierung.SetStationierungHaspel(stationierung);
         }
 
         private void _usbListener_StationierungMeterChanged(decimal stationierung)
@@ -153,8 +153,8 @@ namespace PeripherieBus
         {
             if (Stationierung is StationierungRenvenoFahrwagen stKF)
             {
-                var tempTime = DateTime.Now;
-                if((tempTime - this.LastStationierungChange).TotalSeconds > 5)
+                var nowTime = DateTime.Now;
+                if((nowTime - this.LastStationierungChange).TotalSeconds > 5)
                 {
                     if (stKF != null && stKF.Master == StationierungMaster.BEDIENPULT)
                     {
@@ -205,21 +205,21 @@ namespace PeripherieBus
 
             if (this._digitalVorschubAngeschlossen)
             {
-                var ipAdress = (Stationierung as StationierungRenvenoDigital);
+                var digitalStationierung = (Stationierung as StationierungRenvenoDigital);
 
-                var tmp = new StationierungRenvenoDigitalVorschub(this);
-                if(ipAdress != null)
+                var vorschubStationierung = new StationierungRenvenoDigitalVorschub(this);
+                if(digitalStationierung != null)
                 {
-                    tmp.IPAdresse = ipAdress.IPAdresse;
-                    tmp.SetStationierungOffsetBildVorsatz(ipAdress.StationierungOffsetBildVorsatz);
+                    vorschubStationierung.IPAdresse = digitalStationierung.IPAdresse;
+                    vorschubStationierung.SetStationierungOffsetBildVorsatz(digitalStationierung.StationierungOffsetBildVorsatz);
                 }
 
                 if(vorStationierung != null)
                 {
-                    tmp.WunschStationierung = vorStationierung.Value;
+                    vorschubStationierung.WunschStationierung = vorStationierung.Value;
                 }
 
-                Stationierung = tmp;
+                Stationierung = vorschubStationierung;
 
                 this.OnStationierungObjektChanged();
                 return;
@@ -768,7 +768,7 @@ namespace PeripherieBus
 
                     var canID = BitConverter.ToUInt16(empfangBuffer, 0);
 
-                    var canMsg2 = empfangBuffer.Length < 4 ? (ushort)0 : BitConverter.ToUInt16(empfangBuffer, 2);
+                    var canLen = empfangBuffer.Length < 4 ? (ushort)0 : BitConverter.ToUInt16(empfangBuffer, 2);
 
                     CANMsg[] received = new CANMsg[1];
                     var intAddress = CANMsg.GetIntFromIPAdress(address);
@@ -782,7 +782,7 @@ namespace PeripherieBus
                         }
                     }
                     byte fallback = 0;
-                    received[0] = new CANMsgEx(intAddress, canID, canMsg2, 
+                    received[0] = new CANMsgEx(intAddress, canID, canLen, 
                                             GetElementOrFallback(empfangBuffer, 4, fallback), GetElementOrFallback(empfangBuffer, 5, fallback), GetElementOrFallback(empfangBuffer, 6, fallback), GetElementOrFallback(empfangBuffer, 7, fallback),
                                             GetElementOrFallback(empfangBuffer, 8, fallback), GetElementOrFallback(empfangBuffer, 9, fallback), GetElementOrFallback(empfangBuffer, 10, fallback), GetElementOrFallback(empfangBuffer, 11, fallback));
 
