@@ -237,7 +237,7 @@ namespace PeripherieBus
                         {
                             Stationierung = new StationierungRenveno();
 
-                            if((Stationierung as StationierungRenveno) is StationierungRenveno stKant && vorhandeneNeuErkannt)
+                            if(Stationierung is StationierungRenveno stKant && vorhandeneNeuErkannt)
                             {
                                 stKant.StationierungMeterGesamt = _lastStationierungMeterGesamt;
                                 stKant.StationierungOffset = _lastOffsetValue;
