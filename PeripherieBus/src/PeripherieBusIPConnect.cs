@@ -635,14 +635,12 @@ namespace PeripherieBus
 
         public void SendAusrichten()
         {
-            CANMsg msg = this.CanMessageProvider.GetAusrichtenMessage();
-            this.SendToCan(msg);
+            this.SendToCan(this.CanMessageProvider.GetAusrichtenMessage());
         }
 
         public void SendReset()
         {
-            CANMsg msg = this.CanMessageProvider.GetResetMessage();
-            this.SendToCan(msg);
+            this.SendToCan(this.CanMessageProvider.GetResetMessage());
         }
 
         public void SetStationierung(decimal pStationierung)
@@ -658,8 +656,7 @@ namespace PeripherieBus
         #region Fahrwagen
         private void fahrwagenRenveno_KameraChanged(double x, double y, double aktW)
         {
-            var msg = CanMessageProvider.GetCamRoverPositionAnfahrenKameraKopf((short)(-x), (short)y, (short)aktW);
-            this.SendToCan(msg);
+            this.SendToCan(CanMessageProvider.GetCamRoverPositionAnfahrenKameraKopf((short)(-x), (short)y, (short)aktW));
         }
         #endregion
 
