@@ -153,14 +153,14 @@ namespace pelriRel
             return result;
         }
 
-        public static ResourceDictionary LoadSprachen(string sprache, string appDirectroy)
+        public static ResourceDictionary LoadSprachen(string sprache, string appDirectory)
         {
-            string sprachFile = Path.Combine(appDirectroy, "Sprachen", "UISprache."+sprache+".xaml");
+            string sprachFile = Path.Combine(appDirectory, "Sprachen", "UISprache."+sprache+".xaml");
 
             bool filefound = File.Exists(sprachFile);
             if(!filefound)
             {
-                sprachFile = Path.Combine(appDirectroy, "Sprachen", "UISprache." + sprache.Substring(0,2) + ".xaml");
+                sprachFile = Path.Combine(appDirectory, "Sprachen", "UISprache." + sprache.Substring(0,2) + ".xaml");
                 if (File.Exists(sprachFile))
                     filefound = true;
             }
@@ -169,14 +169,14 @@ namespace pelriRel
                 if (sprache.Contains("-"))
                 {
                     sprache = sprache.Substring(sprache.IndexOf('-') + 1);
-                    sprachFile = Path.Combine(appDirectroy, "Sprachen", "UISprache." + sprache + ".xaml");
+                    sprachFile = Path.Combine(appDirectory, "Sprachen", "UISprache." + sprache + ".xaml");
                     if (File.Exists(sprachFile))
                         filefound = true;
                 }
                 if (!filefound)
                 {
                     sprache = "EN";
-                    sprachFile = Path.Combine(appDirectroy, "Sprachen", "UISprache." + sprache + ".xaml");
+                    sprachFile = Path.Combine(appDirectory, "Sprachen", "UISprache." + sprache + ".xaml");
                 }
             }
             _rd = new System.Windows.ResourceDictionary();
