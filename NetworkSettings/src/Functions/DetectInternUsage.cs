@@ -2,21 +2,21 @@ namespace NetworkSettings.Functions
 {
     public class DetectInternUsage
     {
-        public int GetInternUsage(string descirption)
+        public int GetInternUsage(string description)
         {
             int result = 0;
 
             if (
-                descirption.ToUpper().Contains("ASIX AX88179") || //digital HD
-                descirption.ToUpper().StartsWith("REALTEK USB") ||
-                descirption.ToUpper().StartsWith("INTEL(R) 82579LM GIGABIT NETWORK CONNECTION") ||
-                descirption.ToUpper().StartsWith("INTEL(R)I210 GIGABIT NETWORK CONNECTION") ||
-                descirption.ToUpper().StartsWith("LAN9500A") || 
-                descirption.ToUpper().StartsWith("INTEL(R) I210 GIGABIT NETWORK CONNECTION"))
+                description.ToUpper().Contains("ASIX AX88179") || //digital HD
+                description.ToUpper().StartsWith("REALTEK USB") ||
+                description.ToUpper().StartsWith("INTEL(R) 82579LM GIGABIT NETWORK CONNECTION") ||
+                description.ToUpper().StartsWith("INTEL(R)I210 GIGABIT NETWORK CONNECTION") ||
+                description.ToUpper().StartsWith("LAN9500A") || 
+                description.ToUpper().StartsWith("INTEL(R) I210 GIGABIT NETWORK CONNECTION"))
             {
                 result = 1;
             }
-            else if (descirption.ToUpper().Contains("REMOTE NDIS"))
+            else if (description.ToUpper().Contains("REMOTE NDIS"))
             {
                 result = 2;
             }

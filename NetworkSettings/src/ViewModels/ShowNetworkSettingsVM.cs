@@ -150,7 +150,7 @@ namespace NetworkSettings.ViewModels
         }
 
         #endregion
-        #region c0nstructor
+        #region constructor
         public ShowNetworkSettingsVM(Window window)
         {
             _window = window;
