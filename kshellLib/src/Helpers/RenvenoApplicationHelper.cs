@@ -305,12 +305,12 @@ namespace kshellLib.Helpers
                 // Start stays enabled only while nothing is running and no configuring window
                 // exists. Restart is disabled only during configuring.
                 bool isEnabled = false;
-                bool isEnabledY = true;
+                bool isEnabledNeustart = true;
                 if (!IsRenvenoApplicationRunning() && !IsRenvenoApplicationConfiguring())
                     isEnabled = true;
 
                 if (IsRenvenoApplicationConfiguring())
-                    isEnabledY = false;
+                    isEnabledNeustart = false;
 
                 // Both last-state fields start false. The first pass always raises
                 // IsEnabledStateChanged, and IsNeustartStateChanged(true) too if nothing is
@@ -322,10 +322,10 @@ namespace kshellLib.Helpers
                     _isEnabledSent = true;
                 }
 
-                if (isEnabledY != _lastIsEnabledNeustart)
+                if (isEnabledNeustart != _lastIsEnabledNeustart)
                 {
-                    OnIsNeustartStateChanged(isEnabledY);
-                    _lastIsEnabledNeustart = isEnabledY;
+                    OnIsNeustartStateChanged(isEnabledNeustart);
+                    _lastIsEnabledNeustart = isEnabledNeustart;
                 }
 
 

@@ -369,12 +369,12 @@ namespace kshellLib.Windows
                     {
                         // The BSS list has one entry per access point, so the loop below can match
                         // several entries for one SSID.
-                        var networkBbsList = _firstWlanInterface.GetNetworkBssList();
+                        var networkBssList = _firstWlanInterface.GetNetworkBssList();
 
 
                         if (_firstWlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
                         {
-                            foreach (var network in networkBbsList)
+                            foreach (var network in networkBssList)
                             {
                                 var net2 = network;
 
