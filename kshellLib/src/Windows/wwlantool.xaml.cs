@@ -376,15 +376,13 @@ namespace kshellLib.Windows
                         {
                             foreach (var network in networkBssList)
                             {
-                                var net2 = network;
-
                                 // Compares the raw SSID buffers of the connected network and of
                                 // each BSS entry.
-                                if (AreByteArraysEqual(_firstWlanInterface.CurrentConnection.wlanAssociationAttributes.dot11Ssid.SSID, net2.dot11Ssid.SSID))
+                                if (AreByteArraysEqual(_firstWlanInterface.CurrentConnection.wlanAssociationAttributes.dot11Ssid.SSID, network.dot11Ssid.SSID))
                                 {
                                     // When several entries match, the last one's quality remains;
                                     // when none match, the previous text stays.
-                                    tbSignalStrength.Text = net2.linkQuality.ToString();
+                                    tbSignalStrength.Text = network.linkQuality.ToString();
                                 }
                             }
                         }
