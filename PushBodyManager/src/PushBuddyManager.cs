@@ -850,9 +850,9 @@ namespace PushBodyManager
 
             foreach (char c in chars)
             {
-                byte[] temp = BitConverter.GetBytes(c);
+                byte[] charBytes = BitConverter.GetBytes(c);
 
-                bytes[i] = temp[0];
+                bytes[i] = charBytes[0];
 
                 i++;
             }
