@@ -37,7 +37,7 @@ namespace kshellLib.Helpers
                 {
                     // Creating the file resets its write time to now. This starts the next
                     // two-week period even if the later steps fail.
-                    using (var text = fi.Create())
+                    using (var marker = fi.Create())
                     {
                         
                     }
@@ -54,7 +54,7 @@ namespace kshellLib.Helpers
         {
             try
             {
-                string load = String.Format("StateFlags{0:0000}", STATE_FLAG_NUMBER);
+                string stateFlagsName = String.Format("StateFlags{0:0000}", STATE_FLAG_NUMBER);
                 using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\VolumeCaches"))
                 if (reg != null)
                     foreach (string sub in reg.GetSubKeyNames())
@@ -63,7 +63,7 @@ namespace kshellLib.Helpers
                             using (RegistryKey sub_reg = reg.OpenSubKey(sub, true))
                             if (sub_reg != null)
                             {
-                                object val = sub_reg.GetValue(load);
+                                object val = sub_reg.GetValue(stateFlagsName);
                                 bool change = true;
                                 // A value of 2 marks a category as selected. The value is written
                                 // only when it is missing or different, so an existing 2 is left
@@ -74,7 +74,7 @@ namespace kshellLib.Helpers
                                 if (change)
                                 {
                                     // Write the new value
-                                    try { sub_reg.SetValue(load, 2); }
+                                    try { sub_reg.SetValue(stateFlagsName, 2); }
                                     catch (Exception)
                                     {
                                         // ignored
@@ -85,8 +85,8 @@ namespace kshellLib.Helpers
                         else
                         {
                             using (RegistryKey sub_reg = reg.OpenSubKey(sub, true))
-                            if (sub_reg != null && sub_reg.GetValue(load) != null)
-                                try { sub_reg.DeleteValue(load); }
+                            if (sub_reg != null && sub_reg.GetValue(stateFlagsName) != null)
+                                try { sub_reg.DeleteValue(stateFlagsName); }
                                 catch (Exception)
                                 {
                                     // ignored
