@@ -370,17 +370,17 @@ namespace PeripherieBus
         {
             while (_keepQueueRunning)
             {
-                var canMsg = _canRxQueue.WaitForNextItems();
+                var canMsgs = _canRxQueue.WaitForNextItems();
 
                 do
                 {
-                    foreach (var msg in canMsg)
+                    foreach (var msg in canMsgs)
                     {
                         ProcessMsg(msg);
                     }
 
-                    canMsg = _canRxQueue.GetNextItems();
-                } while (canMsg.Length > 0);
+                    canMsgs = _canRxQueue.GetNextItems();
+                } while (canMsgs.Length > 0);
 
                 _usbListener?.DoQueueWork(Stationierung);
             }
@@ -390,17 +390,17 @@ namespace PeripherieBus
         {
             while (_keepSendQueueRunning)
             {
-                var canMsg = _canTxQueue.WaitForNextItems();
+                var canMsgs = _canTxQueue.WaitForNextItems();
 
                 if (!_keepSendQueueRunning)
                     break;
 
-                if (canMsg == null || canMsg.Length == 0)
+                if (canMsgs == null || canMsgs.Length == 0)
                 {
                     continue;
                 }
 
-                foreach (var msg in canMsg)
+                foreach (var msg in canMsgs)
                 {
                     if (msg == null)
                     {
@@ -533,9 +533,9 @@ namespace PeripherieBus
 
         public override void SendDigitalHaspelStrom(bool stromAn, IP_Devices ipDevice)
         {
-            var msgs = CanMessageProviderHD.GetDigitalHaspelStromMessage(stromAn);
-            msgs.IP_ADDRESS = (uint)ipDevice;
-            this.SendToCan(msgs);
+            var msg = CanMessageProviderHD.GetDigitalHaspelStromMessage(stromAn);
+            msg.IP_ADDRESS = (uint)ipDevice;
+            this.SendToCan(msg);
 
             if (stromAn)
             {
