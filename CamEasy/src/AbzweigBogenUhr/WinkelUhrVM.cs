@@ -511,12 +511,12 @@ namespace CamEasy.AbzweigBogenUhr
 
             var p = GetPosInPixel(new Point(y,x));
             int AbstandRand = EllipseAbzweigWidth;
-            int hillfswinkel = 10;
-            var x1 = Math.Cos(((90 + AktUhrZeit + hillfswinkel))/ 180 * Math.PI) * (AktLänge*(halfsizeX-AbstandRand));
-            var y1 = Math.Sin(((90 + AktUhrZeit + hillfswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
+            int halberÖffnungswinkel = 10;
+            var x1 = Math.Cos(((90 + AktUhrZeit + halberÖffnungswinkel))/ 180 * Math.PI) * (AktLänge*(halfsizeX-AbstandRand));
+            var y1 = Math.Sin(((90 + AktUhrZeit + halberÖffnungswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
             
-            var x2 = Math.Cos(((90 + AktUhrZeit - hillfswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
-            var y2 = Math.Sin(((90 + AktUhrZeit - hillfswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
+            var x2 = Math.Cos(((90 + AktUhrZeit - halberÖffnungswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
+            var y2 = Math.Sin(((90 + AktUhrZeit - halberÖffnungswinkel)) / 180 * Math.PI) * (AktLänge * (halfsizeX - AbstandRand));
 
             PointCollection polygonPoints = new PointCollection
             {
@@ -532,11 +532,11 @@ namespace CamEasy.AbzweigBogenUhr
                 Line.X1 = halfsizeX ;
                 Line.Y1 = halfsizeY;
 
-                var yi = Math.Sin(((90 + AktUhrZeit + hillfswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
-                var xi = Math.Cos(((90 + AktUhrZeit + hillfswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
+                var yi = Math.Sin(((90 + AktUhrZeit + halberÖffnungswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
+                var xi = Math.Cos(((90 + AktUhrZeit + halberÖffnungswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
 
-                var y2i = Math.Sin(((90 + AktUhrZeit - hillfswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
-                var x2i = Math.Cos(((90 + AktUhrZeit - hillfswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
+                var y2i = Math.Sin(((90 + AktUhrZeit - halberÖffnungswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
+                var x2i = Math.Cos(((90 + AktUhrZeit - halberÖffnungswinkel)) / 180 * Math.PI) * (1) * halfsizeX;
 
                 var mitteY = (yi + y2i) / 2;
                 var mitteX = (xi + x2i) / 2;
@@ -626,7 +626,7 @@ namespace CamEasy.AbzweigBogenUhr
             if (len > _liste.Last())
                 len = _liste.Last();
 
-            var hillfewert = 0.0;
+            var halfWert = 0.0;
             var wert = 0.0;
             var lastHalfWert = 0.0;
 
@@ -634,14 +634,14 @@ namespace CamEasy.AbzweigBogenUhr
             {
                 if (i == _liste.Count - 1)
                 {
-                    lastHalfWert = hillfewert;
+                    lastHalfWert = halfWert;
                     wert = _liste.Last();
                 }
                 else
                 {
-                    lastHalfWert = hillfewert;
+                    lastHalfWert = halfWert;
                     wert = _liste[i] + ((_liste[i + 1] - _liste[i]) / 2);
-                    hillfewert = wert;
+                    halfWert = wert;
                 }
 
                 if (len >= lastHalfWert && len <= wert)
@@ -663,7 +663,7 @@ namespace CamEasy.AbzweigBogenUhr
         {
             var len = l * _liste.Last();
 
-            var hillfewert = 0.0;
+            var halfWert = 0.0;
             var wert = 0.0;
             var lastHalfWert = 0.0;
 
@@ -671,14 +671,14 @@ namespace CamEasy.AbzweigBogenUhr
             {
                 if (i == _liste.Count - 1)
                 {
-                    lastHalfWert = hillfewert;
+                    lastHalfWert = halfWert;
                     wert = _liste.Last();
                 }
                 else
                 {
-                    lastHalfWert = hillfewert;
+                    lastHalfWert = halfWert;
                     wert = _liste[i] + ((_liste[i + 1] - _liste[i]) / 2);
-                    hillfewert = wert;
+                    halfWert = wert;
                 }
 
                 if(len >= lastHalfWert && len < wert)
@@ -771,15 +771,15 @@ namespace CamEasy.AbzweigBogenUhr
                 for (int i = 0; i < _liste.Count; i++ )
                 {
 
-                var currenIndex = _liste[i];
+                var aktuellerWert = _liste[i];
                 if ((i + 1) <= _liste.Count - 1)
                 {
                     var middle = (_liste[i] + _liste[i + 1])/2;
 
 
-                    if (durchmesserGemessen >= currenIndex && durchmesserGemessen <= middle)
+                    if (durchmesserGemessen >= aktuellerWert && durchmesserGemessen <= middle)
                     {
-                        Durchmesser = currenIndex;
+                        Durchmesser = aktuellerWert;
                         index = i + 1;
                     }
                     else if (durchmesserGemessen >= middle && durchmesserGemessen <= _liste[i + 1])
@@ -790,9 +790,9 @@ namespace CamEasy.AbzweigBogenUhr
                 }
                 else
                 {
-                    if(durchmesserGemessen >= currenIndex)
+                    if(durchmesserGemessen >= aktuellerWert)
                     {
-                        Durchmesser = currenIndex;
+                        Durchmesser = aktuellerWert;
                         index = i + 1;
                     }
                 }
