@@ -327,7 +327,7 @@ namespace CamEasy
             img.Height = fe.ActualHeight;
             img.EndInit();
 
-            img.Measure(new System.Windows.Size((double)fe.ActualWidth, (double)fe.ActualHeight));
+            img.Measure(new System.Windows.Size(fe.ActualWidth, fe.ActualHeight));
             img.Arrange(new Rect(new System.Windows.Point(0, 0), new System.Windows.Point(fe.ActualWidth, fe.ActualHeight)));
             img.VerticalAlignment = System.Windows.VerticalAlignment.Top;
             img.IsHitTestVisible = false;

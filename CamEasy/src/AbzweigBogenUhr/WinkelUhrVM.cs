@@ -685,7 +685,7 @@ namespace CamEasy.AbzweigBogenUhr
                 {
                     if(updateAnzeige)
                         AnzeigeValue = _liste[i] + _einheit;
-                    return (double)_liste[i] / _liste.Last();
+                    return _liste[i] / _liste.Last();
                 }
             }
 

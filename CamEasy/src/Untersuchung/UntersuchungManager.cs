@@ -45,7 +45,7 @@ namespace CamEasy.Untersuchung
 
         internal Task Save(UntersuchungViewModel uvm)
         {
-            if (uvm == null || !(bool)uvm.HasChanges)
+            if (uvm == null || !uvm.HasChanges)
             {
                 return Task.FromResult(0);
             }

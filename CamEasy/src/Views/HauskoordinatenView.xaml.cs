@@ -20,7 +20,7 @@ namespace CamEasy.Views
             TextBlock textBlock = (TextBlock)sender;
             DataObject dataObj = new DataObject();
             dataObj.SetData(sender);
-            DragDrop.DoDragDrop((DependencyObject)textBlock, PLZTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
+            DragDrop.DoDragDrop(textBlock, PLZTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
         private void PLZ_DragEnter(object sender, DragEventArgs e)
@@ -61,7 +61,7 @@ namespace CamEasy.Views
         private void Strasse_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             TextBlock textBlock = (TextBlock)sender;
-            DragDrop.DoDragDrop((DependencyObject)textBlock, StrasseTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
+            DragDrop.DoDragDrop(textBlock, StrasseTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
         private void Strasse_DragEnter(object sender, DragEventArgs e)
@@ -104,7 +104,7 @@ namespace CamEasy.Views
             TextBlock textBox = (TextBlock)sender;
             DataObject dataObj = new DataObject();
             dataObj.SetData(sender);
-            DragDrop.DoDragDrop((DependencyObject)textBox, HausnummerTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
+            DragDrop.DoDragDrop(textBox, HausnummerTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
         private void Hausnummer_DragEnter(object sender, DragEventArgs e)
