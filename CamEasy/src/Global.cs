@@ -210,15 +210,15 @@ namespace CamEasy
           LiveVideoProviderManager.Osd.AddFeststellungText(new OsdItem(20, 400, OsdSichtbarkeit.Live, ""), 0);         // Schadensmeldung
         }
 
-        OsdSichtbarkeit sichrbarkeit = OsdSichtbarkeit.Live;
+        OsdSichtbarkeit sichtbarkeit = OsdSichtbarkeit.Live;
         if (isNachträglichEinschreiben)
-          sichrbarkeit = OsdSichtbarkeit.LiveUntertage;
+          sichtbarkeit = OsdSichtbarkeit.LiveUntertage;
 
         OsdInfo osdInfo = new OsdInfo(LiveVideoProviderManager.VideoOutputWidth, LiveVideoProviderManager.VideoOutputHeight);
 
         if (übersichtListe != null && !Properties.Settings.Default.Sprache.Equals("HE"))
         {
-          LiveVideoProviderManager.Osd.AddÜbersicht(new OsdItem(0, 0, sichrbarkeit, "s783"),
+          LiveVideoProviderManager.Osd.AddÜbersicht(new OsdItem(0, 0, sichtbarkeit, "s783"),
               (float)osdInfo.VideoHeight, osdInfo.LeftStart_OSD, osdInfo.LeftStartWertText_OSD);
           LiveVideoProviderManager.Osd.SetÜbersicht(übersichtListe, pbNummer);
         }

@@ -40,18 +40,18 @@ namespace CamEasy.Helpers
                 {
                     if (listBox is ListBox)
                     {
-                        var asd = listBox as System.Windows.Controls.ListBox;
-                        if (asd != null)
+                        var listBoxControl = listBox as System.Windows.Controls.ListBox;
+                        if (listBoxControl != null)
                         {
-                            asd.ScrollIntoView(item);
+                            listBoxControl.ScrollIntoView(item);
                         }
                     }
                     else if (listBox is System.Windows.Controls.DataGrid)
                     {
-                        var asd = listBox as System.Windows.Controls.DataGrid;
-                        if (asd != null)
+                        var dataGrid = listBox as System.Windows.Controls.DataGrid;
+                        if (dataGrid != null)
                         {
-                            asd.ScrollIntoView(item);
+                            dataGrid.ScrollIntoView(item);
                         }
                     }
                 }

@@ -134,8 +134,8 @@ namespace zalvoDor.Bericht.Element.Maßstab
                 // left, e.g. offsetHöhe 1000 gives top 970.
                 int höhe = offsetHöhe - 30;
                 Canvas.SetTop(seitennr, höhe);
-                int Manten = 30;
-                Canvas.SetLeft(seitennr, Manten);
+                int linkerRand = 30;
+                Canvas.SetLeft(seitennr, linkerRand);
             }
 
             return seitennr;
