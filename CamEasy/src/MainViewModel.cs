@@ -422,8 +422,7 @@ namespace CamEasy
             get
             {
                 DriveInfo drive = DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed && d.IsReady).FirstOrDefault();
-                double drivespace = drive.AvailableFreeSpace / 1024 / 1024;
-                return drivespace;
+                return drive.AvailableFreeSpace / 1024 / 1024;
             }
         }
 
