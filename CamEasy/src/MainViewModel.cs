@@ -58,7 +58,7 @@ namespace CamEasy
         private Brush _akkuFarbeTablet;
         private GridLength _columnWidhtEmpty;
         private GridLength _columnWidhtEmptyTablet;
-        private Screen _lastAcitveItem;
+        private Screen _lastActiveItem;
         private TeamViewerDownloadHelper _teamviewerDownloadHelper;
         private Timer _tmr;
         private int _hiddenClicked;
@@ -985,7 +985,7 @@ namespace CamEasy
 
         public async Task<bool> ForceUntersuchungAbschließen()
         {
-            if (this._lastAcitveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true && !this._meldungDa)
+            if (this._lastActiveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true && !this._meldungDa)
             {
                 this._zielIndex = 2;
                 this._meldungViewModel = new MeldungViewModel() { MeldungTyp = MELDUNG_TYP.FRAGE, Message = App.GetResourceString("s2607"), ShowWindow = true, DisplayName = App.GetResourceString("s2541") };
@@ -1002,17 +1002,17 @@ namespace CamEasy
 
         public async void TabSelectionChanged(TabControl tc, SelectionChangedEventArgs e)
         {
-            if (_lastAcitveItem == ActiveItem)
+            if (_lastActiveItem == ActiveItem)
                 return;
 
             await CheckUntersuchungAbgeschlossen(tc);
 
-            if (_lastAcitveItem == KanteViewModel && ActiveItem == ProjektViewModel)
+            if (_lastActiveItem == KanteViewModel && ActiveItem == ProjektViewModel)
             {
                 KanteViewModel.SelectedKante = null;
             }
 
-            _lastAcitveItem = ActiveItem;
+            _lastActiveItem = ActiveItem;
 
             if (_tc == null)
             {
@@ -1022,7 +1022,7 @@ namespace CamEasy
 
         private async Task<bool> CheckUntersuchungAbgeschlossen(TabControl tc)
         {
-            if (this._lastAcitveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true && !this._meldungDa)
+            if (this._lastActiveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true && !this._meldungDa)
             {
                 if (this.ActiveItem == this.ProjektViewModel)
                 {
@@ -1640,7 +1640,7 @@ namespace CamEasy
 
         public async void StarteProjektverwaltung(StackPanel sp, MouseButtonEventArgs mbea)
         {
-            if (this._lastAcitveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true)
+            if (this._lastActiveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true)
             {
                 // Fehlermeldung Untersuchung nicht beendet.
                 Global.MeldungViewModel.Show(MELDUNG_TYP.ERROR, App.GetResourceString("s2710"));
@@ -1726,7 +1726,7 @@ namespace CamEasy
 
         public override async void ActivateItem(Screen item)
         {
-            var lastItem = this._lastAcitveItem;
+            var lastItem = this._lastActiveItem;
             if (item == HomeViewModel)
             {
                 this.Home();
@@ -1746,7 +1746,7 @@ namespace CamEasy
                     base.ActivateItem((Screen)null);
                     base.ActivateItem(lastItem);
                 }
-                else if (item == this.UntersuchungLiveViewModel && this.FreeHarddiskSpace <= 1500 && this.FreeHarddiskSpace > 0 && this._lastAcitveItem == this.KanteViewModel && !this._isHomePressed && !this._meldungGezeigt)
+                else if (item == this.UntersuchungLiveViewModel && this.FreeHarddiskSpace <= 1500 && this.FreeHarddiskSpace > 0 && this._lastActiveItem == this.KanteViewModel && !this._isHomePressed && !this._meldungGezeigt)
                 {
                     this._meldungGezeigt = true;
                     this._meldungViewModel = new MeldungViewModel() { MeldungTyp = MELDUNG_TYP.FRAGE, Message = App.GetResourceString("s454", this.OccupiedHarddiskSpacePercentage.ToString() + " %") + Environment.NewLine + App.GetResourceString("s725"), ShowWindow = true };
@@ -1767,10 +1767,10 @@ namespace CamEasy
                 else
                 {
                     // Wir wolllen von einem Projekt wieder zurück.
-                    if (item == this.KanteViewModel && this._lastAcitveItem == this.ProjektViewModel)
+                    if (item == this.KanteViewModel && this._lastActiveItem == this.ProjektViewModel)
                     {
                         // Und wir müssen sicherstellen das der Name nicht mehr verändert werden kann.
-                        ProjektViewModel _lastItem = this._lastAcitveItem as ProjektViewModel;
+                        ProjektViewModel _lastItem = this._lastActiveItem as ProjektViewModel;
 
                         if (_lastItem.SelectedProject.KannNameVeraendertWerden)
                         {
@@ -2102,7 +2102,7 @@ namespace CamEasy
 
             bool startUpdate = true;
 
-            if (this._lastAcitveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true)
+            if (this._lastActiveItem == this.UntersuchungLiveViewModel && this.UntersuchungLiveViewModel?.UntersuchungViewModel?.UntersuchungFertig == false && this.KanteViewModel.SelectedKante?.VideoAngelegt == true)
             {
                 // Fehlermeldung das eine Untersuchung läuft und erst geschlossen werde kann.
                 Global.MeldungViewModel.Show(MELDUNG_TYP.ERROR, App.GetResourceString("s2710"));
