@@ -2087,10 +2087,10 @@ namespace CamEasy
                 }
             }
 
-            if (aktuelleFile == null || (int)aktuelleFile.IpAdresse == 168427776 ||
-                (int)aktuelleFile.IpAdresse == 168428030 ||
-                    (int)aktuelleFile.IpAdresse == 168430336 ||
-                        (int)aktuelleFile.IpAdresse == 168430590 ||
+            if (aktuelleFile == null || aktuelleFile.IpAdresse == IP_Devices.HASPEL_PROGRAMMIERPROBLEM ||
+                aktuelleFile.IpAdresse == IP_Devices.HASPEL_UNPROGRAMMIERT ||
+                    aktuelleFile.IpAdresse == IP_Devices.HASPELVORSCHUB_PROGRAMMIERPROBLEM ||
+                        aktuelleFile.IpAdresse == IP_Devices.HASPELVORSCHUB_UNPROGRAMMIERT ||
                             peripherie.IsFlashing)
                 { return; }
 
