@@ -101,10 +101,10 @@ namespace CamEasy.Views
 
         private void Hausnummer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            TextBlock textBox = (TextBlock)sender;
+            TextBlock textBlock = (TextBlock)sender;
             DataObject dataObj = new DataObject();
             dataObj.SetData(sender);
-            DragDrop.DoDragDrop(textBox, HausnummerTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
+            DragDrop.DoDragDrop(textBlock, HausnummerTextblock.Text, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
         private void Hausnummer_DragEnter(object sender, DragEventArgs e)
