@@ -2207,17 +2207,17 @@ namespace CamEasy
 
         static int GetIntFromString(string strVal)
         {
-            string backup = "";
+            string ziffern = "";
             foreach (char ch in strVal)
             {
                 if (Char.IsNumber(ch))
                 {
-                    backup += ch.ToString();
+                    ziffern += ch.ToString();
                 }
             }
 
             int retVal = -1;
-            Int32.TryParse(backup, out retVal);
+            Int32.TryParse(ziffern, out retVal);
 
             return retVal;
         }
