@@ -306,7 +306,7 @@ namespace CamEasy.Hardware
 				return;
 			}
 
-			if (_peripherieBus.KameraRenveno is KameraRenvenoK28HD || _peripherieBus.LastHaspelArtNr == (CCanBus.RenvenoMeterzählungen)40)
+			if (_peripherieBus.KameraRenveno is KameraRenvenoK28HD || _peripherieBus.LastHaspelArtNr == CCanBus.RenvenoMeterzählungen.RenvenoCompactHD)
 			{
 				KameraChanged?.Invoke(false, false);
 				Global.State.LiveVideoProviderManager.IgnoreNextBildWeg(true, false);
@@ -507,7 +507,7 @@ namespace CamEasy.Hardware
 
 				if (_peripherieBus.IsDigitalAnalogWandler)
 				{
-					_peripherieBus.SendDigitalHaspelStrom(false, (IP_Devices)0x0A0A0401);
+					_peripherieBus.SendDigitalHaspelStrom(false, IP_Devices.ANALOG_DIGITAL_WANDLER);
 
 					_peripherieBus.ResetStationierung();
 					JoystickManager.Send36Und48VAusProfi4(true);
