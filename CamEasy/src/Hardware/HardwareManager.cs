@@ -523,10 +523,10 @@ namespace CamEasy.Hardware
 			var msg = _canMessageProviderHD.GetCameraFlashMode(1, 0);
 			msg.IP_ADDRESS = 0x0A0A01C8;
 
-			var k70hd = _peripherieBus.KameraRenveno as IKameraHD;
-			if (k70hd != null && !IsEasyHd)
+			var kameraHD = _peripherieBus.KameraRenveno as IKameraHD;
+			if (kameraHD != null && !IsEasyHd)
 			{
-				msg.IP_ADDRESS = (uint)k70hd.IPAdresse;
+				msg.IP_ADDRESS = (uint)kameraHD.IPAdresse;
 			}
 
 			_peripherieBus.SendToCan(msg);
@@ -537,10 +537,10 @@ namespace CamEasy.Hardware
 		{
 			var msg = _canMessageProviderHD.GetCameraFlashMode(2, 0);
 			msg.IP_ADDRESS = 0x0A0A01C8;
-			var k70hd = _peripherieBus.KameraRenveno as IKameraHD;
-			if (k70hd != null && !IsEasyHd)
+			var kameraHD = _peripherieBus.KameraRenveno as IKameraHD;
+			if (kameraHD != null && !IsEasyHd)
 			{
-				msg.IP_ADDRESS = (uint)k70hd.IPAdresse;
+				msg.IP_ADDRESS = (uint)kameraHD.IPAdresse;
 			}
 
 			_peripherieBus.SendToCan(msg);
