@@ -122,9 +122,9 @@ namespace CamEasy
       {
         int scale = 1;
 
-        Viewbox wpfText = new Viewbox();
+        Viewbox kameraViewbox = new Viewbox();
 
-        System.Windows.Shapes.Path up = new System.Windows.Shapes.Path();
+        System.Windows.Shapes.Path kameraSymbol = new System.Windows.Shapes.Path();
 
         var peripherie = PeripherieManagement.GetPeripherieInstance();
 
@@ -138,7 +138,7 @@ namespace CamEasy
             case CCanBus.RenvenoKameras.K50Sonde:
             case CCanBus.RenvenoKameras.K50SondeHD:
 
-              up.Style = (Style)System.Windows.Application.Current.Resources["ic_Kamera_K50_HD"];
+              kameraSymbol.Style = (Style)System.Windows.Application.Current.Resources["ic_Kamera_K50_HD"];
               scale = 3;
 
               break;
@@ -146,13 +146,13 @@ namespace CamEasy
             case CCanBus.RenvenoKameras.K28Kamera:
             case CCanBus.RenvenoKameras.K28KameraGs:
 
-              up.Style = (Style)System.Windows.Application.Current.Resources["ic_Kamera_K28"];
+              kameraSymbol.Style = (Style)System.Windows.Application.Current.Resources["ic_Kamera_K28"];
               scale = 3;
 
               break;
 
             default:
-              up.Style = (Style)System.Windows.Application.Current.Resources["ic_Fragezeichen"];
+              kameraSymbol.Style = (Style)System.Windows.Application.Current.Resources["ic_Fragezeichen"];
               scale = 3;
               break;
 
@@ -161,22 +161,22 @@ namespace CamEasy
 
         }
 
-        if (up.Data != null)
+        if (kameraSymbol.Data != null)
         {
           
-          Rect box = up.Data.Bounds;
+          Rect box = kameraSymbol.Data.Bounds;
 
-          up.Height = box.Height * scale;
-          up.Width = box.Width * scale;
+          kameraSymbol.Height = box.Height * scale;
+          kameraSymbol.Width = box.Width * scale;
 
-          up.Fill = System.Windows.Media.Brushes.Black;
-          wpfText.Height = up.Height;
-          wpfText.Width = up.Width;
-          wpfText.Stretch = Stretch.Uniform;
+          kameraSymbol.Fill = System.Windows.Media.Brushes.Black;
+          kameraViewbox.Height = kameraSymbol.Height;
+          kameraViewbox.Width = kameraSymbol.Width;
+          kameraViewbox.Stretch = Stretch.Uniform;
 
-          wpfText.Child = up;
+          kameraViewbox.Child = kameraSymbol;
 
-          return Hilfsklasse.ConvertWpfImageToImage(Hilfsklasse.ConvertVisualToImage(wpfText, false,false,96));
+          return Hilfsklasse.ConvertWpfImageToImage(Hilfsklasse.ConvertVisualToImage(kameraViewbox, false,false,96));
         }
 
         return null;
