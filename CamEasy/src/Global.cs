@@ -263,31 +263,31 @@ namespace CamEasy
     {
         public static string GetRichtungAusUhrzeit(int uhrzeit)
         {
-            string uhr = "";
+            string richtung = "";
             switch (uhrzeit)
             {
                 case 1:
                 case 11:
                 case 12:
-                    uhr = pelriRel.App.GetResourceString("s1426");
+                    richtung = pelriRel.App.GetResourceString("s1426");
                     break;
                  case 2:
                 case 3:
                 case 4:
-                    uhr = pelriRel.App.GetResourceString("s1427");
+                    richtung = pelriRel.App.GetResourceString("s1427");
                     break;
                 case 5:
                 case 6:
                 case 7:
-                    uhr = pelriRel.App.GetResourceString("s1428");
+                    richtung = pelriRel.App.GetResourceString("s1428");
                     break;
                 case 8:
                 case 9:
                 case 10:
-                    uhr = pelriRel.App.GetResourceString("s1429");
+                    richtung = pelriRel.App.GetResourceString("s1429");
                     break;
             }
-            return uhr;
+            return richtung;
         }
       /// <summary>
       /// Wandelt ein Visual-Element in ein Microsoft.Windows.Controls.Image Objekt um
@@ -351,23 +351,23 @@ namespace CamEasy
         encoder.Save(memoryStream);
         memoryStream.Position = 0;
 
-        System.Drawing.Image wpfImage = null;
+        System.Drawing.Image drawingImage = null;
         using (var bmp = new System.Drawing.Bitmap(memoryStream))  // this Bitmap object has an unknown pixelformat
         {
           using (var gr = System.Drawing.Graphics.FromImage(bmp))
           {
             gr.Clear(System.Drawing.Color.White);
-            wpfImage = System.Drawing.Image.FromStream(memoryStream);
+            drawingImage = System.Drawing.Image.FromStream(memoryStream);
 
-            gr.DrawImageUnscaled(wpfImage, 0, 0);
+            gr.DrawImageUnscaled(drawingImage, 0, 0);
           }
-          var kopie = new System.Drawing.Bitmap(wpfImage);
-          wpfImage.Dispose();
-          wpfImage = kopie;
+          var kopie = new System.Drawing.Bitmap(drawingImage);
+          drawingImage.Dispose();
+          drawingImage = kopie;
           memoryStream.Close();
         }
 
-        return wpfImage;
+        return drawingImage;
       }
 
       private static List<char> _illegaleZeichen = new List<char>() {
