@@ -940,7 +940,7 @@ namespace CamEasy
 
         public DriveInfo GetCurrentUSB()
         {
-            DriveInfo backup = null;
+            DriveInfo usbLaufwerk = null;
             DriveInfo info;
 
             try
@@ -959,10 +959,10 @@ namespace CamEasy
             if (info != null)
             {
                 DirectoryInfo rootDir = new DirectoryInfo(info.Name);
-                backup = info;
+                usbLaufwerk = info;
             }
 
-            return backup;
+            return usbLaufwerk;
         }
 
         private void AddOSD()
