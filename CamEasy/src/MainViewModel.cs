@@ -1770,12 +1770,12 @@ namespace CamEasy
                     if (item == this.KanteViewModel && this._lastActiveItem == this.ProjektViewModel)
                     {
                         // Und wir müssen sicherstellen das der Name nicht mehr verändert werden kann.
-                        ProjektViewModel _lastItem = this._lastActiveItem as ProjektViewModel;
+                        ProjektViewModel vorherigesProjektViewModel = this._lastActiveItem as ProjektViewModel;
 
-                        if (_lastItem.SelectedProject.KannNameVeraendertWerden)
+                        if (vorherigesProjektViewModel.SelectedProject.KannNameVeraendertWerden)
                         {
-                            _lastItem.SelectedProject.KannNameVeraendertWerden = false;
-                            _lastItem.SelectedProject.HasChanges = true;
+                            vorherigesProjektViewModel.SelectedProject.KannNameVeraendertWerden = false;
+                            vorherigesProjektViewModel.SelectedProject.HasChanges = true;
                         }
                     }
 
