@@ -32,7 +32,7 @@ namespace CamEasy.ViewModels
         private double _ellipseTranslateY;
 
         private double _grafikScaleX = 1;
-        private double _grafikSkaleY = 1;
+        private double _grafikScaleY = 1;
         private double _grafikTranslateX;
         private double _grafikTranslateY;
         private double _innendurchmesser;
@@ -447,10 +447,10 @@ namespace CamEasy.ViewModels
 
         public double GrafikScaleY
         {
-            get { return _grafikSkaleY; }
+            get { return _grafikScaleY; }
             set
             {
-                _grafikSkaleY = value;
+                _grafikScaleY = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(GrafikScaleY)));
             }
         }

@@ -23,8 +23,8 @@ namespace CamEasy.ViewModels
             this._canBus = _canBus;
             if(_canBus.KameraRenveno is KameraRenvenoHD)
             {
-                var seriennummerKommunikaton = _canBus.KameraRenveno as KameraRenvenoHD;
-                Seriennummer = seriennummerKommunikaton.Seriennummer;
+                var kameraRenvenoHD = _canBus.KameraRenveno as KameraRenvenoHD;
+                Seriennummer = kameraRenvenoHD.Seriennummer;
                 NotifyOfPropertyChange(() => Seriennummer);
             }
 

@@ -154,21 +154,21 @@ namespace CamEasy.ViewModels
                     msg.IP_ADDRESS = (uint)(int)(peripherieBus.KameraRenveno as IKameraHD).IPAdresse;
                     peripherieBus.SendToCan(msg);
 
-                    var kalibiertecamera = peripherieBus.KameraRenveno as IKameraHDFokusKalibriert;
-                    if (kalibiertecamera != null)
+                    var kalibrierteKamera = peripherieBus.KameraRenveno as IKameraHDFokusKalibriert;
+                    if (kalibrierteKamera != null)
                     {
-                        var maxMinDiff = kalibiertecamera.MaxFokus - kalibiertecamera.MinFokus;
+                        var maxMinDiff = kalibrierteKamera.MaxFokus - kalibrierteKamera.MinFokus;
                         var diffNachOben = 0;
                         var diffNachUnten = 0;
 
-                        if (autoFokusWert > kalibiertecamera.MaxFokus)
+                        if (autoFokusWert > kalibrierteKamera.MaxFokus)
                         {
-                            diffNachOben = autoFokusWert - kalibiertecamera.MaxFokus;
+                            diffNachOben = autoFokusWert - kalibrierteKamera.MaxFokus;
                             diffNachUnten = diffNachOben + maxMinDiff;
                         }
                         else
                         {
-                            diffNachOben = kalibiertecamera.MaxFokus - autoFokusWert;
+                            diffNachOben = kalibrierteKamera.MaxFokus - autoFokusWert;
                             diffNachUnten = maxMinDiff - diffNachOben;
                         }
 

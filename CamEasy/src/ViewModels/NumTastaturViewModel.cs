@@ -252,7 +252,7 @@ namespace CamEasy.ViewModels
             if (double.TryParse(s, out double d))
             {
                 var komma = s.Count(c => c == NumberDecimalSeparator[0]);
-                bool passtKommmaAnzahl = (_maxKommastellen == 0 && komma == 0) || (_maxKommastellen > 0 && komma <= 1);
+                bool passtKommaAnzahl = (_maxKommastellen == 0 && komma == 0) || (_maxKommastellen > 0 && komma <= 1);
                 bool passtKommaStellen = true;
                 if (komma > 0)
                 {
@@ -262,7 +262,7 @@ namespace CamEasy.ViewModels
                     }
                 }
 
-                return d >= Minimum && d <= Maximum && passtKommmaAnzahl && passtKommaStellen;
+                return d >= Minimum && d <= Maximum && passtKommaAnzahl && passtKommaStellen;
             }
             else return false;
         }

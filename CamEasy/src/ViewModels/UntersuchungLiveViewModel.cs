@@ -3187,8 +3187,8 @@ namespace CamEasy.ViewModels
             string strMaterial = kanteInfoViewModel.Material?.Bezeichnung;
             if (!String.IsNullOrEmpty(LOsdMaterial)) keys.Add(new DictionaryEntry(LOsdMaterial, strMaterial));
             LOsdDruchmesser = pelriRel.App.GetResourceString("s289");
-            string strDruchmesser = kanteInfoViewModel.Durchmesser;
-            if (!String.IsNullOrEmpty(LOsdDruchmesser)) keys.Add(new DictionaryEntry(LOsdDruchmesser, strDruchmesser));
+            string strDurchmesser = kanteInfoViewModel.Durchmesser;
+            if (!String.IsNullOrEmpty(LOsdDruchmesser)) keys.Add(new DictionaryEntry(LOsdDruchmesser, strDurchmesser));
             LOsdInFließrichtung = pelriRel.App.GetResourceString("s1472");
             string strInFließrichtung;
             if (kanteInfoViewModel.Untersuchung.IsInFließrichtung == true)

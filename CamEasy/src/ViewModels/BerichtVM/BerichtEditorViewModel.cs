@@ -400,7 +400,7 @@ namespace CamEasy.ViewModels.BerichtVM
             var formular = new BerichtEigenschaftenView(mainView);
             cBericht.Children.Add(formular);
         }
-        private Canvas Haltungsgrafik(out bool hasMorePages, UntersuchungViewModel untesruchungTvInspektion)
+        private Canvas Haltungsgrafik(out bool hasMorePages, UntersuchungViewModel untersuchungTvInspektion)
         {
             if (double.IsPositiveInfinity(Width))
             {
@@ -427,7 +427,7 @@ namespace CamEasy.ViewModels.BerichtVM
             var pixelProMeter = 1 / _maßstab * 1000 * 96 / 25.4; //dpi /25.4 = pixel pro mm;
             var pixelProCentimeter = 0.1 * pixelProMeter;
             _vorherigeStationierung = 0;
-            var lineHorziontalOffset = pixelProCentimeter;
+            var lineHorizontalOffset = pixelProCentimeter;
             double offsetWegenCanvasBeginn = 50;
             hasMorePages = false;
             var tvGrafik = new Canvas();
@@ -592,9 +592,9 @@ namespace CamEasy.ViewModels.BerichtVM
                     Line linieRcVertikal2 = new Line()
                     {
                         Y1 = ycoorPageReferenz,
-                        X1 = linePosX + lineHorziontalOffset,
+                        X1 = linePosX + lineHorizontalOffset,
                         Y2 = yPositionStationierung,
-                        X2 = linePosX + lineHorziontalOffset,
+                        X2 = linePosX + lineHorizontalOffset,
                         Stroke = Brushes.Black
                     };
 
@@ -610,19 +610,19 @@ namespace CamEasy.ViewModels.BerichtVM
                         rechts.Fill = Brushes.LightGray;
                         tvGrafik.Children.Add(rechts);
                     }
-                    Line linieRcHorziontal = new Line()
+                    Line linieRcHorizontal = new Line()
                     {
                         Y1 = yPositionStationierung,
-                        X1 = linePosX + lineHorziontalOffset / 2,
+                        X1 = linePosX + lineHorizontalOffset / 2,
                         Y2 = yPositionStationierung,
-                        X2 = linePosX + lineHorziontalOffset + lineHorziontalOffset / 2,
+                        X2 = linePosX + lineHorizontalOffset + lineHorizontalOffset / 2,
                         Stroke = Brushes.LightGray
                     };
-                    tvGrafik.Children.Add(linieRcHorziontal);
+                    tvGrafik.Children.Add(linieRcHorizontal);
                     Line linieText = new Line()
                     {
                         Y1 = yPositionStationierung,
-                        X1 = linePosX + lineHorziontalOffset + lineHorziontalOffset / 2,
+                        X1 = linePosX + lineHorizontalOffset + lineHorizontalOffset / 2,
                         Y2 = startY - meldung.ActualHeight + stationierung.ActualHeight,
                         X2 = lineRCPosX,
                         Stroke = Brushes.LightGray
@@ -644,7 +644,7 @@ namespace CamEasy.ViewModels.BerichtVM
                             Y1 = yPositionStationierung,
                             X1 = linePosX,
                             Y2 = yPositionStationierung,
-                            X2 = linePosX - lineHorziontalOffset / 2,
+                            X2 = linePosX - lineHorizontalOffset / 2,
                             Stroke = Brushes.LightGray
                         };
                         tvGrafik.Children.Add(linieLR);
@@ -652,9 +652,9 @@ namespace CamEasy.ViewModels.BerichtVM
                         Line linieFoto = new Line()
                         {
                             Y1 = yPositionStationierung,
-                            X1 = linePosX - lineHorziontalOffset / 2,
+                            X1 = linePosX - lineHorizontalOffset / 2,
                             Y2 = startY2 - 20,
-                            X2 = 0 + img.Width + lineHorziontalOffset / 2,
+                            X2 = 0 + img.Width + lineHorizontalOffset / 2,
                             Stroke = Brushes.LightGray
                         };
                         tvGrafik.Children.Add(linieFoto);
@@ -662,7 +662,7 @@ namespace CamEasy.ViewModels.BerichtVM
                         Line linieFoto11 = new Line()
                         {
                             Y1 = startY2 - 20,
-                            X1 = 0 + img.Width + lineHorziontalOffset / 2,
+                            X1 = 0 + img.Width + lineHorizontalOffset / 2,
                             Y2 = startY2 - 20,
                             X2 = 0 + img.Width,
                             Stroke = Brushes.LightGray
@@ -721,9 +721,9 @@ namespace CamEasy.ViewModels.BerichtVM
                     var rohrLine2 = new Line()
                     {
                         Y1 = _rohrLineYStart,
-                        X1 = linePosX + lineHorziontalOffset,
+                        X1 = linePosX + lineHorizontalOffset,
                         Y2 = _rohrLineYEnde,
-                        X2 = linePosX + lineHorziontalOffset,
+                        X2 = linePosX + lineHorizontalOffset,
                         Stroke = Brushes.Black,
 
                     };
