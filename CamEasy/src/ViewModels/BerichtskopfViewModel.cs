@@ -225,11 +225,11 @@ namespace CamEasy.ViewModels
             {
                 return null;
             }
-            BitmapImage bi3 = new BitmapImage();
-            bi3.BeginInit();
-            bi3.StreamSource = new MemoryStream(File.ReadAllBytes(fileName));
-            bi3.EndInit();
-            return bi3;
+            BitmapImage bitmapImage = new BitmapImage();
+            bitmapImage.BeginInit();
+            bitmapImage.StreamSource = new MemoryStream(File.ReadAllBytes(fileName));
+            bitmapImage.EndInit();
+            return bitmapImage;
         }
 
         /// <summary>

@@ -100,10 +100,10 @@ namespace CamEasy.ViewModels
         /// </summary>
         public void BogenOk()
         {
-            FileInfo tempIforImageSource = null;
+            FileInfo imageSourceFileInfo = null;
             if (ImageSource != null)
-                tempIforImageSource = ImageSourceName;
-            BogenWinkelChanged?.Invoke(Winkel, _uhrzeitDown, tempIforImageSource);
+                imageSourceFileInfo = ImageSourceName;
+            BogenWinkelChanged?.Invoke(Winkel, _uhrzeitDown, imageSourceFileInfo);
         }
 
         public void FotoAufnehmen()

@@ -96,11 +96,11 @@ namespace CamEasy.ViewModels
                             string[] splitFile = file.Split('_');
                             if (splitFile.Length > 2)
                             {
-                                if (int.TryParse(splitFile[2], out var xxx))
+                                if (int.TryParse(splitFile[2], out var laenge))
                                 {
-                                    if (!haspelLen.HasValue || xxx < haspelLen)
+                                    if (!haspelLen.HasValue || laenge < haspelLen)
                                     {
-                                        haspelLen = xxx;
+                                        haspelLen = laenge;
                                         indexHaspelLen = i;
                                     }
                                 }
@@ -198,11 +198,11 @@ namespace CamEasy.ViewModels
                             string[] splitFile = file.Split('_');
                             if (splitFile.Length > 2)
                             {
-                                if (int.TryParse(splitFile[2], out var xxx))
+                                if (int.TryParse(splitFile[2], out var laenge))
                                 {
-                                    if (!haspelLen.HasValue || xxx > haspelLen)
+                                    if (!haspelLen.HasValue || laenge > haspelLen)
                                     {
-                                        haspelLen = xxx;
+                                        haspelLen = laenge;
                                         indexHaspelLen = i;
                                     }
                                 }

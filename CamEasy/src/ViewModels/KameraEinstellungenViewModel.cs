@@ -242,9 +242,9 @@ namespace CamEasy.ViewModels
 
             GetKalibrierteWerte();
 
-            if (_peripherieBus.KameraRenveno is KameraRenvenoLicht kkl)
+            if (_peripherieBus.KameraRenveno is KameraRenvenoLicht kameraRenvenoLicht)
             {
-                KameraRenvenoLicht = kkl;
+                KameraRenvenoLicht = kameraRenvenoLicht;
 
                 if (_peripherieBus.KameraRenveno is KameraRenvenoCamFlexHD)
                 {

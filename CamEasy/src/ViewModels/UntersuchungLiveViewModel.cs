@@ -244,7 +244,7 @@ namespace CamEasy.ViewModels
         private SolidColorBrush _haltebetriebColor;
         private SolidColorBrush _schwenkbetriebColor;
         private bool _helligkeitVisible;
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer _helligkeitTimer;
 
         #region Pushbuddy Control only EasyTab
 
@@ -1618,11 +1618,11 @@ namespace CamEasy.ViewModels
 
         public bool IsAnyKameraAktiv()
         {
-            var kam = false;
+            var kameraVorhanden = false;
             if (_mainViewModel.HardwareManager?.PeripherieBus?.KameraRenveno != null)
-                kam = true;
+                kameraVorhanden = true;
 
-            if (!GetIsAnyKameraAktiv || !kam)
+            if (!GetIsAnyKameraAktiv || !kameraVorhanden)
             {
                 ShowKameraMeldung();
                 return false;
@@ -2029,8 +2029,8 @@ namespace CamEasy.ViewModels
             if (HardwareManager.PeripherieBus.KameraRenveno is KameraRenvenoSurface)
                 return;
 
-            var kakHD = HardwareManager.PeripherieBus.KameraRenveno as KameraRenvenoHD;
-            PfeilViewModel.KameraRenvenoHD = kakHD;
+            var kameraRenvenoHD = HardwareManager.PeripherieBus.KameraRenveno as KameraRenvenoHD;
+            PfeilViewModel.KameraRenvenoHD = kameraRenvenoHD;
             if (isK50HD == true)
                 BlitzColor = (SolidColorBrush)Application.Current.Resources["Brush_Selected"];
             else
@@ -2572,10 +2572,10 @@ namespace CamEasy.ViewModels
 
                                     else
                                     {
-                                        var ka = HardwareManager.PeripherieBus.KameraRenveno as IKameraCamFlexHD;
-                                        if (ka != null)
+                                        var kameraCamFlexHD = HardwareManager.PeripherieBus.KameraRenveno as IKameraCamFlexHD;
+                                        if (kameraCamFlexHD != null)
                                         {
-                                            if (!ka.IsSchwenkbetrieb)
+                                            if (!kameraCamFlexHD.IsSchwenkbetrieb)
                                                 Schwenkbetrieb(); //muss auf Schwenkbetrieb stehen um Messkreise durchzuführen und in die große Rückwärtsposition zu kommen
                                         }
                                         else
@@ -2609,10 +2609,10 @@ namespace CamEasy.ViewModels
                             }
                             else
                             {
-                                var ka = HardwareManager.PeripherieBus.KameraRenveno as IKameraCamFlexHD;
-                                if (ka != null)
+                                var kameraCamFlexHD = HardwareManager.PeripherieBus.KameraRenveno as IKameraCamFlexHD;
+                                if (kameraCamFlexHD != null)
                                 {
-                                    if (!ka.IsSchwenkbetrieb)
+                                    if (!kameraCamFlexHD.IsSchwenkbetrieb)
                                         Schwenkbetrieb(); //muss auf Schwenkbetrieb stehen um Messkreise durchzuführen und in die große Rückwärtsposition zu kommen
                                 }
                                 else
@@ -3129,14 +3129,14 @@ namespace CamEasy.ViewModels
 
         private void ShowKameraMeldung()
         {
-            var kam = false;
+            var kameraVorhanden = false;
             if (_mainViewModel.HardwareManager?.PeripherieBus?.KameraRenveno != null)
-                kam = true;
+                kameraVorhanden = true;
 
             var meldungViewModel = new MeldungViewModel();
             meldungViewModel.ShowWindow = true;
             meldungViewModel.MeldungTyp = MELDUNG_TYP.INFO;
-            meldungViewModel.Message = pelriRel.App.GetResourceString("s411") + GetIsAnyKameraAktiv + " " + kam;
+            meldungViewModel.Message = pelriRel.App.GetResourceString("s411") + GetIsAnyKameraAktiv + " " + kameraVorhanden;
             Global.Overlay.ShowGlobalOverlay(meldungViewModel);
         }
 
@@ -4268,16 +4268,16 @@ namespace CamEasy.ViewModels
         {
             HelligkeitVisible = true;
 
-            if (aTimer != null)
+            if (_helligkeitTimer != null)
             {
-                aTimer.Stop();
+                _helligkeitTimer.Stop();
             }
 
-            aTimer = new System.Timers.Timer();
-            aTimer.Interval = 2000;
-            aTimer.AutoReset = true;
-            aTimer.Elapsed += OnTimedEvent;
-            aTimer.Start();
+            _helligkeitTimer = new System.Timers.Timer();
+            _helligkeitTimer.Interval = 2000;
+            _helligkeitTimer.AutoReset = true;
+            _helligkeitTimer.Elapsed += OnTimedEvent;
+            _helligkeitTimer.Start();
 
             if (anzahlProzent < 10)
             {
