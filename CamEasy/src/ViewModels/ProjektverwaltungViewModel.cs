@@ -350,36 +350,36 @@ namespace CamEasy.ViewModels
         public void LoadAbgeschlossenProjekte()
         {
             AktProjekte = new ObservableCollection<ListViewProjekt>();
-            foreach (var ji in _projektManager.Projekte.Where(p => p.IsExportiert && !p.IsGeloescht).OrderByDescending(p => p.ErstellungsDatum).ToList())
+            foreach (var projektInfo in _projektManager.Projekte.Where(p => p.IsExportiert && !p.IsGeloescht).OrderByDescending(p => p.ErstellungsDatum).ToList())
             {
-                AktProjekte.Add(new ListViewProjekt(ji));
+                AktProjekte.Add(new ListViewProjekt(projektInfo));
             }
         }
 
         public void LoadGelöschteProjekte()
         {
             AktProjekte = new ObservableCollection<ListViewProjekt>();
-            foreach (var ji in _projektManager.Projekte.Where(p => p.IsGeloescht).OrderByDescending(p => p.ErstellungsDatum).ToList())
+            foreach (var projektInfo in _projektManager.Projekte.Where(p => p.IsGeloescht).OrderByDescending(p => p.ErstellungsDatum).ToList())
             {
-                AktProjekte.Add(new ListViewProjekt(ji));
+                AktProjekte.Add(new ListViewProjekt(projektInfo));
             }
         }
 
         public void LoadFestplattenProjekte()
         {
             AktProjekte = new ObservableCollection<ListViewProjekt>();
-            foreach (var ji in _projektManager.Projekte.Where(p => !p.IsGeloescht && !p.IsExportiert).OrderByDescending(p => p.ErstellungsDatum).ToList())
+            foreach (var projektInfo in _projektManager.Projekte.Where(p => !p.IsGeloescht && !p.IsExportiert).OrderByDescending(p => p.ErstellungsDatum).ToList())
             {
-                AktProjekte.Add(new ListViewProjekt(ji));
+                AktProjekte.Add(new ListViewProjekt(projektInfo));
             }
         }
 
         public void LoadUSBProjekte()
         {
             AktProjekte = new ObservableCollection<ListViewProjekt>();
-            foreach (var ji in _projektManager.USBProjekte.OrderByDescending(p => p.ErstellungsDatum).ToList())
+            foreach (var projektInfo in _projektManager.USBProjekte.OrderByDescending(p => p.ErstellungsDatum).ToList())
             {
-                AktProjekte.Add(new ListViewProjekt(ji));
+                AktProjekte.Add(new ListViewProjekt(projektInfo));
             }
         }
 
