@@ -171,21 +171,21 @@ namespace CamEasy.ViewModels
 
         public void w1()
         {
-            var _index = WinkelListe.FindIndex(x => x == Winkel);
+            var index = WinkelListe.FindIndex(x => x == Winkel);
 
-            if (_index >= 1)
+            if (index >= 1)
             {
-                Winkel = WinkelListe[_index - 1];
+                Winkel = WinkelListe[index - 1];
             }
         }
 
         public void w2()
         {
-            var _index = WinkelListe.FindIndex(x => x == Winkel);
+            var index = WinkelListe.FindIndex(x => x == Winkel);
 
-            if (_index >= 0 && WinkelListe.Count > _index + 1)
+            if (index >= 0 && WinkelListe.Count > index + 1)
             {
-                Winkel = WinkelListe[_index + 1];
+                Winkel = WinkelListe[index + 1];
             }
         }
 
@@ -194,16 +194,16 @@ namespace CamEasy.ViewModels
             if (string.IsNullOrEmpty(Durchmesser) && DurchmesserListe.Count > 0)
             {
                 //mittlerer Wert in der DurchmesserListe
-                int _i = Convert.ToInt32(DurchmesserListe.Count / 2);
-                Durchmesser = DurchmesserListe[_i];
+                int mitte = Convert.ToInt32(DurchmesserListe.Count / 2);
+                Durchmesser = DurchmesserListe[mitte];
             }
             else
             {
-                var _index = DurchmesserListe.FindIndex(x => x == Durchmesser);
+                var index = DurchmesserListe.FindIndex(x => x == Durchmesser);
 
-                if (_index >= 1 && !string.IsNullOrEmpty(DurchmesserListe[_index - 1]))
+                if (index >= 1 && !string.IsNullOrEmpty(DurchmesserListe[index - 1]))
                 {
-                    Durchmesser = DurchmesserListe[_index - 1];
+                    Durchmesser = DurchmesserListe[index - 1];
                 }
             }
         }
@@ -213,16 +213,16 @@ namespace CamEasy.ViewModels
             if (string.IsNullOrEmpty(Durchmesser) && DurchmesserListe.Count > 0)
             {
                 //mittlerer Wert in der DurchmesserListe
-                int _i = Convert.ToInt32(DurchmesserListe.Count / 2);
-                Durchmesser = DurchmesserListe[_i];
+                int mitte = Convert.ToInt32(DurchmesserListe.Count / 2);
+                Durchmesser = DurchmesserListe[mitte];
             }
             else
             {
-                var _index = DurchmesserListe.FindIndex(x => x == Durchmesser);
+                var index = DurchmesserListe.FindIndex(x => x == Durchmesser);
 
-                if (_index >= 0 && DurchmesserListe.Count > _index + 1 && !string.IsNullOrEmpty(DurchmesserListe[_index + 1]))
+                if (index >= 0 && DurchmesserListe.Count > index + 1 && !string.IsNullOrEmpty(DurchmesserListe[index + 1]))
                 {
-                    Durchmesser = DurchmesserListe[_index + 1];
+                    Durchmesser = DurchmesserListe[index + 1];
                 }
             }
         }
