@@ -194,7 +194,7 @@ namespace CamEasy.ViewModels
             if (string.IsNullOrEmpty(Durchmesser) && DurchmesserListe.Count > 0)
             {
                 //mittlerer Wert in der DurchmesserListe
-                int mitte = Convert.ToInt32(DurchmesserListe.Count / 2);
+                int mitte = DurchmesserListe.Count / 2;
                 Durchmesser = DurchmesserListe[mitte];
             }
             else
@@ -213,7 +213,7 @@ namespace CamEasy.ViewModels
             if (string.IsNullOrEmpty(Durchmesser) && DurchmesserListe.Count > 0)
             {
                 //mittlerer Wert in der DurchmesserListe
-                int mitte = Convert.ToInt32(DurchmesserListe.Count / 2);
+                int mitte = DurchmesserListe.Count / 2;
                 Durchmesser = DurchmesserListe[mitte];
             }
             else
