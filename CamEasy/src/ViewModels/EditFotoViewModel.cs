@@ -53,12 +53,12 @@ namespace CamEasy.ViewModels
             this.ImageSource = imageSource;
             this.ImageSourceName = imageSourceName;
 
-            var bt = imageSource as BitmapSource;
+            var bitmapSource = imageSource as BitmapSource;
 
-            if (bt != null && bt.PixelWidth <= 720 && bt.PixelHeight <= 720)
+            if (bitmapSource != null && bitmapSource.PixelWidth <= 720 && bitmapSource.PixelHeight <= 720)
             {
-                this.RenderWidth = bt.PixelWidth;
-                this.RenderHeight = bt.PixelHeight;
+                this.RenderWidth = bitmapSource.PixelWidth;
+                this.RenderHeight = bitmapSource.PixelHeight;
             }
             else
             {
@@ -277,11 +277,11 @@ namespace CamEasy.ViewModels
             {
                 var bitmapSource = this._imageSource;
 
-                var bm2 = vis.RenderBitmap2(bitmapSource.PixelWidth, bitmapSource.PixelHeight) as RenderTargetBitmap;
+                var renderedBitmap = vis.RenderBitmap2(bitmapSource.PixelWidth, bitmapSource.PixelHeight) as RenderTargetBitmap;
 
                 var dpi = new DpiChanger();
 
-                var targetBitmap = dpi.GetBitmapSource(bm2, 200);
+                var targetBitmap = dpi.GetBitmapSource(renderedBitmap, 200);
                 this.BitmapAreaCalculated = targetBitmap;
                 Save(targetBitmap);
             }

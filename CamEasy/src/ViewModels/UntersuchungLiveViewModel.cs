@@ -1426,8 +1426,8 @@ namespace CamEasy.ViewModels
 
             Task.Run(DoWorkVideoPos);
 
-            var peripherieBs = Global.PeripherieManagement.GetPeripherieInstance();
-            _digitalVorschubManager = new DigitalVorschubManager(this, peripherieBs);
+            var peripherieBus = Global.PeripherieManagement.GetPeripherieInstance();
+            _digitalVorschubManager = new DigitalVorschubManager(this, peripherieBus);
         }
 
         private void HardwareManager_KamerasAktivChanged(bool kameraAktiv, string meldung)

@@ -293,7 +293,7 @@ namespace CamEasy.ViewModels
             Check_WlanConnected();
         }
 
-        public async void Connect(ListView test, object test2)
+        public async void Connect(ListView networkList, object dataContext)
         {
             foreach (var wlanNetwork in Networks)
             {

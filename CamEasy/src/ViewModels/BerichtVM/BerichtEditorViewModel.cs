@@ -89,13 +89,13 @@ namespace CamEasy.ViewModels.BerichtVM
                     var bericht = UpdateBericht(false, false, out isBildBerichtOhneFotos);
                     if (bericht != null)
                     {
-                        int test = bericht.Pages.Count;
-                        if (test > letzteHöchstSeitenzahl)
+                        int anzahlSeiten = bericht.Pages.Count;
+                        if (anzahlSeiten > letzteHöchstSeitenzahl)
                         {
                             break;
                         }
                         letzterMaßstab = maßstab;
-                        letzteHöchstSeitenzahl = test;
+                        letzteHöchstSeitenzahl = anzahlSeiten;
                     }
                 }
                 _maßstab = letzterMaßstab;
