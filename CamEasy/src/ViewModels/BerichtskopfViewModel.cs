@@ -319,10 +319,10 @@ namespace CamEasy.ViewModels
         public bool _Key { get; set; }
         public string _Value { get; set; }
 
-        public ComboBoxPairs(bool _key, string _value)
+        public ComboBoxPairs(bool key, string value)
         {
-            _Key = _key;
-            _Value = _value;
+            _Key = key;
+            _Value = value;
         }
 
         public ComboBoxPairs()

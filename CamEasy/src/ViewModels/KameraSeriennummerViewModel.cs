@@ -18,12 +18,12 @@ namespace CamEasy.ViewModels
         /// </summary>
         public KameraSeriennummerViewModel() { }
 
-        public KameraSeriennummerViewModel(IPeripherie _canBus)
+        public KameraSeriennummerViewModel(IPeripherie canBus)
         {
-            this._canBus = _canBus;
-            if(_canBus.KameraRenveno is KameraRenvenoHD)
+            this._canBus = canBus;
+            if(canBus.KameraRenveno is KameraRenvenoHD)
             {
-                var kameraRenvenoHD = _canBus.KameraRenveno as KameraRenvenoHD;
+                var kameraRenvenoHD = canBus.KameraRenveno as KameraRenvenoHD;
                 Seriennummer = kameraRenvenoHD.Seriennummer;
                 NotifyOfPropertyChange(() => Seriennummer);
             }

@@ -21,12 +21,12 @@ namespace CamEasy.ViewModels
 
         public PlatinenBetriebsstundenViewModel() { }
 
-        public PlatinenBetriebsstundenViewModel(IPeripherie _canBus)
+        public PlatinenBetriebsstundenViewModel(IPeripherie canBus)
         {
-            this._canBus = _canBus;
+            this._canBus = canBus;
             betriebsstundenInfos = new ObservableCollection<BetriebsstundenInfo>();
-            _canBus.SendToCan(new CANMsg(0xA0AFFFF, 4, 0, 0, 0, 0, 0, 0, 0, 0, 0));
-            _canBus.BetriebsstundenInfoReceived += _canBus_BetriebsstundenInfoReceived;
+            canBus.SendToCan(new CANMsg(0xA0AFFFF, 4, 0, 0, 0, 0, 0, 0, 0, 0, 0));
+            canBus.BetriebsstundenInfoReceived += _canBus_BetriebsstundenInfoReceived;
         }
 
         private void _canBus_BetriebsstundenInfoReceived(BetriebsstundenInfo obj)
