@@ -180,7 +180,7 @@ namespace CamEasy.ViewModels.BerichtVM
             isBildBerichtOhneFotos = false;
             _berichtDokument = new FixedDocument();
             _dokumentPages.Clear();
-            const int firmenKopfHöhe = 265;
+            const int firmenKopfHöhe = Global.Constants.FIRMENKOPF_HÖHE;
             int offsetHöhe = 1;
             SeitenzahlData seitenanzahl = null;
             bool hasMorePages = true;
@@ -190,8 +190,8 @@ namespace CamEasy.ViewModels.BerichtVM
             {
                 var cBericht = new Canvas
                 {
-                    Width = 793.7,
-                    Height = 1122.52
+                    Width = Global.Constants.BERICHT_BREITE,
+                    Height = Global.Constants.BERICHT_HÖHE
                 };
                 DrawFirmenKopf(firmenKopfHöhe, cBericht);
                 DrawElements(einpassen, out isBildBerichtOhneFotos, addKonfigUserControl, cBericht, aktSeite, offsetHöhe, ref seitenanzahl, firmenKopfHöhe, out hasMorePages);
@@ -217,8 +217,8 @@ namespace CamEasy.ViewModels.BerichtVM
             }
             SetBerichtDateiName();
             _berichtDokument.Name = "Test";
-            var breite = 793.7;
-            var höhe = 1122.52;
+            var breite = Global.Constants.BERICHT_BREITE;
+            var höhe = Global.Constants.BERICHT_HÖHE;
             if (transform)
             {
                 transform = false;
@@ -250,7 +250,7 @@ namespace CamEasy.ViewModels.BerichtVM
                 _berichtDokument.Pages.Add(pageContent);
 
             }
-            _berichtDokument.DataContext = new Size(793.7, 1122.52);
+            _berichtDokument.DataContext = new Size(Global.Constants.BERICHT_BREITE, Global.Constants.BERICHT_HÖHE);
             if (invalidateBericht)
             {
 
@@ -322,7 +322,7 @@ namespace CamEasy.ViewModels.BerichtVM
 
             var builder = new Canvas
             {
-                Width = 793.7,
+                Width = Global.Constants.BERICHT_BREITE,
                 Height = firmenKopfHöhe,
             };
             cBericht.Children.Add(builder);
@@ -404,12 +404,12 @@ namespace CamEasy.ViewModels.BerichtVM
         {
             if (double.IsPositiveInfinity(Width))
             {
-                Width = 793.7;
+                Width = Global.Constants.BERICHT_BREITE;
             }
 
             if (double.IsPositiveInfinity(Height))
             {
-                Height = 1122.52;
+                Height = Global.Constants.BERICHT_HÖHE;
             }
 
             double startY = 0;
@@ -433,13 +433,13 @@ namespace CamEasy.ViewModels.BerichtVM
             var tvGrafik = new Canvas();
             if (_aktSeite == 1)
             {
-                Canvas.SetTop(tvGrafik, Top + 265);
-                tvGrafik.Height = Height - 265 - 35;
+                Canvas.SetTop(tvGrafik, Top + Global.Constants.FIRMENKOPF_HÖHE);
+                tvGrafik.Height = Height - Global.Constants.FIRMENKOPF_HÖHE - 35;
             }
             else
             {
-                Canvas.SetTop(tvGrafik, Top + 265);
-                tvGrafik.Height = Height - 265 - 35;
+                Canvas.SetTop(tvGrafik, Top + Global.Constants.FIRMENKOPF_HÖHE);
+                tvGrafik.Height = Height - Global.Constants.FIRMENKOPF_HÖHE - 35;
             }
             Canvas.SetLeft(tvGrafik, Left);
             tvGrafik.Width = Width;

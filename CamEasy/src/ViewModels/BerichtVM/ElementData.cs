@@ -206,7 +206,7 @@ namespace CamEasy.ViewModels.BerichtVM
 
         private bool xFolgeseiteAvailable = false;
 
-        public double _offsetFirmenkopfHöhe = 265.0;
+        public double _offsetFirmenkopfHöhe = Global.Constants.FIRMENKOPF_HÖHE;
 
         public string xGroupBoxHeaderName = "";
 
