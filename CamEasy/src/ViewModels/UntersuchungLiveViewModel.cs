@@ -1827,7 +1827,7 @@ namespace CamEasy.ViewModels
                 ButtonStromAnAusOpacity = 1;
         }
 
-        private void _hardwareManager_KameraChanged(bool? isK50HD, bool isDeaktiviereKameras)
+        private void _hardwareManager_KameraChanged(bool? isHDKamera, bool isDeaktiviereKameras)
         {
             if (_hdKamera != null)
             {
@@ -1910,7 +1910,7 @@ namespace CamEasy.ViewModels
             {
                 if (IsK28HDVerbunden)
                 {
-                    if (isK50HD == false && !Global.State.LiveVideoProviderManager.InterneKameraVerwenden)
+                    if (isHDKamera == false && !Global.State.LiveVideoProviderManager.InterneKameraVerwenden)
                         IsK28HD = true;
 
                     else if (!IsK28HD)
@@ -1923,7 +1923,7 @@ namespace CamEasy.ViewModels
             {
                 if (IsK28HDVerbunden)
                 {
-                    if (isK50HD == false)
+                    if (isHDKamera == false)
                         IsK28HD = true;
                     else
                     {
@@ -1937,7 +1937,7 @@ namespace CamEasy.ViewModels
 
             if (IsK61HDVerbunden)
             {
-                if (isK50HD.HasValue && IsK61HD != isK50HD) IsK61HD = isK50HD.Value;
+                if (isHDKamera.HasValue && IsK61HD != isHDKamera) IsK61HD = isHDKamera.Value;
                 else if (!IsK61HD && !IsK28HD)
                 {
                     PausiereRecord();
@@ -1945,7 +1945,7 @@ namespace CamEasy.ViewModels
             }
             else if (IsK35HDVerbunden)
             {
-                if (isK50HD.HasValue && IsK35HD != isK50HD) IsK35HD = isK50HD.Value;
+                if (isHDKamera.HasValue && IsK35HD != isHDKamera) IsK35HD = isHDKamera.Value;
                 else if (!IsK35HD && !IsK28HD)
                 {
                     PausiereRecord();
@@ -1953,7 +1953,7 @@ namespace CamEasy.ViewModels
             }
             else if (IsK70HDVerbunden)
             {
-                if (isK50HD.HasValue && IsK70HD != isK50HD) IsK70HD = isK50HD.Value;
+                if (isHDKamera.HasValue && IsK70HD != isHDKamera) IsK70HD = isHDKamera.Value;
                 else if (!IsK70HD && !IsK28HD)
                 {
                     PausiereRecord();
@@ -1961,13 +1961,13 @@ namespace CamEasy.ViewModels
             }
             else if (IsCamFlexHDVerbunden)
             {
-                if (isK50HD.HasValue && IsCamFlexHD != isK50HD) IsCamFlexHD = isK50HD.Value;
+                if (isHDKamera.HasValue && IsCamFlexHD != isHDKamera) IsCamFlexHD = isHDKamera.Value;
                 else if (!IsCamFlexHD && !IsK28HD)
                 {
                     PausiereRecord();
                 }
 
-                if (IsEasyHd && isK50HD.HasValue)
+                if (IsEasyHd && isHDKamera.HasValue)
                 {
                     Task.Delay(2000).ContinueWith(_ =>
                     {
@@ -1977,14 +1977,14 @@ namespace CamEasy.ViewModels
             }
             else
             {
-                if (isK50HD.HasValue && IsK50HD != isK50HD) IsK50HD = isK50HD.Value;
+                if (isHDKamera.HasValue && IsK50HD != isHDKamera) IsK50HD = isHDKamera.Value;
                 else if (!IsK50HD && !IsK28HD)
                 {
                     PausiereRecord();
                 }
             }
 
-            if (!isK50HD.HasValue)
+            if (!isHDKamera.HasValue)
             {
                 IsK35HD = false;
                 IsK28HD = false;
@@ -2031,7 +2031,7 @@ namespace CamEasy.ViewModels
 
             var kameraRenvenoHD = HardwareManager.PeripherieBus.KameraRenveno as KameraRenvenoHD;
             PfeilViewModel.KameraRenvenoHD = kameraRenvenoHD;
-            if (isK50HD == true)
+            if (isHDKamera == true)
                 BlitzColor = (SolidColorBrush)Application.Current.Resources["Brush_Selected"];
             else
                 BlitzColor = (SolidColorBrush)Application.Current.Resources["Brush_Renveno"];
