@@ -3612,8 +3612,7 @@ namespace CamEasy.ViewModels
             if (!String.IsNullOrEmpty(winkelEinheit))
                 leerzeichen2 = ", ";
 
-            var winkelOhneEinheit = grad;
-            var winkelDouble = ParseWinkel(winkelOhneEinheit);
+            var winkelDouble = ParseWinkel(grad);
             FeststellungInfo feststellungInfo = new FeststellungInfo
             {
                 Winkel = winkelDouble,
