@@ -60,7 +60,6 @@ namespace DSFilter
 
                 if (sampGrabber != null)
                 {
-                    UnregisterCallback();
                     Marshal.ReleaseComObject(sampGrabber); sampGrabber = null;
                 }
                 if (aBaseFilter != null)

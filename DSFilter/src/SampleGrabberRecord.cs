@@ -126,8 +126,6 @@ namespace DSFilter
 
                 if (sampGrabber != null)
                 {
-                    UnregisterCallback();
-
                     Marshal.ReleaseComObject(sampGrabber);
                     this.sampGrabber = null;
                 }
