@@ -1229,11 +1229,25 @@ namespace CamEasy
                         LoadingAnimationViewModel viewModel = new LoadingAnimationViewModel() { DisplayName = App.GetResourceString("s2542"), ShowAlternativenText = true };
                         Global.Overlay.ShowGlobalOverlay(viewModel);
 
-                        await Task.Run(() =>
+                        try
                         {
-                            Aktuelle_Version_Herunterladen();
-                            viewModel.Close();
-                        });
+                            await Task.Run(() =>
+                            {
+                                try
+                                {
+                                    Aktuelle_Version_Herunterladen();
+                                }
+                                finally
+                                {
+                                    viewModel.Close();
+                                }
+                            });
+                        }
+                        catch (Exception exception)
+                        {
+                            Global.MeldungViewModel.Show(MELDUNG_TYP.ERROR, exception.Message);
+                            return;
+                        }
 
                         Installiere_Version_Von_Programmdata();
                         IsUpdateVerfügbar = false;
@@ -1306,7 +1320,7 @@ namespace CamEasy
 
         public void Aktuelle_Version_Herunterladen()
         {
-            string ftpUrl = "http://files.renveno.example/updates/easy/EasySetup.msi";
+            string ftpUrl = "https://files.renveno.example/updates/easy/EasySetup.msi";
             string downloadPath = Path.Combine(Global.Paths.GetProgramDataFolder(), "Renveno GmbH", "EasySetup.msi");
          
             using (WebClient wc = new WebClient())
