@@ -20,7 +20,7 @@ namespace Utilities.Helper
 
         private readonly Timer _timer;
 
-        private readonly Uri _teamViewerDownloadUri = new Uri("http://files.renveno.de/TeamViewerQS_de.exe");
+        private readonly Uri _teamViewerDownloadUri = new Uri("https://files.renveno.de/TeamViewerQS_de.exe");
 
         private readonly string _teamViewerPath;
         private readonly string _teamViewerExe;
