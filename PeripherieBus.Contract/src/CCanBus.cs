@@ -501,8 +501,7 @@ namespace PeripherieBus.Contract {
         public abstract bool SupportsPowermanagement { get; }
         public abstract string Version { get; }
         /// <summary>
-        /// The digital stationing the watchdog checks. It is captured only at the moment _timer is
-        /// first created.
+        /// The digital stationing the watchdog checks, the last one set.
         /// </summary>
         private StationierungRenvenoDigital _stationierungDigital;
 
@@ -795,19 +794,19 @@ namespace PeripherieBus.Contract {
             get {
                 return this.stationierung;
             }
-            // Acts only on a real change. A digital counter starts the one-second watchdog; the
-            // timer and _stationierungDigital are created together the first time. Any other
-            // counter is stored without a timer.
+            // Acts only on a real change. A digital counter starts the one-second watchdog and
+            // becomes the watched _stationierungDigital; the timer and its handler are created
+            // the first time. Any other counter is stored without a timer.
             protected set {
                 if (this.stationierung != value) {
                     if (value is StationierungRenvenoDigital) {
                         if (_timer == null) {
                             _timer = new Timer();
-                            _stationierungDigital = value as StationierungRenvenoDigital;
+                            _timer.Elapsed += this._timer_Elapsed;
                         }
+                        _stationierungDigital = value as StationierungRenvenoDigital;
 
                         _timer.Interval = 1000;
-                        _timer.Elapsed += this._timer_Elapsed;
                         _timer.Start();
                     }
 

@@ -314,6 +314,28 @@ public class DeviceModelTests
     }
 
     [Fact]
+    public void HW08_WatchdogResetsTheDigitalStationingSetLastWhenItsReelFallsSilent()
+    {
+        var bus = new DeviceTestBus();
+        bus.LastHaspelArtNr = CCanBus.RenvenoMeterzählungen.Digital;
+        bus.CreateStationierung();
+        var erste = (StationierungRenvenoDigital)bus.Stationierung;
+        bus.LastHaspelArtNr = CCanBus.RenvenoMeterzählungen.Renveno_Fahrwagen_Altes_Kabel;
+        bus.CreateStationierung();
+        bus.LastHaspelArtNr = CCanBus.RenvenoMeterzählungen.Digital;
+        bus.CreateStationierung();
+
+        // the first reel still reports, the one now counting does not: after 3 s it is reset
+        var ende = DateTime.UtcNow.AddSeconds(6);
+        while (bus.Stationierung != null && DateTime.UtcNow < ende)
+        {
+            erste.SetStationierungHaspel(1.00m);
+            Thread.Sleep(100);
+        }
+        Assert.Null(bus.Stationierung);
+    }
+
+    [Fact]
     public void HW08_ReelAbove2mStaysMasterWhenCountingBackwards()
     {
         var bus = new DeviceTestBus();
@@ -454,6 +476,27 @@ public class DeviceModelTests
         k35.SetMove(50, 0);
         Assert.Contains(bus.SentFrames(), m => m.ID == 0x517 && m.P0 == 900 && m.P3 == 150
             && m.IP_ADDRESS == (uint)IP_Devices.K35_HD);
+    }
+
+    [Fact]
+    public void HW13_K60HDImageShiftIsSentAgainWhenTheImageTurnsInNormalMode()
+    {
+        var bus = new DeviceTestBus();
+        bus.ProcessMsg(DeviceTestBus.FrameVon(IP_Devices.K60_HD, 1931, 8));
+        var k60 = Assert.IsType<KameraRenvenoK60HD>(bus.KameraRenveno);
+        try
+        {
+            Thread.Sleep(300);   // the first ticks of the image-shift timer send the start position
+            bus.ClearSent();
+
+            EventAggregator.EventAggregator.Instance.Publish(new EventAggregator.Events.Hardware.BildRotationChanged { BildRotationInGrad = 90 },
+                EventAggregator.PublishThread.CURRENT_THREAD);
+            Assert.NotEmpty(bus.WarteAufFrames(m => m.ID == 0x517 && m.IP_ADDRESS == (uint)IP_Devices.K60_HD));
+        }
+        finally
+        {
+            k60.Dispose();
+        }
     }
 
     [Fact]
