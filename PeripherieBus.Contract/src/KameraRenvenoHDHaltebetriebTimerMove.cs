@@ -328,7 +328,8 @@ namespace PeripherieBus.Contract
                 _rotationInGrad = e.BildRotationInGrad;
 
                 var k50 = _ikameraMove as KameraRenvenoK50HD;
-                if (k50 != null && k50.IsHaltebetrieb)
+                var k60 = _ikameraMove as KameraRenvenoK60HD;
+                if (k50 != null && k50.IsHaltebetrieb || k60 != null && k60.IsNormal)
                 {
                     _offsetChanged = true;
                 }
