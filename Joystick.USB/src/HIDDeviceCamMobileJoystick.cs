@@ -158,19 +158,25 @@ namespace Joystick.USB
             _usbWatcher.Stop();
             if (!_deviceFoundStudio && !_deviceFoundStudioV2)
             {
-                this.OpenJoystickStudio();
-                this.OpenJoystickStudioV2();
+                try { this.OpenJoystickStudio(); } catch { }
+                try { this.OpenJoystickStudioV2(); } catch { }
             }
             if (!_deviceFoundStudioV3_Links)
             {
-                this.OpenJoystickStudioV3_Links();
+                try { this.OpenJoystickStudioV3_Links(); } catch { }
             }
             if (!_deviceFoundStudioV3_Rechts)
             {
-                this.OpenJoystickStudioV3_Rechts();
+                try { this.OpenJoystickStudioV3_Rechts(); } catch { }
             }
-            this.OpenJoystick3DConnexion();
-            this.OpenJoystickXbox360();
+            if (_hidDevice3DConnexion == null)
+            {
+                try { this.OpenJoystick3DConnexion(); } catch { }
+            }
+            if (_hidDeviceXbox360 == null)
+            {
+                try { this.OpenJoystickXbox360(); } catch { }
+            }
             _usbWatcher.Start();
         }
 
@@ -381,36 +387,56 @@ namespace Joystick.USB
 
             if (this._hidDeviceProfi != null)
             {
+                this._hidDeviceProfi.CloseDevice();
                 this._hidDeviceProfi.Inserted -= DeviceAttachedHandlerProfi;
                 this._hidDeviceProfi.Removed -= DeviceRemovedHandlerProfi;
             }
 
             if (this._hidDeviceCompact != null)
             {
+                this._hidDeviceCompact.CloseDevice();
                 this._hidDeviceCompact.Inserted -= DeviceAttachedHandlerCompact;
                 this._hidDeviceCompact.Removed -= DeviceRemovedHandlerCompact;
             }
 
             if (this._hidDeviceStudio != null)
             {
+                this._hidDeviceStudio.CloseDevice();
                 this._hidDeviceStudio.Inserted -= DeviceAttachedHandlerStudio;
                 this._hidDeviceStudio.Removed -= DeviceRemovedHandlerStudio;
             }
 
             if (this._hidDeviceStudioV2 != null)
             {
+                this._hidDeviceStudioV2.CloseDevice();
                 this._hidDeviceStudioV2.Inserted -= DeviceAttachedHandlerStudioV2;
                 this._hidDeviceStudioV2.Removed -= DeviceRemovedHandlerStudioV2;
             }
 
+            if (this._hidDeviceStudioV3_Links != null)
+            {
+                this._hidDeviceStudioV3_Links.CloseDevice();
+                this._hidDeviceStudioV3_Links.Inserted -= DeviceAttachedHandlerStudioV3_Links;
+                this._hidDeviceStudioV3_Links.Removed -= DeviceRemovedHandlerStudioV3_Links;
+            }
+
+            if (this._hidDeviceStudioV3_Rechts != null)
+            {
+                this._hidDeviceStudioV3_Rechts.CloseDevice();
+                this._hidDeviceStudioV3_Rechts.Inserted -= DeviceAttachedHandlerStudioV3_Rechts;
+                this._hidDeviceStudioV3_Rechts.Removed -= DeviceRemovedHandlerStudioV3_Rechts;
+            }
+
             if (this._hidDevice3DConnexion != null)
             {
+                this._hidDevice3DConnexion.CloseDevice();
                 this._hidDevice3DConnexion.Inserted -= DeviceAttachedHandler3DConnexion;
                 this._hidDevice3DConnexion.Removed -= DeviceRemovedHandler3DConnexion;
             }
 
             if (this._hidDeviceXbox360 != null)
             {
+                this._hidDeviceXbox360.CloseDevice();
                 this._hidDeviceXbox360.Inserted -= DeviceAttachedHandlerXbox360;
                 this._hidDeviceXbox360.Removed -= DeviceRemovedHandlerXbox360;
             }
