@@ -39,6 +39,7 @@ namespace DSFilter
         private int _autoPause = 300;
         private IFileSinkFilter2 _filterFileWriter;
         private string _lastFileNameUpdateFileSizeBytesInitRecord;
+        private const int HR_TIMEOUT = unchecked((int)0x80004004);
 
         #endregion Felder
 
@@ -354,7 +355,7 @@ namespace DSFilter
 
             MediaControl.GetState(100, out var filterState);
 
-            if (filterState == FilterState.Running)
+            if (filterState != FilterState.Stopped)
             {
                 MediaControl.Stop();
             }
@@ -447,7 +448,9 @@ namespace DSFilter
                 _sampleGrabberRecord.SetEndOfStream();
                 Thread.Sleep(1);
 
-                DsError.ThrowExceptionForHR(((IMediaEvent) MediaControl).WaitForCompletion(5000, out EventCode _));
+                hr = ((IMediaEvent) MediaControl).WaitForCompletion(5000, out EventCode _);
+                if (hr != HR_TIMEOUT)
+                    DsError.ThrowExceptionForHR(hr);
                 Thread.Sleep(1);
             }
 
