@@ -1,8 +1,11 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using CamEasy.Hardware;
+using CamEasy.ViewModels;
 using HidLibrary;
 using InputCommands;
 using Joystick.Manager;
@@ -107,6 +110,54 @@ public class HardwareJobTests
             {
                 vorschub.Dispose();
             }
+        }
+    }
+
+    // CE-21: KameraEinstellungenViewModel(BUS) as ULVM.KameraEinstellungen() opens it, on a K50 HD.
+    [Fact]
+    public void CE21_CameraSettingsShowTheStoredModeAndSendFocusAndGammaToTheCamera()
+    {
+        using (var g = new Geraete())
+        {
+            Assert.True(g.Bus.Open());
+            new KameraEinstellungenViewModel(g.Bus).Dispose();   // no camera yet: opens without a mode
+
+            g.Sende(g.Kamera, 1931, 8);
+            Assert.True(Geraete.Irgendwann(() => g.Bus.KameraRenveno is KameraRenvenoK50HD));
+            var kamera = (KameraRenvenoK50HD)g.Bus.KameraRenveno;
+            kamera.ZurückAufSchiebenModus = ZURÜCK_AUF_SCHIEBEN_MODUS.ALTE_POSITION;
+            var vm = new KameraEinstellungenViewModel(g.Bus);
+            Assert.True(vm.IsAltePosition);
+            Assert.False(vm.IsSpeichernSchiebepositionErlaubt);
+
+            // focus +1: the new align focus 151 follows the two sends of the old one as absolute focus
+            vm.FokusPlus();
+            Assert.Equal(new short[] { 120, 120, 151 },
+                Enumerable.Range(0, 3).Select(_ => BitConverter.ToInt16(Geraete.Empfange(g.Kamera, 0x57C), 4)));
+
+            // the contrast values are written with a decimal comma, also under a dot culture
+            var kultur = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                vm.IsHoherKontrast = true;
+                vm.SpeichernGammakurve();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = kultur;
+            }
+            var gamma = Geraete.Empfange(g.Kamera, 0x800);
+            Assert.Equal(151, gamma[4 + 511]);   // (512 / 1024)^(1 / 1.2) * 1024 / 3.8
+
+            // saved twice and closed: a later calibration reply of the camera no longer reaches it
+            vm.SpeichernLichtFokus();
+            vm.SpeichernLichtFokus();
+            vm.Dispose();
+            g.Sende(g.Kamera, 1402, 8, 90, 110, 110, 80);
+            Assert.True(Geraete.Irgendwann(() => kamera.MaxFokus == 110));
+            Thread.Sleep(200);
+            Assert.Equal(151, vm.MaxFokus);
         }
     }
 }

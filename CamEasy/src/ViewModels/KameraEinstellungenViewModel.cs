@@ -4,6 +4,7 @@ using pelriRel;
 using CamEasy.UserControls;
 using LiveVideoProviderManager;
 using System;
+using System.Globalization;
 using PeripherieBus.Contract;
 
 namespace CamEasy.ViewModels
@@ -11,6 +12,8 @@ namespace CamEasy.ViewModels
     public class KameraEinstellungenViewModel : ScreenWithOverlay
     {
         private const double STEP = 1;
+        // Die Kontrastwerte stehen mit Dezimalkomma ("1,2").
+        private static readonly CultureInfo KONTRAST_KULTUR = CultureInfo.GetCultureInfo("de-DE");
 
         private PeripherieBus.PeripherieBus _peripherieBus;
         private IKameraHD _iHDKamera;
@@ -252,11 +255,15 @@ namespace CamEasy.ViewModels
                 }
             }
 
-            if (_iHDKamera.ZurückAufSchiebenModus == ZURÜCK_AUF_SCHIEBEN_MODUS.POSITION_HALTEN)
+            if (_iHDKamera?.ZurückAufSchiebenModus == ZURÜCK_AUF_SCHIEBEN_MODUS.POSITION_HALTEN)
             {
                 IsPositionHalten = true;
             }
-            else
+            else if (_iHDKamera?.ZurückAufSchiebenModus == ZURÜCK_AUF_SCHIEBEN_MODUS.ALTE_POSITION)
+            {
+                IsAltePosition = true;
+            }
+            else if (_iHDKamera != null)
             {
                 IsAusrichten = true;
             }
@@ -399,6 +406,7 @@ namespace CamEasy.ViewModels
             }
 
             AusrichtenFokus = MaxFokus;
+            SendeFokusAbsolut();
         }
 
         public bool IsHoherKontrast
@@ -474,6 +482,7 @@ namespace CamEasy.ViewModels
             }
 
             AusrichtenFokus = MaxFokus;
+            SendeFokusAbsolut();
         }
 
         public void GetKalibrierteWerte()
@@ -484,6 +493,7 @@ namespace CamEasy.ViewModels
 
                 if (_iHDKamera != null)
                 {
+                    _iHDKamera.FokusMinMaxStandardChanged -= _iHDKamera_FokusMinMaxStandardChanged;
                     _iHDKamera.FokusMinMaxStandardChanged += _iHDKamera_FokusMinMaxStandardChanged;
 
                     var can = _peripherieBus.CanMessageProviderHD.GetKalibrierungswerteFokusLicht();
@@ -613,7 +623,7 @@ namespace CamEasy.ViewModels
                 double paramPow = 1.2;
                 double paramFak = 4.0;
 
-                if (double.TryParse(StartWertKontrast, out paramPow) && double.TryParse(EndWertKontrast, out paramFak))
+                if (double.TryParse(StartWertKontrast, NumberStyles.Float, KONTRAST_KULTUR, out paramPow) && double.TryParse(EndWertKontrast, NumberStyles.Float, KONTRAST_KULTUR, out paramFak))
                 {
                     Global.State.LiveVideoProviderManager.IgnoreNextBildWeg();
 

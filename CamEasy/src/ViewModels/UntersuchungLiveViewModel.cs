@@ -2858,6 +2858,7 @@ namespace CamEasy.ViewModels
             if (KameraEinstellungenViewModel != null)
             {
                 KameraEinstellungenViewModel.WindowClosed -= KameraEinstellungenViewModel_WindowClosed;
+                KameraEinstellungenViewModel.Dispose();
             }
             KameraEinstellungenViewModel = null;
 
@@ -2869,6 +2870,7 @@ namespace CamEasy.ViewModels
 
         private void KameraEinstellungenViewModel_WindowClosed()
         {
+            KameraEinstellungenViewModel?.Dispose();
             KameraEinstellungenViewModel = null;
             EinstellungenOpen?.Invoke(false);
         }
