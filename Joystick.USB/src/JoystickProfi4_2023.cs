@@ -1084,14 +1084,14 @@ namespace Joystick.USB
                             }
 
                             // The comparison runs before SoftwareID is updated, so the remap below
-                            // happens only when the number changes to 34, not on every report. The
-                            // remap then reads the SoftwareID just set.
+                            // happens only when the number changes to 34 or 52, not on every report.
+                            // The remap then reads the SoftwareID just set.
                             if(_platinenSoftwareNummerSteuer.SoftwareID != steuerungSoftwareNummer)
                             {
                                 _platinenSoftwareNummerSteuer.SoftwareID = steuerungSoftwareNummer;
 
                                 // Software ist Mac001, dann Mapping aktualisieren
-                                if(steuerungSoftwareNummer == 34)
+                                if(steuerungSoftwareNummer == 34 || steuerungSoftwareNummer == 52)
                                 {
                                     SetJoystickMappingPeripherie(false);
                                 }
