@@ -296,7 +296,7 @@ namespace CamEasy.ViewModels.BerichtVM
             set
             {
                 _wertCode = value;
-                AnzeigeText = value;
+                AnzeigeText = (KürzelZeigen) ? value : WertText;
             }
         }
 
